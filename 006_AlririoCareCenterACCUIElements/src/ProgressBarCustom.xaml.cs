@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Alririo.CareCenter.ACCUIElements
+{
+    /// <summary>
+    /// ProgressBarCustom.xaml 的互動邏輯
+    /// </summary>
+    public partial class ProgressBarCustom : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent is not called, so the XAML content is never loaded.
+        /// </summary>
+        public ProgressBarCustom()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DiagnosticEvent
+{
+    /// <summary>
+    /// 状態イベントのハンドラ
+    /// </summary>
+    public delegate void StateUpdatedHandler(object source, StateUpdatedArgs e);
+}

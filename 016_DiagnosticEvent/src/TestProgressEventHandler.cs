@@ -1,0 +1,5 @@
+namespace DiagnosticEvent
+{
+    // We define a delegate.
+    public delegate void TestProgressEventHandler(object source, TestProgressEventArgs e);
+}

@@ -1,0 +1,15 @@
+namespace MobileBroadbandDevice
+{
+    partial class PingForm
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Text = "PingForm";
+            this.Shown += new System.EventHandler(this.PingForm_Shown);
+        }
+    }
+}
