@@ -494,7 +494,7 @@ namespace DiagnosticEvent
         /// Only this overload and the two script overloads set the script type; the others leave it
         /// at the default value of TestType.
         /// </summary>
-        public GetEventArgs(LogType type, LogStatus status, string ErrorMessage, TestType sScriptType = TestType.Run)
+        public GetEventArgs(LogType type, LogStatus status, string ErrorMessage, TestType sScriptType = TestType.None)
         {
             this.lType = type;
             this.lStatus = status;
@@ -536,12 +536,11 @@ namespace DiagnosticEvent
             this.allTestItemList = AllTestItemList;
         }
 
-        /// <summary>
-        /// This overload assigns nothing, so type, status and every list keep their defaults and
-        /// the script test list passed in is ignored.
-        /// </summary>
         public GetEventArgs(LogType type, LogStatus status, BackendScriptItem ScriptTestList)
         {
+            this.lType = type;
+            this.lStatus = status;
+            this.backendScriptItem = ScriptTestList;
         }
 
         public GetEventArgs(LogType type, LogStatus status, List<string> AllScriptNameList)
@@ -664,6 +663,11 @@ namespace DiagnosticEvent
             get { return scriptTestList; }
         }
 
+        public BackendScriptItem BackendScriptTestItem
+        {
+            get { return backendScriptItem; }
+        }
+
         public TestType GetScriptType()
         {
             return scriptType;
@@ -699,6 +703,7 @@ namespace DiagnosticEvent
         private List<string> allScriptNameList;
         private ScriptItem scriptTestItem;
         private List<ScriptItem> scriptTestList;
+        private BackendScriptItem backendScriptItem;
         private TestType scriptType;
         private string sAlertMessage = string.Empty;
         /// <summary>
@@ -998,7 +1003,17 @@ namespace DiagnosticEvent
 
             NotSupported,
 
-            NoDevice
+            NoDevice,
+
+            /// <summary>
+            /// The item ended in an error; with m_isCancelledByUser the engine cancels the whole run.
+            /// </summary>
+            Error,
+
+            /// <summary>
+            /// Progress not shown as an item result: at 100 % the item is not taken as finished.
+            /// </summary>
+            Hide
         }        
 
         /// <summary>

@@ -64,6 +64,11 @@ namespace ADCommonType
         /// <summary>
         /// (0)Non-ODP\Normal;(1)Non-ODP\Force(2)ODP\Normal;(3)ODP\Force
         /// </summary>
-        PlatformType
+        PlatformType,
+
+        /// <summary>
+        /// 機種類型 (OEM metadata "type")
+        /// </summary>
+        SmBiosType
     }
 }
