@@ -85,12 +85,25 @@ namespace Alririo.CareCenter.Plugin
         }
 
         /// <summary>
-        /// Invokes the handlers on the caller's thread. With no subscriber, _reloadHandler is null
-        /// and this call throws.
+        /// Invokes the handlers on the caller's thread. With no subscriber nothing is sent.
         /// </summary>
         public void SendReloadEvent(PluginType pt)
         {
-            _reloadHandler(pt);
+            SpecialReloadUI handler = _reloadHandler;
+            if (handler != null)
+            {
+                handler(pt);
+            }
+        }
+
+        protected IACCPluginUser _pPluginUser = null;
+
+        /// <summary>
+        /// The host hands itself to the plugin, so the plugin can ask it to restore its UI.
+        /// </summary>
+        public void SetPluginUser(IACCPluginUser pluginUser)
+        {
+            _pPluginUser = pluginUser;
         }
 
         public abstract PluginType GetPluginType();
