@@ -8,7 +8,6 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
     public delegate void TuneUpProgressEventHandler(object sender, TuneUpProgressEventArgs e);
     public delegate void JunkFileSizeEventHandler(object sender, JunkFileSizeEventArgs e);
-    public delegate void DeviceChangeEventHandler(object sender, EventArgs e);
     public delegate void TuneupSpeedPinAnimationEventHandler(object sender, TuneupSpeedPinAnimationEventArgs e);
     public delegate void ScanProgressEventHandler(object sender, ScanProgressEventArgs e);
     public delegate void DeleteItemEventHandler(object sender, DeleteItemEventArgs e);

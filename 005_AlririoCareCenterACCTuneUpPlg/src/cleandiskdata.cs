@@ -12,5 +12,4 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
     public delegate void DeleteItemEventHandler(object sender, DeleteItemEventArgs e);
     public delegate void ConfirmEventHandler(object sender, ConfirmEventArgs e);
     public delegate void JunkFileSizeEventHandler(object sender, JunkFileSizeEventArgs e);
-    public delegate void DeviceChangeEventHandler(object sender, EventArgs e);
 }

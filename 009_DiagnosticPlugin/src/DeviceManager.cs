@@ -129,7 +129,7 @@ namespace DiagnosticPlugin
         public void RunTest(TestType testType, DeviceTestItem testItem, SelectDevice selectDevice)
         {
             // If a device of the same type fails its support check while the item is selected, the
-            // item is deselected, an UNSUPPORT progress at 100 with the reason is raised, and
+            // item is deselected, a NotSupported progress at 100 with the reason is raised, and
             // nothing runs. An unselected item is not stopped by a failed check.
             foreach (Device device in m_DeviceList)
             {
@@ -139,7 +139,7 @@ namespace DiagnosticPlugin
                     if (!(device.IsDeviceCheckSupport(m_dBasicSysInfo, testItem.m_OptionName, ref reason)) && testItem.m_SelectStatus)
                     {
                         testItem.m_SelectStatus = false;
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, device.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, string.Empty, reason, TestProgressEventArgs.TestStatus.UNSUPPORT));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, device.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, string.Empty, reason, TestProgressEventArgs.TestStatus.NotSupported));
                         return;
                     }
                 }
@@ -325,7 +325,7 @@ namespace DiagnosticPlugin
                                 break;
                             }
 
-                            if (cSetting.m_ParameterType == CustomizeSetting.Type.Combobox)
+                            if (cSetting.m_ParameterType == CustomizeSetting.Type.PullDown_Menus)
                             {
                                 // Picks the first option that is equal after trimming, and falls
                                 // back to index 0. For example, with options ["Low","High"] the
@@ -333,7 +333,7 @@ namespace DiagnosticPlugin
                                 int scriptIndex = cSetting.m_SettingList.FindIndex((option) => { return option.Trim().Equals(scriptOptions.m_SettingList[0].Trim()); });
                                 cSetting.SetParameterValue(scriptIndex >= 0 ? scriptIndex : 0);
                             }
-                            else if (cSetting.m_ParameterType == CustomizeSetting.Type.Input)
+                            else if (cSetting.m_ParameterType == CustomizeSetting.Type.Input_Int64)
                             {
                                 long m_value = 0;
                                 // Only the first script value is used. Input settings parse it as
@@ -403,9 +403,9 @@ namespace DiagnosticPlugin
                     List<DeviceTestItem> list = new List<DeviceTestItem>();
                     foreach (TestItemFromPlugin item in device.m_TestItemFormPluginList)
                     {
-                        // New items start unselected with result NONE; whether they are supported
+                        // New items start unselected with result None; whether they are supported
                         // comes from IsSupport.
-                        DeviceTestItem testItem = new DeviceTestItem(item.GetTestItemName(), item.GetFunctionType(), false, item.IsSupportParallel, TestExcuteResult.NONE, item.IsSupport(m_dBasicSysInfo), item.CustomizeSettingList);
+                        DeviceTestItem testItem = new DeviceTestItem(item.GetTestItemName(), item.GetFunctionType(), false, item.IsSupportParallel, TestExcuteResult.None, item.IsSupport(m_dBasicSysInfo), item.CustomizeSettingList);
                         list.Add(testItem);
                     }
                     // Only devices with at least one test item appear in the UI list.

@@ -121,10 +121,10 @@ namespace DiagnosticPlugin
                 SMARTInfo Current_SMARTInfo = new SMARTInfo();
                 // USB, RAID and unknown drives are not queried. Only USB and RAID add a
                 // user-visible note, and unknown drives are skipped silently.
-                if (detail.driveType == HDDDriveType.HDD_DRIVE_UNKNOWN || detail.driveType == HDDDriveType.IDE_DRIVE_USB || detail.driveType == HDDDriveType.HDD_DRIVE_RAID)
+                if (detail.driveType == HDDDriveType.UNKNOWN || detail.driveType == HDDDriveType.OTHER || detail.driveType == HDDDriveType.RAID0Array)
                 {
-                    Current_SMARTInfo.enumQueryRes = QuerySMARTInfoResult.QUERY_FAIL__NOT_SUPPORT;
-                    if (detail.driveType != HDDDriveType.HDD_DRIVE_UNKNOWN)
+                    Current_SMARTInfo.enumQueryRes = QuerySMARTInfoResult.NotSupport;
+                    if (detail.driveType != HDDDriveType.UNKNOWN)
                     {
                         result_msg += "\nSmart information of disk " + detail.m_ModelName + ": Not support";
                     }
@@ -140,7 +140,7 @@ namespace DiagnosticPlugin
                         Current_SMARTInfo.Model = detail.m_ModelName;
                         Current_SMARTInfo.Serial = detail.m_SerialNum;
                         Current_SMARTInfo.Type = detail.m_interface;
-                        Current_SMARTInfo.enumQueryRes = QuerySMARTInfoResult.QUERY_SUCCESS;
+                        Current_SMARTInfo.enumQueryRes = QuerySMARTInfoResult.ERROR_SUCCESS;
                         Result_list_SMARTInfo.Add(Current_SMARTInfo);
 
                         i("[SMARTInfoQueueElem] DoWork(): Query success for disk id: " + detail.m_iDiskDriveNumber + " - " + detail.m_iRAIDCompNumber + "msg: " + result_msg);
@@ -154,7 +154,7 @@ namespace DiagnosticPlugin
                             Current_SMARTInfo.Model = detail.m_ModelName;
                             Current_SMARTInfo.Serial = detail.m_SerialNum;
                         }
-                        Current_SMARTInfo.enumQueryRes = QuerySMARTInfoResult.QUERY_FAIL_GET_INFO_FAIL;
+                        Current_SMARTInfo.enumQueryRes = QuerySMARTInfoResult.FAIL;
                         i("[SMARTInfoQueueElem] DoWork(): Failed to read smart information for disk id: " + detail.m_iDiskDriveNumber + " - " + detail.m_iRAIDCompNumber);
                         //Bug 35987 - [SEGV] There is a warning dialog detect device's SMART information failed showing everytime when user clicks Storage icon.
                         i("[SMARTInfoQueueElem] DoWork(): Smart information of disk " + detail.m_ModelName + ": cannot read the smart information, please try again.");
@@ -245,8 +245,8 @@ namespace DiagnosticPlugin
                     switch (enumHDDType)
                     {
                         #region IDE HDD
-                        case HDDDriveType.IDE_DRIVE_IDE:
-                        case HDDDriveType.IDE_DRIVE_PATA:
+                        case HDDDriveType.HDD:
+                        case HDDDriveType.SSD:
                             returnCode = SMARTMonToolEnableSMART(_detail);
                             if (returnCode == true)
                             {
@@ -273,8 +273,8 @@ namespace DiagnosticPlugin
                             break;
                         #endregion HDD_DRIVE_IDE
                         #region SATA HDD
-                        case HDDDriveType.HDD_DRIVE_SATA_HDD:
-                        case HDDDriveType.HDD_DRIVE_SATA_SSD:
+                        case HDDDriveType.HDDSCSI:
+                        case HDDDriveType.SSDSCSI:
                             returnCode = SMARTMonToolEnableSMART(_detail);
                             if (returnCode == true)
                             {
@@ -283,14 +283,14 @@ namespace DiagnosticPlugin
                             break;
                         #endregion HDD_DRIVE_SATA_HDD
                         #region Not Support type(Raid type or Unknown)
-                        case HDDDriveType.IDE_DRIVE_USB:
-                        case HDDDriveType.HDD_DRIVE_UNKNOWN:
+                        case HDDDriveType.OTHER:
+                        case HDDDriveType.UNKNOWN:
                             return false;
 
                         #endregion Not Support type(Raid type or Unknown)
                         #region SCSI HDD and USB HDD
-                        case HDDDriveType.SCSI_DRIVE_SCSI:
-                        case HDDDriveType.SCSI_DRIVE_SAS:
+                        case HDDDriveType.USBStorage_HDD:
+                        case HDDDriveType.USBStorage_SSD:
                             returnCode = SMARTMonToolEnableSMART(_detail);
                             if (returnCode == true)
                             {
@@ -299,8 +299,8 @@ namespace DiagnosticPlugin
                             break;
                         #endregion SCSI HDD and USB HDD
                         #region RAID NVMe
-                        case HDDDriveType.HDD_DRIVE_RAID_NVME:
-                        case HDDDriveType.HDD_DRIVE_RAID_NVME_CAP:
+                        case HDDDriveType.RAID0Component_HDD:
+                        case HDDDriveType.RAID0Component_SSD:
                             returnCode = SMARTMonToolEnableSMART(_detail);
                             if (returnCode == true)
                             {
@@ -309,8 +309,8 @@ namespace DiagnosticPlugin
                             break;
                         #endregion RAID NVMe
                         #region Intel RST NVMe
-                        case HDDDriveType.HDD_DRIVE_INTELRST_NVMESTD:
-                        case HDDDriveType.HDD_DRIVE_INTELRST_NVMEOPT:
+                        case HDDDriveType.RAID0Component_NVME_SSD:
+                        case HDDDriveType.RAID0Component_NVME_HDD:
                             // m_IsIntelRSTCmdSuccessful selects the RST driver query by component
                             // number. Otherwise the normal health-log query by disk number is
                             // used.
@@ -326,8 +326,8 @@ namespace DiagnosticPlugin
 
                         #endregion Intel RST NVMe
                         #region Intel RAID NVMe
-                        case HDDDriveType.SCSI_DRIVE_NVME:
-                        case HDDDriveType.SCSI_DRIVE_NVME_SED:
+                        case HDDDriveType.NVME_HDD:
+                        case HDDDriveType.RAID0Component_OPTANE_NVME_HDD:
                             bool bRet = true;
                             // RAID NVMe behind the RST driver is only queried when the driver
                             // reports support. Otherwise the result stays false.
@@ -343,7 +343,7 @@ namespace DiagnosticPlugin
                             break;
                         #endregion Intel RAID NVMe
                         #region Intel RAID Optane NVMe
-                        case HDDDriveType.SCSI_DRIVE_OPTANE:
+                        case HDDDriveType.RAID0Component_OPTANE_NVME_SSD:
                             if (ADUtils.CheckIntelRstDriverSupport() && _detail.m_IsIntelRSTCmdSuccessful == true)
                             {
                                 bQuerySmart = NVMEQuerySMARTData(_detail, ref RetSmartInfo, "optanenvme");
@@ -393,36 +393,36 @@ namespace DiagnosticPlugin
                 switch (enumHDDType)
                 {
                     #region Support type
-                    case HDDDriveType.IDE_DRIVE_IDE:
+                    case HDDDriveType.HDD:
                         break;
-                    case HDDDriveType.IDE_DRIVE_PATA:
+                    case HDDDriveType.SSD:
                         break;
-                    case HDDDriveType.HDD_DRIVE_SATA_HDD:
+                    case HDDDriveType.HDDSCSI:
                         bRet = StopSMARTMonToolReadSmartInfo();
                         break;
-                    case HDDDriveType.HDD_DRIVE_SATA_SSD:
+                    case HDDDriveType.SSDSCSI:
                         bRet = StopSMARTMonToolReadSmartInfo();
                         break;
                     #endregion Support type
 
                     #region Not Support type
-                    case HDDDriveType.IDE_DRIVE_USB:
+                    case HDDDriveType.OTHER:
                         break;
-                    case HDDDriveType.HDD_DRIVE_UNKNOWN:
+                    case HDDDriveType.UNKNOWN:
                         break;
-                    case HDDDriveType.HDD_DRIVE_RAID_NVME:
+                    case HDDDriveType.RAID0Component_HDD:
                         bRet = StopSMARTMonToolReadSmartInfo();
                         break;
-                    case HDDDriveType.HDD_DRIVE_RAID_NVME_CAP:
+                    case HDDDriveType.RAID0Component_SSD:
                         bRet = StopSMARTMonToolReadSmartInfo();
                         break;
                     #endregion Not Support type
 
                     #region SCSI HDD and USB HDD
-                    case HDDDriveType.SCSI_DRIVE_SCSI:
+                    case HDDDriveType.USBStorage_HDD:
                         bRet = StopSMARTMonToolReadSmartInfo();
                         break;
-                    case HDDDriveType.SCSI_DRIVE_SAS:
+                    case HDDDriveType.USBStorage_SSD:
                         bRet = StopSMARTMonToolReadSmartInfo();
                         break;
                     #endregion SCSI HDD and USB HDD
@@ -481,7 +481,7 @@ namespace DiagnosticPlugin
                 int iSMARTAtrr = 1;
                 if (bRet)
                 {
-                    RetSMARTInfo.IsOK = SMARTStatus.STATUS_OK;
+                    RetSMARTInfo.IsOK = SMARTStatus.OK;
                     // NVMe values are placed into consecutive keys 1, 2, 3 and so on, with the hex
                     // key shown in the name. For example, key 10 is shown as "(A)". These keys are
                     // not ATA attribute ids.
@@ -493,7 +493,7 @@ namespace DiagnosticPlugin
                         // Error. The temperature warning only sets Warning, and only when no Error
                         // is already recorded. The order of the blocks therefore does not let a
                         // later Warning hide an earlier Error.
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                        RetSMARTInfo.IsOK = SMARTStatus.Error;
                     }
 
                     attri.m_RawData = Raw_nvme.isWarningAvailableSpareLow(HealthInfo) == false ? 0 : 1;
@@ -510,9 +510,9 @@ namespace DiagnosticPlugin
 
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_CRITICALWARNING_TEMPERATURE_EXCEED_THRESHOLD);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
-                    if (Raw_nvme.isWarningTemperatureThreshold(HealthInfo) == true && RetSMARTInfo.IsOK != SMARTStatus.STATUS_ERROR)
+                    if (Raw_nvme.isWarningTemperatureThreshold(HealthInfo) == true && RetSMARTInfo.IsOK != SMARTStatus.Error)
                     {
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_WARNING;
+                        RetSMARTInfo.IsOK = SMARTStatus.Warning;
                     }
 
                     attri.m_RawData = Raw_nvme.isWarningTemperatureThreshold(HealthInfo) == false ? 0 : 1;
@@ -529,7 +529,7 @@ namespace DiagnosticPlugin
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
                     if (Raw_nvme.isWarningReliabilityDegraded(HealthInfo) == true)
                     {
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                        RetSMARTInfo.IsOK = SMARTStatus.Error;
                     }
 
                     attri.m_RawData = Raw_nvme.isWarningReliabilityDegraded(HealthInfo) == false ? 0 : 1;
@@ -546,7 +546,7 @@ namespace DiagnosticPlugin
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
                     if (Raw_nvme.isWarningReadOnly(HealthInfo) == true)
                     {
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                        RetSMARTInfo.IsOK = SMARTStatus.Error;
                     }
 
                     attri.m_RawData = Raw_nvme.isWarningReadOnly(HealthInfo) == false ? 0 : 1;
@@ -563,7 +563,7 @@ namespace DiagnosticPlugin
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
                     if (Raw_nvme.isWarningVolatileMemoryBackupDeviceFailed(HealthInfo) == true)
                     {
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                        RetSMARTInfo.IsOK = SMARTStatus.Error;
                     }
 
                     attri.m_RawData = Raw_nvme.isWarningVolatileMemoryBackupDeviceFailed(HealthInfo) == false ? 0 : 1;
@@ -577,9 +577,9 @@ namespace DiagnosticPlugin
 
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_TEMPERATURE);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
-                    if (Raw_nvme.isWarningTemperatureThreshold(HealthInfo) == true && RetSMARTInfo.IsOK != SMARTStatus.STATUS_ERROR)
+                    if (Raw_nvme.isWarningTemperatureThreshold(HealthInfo) == true && RetSMARTInfo.IsOK != SMARTStatus.Error)
                     {
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_WARNING;
+                        RetSMARTInfo.IsOK = SMARTStatus.Warning;
                     }
 
                     // The NVMe composite temperature is reported in kelvin, so 273.15 is
@@ -597,7 +597,7 @@ namespace DiagnosticPlugin
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
                     if (Raw_nvme.isWarningAvailableSpareLow(HealthInfo) == true)
                     {
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                        RetSMARTInfo.IsOK = SMARTStatus.Error;
                     }
 
                     attri.m_RawData = HealthInfo.AvailableSpare;
@@ -613,7 +613,7 @@ namespace DiagnosticPlugin
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
                     if (Raw_nvme.isWarningAvailableSpareLow(HealthInfo) == true)
                     {
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                        RetSMARTInfo.IsOK = SMARTStatus.Error;
                     }
 
                     attri.m_RawData = HealthInfo.AvailableSpareThreshold;
@@ -977,7 +977,7 @@ namespace DiagnosticPlugin
                         // Overall status restarts at OK here. It is then only raised by the
                         // per-attribute checks in this loop, so any status set during the data
                         // pass is discarded.
-                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_OK;
+                        RetSMARTInfo.IsOK = SMARTStatus.OK;
 
                         for (int i = 0; i < 30; i++)
                         {
@@ -1007,7 +1007,7 @@ namespace DiagnosticPlugin
                                     LogDebug.Log.i("[SMARTInfoQueueElem]ATAQuerySMARTData(): Attribute status is Warning => attribute id: " + currAttr.m_Attribute.ToString()
                                         + ", current value: " + currAttr.m_Current + ", worst value: " + currAttr.m_Worst + ", threshold value: " + currAttr.m_Threshold
                                         + ", attribute Raw value: " + currAttr.m_RawData + ", attribute Raw value (string): " + currAttr.m_Data + ", status: " + currAttr.m_IsOK);
-                                    RetSMARTInfo.IsOK = SMARTStatus.STATUS_WARNING;
+                                    RetSMARTInfo.IsOK = SMARTStatus.Warning;
 
                                     currAttr.m_IsOK = "Warning";
                                 }
@@ -1022,7 +1022,7 @@ namespace DiagnosticPlugin
                                     LogDebug.Log.i("[SMARTInfoQueueElem]ATAQuerySMARTData(): Attribute status is Error => attribute id: " + currAttr.m_Attribute.ToString()
                                         + ", current value: " + currAttr.m_Current + ", worst value: " + currAttr.m_Worst + ", threshold value: " + currAttr.m_Threshold
                                         + ", attribute Raw value: " + currAttr.m_RawData + ", attribute Raw value (string): " + currAttr.m_Data + ", status: " + currAttr.m_IsOK);
-                                    RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                                    RetSMARTInfo.IsOK = SMARTStatus.Error;
 
 
                                     currAttr.m_IsOK = "Error";
@@ -1031,16 +1031,16 @@ namespace DiagnosticPlugin
                                 #region testing purpose - simulate error / warning events
                                 if (iSmrtErr == id)
                                 {
-                                    RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                                    RetSMARTInfo.IsOK = SMARTStatus.Error;
                                     currAttr.m_IsOK = "Error";
                                 }
                                 else if (iSmrtWar == id)
                                 {
                                     // A simulated warning must not downgrade an overall Error that
                                     // is already set.
-                                    if (RetSMARTInfo.IsOK != SMARTStatus.STATUS_ERROR)
+                                    if (RetSMARTInfo.IsOK != SMARTStatus.Error)
                                     {
-                                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_WARNING;
+                                        RetSMARTInfo.IsOK = SMARTStatus.Warning;
                                     }
                                     currAttr.m_IsOK = "Warning";
                                 }
@@ -1098,48 +1098,48 @@ namespace DiagnosticPlugin
                 switch (enumHDDType)
                 {
                     #region Support type
-                    case HDDDriveType.IDE_DRIVE_IDE:
-                    case HDDDriveType.IDE_DRIVE_PATA:
+                    case HDDDriveType.HDD:
+                    case HDDDriveType.SSD:
                         // The device selection matches SMARTMonToolReadSmartInfo, but with "-s on"
                         // to enable SMART instead of "-a" to read everything. The two switches
                         // have to stay in step.
                         arguments = string.Format("/dev/pd{0} -s on", iDriveNum.ToString());
                         break;
 
-                    case HDDDriveType.HDD_DRIVE_RAID_NVME:
-                    case HDDDriveType.HDD_DRIVE_RAID_NVME_CAP:
+                    case HDDDriveType.RAID0Component_HDD:
+                    case HDDDriveType.RAID0Component_SSD:
                         arguments = string.Format("/dev/csmi{0},{1} -s on", iDriveNum.ToString(), iHidePhyDiskNum.ToString());
                         break;
                     #endregion Support type
 
                     #region Not Support type
-                    case HDDDriveType.IDE_DRIVE_USB:
-                    case HDDDriveType.HDD_DRIVE_UNKNOWN:
+                    case HDDDriveType.OTHER:
+                    case HDDDriveType.UNKNOWN:
                         return false;
 
                     // NVMe types handled through the native health-log queries need no enabling,
                     // so they report success without starting smartctl.
-                    case HDDDriveType.HDD_DRIVE_INTELRST_NVMESTD:
-                    case HDDDriveType.HDD_DRIVE_INTELRST_NVMEOPT:
-                    case HDDDriveType.SCSI_DRIVE_NVME:
-                    case HDDDriveType.SCSI_DRIVE_NVME_SED:
-                    case HDDDriveType.SCSI_DRIVE_OPTANE:
+                    case HDDDriveType.RAID0Component_NVME_SSD:
+                    case HDDDriveType.RAID0Component_NVME_HDD:
+                    case HDDDriveType.NVME_HDD:
+                    case HDDDriveType.RAID0Component_OPTANE_NVME_HDD:
+                    case HDDDriveType.RAID0Component_OPTANE_NVME_SSD:
                         return true;
 
                     #endregion Not Support type
 
                     #region SCSI HDD and USB HDD
-                    case HDDDriveType.SCSI_DRIVE_SCSI:
+                    case HDDDriveType.USBStorage_HDD:
                         arguments = string.Format("{0} -s on", _detail.m_sCmdSmartctl);
                         break;
-                    case HDDDriveType.SCSI_DRIVE_SAS:
+                    case HDDDriveType.USBStorage_SSD:
                         arguments = string.Format("{0} -s on", _detail.m_sCmdSmartctl);
                         break;
                     #endregion SCSI HDD and USB HDD
 
                     #region SSD / HDD type support "/dev/csmiX,Y"
-                    case HDDDriveType.HDD_DRIVE_SATA_HDD:
-                    case HDDDriveType.HDD_DRIVE_SATA_SSD:
+                    case HDDDriveType.HDDSCSI:
+                    case HDDDriveType.SSDSCSI:
                         arguments = string.Format("/dev/csmi{0},{1} -s on", "0", iDriveNum);
                         break;
                     #endregion SSD / HDD type support "/dev/csmiX,Y"
@@ -1268,35 +1268,35 @@ namespace DiagnosticPlugin
                     // the disk number as the controller and the component number as the port. SCSI
                     // and SAS use a device string prepared elsewhere. All other types use
                     // controller 0 with the disk number as the port.
-                    case HDDDriveType.IDE_DRIVE_IDE:
-                    case HDDDriveType.IDE_DRIVE_PATA:
+                    case HDDDriveType.HDD:
+                    case HDDDriveType.SSD:
                         arguments = string.Format("/dev/pd{0} -a", _detail.m_iDiskDriveNumber.ToString());
                         break;
 
-                    case HDDDriveType.HDD_DRIVE_RAID_NVME:
-                    case HDDDriveType.HDD_DRIVE_RAID_NVME_CAP:
+                    case HDDDriveType.RAID0Component_HDD:
+                    case HDDDriveType.RAID0Component_SSD:
                         arguments = string.Format("/dev/csmi{0},{1} -a", _detail.m_iDiskDriveNumber.ToString(), _detail.m_iRAIDCompNumber.ToString());
                         break;
                     #endregion Support type
 
                     #region Not Support type
-                    case HDDDriveType.IDE_DRIVE_USB:
-                    case HDDDriveType.HDD_DRIVE_UNKNOWN:
+                    case HDDDriveType.OTHER:
+                    case HDDDriveType.UNKNOWN:
                         return false;
                     #endregion Not Support type
 
                     #region SCSI HDD and USB HDD
-                    case HDDDriveType.SCSI_DRIVE_SCSI:
+                    case HDDDriveType.USBStorage_HDD:
                         arguments = string.Format("{0} -a", _detail.m_sCmdSmartctl);
                         break;
-                    case HDDDriveType.SCSI_DRIVE_SAS:
+                    case HDDDriveType.USBStorage_SSD:
                         arguments = string.Format("{0} -a", _detail.m_sCmdSmartctl);
                         break;			
                     #endregion SCSI HDD and USB HDD
 
                     #region SSD / HDD type support "/dev/csmiX,Y"
-                    case HDDDriveType.HDD_DRIVE_SATA_HDD:
-                    case HDDDriveType.HDD_DRIVE_SATA_SSD:
+                    case HDDDriveType.HDDSCSI:
+                    case HDDDriveType.SSDSCSI:
                         arguments = string.Format("/dev/csmi{0},{1} -a", "0", _detail.m_iDiskDriveNumber);
                         break;
                     #endregion SSD / HDD type support "/dev/csmiX,Y"
@@ -1341,7 +1341,7 @@ namespace DiagnosticPlugin
         {
             bool returnCode = false;
 
-            SMART_Self_Test_Type enmType = SMART_Self_Test_Type.SELF_TEST_TYPE_Unknown;
+            SMART_Self_Test_Type enmType = SMART_Self_Test_Type.Unknown;
 
             m_tmpSCSIDiskInfo = new DiskSCSIInfo();
             bool bInSMART = false;
@@ -1358,22 +1358,22 @@ namespace DiagnosticPlugin
             // varHddNumber and varHidePhyDiskNum are used only in log messages.
             switch(enumHDDType)
             {
-                case HDDDriveType.IDE_DRIVE_USB:
-                case HDDDriveType.HDD_DRIVE_UNKNOWN:
+                case HDDDriveType.OTHER:
+                case HDDDriveType.UNKNOWN:
                     return false;
 
-                case HDDDriveType.HDD_DRIVE_RAID_NVME:
-                case HDDDriveType.HDD_DRIVE_RAID_NVME_CAP:
+                case HDDDriveType.RAID0Component_HDD:
+                case HDDDriveType.RAID0Component_SSD:
                     varHddNumber = _detail.m_iDiskDriveNumber;
                     varHidePhyDiskNum = _detail.m_iRAIDCompNumber;
                     break;
 
-                case HDDDriveType.IDE_DRIVE_IDE:
-                case HDDDriveType.IDE_DRIVE_PATA:
-                case HDDDriveType.HDD_DRIVE_SATA_HDD:
-                case HDDDriveType.HDD_DRIVE_SATA_SSD:
-                case HDDDriveType.SCSI_DRIVE_SCSI:
-                case HDDDriveType.SCSI_DRIVE_SAS:
+                case HDDDriveType.HDD:
+                case HDDDriveType.SSD:
+                case HDDDriveType.HDDSCSI:
+                case HDDDriveType.SSDSCSI:
+                case HDDDriveType.USBStorage_HDD:
+                case HDDDriveType.USBStorage_SSD:
                     varHddNumber = 0;
                     varHidePhyDiskNum = _detail.m_iDiskDriveNumber;
                     break;
@@ -1418,19 +1418,19 @@ namespace DiagnosticPlugin
                             }
                             else if (column_suffix.Contains("Available"))
                             {
-                                m_tmpSCSIDiskInfo.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.SMART_FEATURE_SET_STATE_Available;
+                                m_tmpSCSIDiskInfo.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.Available;
                             }
                             else if (column_suffix.Contains("Unavailable"))
                             {
-                                m_tmpSCSIDiskInfo.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.SMART_FEATURE_SET_STATE_Unavailable;
+                                m_tmpSCSIDiskInfo.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.Unavailable;
                             }
                             else if (column_suffix.Contains("Ambiguous"))
                             {
-                                m_tmpSCSIDiskInfo.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.SMART_FEATURE_SET_STATE_Ambiguous;
+                                m_tmpSCSIDiskInfo.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.Ambiguous;
                             }
                             else
                             {
-                                m_tmpSCSIDiskInfo.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.SMART_FEATURE_SET_STATE_Unknown;
+                                m_tmpSCSIDiskInfo.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.Unknown;
                             }
 
                         }
@@ -1462,13 +1462,13 @@ namespace DiagnosticPlugin
                             // minutes." stores 2 as the short time.
                             switch (enmType)
                             {
-                                case SMART_Self_Test_Type.SELF_TEST_TYPE_short:
+                                case SMART_Self_Test_Type.Short:
                                     RetSMARTInfo.selfTestTime.m_iTimeShort = min;
                                     break;
-                                case SMART_Self_Test_Type.SELF_TEST_TYPE_long:
+                                case SMART_Self_Test_Type.Long:
                                     RetSMARTInfo.selfTestTime.m_iTimeLong = min;
                                     break;
-                                case SMART_Self_Test_Type.SELF_TEST_TYPE_Conveyance:
+                                case SMART_Self_Test_Type.Conveyance:
                                     RetSMARTInfo.selfTestTime.m_iTimeConveyance = min;
                                     break;
                                 default:
@@ -1477,7 +1477,7 @@ namespace DiagnosticPlugin
                             i("[SMARTINfoQueueElem] ParserSmartctlResult(): Read expected time of " + enmType.ToString() + "( " + min + " mins )");
                             // enmType is reset after use so that a later polling line without a
                             // preceding routine line does not reuse the old type.
-                            enmType = SMART_Self_Test_Type.SELF_TEST_TYPE_Unknown;
+                            enmType = SMART_Self_Test_Type.Unknown;
                         }
 
                     }
@@ -1507,21 +1507,21 @@ namespace DiagnosticPlugin
                     // Every line without a colon resets the pending self-test type. The routine
                     // line must therefore come directly before its polling-time line, with no
                     // colon-free line in between.
-                    enmType = SMART_Self_Test_Type.SELF_TEST_TYPE_Unknown;
+                    enmType = SMART_Self_Test_Type.Unknown;
                     if (line.Contains(SMARTINFO_RESULT_SHORTTIME_TEST))
                     {
-                        enmType = SMART_Self_Test_Type.SELF_TEST_TYPE_short;
+                        enmType = SMART_Self_Test_Type.Short;
                     }
                     else if (line.Contains(SMARTINFO_RESULT_LONGTIME_TEST))
                     {
-                        enmType = SMART_Self_Test_Type.SELF_TEST_TYPE_long;
+                        enmType = SMART_Self_Test_Type.Long;
                     }
                     else if (line.Contains(SMARTINFO_RESULT_CONVEYANCETIME_TEST))
                     {
-                        enmType = SMART_Self_Test_Type.SELF_TEST_TYPE_Conveyance;
+                        enmType = SMART_Self_Test_Type.Conveyance;
                     }
 
-                    if (enmType != SMART_Self_Test_Type.SELF_TEST_TYPE_Unknown)
+                    if (enmType != SMART_Self_Test_Type.Unknown)
                     {
                         i("[SMARTINfoQueueElem] ParserSmartctlResult(): we detect the time of routine tye " + enmType);
                     }
@@ -1586,13 +1586,13 @@ namespace DiagnosticPlugin
                                 }
                                 if (newAttr.m_Current > newAttr.m_Threshold && newAttr.m_Worst < newAttr.m_Threshold)
                                 {
-                                    RetSMARTInfo.IsOK = SMARTStatus.STATUS_WARNING;
+                                    RetSMARTInfo.IsOK = SMARTStatus.Warning;
 
                                     newAttr.m_IsOK = "Warning";
                                 }
                                 if (newAttr.m_Current < newAttr.m_Threshold)
                                 {
-                                    RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                                    RetSMARTInfo.IsOK = SMARTStatus.Error;
 
                                     newAttr.m_IsOK = "Error";
                                 }
@@ -1616,7 +1616,7 @@ namespace DiagnosticPlugin
                                         i("[SMARTInfoQueueElem]ATAQuerySMARTData(): Attribute status is Error => attribute id: " + newAttr.m_Attribute.ToString()
                                             + ", current value: " + newAttr.m_Current + ", worst value: " + newAttr.m_Worst + ", threshold value: " + newAttr.m_Threshold
                                             + ", attribute Raw value: " + newAttr.m_RawData + ", attribute Raw value (string): " + newAttr.m_Data + ", status: " + newAttr.m_IsOK);
-                                        RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                                        RetSMARTInfo.IsOK = SMARTStatus.Error;
                                         newAttr.m_IsOK = "Error";
                                     }
                                 }
@@ -1711,7 +1711,7 @@ namespace DiagnosticPlugin
                     // set while parsing the rows is replaced here. Within this loop a later
                     // Warning overwrites an earlier Error, so the final value depends on the
                     // iteration order of the dictionary.
-                    RetSMARTInfo.IsOK = SMARTStatus.STATUS_OK;
+                    RetSMARTInfo.IsOK = SMARTStatus.OK;
                     RetSMARTInfo.Type = "ide";
                     #region For FOT Simulation - Check if need to inject error / warning
                     // These are the same optional test-hook files as in the ATA path. Here they
@@ -1752,7 +1752,7 @@ namespace DiagnosticPlugin
                             i("[SMARTInfoQueueElem]ParserSmartctlResult(): Attribute status(Error) => attribute id: " + kvp.Value.m_Attribute.ToString()
                                         + ", current value: " + kvp.Value.m_Current + ", worst value: " + kvp.Value.m_Worst + ", threshold value: " + kvp.Value.m_Threshold
                                         + ", attribute Raw value: " + kvp.Value.m_RawData + ", attribute Raw value (string): " + kvp.Value.m_Data + ", status: " + kvp.Value.m_IsOK);
-                            RetSMARTInfo.IsOK = SMARTStatus.STATUS_ERROR;
+                            RetSMARTInfo.IsOK = SMARTStatus.Error;
                         }
 
                         if (kvp.Value.m_IsOK == "Warning")
@@ -1760,7 +1760,7 @@ namespace DiagnosticPlugin
                             i("[SMARTInfoQueueElem]ParserSmartctlResult(): Attribute status(Warning) => attribute id: " + kvp.Value.m_Attribute.ToString()
                                         + ", current value: " + kvp.Value.m_Current + ", worst value: " + kvp.Value.m_Worst + ", threshold value: " + kvp.Value.m_Threshold
                                         + ", attribute Raw value: " + kvp.Value.m_RawData + ", attribute Raw value (string): " + kvp.Value.m_Data + ", status: " + kvp.Value.m_IsOK);
-                            RetSMARTInfo.IsOK = SMARTStatus.STATUS_WARNING;
+                            RetSMARTInfo.IsOK = SMARTStatus.Warning;
                         }
                         #endregion
                     }

@@ -96,6 +96,7 @@ namespace DiagnosticPlugin
             _NeedGetDevClasses.Add(DeviceClass.IMAGE);
             _NeedGetDevClasses.Add(DeviceClass.SYSTEM);
             _NeedGetDevClasses.Add(DeviceClass.SCSIADAPTER);
+            _NeedGetDevClasses.Add(DeviceClass.HDC);
 
             // Enumeration runs inside the constructor, so construction blocks until every PnP
             // device has been read.

@@ -49,7 +49,7 @@ namespace Monitor_daNetLib4 {
             threadObj_MonitorStatus.Start();
             return result;
         }
-        public bool UpdateValue(string _monitorName, string _valueName, object _newValue, RegistryValueType _enumType)
+        public bool UpdateValue(string _monitorName, string _valueName, object _newValue, RegistryValueType _enumType = RegistryValueType.toString)
         {
             bool result = true;
             string _keyPath = Path.Combine(_keyPath_plugin, _monitorName);

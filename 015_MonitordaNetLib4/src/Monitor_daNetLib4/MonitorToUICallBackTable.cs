@@ -61,6 +61,10 @@ namespace Monitor_daNetLib4
         }
         public MonitorRunningStatus GetMonitorRunningStatus(string _monitorName)
         {
+            if (!_monitorRunningTable.ContainsKey(_monitorName) || _monitorRunningTable[_monitorName]._args == null)
+            {
+                return MonitorRunningStatus.NotExecute;
+            }
             return _monitorRunningTable[_monitorName]._args.Status;
         }
         public void _pipeServer_PipeMessage(RunningStatusData args)

@@ -79,7 +79,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 int iSize = System.Runtime.InteropServices.Marshal.SizeOf(devBcastInt);
 
                 devBcastInt.dbcc_size = iSize;
-                devBcastInt.dbcc_devicetype = Win32Wrapper.DBT_DEVTYP_DEVICEINTERFACE;
+                devBcastInt.dbcc_devicetype = (int)Win32Wrapper.DBTDEVTYP.DBT_DEVTYP_DEVICEINTERFACE;
                 devBcastInt.dbcc_classguid = _DevClassGuid;
 
                 IntPtr pDevBcast = IntPtr.Zero;
@@ -190,7 +190,7 @@ namespace Alririo.CareCenter.ACCUtilities
                         // Get event-specific information
                         Win32Wrapper.DBTDEVTYP devType = (Win32Wrapper.DBTDEVTYP)(System.Runtime.InteropServices.Marshal.ReadInt32(lParam, 4));
 
-                        if (devType == Win32Wrapper.DBTDEVTYP.DEVICE_INTERFACE)
+                        if (devType == Win32Wrapper.DBTDEVTYP.DBT_DEVTYP_DEVICEINTERFACE)
                         {
                             // Arrival and removal raise the same argument-less event, so
                             // subscribers cannot tell which change happened or which device it
@@ -209,7 +209,7 @@ namespace Alririo.CareCenter.ACCUtilities
                         // Get event-specific information
                         Win32Wrapper.DBTDEVTYP devType2 = (Win32Wrapper.DBTDEVTYP)(System.Runtime.InteropServices.Marshal.ReadInt32(lParam, 4));
 
-                        if (devType2 == Win32Wrapper.DBTDEVTYP.DEVICE_INTERFACE)
+                        if (devType2 == Win32Wrapper.DBTDEVTYP.DBT_DEVTYP_DEVICEINTERFACE)
                         {
                             if (_bFlag_AppUIThreadRegister == true)
                             {

@@ -4,7 +4,7 @@ using System.Management;
 using System.Diagnostics;
 using System.Reflection;
 using System.Globalization;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 
 namespace Alririo.CareCenter.ACCUtilities
 {
@@ -74,9 +74,9 @@ namespace Alririo.CareCenter.ACCUtilities
             // Brand matching is case-insensitive. Any brand not listed leaves the brand name and
             // install path null.
             _brand = _brand.ToLower();
-            // Notebooks install under ControlCenter; every other model type installs under Care
-            // Center.
-            if (CheckEnvironment.Instance.CheckModelType() == ModelType.NB)
+            // Commercial models install under ControlCenter; every other model type installs under
+            // Care Center.
+            if (CheckEnvironment.Instance.CheckModelType() == ModelType.Commercial)
             {
                 if (_brand == "alririo")
                 {
@@ -189,9 +189,9 @@ namespace Alririo.CareCenter.ACCUtilities
             string _productGuid = string.Empty;
             ModelType _modelType = CheckEnvironment.Instance.CheckModelType();
 
-            // Desktop models and all other models check the uninstall entry under different
+            // Consumer models and all other models check the uninstall entry under different
             // product GUIDs.
-            if(_modelType == ModelType.DT)
+            if(_modelType == ModelType.Consumer)
             {
                 _productGuid = "{AFB52E98-7597-4484-9202-58F0FD3512ED}";
             }

@@ -118,7 +118,7 @@ namespace Alririo.CareCenter.ACCUtilities
             foreach (string url in lURLs)
             {
                 Uri _uriFileFullpath = new Uri(url);
-                BitsFileInfo _bitsFileInfo = new BitsFileInfo(url, Path.Combine(Path.GetDirectoryName(strlocalFolderPath), Path.GetFileName(_uriFileFullpath.LocalPath)).ToString());
+                BitsFileInfo _bitsFileInfo = new BitsFileInfo(url, Path.Combine(strlocalFolderPath, Path.GetFileName(_uriFileFullpath.LocalPath)).ToString());
                 bitsFileInfo.Add(_bitsFileInfo);
             }
 
@@ -126,7 +126,7 @@ namespace Alririo.CareCenter.ACCUtilities
             // Set the transfer properties
             _bitsJob.MinimumRetryDelay = 1; // seconds
             _bitsJob.NoProgressTimeout = 6; // seconds
-            _bitsJob.Priority = JobPriority.Foreground;
+            _bitsJob.Priority = JobPriority.ForeGround;
 
             // The job is only created here. BITS does not start transferring until Resume is
             // called with the returned id.

@@ -1,5 +1,3 @@
-using Alririo.CareCenter.PelroRix;
-using Alririo.SmartMonitor.SmartMonitorData;
 using LogDebug;
 using System;
 using System.Collections.Generic;

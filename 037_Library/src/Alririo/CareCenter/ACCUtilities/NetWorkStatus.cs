@@ -1,6 +1,5 @@
 using System;
 using System.Net.NetworkInformation;
-using Alririo.CareCenter.ACCPlugin;
 using ManagedNativeUtilities;
 
 namespace Alririo.CareCenter.ACCUtilities

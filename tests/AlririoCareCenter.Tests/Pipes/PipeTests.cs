@@ -1,0 +1,53 @@
+using System;
+using System.Threading;
+using ACCPipes;
+using Monitor_daNetLib4;
+using Xunit;
+using static Monitor_daNetLib4.MonitorEnums;
+
+namespace AlririoCareCenter.Tests
+{
+    public class PipeTests
+    {
+        [Fact]
+        public void TransferData_RoundTrip_RaisesUIToBG()
+        {
+            string pipeName = "ACCTest_" + Guid.NewGuid().ToString("N");
+            TransferData received = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            PipeServer server = new PipeServer(PipeServer.PipeServerType.Main);
+            server.PipeMessage_UI_To_BG += d => { received = d; done.Set(); };
+            server.Listen(pipeName);
+
+            TransferData data = new TransferData("TuneUp", "DeleteJunkFiles", Commands.SetCUValue);
+            data.argList.Add(@"SOFTWARE\OEM\CareCenter\TuneUp");
+            data.argList.Add(7);
+            new PipeClient().SendMsg(pipeName, data, 10000);
+
+            Assert.True(done.WaitOne(10000));
+            Assert.Equal(Commands.SetCUValue, received.Command);
+            Assert.Equal("DeleteJunkFiles", received.MonitorName);
+            Assert.Equal(new object[] { @"SOFTWARE\OEM\CareCenter\TuneUp", 7 }, received.argList);
+        }
+
+        [Fact]
+        public void MonitorToUICallBackTable_NotExecuteUntilRunningStatusArrives()
+        {
+            string name = MonitorObjectNames.AllDrivesDefragment.ToString();
+            RunningStatusData received = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(name, d => { received = d; done.Set(); });
+
+            Assert.Equal(MonitorRunningStatus.NotExecute, MonitorToUICallBackTable.Instance.GetMonitorRunningStatus(name));
+            Assert.Equal(MonitorRunningStatus.NotExecute, MonitorToUICallBackTable.Instance.GetMonitorRunningStatus("NotRegistered"));
+
+            RunningStatusData data = new RunningStatusData(name, MonitorRunningStatus.Executing);
+            data.AddArgs(new System.Collections.Generic.List<object> { new DiskStatus_forUI { _diskName = "C:", _status = "OPTIMIZING" } });
+            new PipeClient().SendMsg(PipeDef._ACCPipeName_MoniorRunningStatusChange_TellUI, data, 10000);
+
+            Assert.True(done.WaitOne(10000));
+            Assert.Equal("C:", ((DiskStatus_forUI)received.argList[0])._diskName);
+            Assert.Equal(MonitorRunningStatus.Executing, MonitorToUICallBackTable.Instance.GetMonitorRunningStatus(name));
+        }
+    }
+}
