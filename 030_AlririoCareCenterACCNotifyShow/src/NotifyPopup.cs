@@ -34,15 +34,13 @@ namespace Alririo.CareCenter.ACCNotifyShow
         {
             if(enableBalloon)
             {
-                if((Alririo.CareCenter.ACCUtilities.OSVersion.Instance.GetOSVersion() == OSVersionEnum.OS100) || (Alririo.CareCenter.ACCUtilities.OSVersion.Instance.GetOSVersion() == OSVersionEnum.future_later) || (Alririo.CareCenter.ACCUtilities.OSVersion.Instance.GetOSVersion() == OSVersionEnum.future))
+                if((Alririo.CareCenter.ACCUtilities.OSVersion.Instance.GetOSVersion() == OSVersionEnum.Win10) || (Alririo.CareCenter.ACCUtilities.OSVersion.Instance.GetOSVersion() == OSVersionEnum.future_later) || (Alririo.CareCenter.ACCUtilities.OSVersion.Instance.GetOSVersion() == OSVersionEnum.future))
                 {
                     ToastNotify.Inst.show(this, Title, Descript, APP_ID);
                     return;
                 }
             }
-            // The balloon is shown only when toasts were enabled, so a popup with only balloons
-            // enabled on an older OS shows nothing.
-            if(enableToast)
+            if(enableBalloon)
             {
                 BalloonNotify.Inst.show(this, nIcon, Title, Descript, BalloonNotify.Icon.Warning);
             }
@@ -52,9 +50,7 @@ namespace Alririo.CareCenter.ACCNotifyShow
 		/// </summary>
 		public void show(string Title, string Descript, eventDelegate clickEvent)
         {
-            // Uses nIcon, which is null unless initial_Balloon was called, so this throws after
-            // initial_Toast alone.
-            if (enableToast)
+            if (enableBalloon)
             {
                 BalloonNotify.Inst.show(this, nIcon, Title, Descript, BalloonNotify.Icon.Warning);
             }
