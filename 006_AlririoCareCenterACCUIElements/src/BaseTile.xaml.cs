@@ -7,7 +7,7 @@ using System.Windows.Media.Imaging;
 
 using WF = System.Windows.Forms;
 
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 using Alririo.CareCenter.ACCUtilities;
 
 namespace Alririo.CareCenter.ACCUIElements
@@ -23,7 +23,7 @@ namespace Alririo.CareCenter.ACCUIElements
         /// </summary>
         String baseTileDebug = "[BaseTile] ";
         
-        private TileSize size = TileSize.BasicTileSizeOnAcMode;
+        private TileSize size = TileSize.Defaule;
         private BitmapImage img;
         private String title;
 
@@ -66,7 +66,7 @@ namespace Alririo.CareCenter.ACCUIElements
 
             // Only this size changes the layout. The badge margin keeps it 6 px below the top edge
             // and 66 px in from the right, over the narrowed content.
-            if (size == TileSize.SmallWithResizeTileSizeOnAcMode)//S
+            if (size == TileSize.Template_1x1)//S
             {
                 this.grTile.Width = 232;
                 this.grTile.MaxWidth = 230;

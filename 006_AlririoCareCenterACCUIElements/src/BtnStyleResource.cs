@@ -5,7 +5,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using Alririo.CareCenter.ACCUtilities;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 
 namespace Alririo.CareCenter.ACCUIElements
 {
@@ -90,9 +90,9 @@ namespace Alririo.CareCenter.ACCUIElements
         #endregion
         private void LoadStyle()
         {
-            // Only ModelType.ACC gets the light palette. Every other model type falls through to
+            // Only ModelType.Consumer gets the light palette. Every other model type falls through to
             // the dark QuateLin palette.
-            if (CheckEnvironment.Instance.CheckModelType() == ModelType.ACC)
+            if (CheckEnvironment.Instance.CheckModelType() == ModelType.Consumer)
             {
                 accStyle();
             }

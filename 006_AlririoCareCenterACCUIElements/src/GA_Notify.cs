@@ -35,7 +35,7 @@ namespace Alririo.CareCenter.ACCUIElements
         /// </summary>
         private GA_Notify()
         {
-            ga_name = gaFactory.CreateGAClient(GADefine.KeyName.CC);
+            ga_name = gaFactory.CreateGAClient(GADefine.KeyName.Notification);
         }
     }
 }

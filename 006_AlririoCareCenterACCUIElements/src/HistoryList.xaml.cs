@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Resources;
 using Alririo.CareCenter.ACCUtilities;
 using ACCPipes;
+using RegistryUtils;
 using System.Runtime.CompilerServices;
 
 namespace Alririo.CareCenter.ACCUIElements
@@ -316,6 +317,7 @@ namespace Alririo.CareCenter.ACCUIElements
                 using (Stream s = File.OpenRead(fileName))
                 {
                     LogDebug.Log.i("readonly-notif_history.xml");
+                    _doc.XmlResolver = null;
                     _doc.Load(s);
                 }
             }

@@ -13,7 +13,7 @@ using System.Windows.Controls;
 
 namespace Alririo.CareCenter.ACCUIElements
 {
-  public class HistoryListObj : UserControl, IComponentConnector
+  public partial class HistoryListObj : UserControl
   {
     private string _pluginName;
     private bool CanClick;
@@ -25,14 +25,6 @@ namespace Alririo.CareCenter.ACCUIElements
     private static string DPI = CommLib.UIDPI() > 144 ? "192" : CommLib.UIDPI().ToString();
     private static string Evr = CheckEnvironment.Instance.CheckModelTypeStr() == "Consumer" ? "ACC" : "QuateLin";
     private event HistoryList.btnClickHandler _btnClickEventObj;
-    internal Image _icon;
-    internal TextBlock title;
-    internal TextBlock hardwaredescri;
-    internal TextBlock descri;
-    internal TextBlock time;
-    internal TextBlock plg;
-    internal Image _close;
-    private bool _contentLoaded;
 
     public HistoryListObj(string _title, string _descri, string _time, string _plg, string _iconName, string _CanClick, HistoryList.btnClickHandler btnClickHandler)
     {
@@ -93,6 +85,8 @@ namespace Alririo.CareCenter.ACCUIElements
         else
           this.Height = 70.0;
       }
+      if (this.CanClick && !this.eventBlock && this._btnClickEventObj != null)
+        this._btnClickEventObj(this._pluginName);
     }
 
     private void List_MouseEnter(object sender, MouseEventArgs e)
@@ -175,59 +169,6 @@ namespace Alririo.CareCenter.ACCUIElements
           break;
       }
       return new BitmapImage(new Uri("/ACCUIElements;component/Resource/Images/" + HistoryListObj.Evr + "/Alririo/" + HistoryListObj.DPI + "/ic_notification" + str + ".png", UriKind.Relative));
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
-    {
-      if (this._contentLoaded)
-        return;
-      this._contentLoaded = true;
-      Application.LoadComponent((object) this, new Uri("/ACCUIElements;component/notifyhistory/historylistobj.xaml", UriKind.Relative));
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    void IComponentConnector.Connect(int connectionId, object target)
-    {
-      switch (connectionId)
-      {
-        case 1:
-          ((UIElement) target).MouseEnter += new MouseEventHandler(this.List_MouseEnter);
-          ((UIElement) target).MouseLeave += new MouseEventHandler(this.List_MouseLeave);
-          ((UIElement) target).MouseLeftButtonDown += new MouseButtonEventHandler(this.List_Click);
-          break;
-        case 2:
-          this._icon = (Image) target;
-          break;
-        case 3:
-          this.title = (TextBlock) target;
-          break;
-        case 4:
-          this.hardwaredescri = (TextBlock) target;
-          break;
-        case 5:
-          this.descri = (TextBlock) target;
-          break;
-        case 6:
-          this.time = (TextBlock) target;
-          break;
-        case 7:
-          this.plg = (TextBlock) target;
-          break;
-        case 8:
-          this._close = (Image) target;
-          this._close.MouseLeftButtonDown += (MouseButtonEventHandler) this.Close_clk;
-          this._close.MouseLeftButtonUp += new MouseButtonEventHandler(this.Close_MouseLeftButtonUp);
-          this._close.MouseEnter += new MouseEventHandler(this.Close_MouseEnter);
-          this._close.MouseLeave += new MouseEventHandler(this.Close_MouseLeave);
-          break;
-        default:
-          this._contentLoaded = true;
-          break;
-      }
     }
   }
 }

@@ -123,7 +123,7 @@ namespace Alririo.CareCenter.ACCUIElements
 
             // The General brand takes its images from the QuateLin_ControlPanel assembly, with the
             // plain switch_slide_frame mask.
-            if (brand == PelroRix.Brand.General)
+            if (brand == PelroRix.Brand.NotAlririoGroup)
             {
                 if (dpi == 96)
                 {

@@ -52,7 +52,7 @@ namespace Alririo.CareCenter.ACCUIElements
                 _gaF = new GAFactory();
             }
 
-            _tabGA = _gaF.CreateGAClient(GADefine.KeyName.PluginTab);
+            _tabGA = _gaF.CreateGAClient(GADefine.KeyName.Tab);
         }
 
         private int _currentIndex;

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
 using PelroRix;
-using Alririo.CareCenter.ACCPlugin;
 using Alririo.CareCenter.ACCUtilities;
 
 namespace Alririo.CareCenter.ACCUIElements
