@@ -124,31 +124,42 @@ namespace DiagnosticPlugin
         {
             SMARTDSTSTATUS status = new SMARTDSTSTATUS();
             status.Self_Test_Execution_Status = -1;
+            byte[] data = new byte[512];
+            int error = 0;
+            if (ReadSMARTData(driveNumber, data, ref error))
+            {
+                SetProgress(data[SELF_TEST_STATUS_OFFSET], ref status);
+            }
+            else
+            {
+                status.Error_Code = error;
+            }
+            return status;
+        }
+
+        /// <summary>
+        /// The 512 bytes of SMART READ DATA of \\.\PhysicalDriveN through the native SMART reader.
+        /// </summary>
+        public bool ReadSMARTData(int driveNumber, byte[] data, ref int error)
+        {
             IntPtr hDevice = OpenDrive("\\\\.\\PhysicalDrive" + driveNumber);
             if (hDevice == new IntPtr(Win32Wrapper.INVALID_HANDLE_VALUE))
             {
-                status.Error_Code = Marshal.GetLastWin32Error();
-                return status;
+                error = Marshal.GetLastWin32Error();
+                return false;
             }
             try
             {
-                byte[] data = new byte[512];
                 byte drvNum = Convert.ToByte(driveNumber);
                 ulong dwErr = 0;
-                if (ATAGetSMARTRevDriveData(hDevice, ref drvNum, data, ref dwErr))
-                {
-                    SetProgress(data[SELF_TEST_STATUS_OFFSET], ref status);
-                }
-                else
-                {
-                    status.Error_Code = (int)dwErr;
-                }
+                bool bRet = ATAGetSMARTRevDriveData(hDevice, ref drvNum, data, ref dwErr);
+                error = (int)dwErr;
+                return bRet;
             }
             finally
             {
                 Win32Wrapper.CloseHandle(hDevice);
             }
-            return status;
         }
 
         /// <summary>

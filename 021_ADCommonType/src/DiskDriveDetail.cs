@@ -28,6 +28,9 @@ namespace ADCommonType
         public string m_Size = string.Empty;
         public string m_interface = string.Empty;
         public string m_sCmdSmartctl = string.Empty;
+        public string m_Vender = string.Empty;
+        public string m_Product = string.Empty;
+        public string m_log = string.Empty;
 
         public int rotationRate = -1;
         public bool m_bSupportRotation = false;
@@ -36,6 +39,11 @@ namespace ADCommonType
         public bool m_IsATACmdSuccessful = false;
         public bool m_IsIntelRSTCmdSuccessful = false;
         public bool m_IsStandardNVMeCmdSuccessful = false;
+        public bool m_IsSmartEnable = false;
+        /// <summary>
+        /// 1: WMI reports SMART data, 0: it does not, -1: not checked.
+        /// </summary>
+        public int m_iWMISMARTInfoSupport = -1;
 
         public supportSMART smart;
         public SMARTSelfTestExeTime smartTime;

@@ -142,7 +142,7 @@ namespace HardDisk
 
                 if (m_CurrentHDD.m_Result == 0)
                 {
-                    m_BadSectorForm.SendProgressEvent((100 / m_PartitionHDDList.Count) * m_PartitionIndex, string.Empty, TestProgressEventArgs.TestStatus.RUNNING);
+                    m_BadSectorForm.SendProgressEvent((100 / m_PartitionHDDList.Count) * m_PartitionIndex, string.Empty, TestProgressEventArgs.TestStatus.Testing);
                 }
                 else
                 {
@@ -166,7 +166,7 @@ namespace HardDisk
                     else
                     {
                         m_CurrentHDD.m_Result = 0;
-                        m_BadSectorForm.SendProgressEvent((100 / m_PartitionHDDList.Count) * m_PartitionIndex, string.Empty, TestProgressEventArgs.TestStatus.RUNNING);
+                        m_BadSectorForm.SendProgressEvent((100 / m_PartitionHDDList.Count) * m_PartitionIndex, string.Empty, TestProgressEventArgs.TestStatus.Testing);
                         Log.i("CHKDSK : exit code is not 0 but no bad sector found");
                     }
                 }
@@ -354,7 +354,7 @@ namespace HardDisk
 
             this.ControlBox = false;
 
-            SendProgressEvent((float)0, string.Empty, TestProgressEventArgs.TestStatus.RUNNING);
+            SendProgressEvent((float)0, string.Empty, TestProgressEventArgs.TestStatus.Testing);
             m_Console.StartBadSector(0);
         }
 

@@ -3,6 +3,7 @@ using System.Timers;
 using System.Diagnostics;
 using LogDebug;
 using ADCommonType;
+using DiagnosticPlugin;
 
 namespace HardDisk
 {

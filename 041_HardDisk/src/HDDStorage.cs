@@ -294,14 +294,14 @@ namespace HardDisk
             m_AutoEvent = new AutoResetEvent(false);
             LogDebug.Log.i("The HDDStorage Constructor for RAID component: drive type: " + m_drivedetail.driveType);
             // m_maxAdd is read only for drives that are not CSMI RAID components.
-            if ((m_drivedetail.driveType != HDDDriveType.RAIDComponent_CSMI) && (m_drivedetail.driveType != HDDDriveType.RAIDComponent_CSMI_RST))
+            if ((m_drivedetail.driveType != HDDDriveType.RAID0Component_HDD) && (m_drivedetail.driveType != HDDDriveType.RAID0Component_SSD))
             {
                 LogDebug.Log.i("The HDDStorage Constructor for RAID component: Now get the max address for non-raid component");
                 if (m_BadSectorScanner == null)
                 {
                     // The scanner is made only to read the last LBA and is dropped right away;
                     // each scan run creates its own.
-                    m_BadSectorScanner = new SurfaceScan(m_TestProgressEventHandler, ENUM_DEVICETYPE.HDD, "HardDisk".ToString(), this, m_DeviceTypeForMulitDevice, m_Name, m_Log_DevName, m_DriveNumber.ToString(), m_IsWinPE, "Bad Sector Check");
+                    m_BadSectorScanner = new SurfaceScan(m_TestProgressEventHandler, this, m_IsWinPE, "Bad Sector Check");
                 }
                 m_maxAdd = m_BadSectorScanner.GetEndAddress();
                 m_BadSectorScanner = null;
@@ -387,7 +387,7 @@ namespace HardDisk
                 LogDebug.Log.i("HDDStorage: the DeviceTypeForMultiDevice value: " + m_DeviceTypeForMulitDevice);
                 if (m_BadSectorScanner == null)
                 {
-                    m_BadSectorScanner = new SurfaceScan(m_TestProgressEventHandler, ENUM_DEVICETYPE.HDD, "HardDisk", this, m_DeviceTypeForMulitDevice, m_Name, m_Log_DevName, m_DriveNumber.ToString(), m_IsWinPE, "Bad Sector Check");
+                    m_BadSectorScanner = new SurfaceScan(m_TestProgressEventHandler, this, m_IsWinPE, "Bad Sector Check");
                 }
                 m_maxAdd = m_BadSectorScanner.GetEndAddress();
                 m_BadSectorScanner = null;
@@ -399,7 +399,7 @@ namespace HardDisk
             #region Obtain driver version and HWIDs
             try
             {
-                List<WmiPnPSignedDriver> wmiPnPSignedDrivers = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.DiskDrive);
+                List<WmiPnPSignedDriver> wmiPnPSignedDrivers = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.DISKDRIVE);
                 if (wmiPnPSignedDrivers.Count > 0)
                 {
                     foreach (WmiPnPSignedDriver wmiPnPSignedDriverItem in wmiPnPSignedDrivers)
@@ -421,12 +421,12 @@ namespace HardDisk
             m_Manufacturer = GetManufacturerFromModelName(m_Caption,m_HWIDs);
             //HWinfo add device info
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", m_ModelName, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.BIOS_Manufacturer, "Manufacturer", m_Manufacturer, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Manufacturer, "Manufacturer", m_Manufacturer, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardwareID, "HardWare ID(s)", m_HWIDs, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Capacity, "Capacity", m_Size, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SN, "Serial Number", m_SerialNumber, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SerialNumber, "Serial Number", m_SerialNumber, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DriverVersion, "Driver Version", m_DriverVersion, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.FWVersion, "Firmware Version", m_FirmwareVersion, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.FirmwareVersion, "Firmware Version", m_FirmwareVersion, m_Type));
             GetPartitionLetter();
             GetPartitionSizeInfo();
             if (m_PartitionHDDList.Count == 0)
@@ -512,18 +512,18 @@ namespace HardDisk
                     LogDebug.Log.i("[HDDStorage] HDDStorage() : the drive type is " + m_drivedetail.driveType.ToString());
                     switch (m_drivedetail.driveType)
                     {
-                        case (HDDDriveType.RAIDComponent_CSMI):
-                        case (HDDDriveType.RAIDComponent_CSMI_RST):
-                        case (HDDDriveType.RAIDComponent_NVMe_CSMI):
-                        case (HDDDriveType.RAIDComponent_NVMe_CSMI_RST):
-                        case (HDDDriveType.RAIDComponent_NVMe_STD):
+                        case (HDDDriveType.RAID0Component_HDD):
+                        case (HDDDriveType.RAID0Component_SSD):
+                        case (HDDDriveType.RAID0Component_NVME_HDD):
+                        case (HDDDriveType.RAID0Component_NVME_SSD):
+                        case (HDDDriveType.RAID0Component_OPTANE_NVME_SSD):
                             m_RaidNumber = m_drivedetail.m_iDiskDriveNumber.ToString();
                             m_SSDNumber = m_drivedetail.m_iRAIDCompNumber;
                             m_Name = m_drivedetail.m_ModelName + "(Raid - (" + m_drivedetail.m_iRAIDCompNumber + "))";
                             break;
-                        case (HDDDriveType.NVMe_CSMI_RST):
-                        case (HDDDriveType.NVMe_Intel_CSMI_RST):
-                        case (HDDDriveType.NVMe_STD):
+                        case (HDDDriveType.NVME_HDD):
+                        case (HDDDriveType.RAID0Component_OPTANE_NVME_HDD):
+                        case (HDDDriveType.NVME_SSD):
                         default:
                             break;
                     }
@@ -538,17 +538,17 @@ namespace HardDisk
                 LogDebug.Log.i("HDDStorage: the DeviceTypeForMultiDevice value: " + m_DeviceTypeForMulitDevice);
 
                 // CSMI RAID components get no maximum LBA read, so m_maxAdd stays 0 for them.
-                if ((m_drivedetail.driveType != (HDDDriveType.RAIDComponent_CSMI))
-                    && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_CSMI_RST)))
+                if ((m_drivedetail.driveType != (HDDDriveType.RAID0Component_HDD))
+                    && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_SSD)))
                 {
                     if (m_BadSectorScanner == null)
                     {
-                        m_BadSectorScanner = new SurfaceScan(m_TestProgressEventHandler, ENUM_DEVICETYPE.HDD, "HardDisk", this, m_DeviceTypeForMulitDevice, m_Name, m_Log_DevName, m_DriveNumber, m_IsWinPE, "Bad Sector Check");
+                        m_BadSectorScanner = new SurfaceScan(m_TestProgressEventHandler, this, m_IsWinPE, "Bad Sector Check");
                     }
                     m_maxAdd = m_BadSectorScanner.GetEndAddress();
                     HDDPositionConverter converter = new HDDPositionConverter();
                     long maxPosition = 0;
-                    converter.ChangePositionUnit(ENUM_HDD_POSITION_UNIT.LBA, m_DefaultScanRangeUnit, m_maxAdd, out maxPosition);
+                    converter.ChangePositionUnit(ENUM_HDD_POSITION_UNIT.LBA, m_DefaultScanRangeUnit, m_maxAdd, ref maxPosition);
                     // A failed conversion gives a negative value, and 0 is used instead so the
                     // range settings stay valid.
                     if (maxPosition < 0)
@@ -576,17 +576,17 @@ namespace HardDisk
             m_Manufacturer = m_drivedetail.m_Manufacturer;
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", m_ModelName, m_Type));
             if (m_Manufacturer != string.Empty)
-                m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.BIOS_Manufacturer, "Manufacturer", m_Manufacturer, m_Type));
+                m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Manufacturer, "Manufacturer", m_Manufacturer, m_Type));
             if (m_drivedetail.m_HWIDs != string.Empty)
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardwareID, "HardWare ID(s)", m_drivedetail.m_HWIDs, m_Type));
             if (m_drivedetail.m_Size != string.Empty)
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Capacity, "Capacity", m_drivedetail.m_Size, m_Type));
             if (m_drivedetail.m_SerialNum != string.Empty)
-                m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SN, "Serial Number", m_drivedetail.m_SerialNum, m_Type));
+                m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SerialNumber, "Serial Number", m_drivedetail.m_SerialNum, m_Type));
             if (m_drivedetail.m_DriverVersion != string.Empty)
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DriverVersion, "Driver Version", m_drivedetail.m_DriverVersion, m_Type));
             if (m_drivedetail.m_FirmwareVer != string.Empty)
-                m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.FWVersion, "Firmware Version", m_drivedetail.m_FirmwareVer, m_Type));
+                m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.FirmwareVersion, "Firmware Version", m_drivedetail.m_FirmwareVer, m_Type));
             if (m_drivedetail.driveType.ToString() != string.Empty)
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DiskType, "Disk Type", m_drivedetail.driveType.ToString(), m_Type));
             #endregion
@@ -664,7 +664,7 @@ namespace HardDisk
 
             HDDPositionConverter converter = new HDDPositionConverter();
             long maxPosition = 0;
-            converter.ChangePositionUnit(ENUM_HDD_POSITION_UNIT.LBA, m_DefaultScanRangeUnit, m_maxAdd, out maxPosition);
+            converter.ChangePositionUnit(ENUM_HDD_POSITION_UNIT.LBA, m_DefaultScanRangeUnit, m_maxAdd, ref maxPosition);
             if (maxPosition > 0)
             {
                 LogDebug.Log.i("[HDDStorage] SetSupportTestItem(): the max position of unit " + m_DefaultScanRangeUnit.ToString() + " for hdd " + m_DeviceTypeForMulitDevice + "( SN: " + m_SerialNumber + ") is " + maxPosition);
@@ -677,15 +677,15 @@ namespace HardDisk
                 LogDebug.Log.i("[HDDStorage] SetSupportTestItem(): the max position of unit " + m_DefaultScanRangeUnit.ToString() + " for hdd " + m_DeviceTypeForMulitDevice + "( SN: " + m_SerialNumber + ") is " + maxPosition);
             }
             #region SMART status
-            if ((m_drivedetail.driveType != (HDDDriveType.NVMe_STD))
-                && (m_drivedetail.driveType != (HDDDriveType.Floppy))
-                && (m_drivedetail.driveType != (HDDDriveType.SDCard)))
+            if ((m_drivedetail.driveType != (HDDDriveType.NVME_SSD))
+                && (m_drivedetail.driveType != (HDDDriveType.OTHER))
+                && (m_drivedetail.driveType != (HDDDriveType.EMMC)))
             {
                 if (m_drivedetail.smart.m_IsSupportSMARTSelfTest 
-                    || m_drivedetail.driveType == (HDDDriveType.NVMe_CSMI_RST) || (m_drivedetail.driveType == HDDDriveType.NVMe_Intel_CSMI_RST) || (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_CSMI) || (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_CSMI_RST)|| (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_STD))
+                    || m_drivedetail.driveType == (HDDDriveType.NVME_HDD) || (m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_HDD) || (m_drivedetail.driveType == HDDDriveType.RAID0Component_NVME_HDD) || (m_drivedetail.driveType == HDDDriveType.RAID0Component_NVME_SSD)|| (m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD))
                 {
                     bool WillStatusBeAdded = true;
-                    if ((m_drivedetail.driveType == HDDDriveType.NVMe_CSMI_RST) || (m_drivedetail.driveType == HDDDriveType.NVMe_Intel_CSMI_RST) || (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_CSMI) || (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_CSMI_RST) || (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_STD))
+                    if ((m_drivedetail.driveType == HDDDriveType.NVME_HDD) || (m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_HDD) || (m_drivedetail.driveType == HDDDriveType.RAID0Component_NVME_HDD) || (m_drivedetail.driveType == HDDDriveType.RAID0Component_NVME_SSD) || (m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD))
                     {
                         if ((!m_drivedetail.m_IsStandardNVMeCmdSuccessful) && (!m_drivedetail.m_IsIntelRSTCmdSuccessful))
                         {
@@ -714,14 +714,14 @@ namespace HardDisk
             #endregion
 
             #region SMART threshold and self test
-            if ((m_drivedetail.driveType != (HDDDriveType.NVMe_STD))
-                && (m_drivedetail.driveType != (HDDDriveType.Floppy))
-                && (m_drivedetail.driveType != (HDDDriveType.NVMe_CSMI_RST))
-                && (m_drivedetail.driveType != (HDDDriveType.NVMe_Intel_CSMI_RST))
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_CSMI))
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_CSMI_RST))
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_STD))
-                && (m_drivedetail.driveType != (HDDDriveType.SDCard)))
+            if ((m_drivedetail.driveType != (HDDDriveType.NVME_SSD))
+                && (m_drivedetail.driveType != (HDDDriveType.OTHER))
+                && (m_drivedetail.driveType != (HDDDriveType.NVME_HDD))
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_OPTANE_NVME_HDD))
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_NVME_HDD))
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_NVME_SSD))
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_OPTANE_NVME_SSD))
+                && (m_drivedetail.driveType != (HDDDriveType.EMMC)))
             {
                 if (m_drivedetail.smart.m_IsSupportSMARTSelfTest)
                 {
@@ -741,7 +741,7 @@ namespace HardDisk
                     TestItemFromPlugin item = new TestItemFromPlugin(this, "SMART SelfTest", "FunctionTest", false, test);
 
                     strDescript = str_title_CustomizeSet11;
-                    CustomizeSetting parameter02 = new CustomizeSetting(CustomizeSetting.Type.Toggle_Btn, strDescript, true, false);
+                    CustomizeSetting parameter02 = new CustomizeSetting(CustomizeSetting.Type.Check_Box, strDescript, true, false);
                     // ACC mode starts with the timeout prompt off, and interactive mode with it
                     // on.
                     if (m_IsACCMode)
@@ -750,7 +750,7 @@ namespace HardDisk
                         parameter02.SetParameterValue(1);
 
                     strDescript = str_title_CustomizeSet10 + "\n(" + str_title_CustomizeSet10descript + ")";
-                    CustomizeSetting parameter04 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown, strDescript, "");
+                    CustomizeSetting parameter04 = new CustomizeSetting(CustomizeSetting.Type.Input_Interge, strDescript, "");
                     parameter04.SetParameterValue(Convert.ToInt32(m_SMARTSelfTestTimeoutFactor));
                     item.CustomizeSettingList.Add(parameter04);
 
@@ -795,12 +795,12 @@ namespace HardDisk
             #region hdd test
 
             #region Bad Sector Test and 2 parameters
-            if ((m_drivedetail.driveType != (HDDDriveType.RAIDComponent_CSMI)) 
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_CSMI_RST)) 
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_CSMI)) 
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_CSMI_RST)) 
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_STD)) 
-                && (m_drivedetail.driveType != (HDDDriveType.Unknown))
+            if ((m_drivedetail.driveType != (HDDDriveType.RAID0Component_HDD)) 
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_SSD)) 
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_NVME_HDD)) 
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_NVME_SSD)) 
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_OPTANE_NVME_SSD)) 
+                && (m_drivedetail.driveType != (HDDDriveType.UNKNOWN))
                 && (m_drivedetail.m_interface != "SD Card" ))
             {
                 strDescript = str_title_CustomizeSet04;
@@ -808,7 +808,7 @@ namespace HardDisk
                 {
                     strDescript += "\n ( Max: " + m_maxAdd + ")";
                 }
-                CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, str_title_CustomizeSet05);
+                CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, str_title_CustomizeSet05);
                 parameter01.m_MaxParameter = m_maxAdd;
                 parameter01.SetParameterValue(Convert.ToInt64(m_BadSectorThresh));
                 LogDebug.Log.i("[HDDStorage] HDDStorage(): set the default threshold of bad sector checking to : " + m_BadSectorThresh);
@@ -817,7 +817,7 @@ namespace HardDisk
 
                 ENUM_HDD_POSITION_UNIT rangeUnit = m_DefaultScanRangeUnit;
                 strDescript = str_title_CustomizeSet14;
-                CustomizeSetting parameter03 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, rangeUnit.ToString());
+                CustomizeSetting parameter03 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, rangeUnit.ToString());
                 parameter03.SetParameterValue(Convert.ToInt64(m_BadSector_StartRange));
                 parameter03.m_MinParameter = 0;
                 parameter03.m_MaxParameter = maxPosition;
@@ -826,7 +826,7 @@ namespace HardDisk
                 item.CustomizeSettingList.Add(parameter03);
 
                 strDescript = str_title_CustomizeSet15;
-                CustomizeSetting parameter04 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, rangeUnit.ToString());
+                CustomizeSetting parameter04 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, rangeUnit.ToString());
                 parameter04.SetParameterValue(Convert.ToInt64(m_BadSector_EndRange));
                 parameter04.m_MinParameter = 0;
                 parameter04.m_MaxParameter = maxPosition;
@@ -835,7 +835,7 @@ namespace HardDisk
 
                 // The end range must compare as larger than the start range when the user edits
                 // the settings.
-                if (parameter04.AddValidationCheckRule(parameter03, CustomizeSettingValidateRelation.Compare_Operator.LARGER))
+                if (parameter04.AddValidationCheckRule(parameter03, CustomizeSettingValidateRelation.Compare_Operator.GT))
                 {
                     LogDebug.Log.i("[HDDStorage] SetSupportTestItem(): sucessfully add the compare rule for start range and end range of Bad Sector Check");
                 }
@@ -854,7 +854,7 @@ namespace HardDisk
             #endregion
 
             #region Seek times
-            if (drive_type == HDDDriveType.HDD || drive_type == HDDDriveType.HDD_CSMI_RST || drive_type == HDDDriveType.Floppy || drive_type == HDDDriveType.SDCard || drive_type == HDDDriveType.HDD_STD)             
+            if (drive_type == HDDDriveType.HDD || drive_type == HDDDriveType.HDDSCSI || drive_type == HDDDriveType.OTHER || drive_type == HDDDriveType.EMMC || drive_type == HDDDriveType.USBStorage_HDD)             
             {
                 if (m_drivedetail.m_interface != "SD Card")
                 {
@@ -864,7 +864,7 @@ namespace HardDisk
                         strDescript += "\n (Max: seek times.)";
                     }
 
-                    CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, str_title_CustomizeSet05);
+                    CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, str_title_CustomizeSet05);
                     parameter01.m_MaxParameter = m_maxAdd;
                     parameter01.SetParameterValue(Convert.ToInt64(m_LinearSeekThresh));
                     LogDebug.Log.i("[HDDStorage] HDDStorage(): set the default threshold of Linear Seek Test to : " + m_LinearSeekThresh);
@@ -874,7 +874,7 @@ namespace HardDisk
                     {
                         strDescript += "\n ( Max: " + m_maxAdd + ")";
                     }
-                    CustomizeSetting parameter03 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, str_title_CustomizeSet07);
+                    CustomizeSetting parameter03 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, str_title_CustomizeSet07);
                     parameter03.m_MaxParameter = m_maxAdd;
 
                     parameter03.SetParameterValue(Convert.ToInt64(m_LinearSeekTimes));
@@ -884,7 +884,7 @@ namespace HardDisk
                     item.CustomizeSettingList.Add(parameter03);
 
                     strDescript = str_title_CustomizeSet11;
-                    CustomizeSetting parameter04 = new CustomizeSetting(CustomizeSetting.Type.Toggle_Btn, strDescript, true, false);
+                    CustomizeSetting parameter04 = new CustomizeSetting(CustomizeSetting.Type.Check_Box, strDescript, true, false);
                     if (m_IsACCMode)
                         parameter04.SetParameterValue(0);
                     else
@@ -892,7 +892,7 @@ namespace HardDisk
                     item.CustomizeSettingList.Add(parameter04);
 
                     strDescript = str_title_CustomizeSet17;
-                    CustomizeSetting parameter05 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, string.Empty);
+                    CustomizeSetting parameter05 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, string.Empty);
                     parameter05.SetParameterValue(Convert.ToInt64(m_DefaultSeekTimeout));
                     parameter05.m_MinParameter = 1;
                     LogDebug.Log.i("[HDDStorage] HDDStorage(): set the default timeout of bad sector checking to : " + m_DefaultSeekTimeout);
@@ -914,14 +914,14 @@ namespace HardDisk
             #endregion
 
             #region Random Seek
-            if ((drive_type != HDDDriveType.RAIDComponent_CSMI) && (drive_type != HDDDriveType.RAIDComponent_CSMI_RST) && (drive_type != HDDDriveType.RAIDComponent_NVMe_CSMI) && (drive_type != HDDDriveType.RAIDComponent_NVMe_CSMI_RST) && (drive_type != HDDDriveType.RAIDComponent_NVMe_STD))
+            if ((drive_type != HDDDriveType.RAID0Component_HDD) && (drive_type != HDDDriveType.RAID0Component_SSD) && (drive_type != HDDDriveType.RAID0Component_NVME_HDD) && (drive_type != HDDDriveType.RAID0Component_NVME_SSD) && (drive_type != HDDDriveType.RAID0Component_OPTANE_NVME_SSD))
             {
                 strDescript = str_title_CustomizeSet04;
                 if (m_maxAdd > 0)
                 {
                     strDescript += "\n (Max: seek times.)";
                 }
-                CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, str_title_CustomizeSet05);
+                CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, str_title_CustomizeSet05);
                 parameter01.m_MaxParameter = m_maxAdd;
                 parameter01.SetParameterValue(Convert.ToInt64(m_RandomSeekThresh));
                 LogDebug.Log.i("[HDDStorage] HDDStorage(): set the default threshold of random seek to : " + m_RandomSeekThresh);
@@ -931,10 +931,10 @@ namespace HardDisk
                 {
                     strDescript += "\n ( Max: " + m_maxAdd + ")";
                 }
-                CustomizeSetting parameter03 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, str_title_CustomizeSet07);
+                CustomizeSetting parameter03 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, str_title_CustomizeSet07);
                 // SSD types get a higher default random seek count (30000 instead of 3000). This
                 // changes m_RandomSeekTimes on the object itself.
-                if (m_drivedetail.driveType == HDDDriveType.SSD || m_drivedetail.driveType == HDDDriveType.SSD_CSMI_RST || m_drivedetail.driveType == HDDDriveType.NVMe_STD || m_drivedetail.driveType == HDDDriveType.SSD_STD)
+                if (m_drivedetail.driveType == HDDDriveType.SSD || m_drivedetail.driveType == HDDDriveType.SSDSCSI || m_drivedetail.driveType == HDDDriveType.NVME_SSD || m_drivedetail.driveType == HDDDriveType.USBStorage_SSD)
                 {
                     m_RandomSeekTimes = m_DefaultSSDRandomSeekTimes;
                 }
@@ -947,7 +947,7 @@ namespace HardDisk
                 item.CustomizeSettingList.Add(parameter03);
 
                 strDescript = str_title_CustomizeSet11;
-                CustomizeSetting parameter04 = new CustomizeSetting(CustomizeSetting.Type.Toggle_Btn, strDescript, true, false);
+                CustomizeSetting parameter04 = new CustomizeSetting(CustomizeSetting.Type.Check_Box, strDescript, true, false);
                 if (m_IsACCMode)
                     parameter04.SetParameterValue(0);
                 else
@@ -955,7 +955,7 @@ namespace HardDisk
                 item.CustomizeSettingList.Add(parameter04);
 
                 strDescript = str_title_CustomizeSet17;
-                CustomizeSetting parameter05 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown_Long, strDescript, string.Empty);
+                CustomizeSetting parameter05 = new CustomizeSetting(CustomizeSetting.Type.Input_Int64, strDescript, string.Empty);
                 parameter05.SetParameterValue(Convert.ToInt64(m_DefaultSeekTimeout));
                 parameter05.m_MinParameter = 1;
                 LogDebug.Log.i("[HDDStorage] HDDStorage(): set the default timeout of bad sector checking to : " + m_DefaultSeekTimeout);
@@ -971,7 +971,7 @@ namespace HardDisk
             #endregion
             
             #region Read/Write
-            if ((m_drivedetail.driveType != (HDDDriveType.RAIDComponent_CSMI)) && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_CSMI_RST)) && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_CSMI)) && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_CSMI_RST)) && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_STD)))
+            if ((m_drivedetail.driveType != (HDDDriveType.RAID0Component_HDD)) && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_SSD)) && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_NVME_HDD)) && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_NVME_SSD)) && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_OPTANE_NVME_SSD)))
             {
                 // The read/write test needs a drive letter, so disks without partition letters do
                 // not offer it.
@@ -992,7 +992,7 @@ namespace HardDisk
             }
             #endregion
             #region Life Expectancy Test
-            if ((m_drivedetail.driveType != (HDDDriveType.RAIDComponent_CSMI)) && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_CSMI_RST)))
+            if ((m_drivedetail.driveType != (HDDDriveType.RAID0Component_HDD)) && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_SSD)))
             {
                 if (m_drivedetail.wearLevel.m_IsSupportWearLevel)
                 {
@@ -1003,7 +1003,7 @@ namespace HardDisk
                     if (wearLevel.isEnableCustimizedThreshold())
                     {
                         strDescript = str_title_CustomizeSet08;
-                        CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown, strDescript, "");
+                        CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Input_Interge, strDescript, "");
                         parameter01.SetParameterValue(Convert.ToInt32(m_WearLevelThresh));
 
                         TestItemFromPlugin item = new TestItemFromPlugin(this, "Wear Level Test", "FunctionTest", false, parameter01);
@@ -1029,21 +1029,21 @@ namespace HardDisk
             #endregion
 
             #region SMART Life Expectancy Test
-            if ((m_drivedetail.driveType != (HDDDriveType.NVMe_STD))
-                && (m_drivedetail.driveType != (HDDDriveType.Floppy))
-                && (m_drivedetail.driveType != (HDDDriveType.NVMe_CSMI_RST))
-                && (m_drivedetail.driveType != (HDDDriveType.NVMe_Intel_CSMI_RST))
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_CSMI))
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_CSMI_RST))
-                && (m_drivedetail.driveType != (HDDDriveType.RAIDComponent_NVMe_STD))
-                && (m_drivedetail.driveType != (HDDDriveType.SDCard)))
+            if ((m_drivedetail.driveType != (HDDDriveType.NVME_SSD))
+                && (m_drivedetail.driveType != (HDDDriveType.OTHER))
+                && (m_drivedetail.driveType != (HDDDriveType.NVME_HDD))
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_OPTANE_NVME_HDD))
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_NVME_HDD))
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_NVME_SSD))
+                && (m_drivedetail.driveType != (HDDDriveType.RAID0Component_OPTANE_NVME_SSD))
+                && (m_drivedetail.driveType != (HDDDriveType.EMMC)))
             {
                 if (m_drivedetail.smart.m_IsSupportSMARTSelfTest)
                 {
                     if (m_drivedetail.wearLevel.m_IsSupportSMARTWearLevel)
                     {
                         strDescript = str_title_CustomizeSet08;
-                        CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Numeric_UpDown, strDescript, "");
+                        CustomizeSetting parameter01 = new CustomizeSetting(CustomizeSetting.Type.Input_Interge, strDescript, "");
                         parameter01.SetParameterValue(Convert.ToInt32(m_SMARTWearLevelThresh));
 
                         TestItemFromPlugin item = new TestItemFromPlugin(this, "SMART Wear Level Test", "FunctionTest", false, parameter01);
@@ -1078,7 +1078,7 @@ namespace HardDisk
 
             //HWinfo add device info
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", m_ModelName, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SN, "Serial Number", m_SerialNumber, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SerialNumber, "Serial Number", m_SerialNumber, m_Type));
         }
         #endregion
         #region Drive letter code
@@ -1580,7 +1580,7 @@ namespace HardDisk
                         else
                         {
                             Etime.m_EndTime = DateTime.Now;
-                            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, string.Empty, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, string.Empty, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
                         }
                         CloseQkDSTProcess(TimeoutState.Stop);
                     }
@@ -1611,7 +1611,7 @@ namespace HardDisk
                         Etime.m_EndTime = DateTime.Now;
                         CloseQkDSTProcess(TimeoutState.Stop);
                         LogDebug.Log.i("HDD DST complete without error !");
-                        m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Passed, Etime, true));
+                        m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime, true));
                     }
                     else if (e.Data.Contains("Aborted by host"))
                     {
@@ -1635,7 +1635,7 @@ namespace HardDisk
                                 _progress = (int)((elapsed.TotalSeconds / (m_ExpectedTime * 60)) * 100);
                             }
                             LogDebug.Log.i("HDD DST progress by time : " + _progress + "%");
-                            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", _progress, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Running, true));
+                            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", _progress, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
                         }
                     }
 
@@ -1657,7 +1657,7 @@ namespace HardDisk
                         int index = e.Data.LastIndexOf("%") - 3;
                         int percent = 100 - int.Parse(e.Data.Substring(index, 3));
                         LogDebug.Log.i("HDD DST get progress by tool = " + percent);
-                        m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", percent, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Running, true));
+                        m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", percent, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
                     }
                     else
                     {
@@ -1712,7 +1712,7 @@ namespace HardDisk
                         Etime.m_EndTime = DateTime.Now;
 
 
-                        m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                        m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
                     }
                 }
                 else if (e.Data.Contains("SMART Self-test Log not supported"))
@@ -1785,7 +1785,7 @@ namespace HardDisk
                 Etime.m_EndTime = DateTime.Now;
                 str = string.Empty;
                 CloseQkDSTProcess(TimeoutState.Stop);
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, string.Empty, str, TestProgressEventArgs.TestStatus.Passed, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, string.Empty, str, TestProgressEventArgs.TestStatus.Pass, Etime, true));
             }
             else if (_status == 1)//Aborted
             {
@@ -1804,7 +1804,7 @@ namespace HardDisk
                     LogDebug.Log.i("[HDDStorage] SendDSTProgressEvent(): no retry will be launched, just send the fail progress event");
                     str = "Aborted: The self-test routine was aborted by the host, please try again later. ";
                     CloseQkDSTProcess(TimeoutState.Stop);
-                    m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                    m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
                     
                 }
             }
@@ -1823,7 +1823,7 @@ namespace HardDisk
                     LogDebug.Log.i("[HDDStorage] SendDSTProgressEvent(): no retry will be launched, just send the fail progress event");
                     str = "Interrupted (host reset) : The self-test routine was interrupted by the host with a hardware or software reset, please try again later. ";
                     CloseQkDSTProcess(TimeoutState.Stop);
-                    m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                    m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
                     
                 }
             }
@@ -1832,42 +1832,42 @@ namespace HardDisk
                 Etime.m_EndTime = DateTime.Now;
                 str = "Fatal or unknown error : The device was unable to complete the self-test routine due to a fatal error or unknown test error. ";
                 CloseQkDSTProcess(TimeoutState.Stop);
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
             }
             else if (_status == 4)
             {
                 Etime.m_EndTime = DateTime.Now;
                 str = "Completed: unknown failure : The self-test routine completed with unknown element failure. ";
                 CloseQkDSTProcess(TimeoutState.Stop);
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
             }
             else if (_status == 5)
             {
                 Etime.m_EndTime = DateTime.Now;
                 str = "Completed: electrical failure : The self-test routine completed with electrical element failure. ";
                 CloseQkDSTProcess(TimeoutState.Stop);
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
             }
             else if (_status == 6)
             {
                 Etime.m_EndTime = DateTime.Now;
                 str = "Completed: servo/seek failure : The self-test routine completed with servo element failure. ";
                 CloseQkDSTProcess(TimeoutState.Stop);
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
             }
             else if (_status == 7)
             {
                 Etime.m_EndTime = DateTime.Now;
                 str = "Completed: read failure : The self-test routine completed with read element failure. ";
                 CloseQkDSTProcess(TimeoutState.Stop);
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
             }
             else if (_status == 8)
             {
                 Etime.m_EndTime = DateTime.Now;
                 str = "Completed: test failure : The self-test completed having a test element that failed and the device is suspected of having handling damage. ";
                 CloseQkDSTProcess(TimeoutState.Stop);
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, str, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
             }
             else if (_status == 15)//Running
             {
@@ -1882,7 +1882,7 @@ namespace HardDisk
                 {
                     LogDebug.Log.i("[HDDStorage] SendDSTProgressEvent(): update progress from " + m_PreviousProgress + " to " + progress);
                     m_PreviousProgress = (int)progress;
-                    m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", m_PreviousProgress, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Running, true));
+                    m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", m_PreviousProgress, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
                 }
             }
         }
@@ -2060,7 +2060,7 @@ namespace HardDisk
                     LogDebug.Log.i("[HDDStorage] TimeoutCancelCheck(): Non-ACC mode => sending progress.");
                     if (m_TestProgressEventHandler != null)
                     {
-                        m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, string.Empty, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                        m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 100, string.Empty, m_Log_DevName + str, TestProgressEventArgs.TestStatus.Failed, Etime, true));
                     }
                     else
                     {
@@ -2163,10 +2163,10 @@ namespace HardDisk
             // sending "-c" to smartctl. Their result arrives through P_QKDSTOutputDataReceived,
             // not through a return value here.
             if (!m_drivedetail.m_IsATACmdSuccessful
-                || (m_drivedetail.driveType == HDDDriveType.RAIDComponent_CSMI)
-                || (m_drivedetail.driveType == HDDDriveType.RAIDComponent_CSMI_RST)
-                || (m_drivedetail.driveType == HDDDriveType.HDD_CSMI_RST)
-                || (m_drivedetail.driveType == HDDDriveType.SSD_CSMI_RST))
+                || (m_drivedetail.driveType == HDDDriveType.RAID0Component_HDD)
+                || (m_drivedetail.driveType == HDDDriveType.RAID0Component_SSD)
+                || (m_drivedetail.driveType == HDDDriveType.HDDSCSI)
+                || (m_drivedetail.driveType == HDDDriveType.SSDSCSI))
             {
                 string DSTcmdStr = GenerateSelfTestCommand(" -c");
                 StartSmartCtlTimeoutMonitor();
@@ -2266,7 +2266,7 @@ namespace HardDisk
             _th.m_SMARTInfoEventHandler += new SMARTInfoEventHandler(GetSMARTStatusTestResult);
 
             LogDebug.Log.i("[HDDStorage] SMART_Status(): Send the testing event.");
-            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Status Test", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Running, true));
+            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Status Test", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
             // The cancel flag was just cleared above, so this return only happens if another
             // thread cancels in between.
             if (m_IsCancelSMARTStatus == true)
@@ -2311,7 +2311,7 @@ namespace HardDisk
                 Etime.m_EndTime = DateTime.Now;
                 LogDebug.Log.i("[HDDStorage] GetSMARTStatusTestResult(): Status test pass");
                 m_retrySMARTStatusCount = 0;
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Status Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Passed, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Status Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime, true));
             }
             else
             {
@@ -2321,13 +2321,13 @@ namespace HardDisk
                 {
                     m_retrySMARTStatusCount++;
                     SMARTInfoTest _th = new SMARTInfoTest();
-                    if ((m_drivedetail.driveType != HDDDriveType.NVMe_Intel_CSMI_RST) &&
-                        (m_drivedetail.driveType != HDDDriveType.NVMe_CSMI_RST) &&
-                        (m_drivedetail.driveType != HDDDriveType.RAIDComponent_NVMe_CSMI) && 
-                        (m_drivedetail.driveType != HDDDriveType.RAIDComponent_NVMe_CSMI_RST) &&
-                        (m_drivedetail.driveType != HDDDriveType.RAIDComponent_NVMe_STD))
+                    if ((m_drivedetail.driveType != HDDDriveType.RAID0Component_OPTANE_NVME_HDD) &&
+                        (m_drivedetail.driveType != HDDDriveType.NVME_HDD) &&
+                        (m_drivedetail.driveType != HDDDriveType.RAID0Component_NVME_HDD) && 
+                        (m_drivedetail.driveType != HDDDriveType.RAID0Component_NVME_SSD) &&
+                        (m_drivedetail.driveType != HDDDriveType.RAID0Component_OPTANE_NVME_SSD))
                     {
-                        _th.m_method = METHOD_GETSMARTINFO.SMARTCTL;
+                        _th.m_method = METHOD_GETSMARTINFO.SMARTMONTOOL;
                     }
                     _th.m_SMARTInfoEventHandler += new SMARTInfoEventHandler(GetSMARTStatusTestResult);
                     List<DiskDriveDetail> m_ListSMARTReading = new List<DiskDriveDetail>();
@@ -2341,15 +2341,15 @@ namespace HardDisk
                     Etime.m_EndTime = DateTime.Now;
                     LogDebug.Log.i("[***][HDDStorage] GetSMARTStatusTestResult(): Status test is not ok: " + mySMART.IsOK + ", retry count has reached the limit, so send the final progress event. retry count = " + m_retrySMARTStatusCount);
                     m_retrySMARTStatusCount = 0;
-                    TestProgressEventArgs.TestStatus _status = TestProgressEventArgs.TestStatus.Fail;
+                    TestProgressEventArgs.TestStatus _status = TestProgressEventArgs.TestStatus.Failed;
                     string tmpStr = Environment.NewLine;
 
                     //raid fail should display warning
-                    if ((m_drivedetail.driveType == HDDDriveType.NVMe_Intel_CSMI_RST) ||
-                        (m_drivedetail.driveType == HDDDriveType.NVMe_CSMI_RST) || 
-                        (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_CSMI) ||
-                        (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_CSMI_RST) ||
-                        (m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_STD))
+                    if ((m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_HDD) ||
+                        (m_drivedetail.driveType == HDDDriveType.NVME_HDD) || 
+                        (m_drivedetail.driveType == HDDDriveType.RAID0Component_NVME_HDD) ||
+                        (m_drivedetail.driveType == HDDDriveType.RAID0Component_NVME_SSD) ||
+                        (m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD))
                     {
                         LogDebug.Log.i("[HDDStorage] GetSMARTStatusTestResult(): Status test is not ok for PCIE SSD and ADST will display Warning");
                         if (mySMART.IsOK == SMARTStatus.Warning)
@@ -2396,7 +2396,7 @@ namespace HardDisk
                 return;
             }
             LogDebug.Log.i("[HDDStorage] SMART_Threashold(): Send the testing event.");
-            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Threshold Test", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Running, true));
+            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Threshold Test", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
             List<DiskDriveDetail> m_ListSMARTReading = new List<DiskDriveDetail>();
             m_ListSMARTReading.Add(m_drivedetail);
             _th.GetSMARTInfo(m_ListSMARTReading);
@@ -2444,7 +2444,7 @@ namespace HardDisk
                             {
                                 m_retrySMARTThresholdCount++;
                                 SMARTInfoTest _th = new SMARTInfoTest();
-                                _th.m_method = METHOD_GETSMARTINFO.SMARTCTL;
+                                _th.m_method = METHOD_GETSMARTINFO.SMARTMONTOOL;
                                 _th.m_SMARTInfoEventHandler += new SMARTInfoEventHandler(GetSMARTThreasholdTestResult);
                                 List<DiskDriveDetail> m_ListSMARTReading = new List<DiskDriveDetail>();
                                 m_ListSMARTReading.Add(m_drivedetail);
@@ -2457,7 +2457,7 @@ namespace HardDisk
                                 LogDebug.Log.i("[***][HDDStorage] GetSMARTThreasholdTestResult(): Status test failed, retry count has reached the limit, so send the final progress event. retry count = " + m_retrySMARTStatusCount);
                                 overallStatus = false;
                                 LogDebug.Log.i("[HDDStorage] GetSMARTThreasholdTestResult(): the attribute list of status!=OK : " + tmpStr);
-                                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Threshold Test", 100, m_Caption, m_Log_DevName + "Some SMART attributes are not OK, you can check more detail in SMART Information tab " + tmpStr, TestProgressEventArgs.TestStatus.Fail, Etime, true));
+                                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Threshold Test", 100, m_Caption, m_Log_DevName + "Some SMART attributes are not OK, you can check more detail in SMART Information tab " + tmpStr, TestProgressEventArgs.TestStatus.Failed, Etime, true));
                                 m_IsCancelThreashold = false;
                                 m_IsThreasholdStart = false;
                                 m_retrySMARTThresholdCount = 0;
@@ -2481,7 +2481,7 @@ namespace HardDisk
             {
                 Etime.m_EndTime = DateTime.Now;
                 LogDebug.Log.i("[HDDStorage] GetSMARTThreasholdTestResult(): all attribute is ok, so send the PASS event.");
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Threshold Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Passed, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Threshold Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime, true));
             }
             m_IsThreasholdStart = false;
         }
@@ -2493,13 +2493,13 @@ namespace HardDisk
             m_IsWearLevelStart = true;
             m_IsCancelWearLevel = false;
             LogDebug.Log.i("[HDDStorage] WearLevel() (" + m_DeviceTypeForMulitDevice + "): Now do the wear level testing, send the progress event (testing)");
-            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Wear Level Test", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Running, true));
+            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Wear Level Test", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
             LogDebug.Log.i("[HDDStorage] WearLevel() (" + m_DeviceTypeForMulitDevice + "): Now do the wear level testing");
-            if (m_drivedetail.driveType == HDDDriveType.NVMe_CSMI_RST ||
-                m_drivedetail.driveType == HDDDriveType.NVMe_Intel_CSMI_RST ||
-                m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_CSMI ||
-                m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_CSMI_RST ||
-                m_drivedetail.driveType == HDDDriveType.RAIDComponent_NVMe_STD)
+            if (m_drivedetail.driveType == HDDDriveType.NVME_HDD ||
+                m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_HDD ||
+                m_drivedetail.driveType == HDDDriveType.RAID0Component_NVME_HDD ||
+                m_drivedetail.driveType == HDDDriveType.RAID0Component_NVME_SSD ||
+                m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD)
             {
                 WearLevel _Wear = new WearLevel(m_drivedetail.m_ModelName, m_drivedetail.m_FirmwareVer, m_drivedetail.driveType, new WearLevelTestResultEventHandler(GetWearLevelTestResult));
                 _Wear.DoWearLevelTest(m_drivedetail, m_WearLevelThresh);
@@ -2530,14 +2530,14 @@ namespace HardDisk
             if (_result == HardDisk.WearLevel.WEARLEVELRESULT.Pass)
             {
                 LogDebug.Log.i("[HDDStorage] GetWearLevelTestResult() (" + m_DeviceTypeForMulitDevice + "): Now send the result event (PASS)");
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Wear Level Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Passed, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Wear Level Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Pass, true));
             }
             else if (_result == HardDisk.WearLevel.WEARLEVELRESULT.Warning)
             {
                 LogDebug.Log.i("[HDDStorage] GetWearLevelTestResult() (" + m_DeviceTypeForMulitDevice + "): Now send the result event (Warning)");
                 m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Wear Level Test", 100, m_Caption, m_Log_DevName + str_viewlog_wearlevel_warning, TestProgressEventArgs.TestStatus.Warning, true));
             }
-            else if (_result == HardDisk.WearLevel.WEARLEVELRESULT.Error)
+            else if (_result == HardDisk.WearLevel.WEARLEVELRESULT.Failed)
             {
                 LogDebug.Log.i("[HDDStorage] GetWearLevelTestResult() (" + m_DeviceTypeForMulitDevice + "): Some error happened, now send the result event (Warning)");
                 m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Wear Level Test", 100, m_Caption, m_Log_DevName + str_viewlog_wearlevel_warning_01, TestProgressEventArgs.TestStatus.Warning, true));
@@ -2583,7 +2583,7 @@ namespace HardDisk
             // A drive whose attribute is not found keeps wearLevelResult 0 and so passes.
             if (wearLevelResult < m_WearLevelThresh)
             {
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Wear Level Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Passed, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Wear Level Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Pass, true));
             }
             else
             {
@@ -2609,7 +2609,7 @@ namespace HardDisk
             m_IsSMARTWearLevelStart = true;
             m_IsCancelSMARTWearLevel = false;
             LogDebug.Log.i("[HDDStorage] SMARTWearLevel()(" + m_DeviceTypeForMulitDevice + "): Now do the SMART wear level testing, send the progress event (Testing)");
-            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Wear Level Test", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Running, true));
+            m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Wear Level Test", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
             LogDebug.Log.i("[HDDStorage] SMARTWearLevel()(" + m_DeviceTypeForMulitDevice + "): send request to read smart information");
             SMARTInfoTest _th = new SMARTInfoTest();
             _th.m_SMARTInfoEventHandler += new SMARTInfoEventHandler(GetSMARTWearLevelTestResult);
@@ -2667,7 +2667,7 @@ namespace HardDisk
             {
                 Etime.m_EndTime = DateTime.Now;
                 LogDebug.Log.i("[HDDStorage] GetSMARTWearLevelTestResult() (" + m_DeviceTypeForMulitDevice + "): Now send the result event (PASS)");
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Wear Level Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Passed, Etime, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART Wear Level Test", 100, m_Caption, string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime, true));
             }
             else
             {
@@ -2777,7 +2777,7 @@ namespace HardDisk
                 m_DSTLogProcess.BeginOutputReadLine();
 
                 LogDebug.Log.d("[HDDStorage] DST(): send progress event (Testing)");
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Running, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "SMART SelfTest", 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
 
                 LogDebug.Log.i("[HDDStorage] DST(): launch smartmontools to enable smart feature");
                 StartSmartCtlTimeoutMonitor();
@@ -3060,11 +3060,11 @@ namespace HardDisk
             string tmpStr = m_RWTestForm.TestLogMessage;
             if (result == DialogResult.Yes)
             {
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Read/Write Speed Test", 100, m_Caption, m_Log_DevName + tmpStr, TestProgressEventArgs.TestStatus.Passed, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Read/Write Speed Test", 100, m_Caption, m_Log_DevName + tmpStr, TestProgressEventArgs.TestStatus.Pass, true));
             }
             else if (result == DialogResult.No)
             {
-                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Read/Write Speed Test", 100, m_Caption, m_Log_DevName + tmpStr , TestProgressEventArgs.TestStatus.Fail, true));
+                m_TestProgressEventHandler(this, new TestProgressEventArgs("HardDisk", m_DeviceTypeForMulitDevice, m_Name, "Read/Write Speed Test", 100, m_Caption, m_Log_DevName + tmpStr , TestProgressEventArgs.TestStatus.Failed, true));
             }
             else if (result == DialogResult.Cancel)
             {
@@ -3119,7 +3119,7 @@ namespace HardDisk
             float progress = 0;
 
             LogDebug.Log.d("HDDStorage RunCHKDSKResult : start to get the result state");
-            ENUM_SCANRESULTSTATE result = ENUM_SCANRESULTSTATE.Unknown;
+            ENUM_SCANRESULTSTATE result = ENUM_SCANRESULTSTATE.SCANRESULT_UNKNOWN;
             m_HasRunBadSectorScan = true;
             SurfaceScan scanner = null;
             // The scanner is taken out of its field so a second finish notice for the same test
@@ -3154,17 +3154,17 @@ namespace HardDisk
                 LogDebug.Log.d("HDDStorage RunCHKDSKResult (" + m_DeviceTypeForMulitDevice + " ): the log of bad sector: " + resultString);
                 switch (result)
                 {
-                    case (ENUM_SCANRESULTSTATE.Passed):
+                    case (ENUM_SCANRESULTSTATE.SCANRESULT_PASS):
                         Etime.m_EndTime = DateTime.Now;
-                        scanner.SendProgressEvent(100, string.Empty, TestProgressEventArgs.TestStatus.Passed, Etime);
+                        scanner.SendProgressEvent(100, string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime);
                         break;
 
-                    case (ENUM_SCANRESULTSTATE.Warning):
+                    case (ENUM_SCANRESULTSTATE.SCANRESULT_BADBLOCK_NOTREACHETHRESHOLD):
                         Etime.m_EndTime = DateTime.Now;
                         scanner.SendProgressEvent(100, resultString, TestProgressEventArgs.TestStatus.Warning, Etime);
                         break;
-                    case (ENUM_SCANRESULTSTATE.Cancelled):
-                    case (ENUM_SCANRESULTSTATE.Timeout):
+                    case (ENUM_SCANRESULTSTATE.SCANRESULT_CANCELLED):
+                    case (ENUM_SCANRESULTSTATE.SCANRESULT_TIMEOUT):
                         // In ACC mode both a cancel and a timeout are reported as cancelled;
                         // otherwise the scanner's timeout flag decides which.
                         if (m_IsACCMode == true)
@@ -3183,13 +3183,13 @@ namespace HardDisk
                             scanner.SendProgressEvent(100, ADUtils.CANCELLED_BY_USER + "\n" + resultString, TestProgressEventArgs.TestStatus.Cancelled, Etime);
                         }
                         break;
-                    case (ENUM_SCANRESULTSTATE.Failed):
+                    case (ENUM_SCANRESULTSTATE.SCANRESULT_BADBLOCK):
                         Etime.m_EndTime = DateTime.Now;
-                        scanner.SendProgressEvent(100, resultString, TestProgressEventArgs.TestStatus.Fail, Etime);
+                        scanner.SendProgressEvent(100, resultString, TestProgressEventArgs.TestStatus.Failed, Etime);
                         break;
                     default:
                         Etime.m_EndTime = DateTime.Now;
-                        scanner.SendProgressEvent(100, resultString, TestProgressEventArgs.TestStatus.Fail, Etime);
+                        scanner.SendProgressEvent(100, resultString, TestProgressEventArgs.TestStatus.Failed, Etime);
                         break;
                 }
 
@@ -3218,7 +3218,7 @@ namespace HardDisk
             long QuickSacnThreash = m_BadSectorThresh;
             long SeekTime = m_LinearSeekTimes;
 
-            SurfaceScan scanner = new SurfaceScan(m_TestProgressEventHandler, ENUM_DEVICETYPE.HDD, "HardDisk", this, m_DeviceTypeForMulitDevice, m_Name, m_Log_DevName, m_DriveNumber.ToString(), m_IsWinPE,optName);
+            SurfaceScan scanner = new SurfaceScan(m_TestProgressEventHandler, this, m_IsWinPE, optName);
             long m_llstartPosition = 0;
             long m_llendPosition = 0;
             long m_llstartAdd = 0;
@@ -3273,7 +3273,7 @@ namespace HardDisk
                         blkSize = m_SeekBlockSize;  // for random seek test, block size is also 1.
                         QuickSacnThreash = m_RandomSeekThresh;
                         SeekTime = m_RandomSeekTimes;
-                        if (m_drivedetail.driveType == HDDDriveType.SSD || m_drivedetail.driveType == HDDDriveType.SSD_CSMI_RST || m_drivedetail.driveType == HDDDriveType.NVMe_STD || m_drivedetail.driveType == HDDDriveType.SSD_STD)
+                        if (m_drivedetail.driveType == HDDDriveType.SSD || m_drivedetail.driveType == HDDDriveType.SSDSCSI || m_drivedetail.driveType == HDDDriveType.NVME_SSD || m_drivedetail.driveType == HDDDriveType.USBStorage_SSD)
                         {
                             m_DefaultSeekTimes = m_DefaultSSDRandomSeekTimes;
                         }
@@ -3311,14 +3311,14 @@ namespace HardDisk
                 // Start and end positions are converted from the chosen unit to LBA. A failed
                 // conversion gives a negative value, which falls back to 0 for the start and
                 // m_maxAdd for the end.
-                converter.ChangePositionUnit(m_ScanRangeUnit, ENUM_HDD_POSITION_UNIT.LBA, m_llstartPosition, out m_llstartAdd);
+                converter.ChangePositionUnit(m_ScanRangeUnit, ENUM_HDD_POSITION_UNIT.LBA, m_llstartPosition, ref m_llstartAdd);
                 if (m_llstartAdd < 0)
                 {
                     m_llstartAdd = 0;
                     LogDebug.Log.i("[HDDStorage] RunScanDSK(): failed to convert the start range to start LBA, assign default value "+ m_llstartAdd);
                 }
 
-                converter.ChangePositionUnit(m_ScanRangeUnit, ENUM_HDD_POSITION_UNIT.LBA, m_llendPosition, out m_llendAdd);
+                converter.ChangePositionUnit(m_ScanRangeUnit, ENUM_HDD_POSITION_UNIT.LBA, m_llendPosition, ref m_llendAdd);
                 if (m_llendAdd < 0)
                 {
                     m_llendAdd = m_maxAdd;
@@ -3514,7 +3514,7 @@ namespace HardDisk
                         // When Scan refuses the parameters, the scanner is marked cancelled so no
                         // later result event follows this failure.
                         scanner.m_b_flag_cancel = true;
-                        scanner.SendProgressEvent(100, str_msg_CancelLog05 + " ( Max address: " + m_maxAdd + " )", TestProgressEventArgs.TestStatus.Fail, null);
+                        scanner.SendProgressEvent(100, str_msg_CancelLog05 + " ( Max address: " + m_maxAdd + " )", TestProgressEventArgs.TestStatus.Failed, null);
                         LogDebug.Log.d("HDDStorage RunScanDSK: (" + m_DeviceTypeForMulitDevice + " ):  "
                             + "Cannot start the scan process.\n"
                             + HDDStorage.str_msg_CancelLog05
@@ -3525,7 +3525,7 @@ namespace HardDisk
                 else
                 {
                     scanner.SendProgressEvent(100, "Cannot start the scan process.\n"
-                        + "Error happened when open the disk.\n", TestProgressEventArgs.TestStatus.Fail, null);
+                        + "Error happened when open the disk.\n", TestProgressEventArgs.TestStatus.Failed, null);
                     LogDebug.Log.d("HDDStorage RunScanDSK: (" + m_DeviceTypeForMulitDevice + " ): Cannot start the scan process.\n"
                         + "Error happened when open the disk.\n");
                     scanner = null;
@@ -3563,13 +3563,13 @@ namespace HardDisk
         {
             LogDebug.Log.i("HDD GenerateSelfTestCommand drive type = " + m_drivedetail.driveType);
             string CommandLine = string.Empty;
-            if ((m_drivedetail.driveType == HDDDriveType.RAIDComponent_CSMI)
-                || (m_drivedetail.driveType == HDDDriveType.RAIDComponent_CSMI_RST))
+            if ((m_drivedetail.driveType == HDDDriveType.RAID0Component_HDD)
+                || (m_drivedetail.driveType == HDDDriveType.RAID0Component_SSD))
             {
                 CommandLine = "smartctl /dev/csmi" + m_RaidNumber + "," + m_SSDNumber + command;
             }
-            else if (m_drivedetail.driveType == HDDDriveType.HDD_CSMI_RST
-                || m_drivedetail.driveType == HDDDriveType.SSD_CSMI_RST)
+            else if (m_drivedetail.driveType == HDDDriveType.HDDSCSI
+                || m_drivedetail.driveType == HDDDriveType.SSDSCSI)
             {
                 // This overwrites m_RaidNumber and m_SSDNumber on every call for these types, so
                 // later CSMI commands use 0 and the disk number.
@@ -3578,8 +3578,8 @@ namespace HardDisk
                 m_SSDNumber = Convert.ToInt32(m_DriveNumber);
                 CommandLine = "smartctl /dev/csmi" + m_RaidNumber + "," + m_SSDNumber + command;
             }
-            else if ((m_drivedetail.driveType == HDDDriveType.HDD_STD)
-                || (m_drivedetail.driveType == HDDDriveType.SSD_STD))
+            else if ((m_drivedetail.driveType == HDDDriveType.USBStorage_HDD)
+                || (m_drivedetail.driveType == HDDDriveType.USBStorage_SSD))
             {
                 CommandLine = "smartctl " + m_drivedetail.m_sCmdSmartctl + command; 
             }

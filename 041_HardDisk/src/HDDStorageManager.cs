@@ -541,7 +541,7 @@ namespace HardDisk
             {
                 // Listeners receive the new disk's name and hardware info. m_isUpdateList stays at
                 // ADD until the next GenerateDevices resets it to NORMAL.
-                m_InfoUpdateEvent(this, new DiagnosticEvent.InformationUpdateEventArgs(Type, true, m_updatedhdd.m_DeviceTypeForMulitDevice, m_updatedhdd.m_HWInfo));
+                m_InfoUpdateEvent(this, new DiagnosticEvent.InformationUpdateEventArgs(m_Type, true, m_updatedhdd.m_DeviceTypeForMulitDevice, m_updatedhdd.m_HWInfo));
             }
             LogDebug.Log.i("[HDDStorageManager] USBDrivePlug(): A disk was plugged: " + strID);
         }
@@ -589,7 +589,7 @@ namespace HardDisk
                     CanccelAllHDDTest();
                     if (m_InfoUpdateEvent != null)
                     {
-                        m_InfoUpdateEvent(this, new DiagnosticEvent.InformationUpdateEventArgs(Type, true, targetEntry.m_DeviceTypeForMulitDevice, targetEntry.m_HWInfo));
+                        m_InfoUpdateEvent(this, new DiagnosticEvent.InformationUpdateEventArgs(m_Type, true, targetEntry.m_DeviceTypeForMulitDevice, targetEntry.m_HWInfo));
                     }
                 }
             }
@@ -746,36 +746,36 @@ namespace HardDisk
                         // The chain is built back to front. Retrieve starts at the RAID identity
                         // handler and ends at the logging handler, so each step sees the fields
                         // filled in by the steps before it.
-                        DiskDriveDetailChainHandler showidchain = new ShowChainLog();
-                        DiskDriveDetailChainHandler smartidchainSec = new SMARTWearLevel()
+                        DiskDetailRetriever showidchain = new ShowChainLog();
+                        DiskDetailRetriever smartidchainSec = new SMARTWearLevel()
                         {
                             next = showidchain
                         };
-                        DiskDriveDetailChainHandler wmiidchainThi = new WearLevel()
+                        DiskDetailRetriever wmiidchainThi = new WearLevel()
                         {
                             next = smartidchainSec
                         };
-                        DiskDriveDetailChainHandler wmiidchainSec = new SMARTInformation()
+                        DiskDetailRetriever wmiidchainSec = new SMARTInformation()
                         {
                             next = wmiidchainThi
                         };
-                        DiskDriveDetailChainHandler wmiidchainFirst = new CheckIntel()
+                        DiskDetailRetriever wmiidchainFirst = new CheckIntel()
                         {
                             next = wmiidchainSec
                         };
-                        DiskDriveDetailChainHandler intelsmartchain = new SMARTMonDiskInfo()
+                        DiskDetailRetriever intelsmartchain = new SMARTMonDiskInfo()
                         {
                             next = wmiidchainFirst
                         };
-                        DiskDriveDetailChainHandler atasmartchain = new ATASMARTCapaRetriever()
+                        DiskDetailRetriever atasmartchain = new ATASMARTCapaRetriever()
                         {
                             next = intelsmartchain
                         };
-                        DiskDriveDetailChainHandler hddchain = new ATADriveIdentityRetriever()
+                        DiskDetailRetriever hddchain = new ATADriveIdentityRetriever()
                         {
                             next = atasmartchain
                         };
-                        DiskDriveDetailChainHandler raididdrivechain = new RAID_DiskIdentity()
+                        DiskDetailRetriever raididdrivechain = new RAID_DiskIdentity()
                         {
                             next = hddchain
                         };
@@ -1139,7 +1139,7 @@ namespace HardDisk
                     LogDebug.Log.e("HDDStorageManager GenerateDevices(): generate HDD error " + ex.ToString());
                 }
 
-                uint iDeviceIndex = 0;
+                int iDeviceIndex = 0;
                 try
                 {
                     foreach (ADCommonType.DiskDriveDetail detail in currentDrives)
@@ -1204,7 +1204,7 @@ namespace HardDisk
                             // First pass: for each Optane volume, find a member drive (one whose
                             // RAID0Parent is the volume's model) of the Optane NVMe type, and
                             // remember its model. The second pass uses it to pick the regular SSD.
-                            if (hdd.m_drivedetail.driveType == HDDDriveType.DISK_OPTANE_VOLUME)
+                            if (hdd.m_drivedetail.driveType == HDDDriveType.RAID0Array)
                             {
                                 foreach (HDDStorage hdd2 in m_DeviceList)
                                 {
@@ -1215,7 +1215,7 @@ namespace HardDisk
                                             List<string> m_CustomizeDataTemp = new List<string>(hdd.m_CustomizeData);
                                             foreach (string tmpCustomizeData in m_CustomizeDataTemp)
                                             {
-                                                if (hdd2.m_drivedetail.driveType == HDDDriveType.DISK_OPTANE_NVME_SSD)
+                                                if (hdd2.m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD)
                                                 {
                                                     DISK_OPTANE_NVME_SSD = hdd2.m_drivedetail.m_ModelName;
                                                     break;
@@ -1236,7 +1236,7 @@ namespace HardDisk
                         // the type written into field 2.
                         foreach (HDDStorage hdd in m_DeviceList)
                         {
-                            if (hdd.m_drivedetail.driveType == HDDDriveType.DISK_OPTANE_VOLUME)
+                            if (hdd.m_drivedetail.driveType == HDDDriveType.RAID0Array)
                             {
                                 string DISK_OPTANE_REG_SSD = "";
                                 foreach (HDDStorage hdd2 in m_DeviceList)
@@ -1253,17 +1253,17 @@ namespace HardDisk
                                             {
                                                 LogDebug.Log.i("[HDDStorageManager] disk Modelname:" + hdd2.m_drivedetail.m_ModelName + " type:" + hdd2.m_drivedetail.driveType);
                                                 //Intel(R) Rapid Storage Technology driver for Optane
-                                                if (hdd2.m_drivedetail.driveType == HDDDriveType.DISK_SSD)
+                                                if (hdd2.m_drivedetail.driveType == HDDDriveType.SSD)
                                                 {
                                                     DISK_OPTANE_REG_SSD = hdd2.m_drivedetail.m_ModelName;
                                                 }
                                                 //Intel(R) Rapid Storage Technology Legacy Driver
-                                                else if (hdd2.m_drivedetail.driveType == HDDDriveType.DISK_SATA_SSD)
+                                                else if (hdd2.m_drivedetail.driveType == HDDDriveType.SSDSCSI)
                                                 {
                                                     DISK_OPTANE_REG_SSD = hdd2.m_drivedetail.m_ModelName;
                                                     Optane_SSD = true;
                                                 }
-                                                else if (hdd2.m_drivedetail.driveType == HDDDriveType.DISK_NVME_SSD && DISK_OPTANE_NVME_SSD != "" && DISK_OPTANE_NVME_SSD != hdd2.m_drivedetail.m_ModelName)
+                                                else if (hdd2.m_drivedetail.driveType == HDDDriveType.NVME_SSD && DISK_OPTANE_NVME_SSD != "" && DISK_OPTANE_NVME_SSD != hdd2.m_drivedetail.m_ModelName)
                                                 {
                                                     DISK_OPTANE_REG_SSD = hdd2.m_drivedetail.m_ModelName;
                                                     Optane_SSD = true;
@@ -1281,17 +1281,17 @@ namespace HardDisk
                                                 // region logs it.
                                                 string[] tmpArray = tmpCustomizeData.Split(';');
 
-                                                if (hdd2.m_drivedetail.driveType == HDDDriveType.DISK_OPTANE_NVME_SSD)
+                                                if (hdd2.m_drivedetail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD)
                                                 {
                                                     tmpArray[0] = DISK_OPTANE_REG_SSD;
 
                                                     if (Optane_SSD)
                                                     {
-                                                        tmpArray[2] = HDDDriveType.DISK_OPTANE_NVME_SSD.ToString();
+                                                        tmpArray[2] = HDDDriveType.RAID0Component_OPTANE_NVME_SSD.ToString();
                                                     }
                                                     else
                                                     {
-                                                        tmpArray[2] = HDDDriveType.DISK_OPTANE_MICRON.ToString();
+                                                        tmpArray[2] = HDDDriveType.RAID0Component_OPTANE_NVME_HDD.ToString();
                                                     }
                                                     
                                                     string tmpCustomizeData_new = "";
@@ -1475,7 +1475,7 @@ namespace HardDisk
 
                 foreach (HDDStorage hdd in m_DeviceList)
                 {
-                    if (hdd.m_drivedetail.driveType == HDDDriveType.DISK_SSD || hdd.m_drivedetail.driveType == HDDDriveType.DISK_SATA_SSD)
+                    if (hdd.m_drivedetail.driveType == HDDDriveType.SSD || hdd.m_drivedetail.driveType == HDDDriveType.SSDSCSI)
                     {
                         if (hdd.m_RaidNumber != string.Empty && hdd.m_RaidNumber == m_RaidNumber
                                 && hdd.m_SSDNumber == m_SSDNumber
@@ -1699,7 +1699,7 @@ namespace HardDisk
                         {
                             if (hdd.m_DeviceTypeForMulitDevice == deviceName)
                             {
-                                if (hdd.m_IsWEARLevelStart)
+                                if (hdd.m_IsWearLevelStart)
                                 {
                                     LogDebug.Log.i("HDDStorageManager cancel all , cancel running Wear level test, device Name = " + hdd.m_DeviceTypeForMulitDevice + ", Test item Name: " + testItemName);
                                     hdd.CancelWearLevel();
@@ -2152,7 +2152,7 @@ namespace HardDisk
                                 }
                                 // For this drive type the SecurityLocked flag is ignored, so the
                                 // scan is never blocked by it.
-                                if (hdd.m_drivedetail.driveType == HDDDriveType.DISK_LAG_SATA_SSD)
+                                if (hdd.m_drivedetail.driveType == HDDDriveType.SSDSCSI)
                                 {
                                     //Intel is caching some disk really quick: SecurityLocked is always true
                                     _IdentifyDeviceResult.SecurityLocked = false;
@@ -2163,7 +2163,7 @@ namespace HardDisk
                                 // Without a successful identify, the scan is started anyway.
                                 if (bRet && _IdentifyDeviceResult.SecurityLocked)
                                 {
-                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, sMsg, DiagnosticEvent.TestProgressEventArgs.TestStatus.Error));
+                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, sMsg, DiagnosticEvent.TestProgressEventArgs.TestStatus.Error));
                                 }
                                 else
                                 {
@@ -2243,7 +2243,7 @@ namespace HardDisk
                                         sMsg = sMsg + "\n(It might be locked by Alririo Quick Access SwitchLock)";
                                     }
                                 }
-                                if (hdd.m_drivedetail.driveType == HDDDriveType.DISK_LAG_SATA_SSD)
+                                if (hdd.m_drivedetail.driveType == HDDDriveType.SSDSCSI)
                                 {
                                     //Intel is caching some disk really quick: SecurityLocked is always true
                                     _IdentifyDeviceResult.SecurityLocked = false;
@@ -2252,7 +2252,7 @@ namespace HardDisk
                                 LogDebug.Log.i("[HDDStorageManager]RunDeviceTestItem(): SecurityLocked=" + _IdentifyDeviceResult.SecurityLocked.ToString());
                                 if (bRet && _IdentifyDeviceResult.SecurityLocked)
                                 {
-                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, sMsg, DiagnosticEvent.TestProgressEventArgs.TestStatus.Error));
+                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, sMsg, DiagnosticEvent.TestProgressEventArgs.TestStatus.Error));
                                 }
                                 else
                                 {
@@ -2273,7 +2273,7 @@ namespace HardDisk
                                 {
                                     bool bSDdetect = DetectSDCard(hdd.m_Caption);
                                     // The dialog repeats until the card is found or the user
-                                    // presses Cancel. Cancel reports ReadyError and returns
+                                    // presses Cancel. Cancel reports NoDevice and returns
                                     // without the "No Device" handling below.
                                     while (!bSDdetect)
                                     {
@@ -2298,7 +2298,7 @@ namespace HardDisk
                                             LogDebug.Log.i("[HDDStorageManager] RunDeviceTestItem(): Cancel : " + hdd.m_Caption + " detected for test item: " + testItem.m_OptionName);
                                             if (m_TestProgressEvent != null)
                                             {
-                                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.ReadyError));
+                                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice));
                                             }
                                             return;
                                         }
@@ -2332,7 +2332,7 @@ namespace HardDisk
                                 long num_ban = 0;
                                 // PCIe, Optane volume, RAID SSD and eMMC drives use the SSD
                                 // default seek count. All other drives use the regular default.
-                                if (hdd.m_drivedetail.driveType == HDDDriveType.DISK_PCIE_SSD || hdd.m_drivedetail.driveType == HDDDriveType.DISK_OPTANE_VOLUME || hdd.m_drivedetail.driveType == HDDDriveType.DISK_RAID_SSD || hdd.m_drivedetail.driveType == HDDDriveType.DISK_EMMC)
+                                if (hdd.m_drivedetail.driveType == HDDDriveType.NVME_SSD || hdd.m_drivedetail.driveType == HDDDriveType.RAID0Array || hdd.m_drivedetail.driveType == HDDDriveType.RAID0Component_SSD || hdd.m_drivedetail.driveType == HDDDriveType.EMMC)
                                 {
                                     num_ban = HDDStorage.m_DefaultSSDRandomSeekTimes;
                                 }
@@ -2380,7 +2380,7 @@ namespace HardDisk
                                         sMsg = sMsg + "\n(It might be locked by Alririo Quick Access SwitchLock)";
                                     }
                                 }
-                                if (hdd.m_drivedetail.driveType == HDDDriveType.DISK_LAG_SATA_SSD)
+                                if (hdd.m_drivedetail.driveType == HDDDriveType.SSDSCSI)
                                 {
                                     //Intel is caching some disk really quick: SecurityLocked is always true
                                     _IdentifyDeviceResult.SecurityLocked = false;
@@ -2389,7 +2389,7 @@ namespace HardDisk
                                 LogDebug.Log.i("[HDDStorageManager]RunDeviceTestItem(): SecurityLocked=" + _IdentifyDeviceResult.SecurityLocked.ToString());
                                 if (bRet && _IdentifyDeviceResult.SecurityLocked)
                                 {
-                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, sMsg, DiagnosticEvent.TestProgressEventArgs.TestStatus.Error));
+                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, sMsg, DiagnosticEvent.TestProgressEventArgs.TestStatus.Error));
                                 }
                                 else
                                 {
@@ -2437,7 +2437,7 @@ namespace HardDisk
                                             LogDebug.Log.i("[HDDStorageManager] RunDeviceTestItem(): Cancel : " + hdd.m_Caption + " detected for test item: " + testItem.m_OptionName);
                                             if (m_TestProgressEvent != null)
                                             {
-                                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.ReadyError));
+                                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice));
                                             }
                                             return;
                                         }
@@ -2559,25 +2559,13 @@ namespace HardDisk
                     LogDebug.Log.i("[HDDStorageManager] RunDeviceTestItem(): NoDevice! Cannot find the target device "
                         + deviceItem.m_DeviceTypeForMulitDevice + " for test item"
                         + testItem.m_OptionName);
-                    // Every test type gets the same ReadyError "No Device" result. The switch only
-                    // lists the types by name.
+                    // Every test type gets the same "No Device" result.
                     switch (testType)
                     {
-                        case TestType.AutoTest:
-                        case TestType.CustomTest:
-                        case TestType.QuickTest:
-                        case TestType.SingleTest:
-                        case TestType.WTDiag:
-                        case TestType.Quest:
-                            if (m_TestProgressEvent != null)
-                            {
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.ReadyError));
-                            }
-                            return;
                         default:
                             if (m_TestProgressEvent != null)
                             {
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.ReadyError));
+                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice));
                             }
                             return;
                     }
@@ -2672,7 +2660,7 @@ namespace HardDisk
                 {
                     LogDebug.Log.i("HDDStorageManager RunDeviceTestItem: The HDD name: " + hdd.m_Name);
 
-                    if ((hdd.m_drivedetail.driveType != HDDDriveType.DISK_SSD && hdd.m_drivedetail.driveType != HDDDriveType.DISK_SATA_SSD) && hdd.m_BadSectorScanner != null)
+                    if ((hdd.m_drivedetail.driveType != HDDDriveType.SSD && hdd.m_drivedetail.driveType != HDDDriveType.SSDSCSI) && hdd.m_BadSectorScanner != null)
                     {
                         hdd.m_BadSectorScanner.m_b_flag_hasrun = false;
                         hdd.m_BadSectorScanner.m_b_flag_cancel = false;
@@ -3063,9 +3051,9 @@ namespace HardDisk
             {
                 if (e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.Cancelled
                     || e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.Error
-                    || e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.Passed
-                    || e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.ReadyError
-                    || e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.Skipped
+                    || e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.Pass
+                    || e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice
+                    || e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.NotSupported
                     || e.m_TestStatus == DiagnosticEvent.TestProgressEventArgs.TestStatus.Warning)
                 {
                     foreach (ADCommonType.SelectDevice sd in m_CurrentDeviceList)
@@ -3131,7 +3119,7 @@ namespace HardDisk
                             m_TestAllDoneEvent(this, new DiagnosticEvent.TestAllDoneEventArgs(this.m_Type));
                         }
 
-                        if (e.m_TestStatus != DiagnosticEvent.TestProgressEventArgs.TestStatus.Started
+                        if (e.m_TestStatus != DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing
                             && !m_IsCancelAll)
                         {
                             bool bLaunch = false;

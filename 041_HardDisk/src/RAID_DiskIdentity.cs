@@ -136,7 +136,7 @@ namespace HardDisk
                         if (!disk_info.m_ModelName.ToLower().Contains("raid") && !disk_info.m_ModelName.ToLower().Contains("optane"))
                         {
                             Log.w("[RAID_DiskIdentity] Retrieve(): Misjudge RAID Array !! => Reset BusType & DiskType ");
-                            disk_info.driveType = HDDDriveType.DriveTypeCDROM;
+                            disk_info.driveType = HDDDriveType.UNKNOWN;
                             continue;
                         }
                     }
@@ -296,12 +296,12 @@ namespace HardDisk
                                     {
                                         if (_raid_comp_info.bNvmeSupport)
                                         {//DriveTypeRAIDComponent_SSD_NVME
-                                            _ddd.driveType = HDDDriveType.DriveTypeRAIDComponent_SSD_NVME;
+                                            _ddd.driveType = HDDDriveType.RAID0Component_NVME_HDD;
                                             _ddd.m_IsIntelRSTCmdSuccessful = true;
                                         }
                                         else
                                         {//DriveTypeRAIDComponent_HDD
-                                            _ddd.driveType = HDDDriveType.DriveTypeRAIDComponent_HDD;
+                                            _ddd.driveType = HDDDriveType.RAID0Component_HDD;
                                             _ddd.m_IsIntelRSTCmdSuccessful = false;
                                         }
                                     }
@@ -309,12 +309,12 @@ namespace HardDisk
                                     {
                                         if (_raid_comp_info.bNvmeSupport)
                                         {//DriveTypeRAIDComponent_NVME_SSD 
-                                            _ddd.driveType = HDDDriveType.DriveTypeRAIDComponent_NVME_SSD;                                           
+                                            _ddd.driveType = HDDDriveType.RAID0Component_NVME_SSD;                                           
                                             _ddd.m_IsIntelRSTCmdSuccessful = true;
                                         }
                                         else
                                         {//DriveTypeRAIDComponent_SSD 
-                                            _ddd.driveType = HDDDriveType.DriveTypeRAIDComponent_SSD;
+                                            _ddd.driveType = HDDDriveType.RAID0Component_SSD;
                                             _ddd.m_IsIntelRSTCmdSuccessful = false;
                                         }
                                     }                                    
@@ -328,7 +328,7 @@ namespace HardDisk
                                     _ddd.m_iDiskDriveNumber = disk_info.m_iDiskDriveNumber;
                                     Log.i("The model name of the raid component is " + _ddd.m_ModelName);
                                     Log.i("The smart support for raid component is " + _raid_comp_info.mSMART_FeatureSet_State.ToString());
-                                    if (_raid_comp_info.mSMART_FeatureSet_State == SMART_FEATURE_SET_STATE.Enable)
+                                    if (_raid_comp_info.mSMART_FeatureSet_State == SMART_FEATURE_SET_STATE.Available)
                                     {
                                         _ddd.smart.m_IsSupportSMARTInfo = true;
                                         _ddd.smart.m_IsSupportSMARTSelfTest = true;
@@ -352,7 +352,7 @@ namespace HardDisk
                                 if (_result)
                                 {
                                     Log.i("[RAID_DiskIdentityRetriever] Retrieve(): Run Intel RST command successfully, assign disk type RAID0Component_OPTANE_NVME_SSD");
-                                    _ddd.driveType = HDDDriveType.DriveTypeRAIDComponent_OPTANE_NVME_SSD;
+                                    _ddd.driveType = HDDDriveType.RAID0Component_OPTANE_NVME_SSD;
                                     _ddd.rotationRate = 0;
                                     _ddd.m_IsIntelRSTCmdSuccessful = true;
                                     _ddd.m_interface = "SCSI";
@@ -403,11 +403,11 @@ namespace HardDisk
                     }
 
 
-                    disk_info.driveType = HDDDriveType.DriveTypeRAID0_Array;
+                    disk_info.driveType = HDDDriveType.RAID0Array;
                 }
                 else if (disk_info.driveBusType == STORAGE_BUS_TYPE.BusTypeSd || disk_info.driveBusType == STORAGE_BUS_TYPE.BusTypeMmc)
                 {
-                    disk_info.driveType = HDDDriveType.DriveTypeEMMC;
+                    disk_info.driveType = HDDDriveType.EMMC;
                     // Get EMMC information by Smartctl.exe
                     SmartctlGetDiskInfo cSmartctlGetDiskInfoCmd = new SmartctlGetDiskInfo();
                     bool bRC = cSmartctlGetDiskInfoCmd.GetEMMCDiskInformation(disk_info.m_iDiskDriveNumber, disk_info);
@@ -418,7 +418,7 @@ namespace HardDisk
                 }
                 else if (disk_info.driveBusType == STORAGE_BUS_TYPE.BusTypeUsb)
                 {
-                    disk_info.driveType = HDDDriveType.DriveTypeUsbFlash; //for usb disk 
+                    disk_info.driveType = HDDDriveType.USBStorage_SSD; //for usb disk 
                     if (raid1_ware_list == null)
                     {
                         raid1_ware_list = new List<DiskDriveDetail>();
@@ -427,7 +427,7 @@ namespace HardDisk
                 }
                 else if (disk_info.driveBusType == STORAGE_BUS_TYPE.BusTypeNvme) //--> Add for disable No idensify device item
                 {
-                    disk_info.driveType = HDDDriveType.DriveTypeNVME;             
+                    disk_info.driveType = HDDDriveType.NVME_SSD;             
                     NVME _nvme = new NVME();
                     NVME.NVME_IDENTIFY_CONTROLLER_DATA _data = new NVME.NVME_IDENTIFY_CONTROLLER_DATA();
                     int _pd_error = 0;
@@ -471,7 +471,7 @@ namespace HardDisk
                 Log.v(string.Format(" - Serial Number     : {0}", disk.m_SerialNum));
                 Log.v(string.Format(" - Firmware Version  : {0}", disk.m_FirmwareVer));
                 Log.v(string.Format(" - HDD Bus Type      : {0}", disk.driveBusType));
-                if (disk.driveType == HDDDriveType.DriveTypeRAIDComponent_HDD || disk.driveType == HDDDriveType.DriveTypeRAIDComponent_SSD)
+                if (disk.driveType == HDDDriveType.RAID0Component_HDD || disk.driveType == HDDDriveType.RAID0Component_SSD)
                 {
                     Log.v(string.Format(" - RAID Component Num: {0}", disk.m_iRAIDCompNumber));
                     Log.v(string.Format(" - Rotation Support  : {0}", disk.m_bSupportRotation.ToString()));
@@ -682,15 +682,15 @@ namespace HardDisk
                             {
                                 if(_temp_word2.ToUpper().Contains("SATA SSD"))
                                 {
-                                    OptaneDrive.driveType = HDDDriveType.DriveTypeSATA_SSD;
+                                    OptaneDrive.driveType = HDDDriveType.SSD;
                                 }
                                 else if (_temp_word2.ToUpper().Contains("SATA HDD"))
                                 {
-                                    OptaneDrive.driveType = HDDDriveType.DriveTypeSATA_HDD;
+                                    OptaneDrive.driveType = HDDDriveType.HDD;
                                 }
                                 else if (_temp_word2.ToUpper().Contains("PCIE SSD"))
                                 {
-                                    OptaneDrive.driveType = HDDDriveType.DriveTypeRAIDComponent_OPTANE_NVME_SSD;
+                                    OptaneDrive.driveType = HDDDriveType.RAID0Component_OPTANE_NVME_SSD;
                                 }
                             }
                         }

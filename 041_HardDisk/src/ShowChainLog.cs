@@ -31,7 +31,7 @@ namespace HardDisk
                 {
                     Log.i("[ShowChainLog] Retrieve(): Now export the log using the information filled by chain: " + diskDetail.m_ModelName + "( SN: " + diskDetail.m_SerialNum + ", FW: " + diskDetail.m_FirmwareVer + ") ");
                     log += "The Disk information for disk id " + diskDetail.m_iDiskDriveNumber;
-                    if (diskDetail.driveType == HDDDriveType.RAID_ARRAY_COMPONENT || diskDetail.driveType == HDDDriveType.RAID_MEMBER)
+                    if (diskDetail.driveType == HDDDriveType.RAID0Component_SSD || diskDetail.driveType == HDDDriveType.RAID0Component_HDD)
                     {
                         log += "-" + diskDetail.m_iRAIDCompNumber;
                     }
@@ -85,11 +85,11 @@ namespace HardDisk
                         Log.e("[ShowChainLog] Retrieve():  Exception on parsing attribute value => " + exp.ToString());
 		            }
 
-                    if (diskDetail.driveType == HDDDriveType.SATA)
+                    if (diskDetail.driveType == HDDDriveType.SSD)
                     {
                         log += "\n" + "Wear Level support: " + diskDetail.wearLevel.m_IsSupportWearLevel;
                     }
-                    if (diskDetail.driveType == HDDDriveType.SATA || diskDetail.driveType == HDDDriveType.OTHERS || diskDetail.driveType == HDDDriveType.RAID_MEMBER || diskDetail.driveType == HDDDriveType.RAID_ARRAY_COMPONENT || diskDetail.driveType == HDDDriveType.EMMC)
+                    if (diskDetail.driveType == HDDDriveType.SSD || diskDetail.driveType == HDDDriveType.OTHER || diskDetail.driveType == HDDDriveType.RAID0Component_HDD || diskDetail.driveType == HDDDriveType.RAID0Component_SSD || diskDetail.driveType == HDDDriveType.EMMC)
                     {
                         log += "\n" + "SMART Wear Level support: " + diskDetail.wearLevel.m_IsSupportSMARTWearLevel;
                     }

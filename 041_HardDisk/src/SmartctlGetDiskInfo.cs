@@ -1,4 +1,5 @@
 using ADCommonType;
+using DiagnosticPlugin;
 using System;
 using System.Linq;
 using System.Management;
@@ -94,7 +95,7 @@ namespace HardDisk
                 // Overwritten on every success, unlike the identity fields above, and left false
                 // when the output has no "SMART support is: Enabled" line.
                 diskDetail.m_IsSmartEnable = hdd_identity_structure.bSMARTSetState;
-                if (hdd_identity_structure.mSMARTSetSupport == SMART_FEATURE_SET_STATE.FEATURE_AVAILABLE)
+                if (hdd_identity_structure.mSMARTSetSupport == SMART_FEATURE_SET_STATE.Available)
                 {
                     diskDetail.smart.m_IsSupportSMARTInfo = true;
                     diskDetail.smart.m_IsSupportSMARTSelfTest = true;
@@ -309,19 +310,19 @@ namespace HardDisk
                                     }
                                     else if(value.Contains("Available"))
                                     {
-                                        hddInfo.mSMARTSetSupport = SMART_FEATURE_SET_STATE.FEATURE_AVAILABLE;
+                                        hddInfo.mSMARTSetSupport = SMART_FEATURE_SET_STATE.Available;
                                     }
                                     else if (value.Contains("Unavailable"))
                                     {
-                                        hddInfo.mSMARTSetSupport = SMART_FEATURE_SET_STATE.FEATURE_UNAVAILABLE;
+                                        hddInfo.mSMARTSetSupport = SMART_FEATURE_SET_STATE.Unavailable;
                                     }
                                     else if (value.Contains("Ambiguous"))
                                     {
-                                        hddInfo.mSMARTSetSupport = SMART_FEATURE_SET_STATE.FEATURE_AMBIGUOUS;
+                                        hddInfo.mSMARTSetSupport = SMART_FEATURE_SET_STATE.Ambiguous;
                                     }
                                     else
                                     {
-                                        hddInfo.mSMARTSetSupport = SMART_FEATURE_SET_STATE.FEATURE_NULL;
+                                        hddInfo.mSMARTSetSupport = SMART_FEATURE_SET_STATE.Unknown;
                                     }
                                     break;
 

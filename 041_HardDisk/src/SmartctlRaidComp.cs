@@ -565,19 +565,19 @@ namespace HardDisk
                                 {
                                     if (Value.Contains("Available"))
                                     {
-                                        RAID0Comp.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.AVAILABLE;
+                                        RAID0Comp.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.Available;
                                     }
                                     else if (Value.Contains("Unavailable"))
                                     {
-                                        RAID0Comp.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.UNAVAILABLE;
+                                        RAID0Comp.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.Unavailable;
                                     }
                                     else if (Value.Contains("Ambiguous"))
                                     {
-                                        RAID0Comp.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.AMBIGUOUS;
+                                        RAID0Comp.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.Ambiguous;
                                     }
                                     else
                                     {
-                                        RAID0Comp.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.INIT;
+                                        RAID0Comp.mSMART_FeatureSet_State = SMART_FEATURE_SET_STATE.Unknown;
                                     }
                                 }
                                 break;

@@ -8,6 +8,7 @@ using System.Timers;
 using System.Xml.XPath;
 using DiagnosticEvent;
 using ADCommonType;
+using DiagnosticPlugin;
 using LogDebug;
 
 namespace HardDisk
@@ -447,7 +448,7 @@ namespace HardDisk
                         "Send progress event to UI. current progress: " + progress1 + ", " +
                         "current position = " + curScanPos);
 
-                SendProgressEvent(progress1, "testing", TestProgressEventArgs.TestStatus.TEST_INPROGRESS);
+                SendProgressEvent(progress1, "testing", TestProgressEventArgs.TestStatus.Testing);
 
                 m_progress = progress1;
                 }
@@ -551,7 +552,7 @@ namespace HardDisk
             {
                 //send progress event
                 Log.d("Set the progress and state into Testing");
-                SendProgressEvent(0, "Scan the disk", TestProgressEventArgs.TestStatus.TEST_INPROGRESS);
+                SendProgressEvent(0, "Scan the disk", TestProgressEventArgs.TestStatus.Testing);
 
                 Log.d("[Surface] Scan(): The block size = " + m_dwBlockSize);
                 Log.d("[Surface] Scan(): The start address of scanning = " + m_llstartAdd);
@@ -610,7 +611,7 @@ namespace HardDisk
             // Percent of the range from start to end; for example, start 0, end 1000 and position
             // 250 give 25. This is undefined when the end equals the start.
             float progress = (float)((float)(_curScanPos - m_llstartAdd) / (float)(m_llendAdd - m_llstartAdd)) * 100;
-            SendProgressEvent(progress, strlog, TestProgressEventArgs.TestStatus.TEST_INPROGRESS);
+            SendProgressEvent(progress, strlog, TestProgressEventArgs.TestStatus.Testing);
             Log.d(strlog);
         }
 

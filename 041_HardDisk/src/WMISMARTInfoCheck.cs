@@ -49,7 +49,7 @@ namespace HardDisk
             foreach (DiskDriveDetail diskDetail in DiskDetailList)
             {
                 Log.i("[WMISMARTInfoCheck] Retrieve(): Now ready to check if the drive vendor is intel for disk: " + diskDetail.m_ModelName + "( SN: " + diskDetail.m_SerialNum + ", FW: " + diskDetail.m_FirmwareVer + ") ");
-                if (diskDetail.driveType != HDDDriveType.RAID_ARRAY_COMPONENT && diskDetail.driveType != HDDDriveType.RAID_MEMBER)//We cannot check if it is Intel by WMI for Raid
+                if (diskDetail.driveType != HDDDriveType.RAID0Component_SSD && diskDetail.driveType != HDDDriveType.RAID0Component_HDD)//We cannot check if it is Intel by WMI for Raid
                 {
                     if (SupportWMI)
                     {

@@ -211,9 +211,9 @@ namespace HardDisk
                 bool rt = false;
                 // NVMe drive types never consult the XML rules; they always get the NVME method,
                 // whatever their model or firmware.
-                if (driveType == HDDDriveType.DiskDeviceType_PCIe_NVME || driveType == HDDDriveType.DiskDeviceType_PCIe_NVME_SAMSUNG ||
-                    driveType == HDDDriveType.DiskDeviceType_PCIe_NVME_TOSHIBA || driveType == HDDDriveType.DiskDeviceType_PCIe_NVME_SK_HYNIX ||
-                    driveType == HDDDriveType.DiskDeviceType_PCIe_NVME_INTEL)
+                if (driveType == HDDDriveType.NVME_SSD || driveType == HDDDriveType.NVME_HDD ||
+                    driveType == HDDDriveType.RAID0Component_NVME_SSD || driveType == HDDDriveType.RAID0Component_NVME_HDD ||
+                    driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD)
                 {
                     wlmethodid = WEARLEVELMETHODID.NVME;
                 }

@@ -28,7 +28,7 @@ namespace HardDisk
                 Log.i("[DefaultCheckSupport]CheckSupport(): drive model name: " + _detail.m_ModelName + "drive type" + _detail.driveType.ToString() + ", bus type: " + _detail.driveBusType.ToString());
 
                 // Only plain SSD types are accepted; other SSD kinds use their own factories.
-                if(_detail.driveType != HDDDriveType.DRIVETYPE_SSD) //the SSD type is not SSD, so return false. Except SSD, other kind of SSD has their own wear level method. Currently V1.0.2766.0, the SSD drive, will contain HDDDriveType.DRIVETYPE_RAID0_COMPONENT etc...
+                if(_detail.driveType != HDDDriveType.SSD) //the SSD type is not SSD, so return false. Except SSD, other kind of SSD has their own wear level method. Currently V1.0.2766.0, the SSD drive, will contain HDDDriveType.RAID0Component_SSD etc...
                 {
                     Log.i("[DefaultCheckSupport]CheckSupport(): the SSD type is not SSD, so NotSupport.");
                     return false;
@@ -113,7 +113,7 @@ namespace HardDisk
 
                 
                 //1. check the disk drive type  should be SSD.
-                if (_detail.driveType != HDDDriveType.DRIVETYPE_SSD) //the SSD type is not SSD, so return false. Except SSD, other kind of SSD has their own wear level method
+                if (_detail.driveType != HDDDriveType.SSD) //the SSD type is not SSD, so return false. Except SSD, other kind of SSD has their own wear level method
                 {
                     Log.i("[DefaultCheckSupport]Test(): the SSD type is not SSD, so NotSupport.");
                     result = WearLevel.WEARLEVELRESULT.NotSupported;

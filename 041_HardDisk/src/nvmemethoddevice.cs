@@ -33,7 +33,7 @@ namespace HardDisk
 
                 // Drives under Intel RST or in NVMe RAID component roles are read through the RST
                 // path; all other drives use the direct health log query.
-                if (_detail.driveType == HDDDriveType.DRIVETYPE_SSD_NVME_IRST || _detail.driveType == HDDDriveType.DRIVETYPE_SSD_NVME_RAID0_COMPONENT || _detail.driveType == HDDDriveType.DRIVETYPE_SSD_NVME_RAID1_COMPONENT)
+                if (_detail.driveType == HDDDriveType.NVME_HDD || _detail.driveType == HDDDriveType.RAID0Component_NVME_SSD || _detail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD)
                 {
                     bFlag = osNVME.QueryIntelRstNvmeSMART(_detail.m_iDiskDriveNumber, ref pHealthInfo, ref pssError);
                 }
@@ -93,11 +93,11 @@ namespace HardDisk
 
                 // A non-NVMe type sets NotSupported, but the code still runs the query below, and
                 // a successful read overwrites that result.
-                if (_detail.driveType != HDDDriveType.DRIVETYPE_SSD_NVME &&
-                    _detail.driveType != HDDDriveType.DRIVETYPE_SSD_NVME_RAID &&
-                    _detail.driveType != HDDDriveType.DRIVETYPE_SSD_NVME_IRST &&
-                    _detail.driveType != HDDDriveType.DRIVETYPE_SSD_NVME_RAID0_COMPONENT &&
-                    _detail.driveType != HDDDriveType.DRIVETYPE_SSD_NVME_RAID1_COMPONENT) //the SSD type is not NVME, so return false
+                if (_detail.driveType != HDDDriveType.NVME_SSD &&
+                    _detail.driveType != HDDDriveType.RAID0Component_NVME_HDD &&
+                    _detail.driveType != HDDDriveType.NVME_HDD &&
+                    _detail.driveType != HDDDriveType.RAID0Component_NVME_SSD &&
+                    _detail.driveType != HDDDriveType.RAID0Component_OPTANE_NVME_SSD) //the SSD type is not NVME, so return false
                 {
                     Log.i("[NVMEWearLevelTest]Test(): the drive type is not NVME, so NotSupport.");
                     result = WearLevel.WEARLEVELRESULT.NotSupported;
@@ -110,7 +110,7 @@ namespace HardDisk
                 bool bFlag = false;
 				
                 // Same routing as CheckSupport: RST and RAID component drives use the RST query.
-                if (_detail.driveType == HDDDriveType.DRIVETYPE_SSD_NVME_IRST || _detail.driveType == HDDDriveType.DRIVETYPE_SSD_NVME_RAID0_COMPONENT || _detail.driveType == HDDDriveType.DRIVETYPE_SSD_NVME_RAID1_COMPONENT)
+                if (_detail.driveType == HDDDriveType.NVME_HDD || _detail.driveType == HDDDriveType.RAID0Component_NVME_SSD || _detail.driveType == HDDDriveType.RAID0Component_OPTANE_NVME_SSD)
                 {
                     bFlag = osNVME.QueryIntelRstNvmeSMART(_detail.m_iDiskDriveNumber, ref pHealthInfo, ref pssError);
                 }

@@ -27,11 +27,11 @@ namespace HardDisk
 
                 // Only these drive types go on to the SMART check; NVMe types are handled by the
                 // NVMe classes.
-                if (_detail.driveType != HDDDriveType.DRIVETYPE_SSD && //detect the SSD
-                    _detail.driveType != HDDDriveType.DRIVETYPE_SSD_SCSI && //detect the SSD behind SCSI
-                    _detail.driveType != HDDDriveType.DRIVETYPE_RAID0_COMPONENT && //detect the SSD behind SATA/EtSATA RAID0 array
-                    _detail.driveType != HDDDriveType.DRIVETYPE_RAID1_COMPONENT && //detect the SSD behind SATA RAID1 array
-                    _detail.driveType != HDDDriveType.DRIVETYPE_SSD_PCIE // PCIE SSD
+                if (_detail.driveType != HDDDriveType.SSD && //detect the SSD
+                    _detail.driveType != HDDDriveType.SSDSCSI && //detect the SSD behind SCSI
+                    _detail.driveType != HDDDriveType.RAID0Component_SSD && //detect the SSD behind SATA/EtSATA RAID0 array
+                    _detail.driveType != HDDDriveType.RAID0Component_HDD && //detect the SSD behind SATA RAID1 array
+                    _detail.driveType != HDDDriveType.NVME_SSD // PCIE SSD
                    ) //the SSD type is not SSD/SSDSCSI/RAID0Component, so return false
                 {
                     Log.i("[SandiskUCheckSupport]CheckSupport(): the SSD type is not SSD/SSDSCSI/RAID0Component, so NotSupport." + _detail.driveType.ToString());
