@@ -32,11 +32,11 @@ namespace ACCADSUtility
                         // Matching is case-insensitive because the type field is upper-cased
                         // first. An unlisted type still yields an entry, marked UnKnown.
                         string type = (string)info[2].ToUpperInvariant();
-                        if (type == "HDD" || type == "HDDSCSI" || type == "USBSTORAGE_HDD")
+                        if (type == "HDD" || type == "RAID0COMPONENT_HDD" || type == "HDDSCSI" || type == "USBSTORAGE_HDD")
                         {
                             deviceType = ACCADSManager.DriveType.HDD;
                         }
-                        else if (type == "SSD" || type == "RAID0COMPONENT" || type == "SSDSCSI" || type == "USBSTORAGE_SSD")
+                        else if (type == "SSD" || type == "RAID0COMPONENT_SSD" || type == "SSDSCSI" || type == "USBSTORAGE_SSD")
                         {
                             deviceType = ACCADSManager.DriveType.SSD;
                         }

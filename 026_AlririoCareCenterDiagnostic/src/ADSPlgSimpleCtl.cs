@@ -381,7 +381,7 @@ namespace Alririo.CareCenter.Diagnostic
 
                                         // Up to five ping tries. Each failure but the last reports
                                         // 20 percent per try (20, 40, 60, 80); success reports
-                                        // Complete and the fifth failure reports Fail, both at
+                                        // Pass and the fifth failure reports Failed, both at
                                         // 100.
                                         for (int i = 0; i < 5; i++)
                                         {
@@ -399,7 +399,7 @@ namespace Alririo.CareCenter.Diagnostic
                                                         100,
                                                         string.Empty,
                                                         string.Empty,
-                                                        DiagnosticEvent.TestProgressEventArgs.TestStatus.Complete));
+                                                        DiagnosticEvent.TestProgressEventArgs.TestStatus.Pass));
                                                 break;
                                             }
                                             else
@@ -416,7 +416,7 @@ namespace Alririo.CareCenter.Diagnostic
                                                           ((float)(i + 1)) * 20,
                                                           string.Empty,
                                                           string.Empty,
-                                                          DiagnosticEvent.TestProgressEventArgs.TestStatus.TestMessage));
+                                                          DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing));
                                                 }
                                                 else
                                                 {
@@ -430,7 +430,7 @@ namespace Alririo.CareCenter.Diagnostic
                                                         100,
                                                         string.Empty,
                                                         string.Empty,
-                                                        DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                                        DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
                                                 }
                                             }
                                         }
@@ -443,7 +443,7 @@ namespace Alririo.CareCenter.Diagnostic
 
                                 // Any exception from the plugin is caught below and logged, and
                                 // the remaining items still run.
-                                foundDM.RunTest(TestType.TestType_OneItemOneDevice, testItem, device);
+                                foundDM.RunTest(TestType.Individual, testItem, device);
                             }
                             catch (Exception ex)
                             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Alririo.CareCenter.ACCEvents;
 using System.Threading;
-using DeviceDiagnoserHandler;
 using Microsoft.Win32;
 using LogDebug;
 
@@ -147,19 +146,19 @@ namespace Alririo.CareCenter.Diagnostic
                     item.m_progress = progress;
                     switch (testStatus)
                     {
-                        case TestProgressEventArgs.TestStatus.Start:
+                        case TestProgressEventArgs.TestStatus.Testing:
                             item.m_enTestResult = TestResult.Testing;
                             break;
                         case TestProgressEventArgs.TestStatus.Pass:
                             item.m_enTestResult = TestResult.Pass;
                             break;
-                        case TestProgressEventArgs.TestStatus.Fail:
+                        case TestProgressEventArgs.TestStatus.Failed:
                             item.m_enTestResult = TestResult.Failed;
                             break;
-                        case TestProgressEventArgs.TestStatus.Cancel:
+                        case TestProgressEventArgs.TestStatus.Cancelled:
                             item.m_enTestResult = TestResult.Cancelled;
                             break;
-                        case TestProgressEventArgs.TestStatus.NotSupport:
+                        case TestProgressEventArgs.TestStatus.NotSupported:
                             item.m_enTestResult = TestResult.NotSupported;
                             break;
                         case TestProgressEventArgs.TestStatus.Timeout:
@@ -231,8 +230,8 @@ namespace Alririo.CareCenter.Diagnostic
             m_bSupportParallel = supportParallel;
         }
         /// <summary>
-        /// Entries of m_UISelectDeviceList are paired with m_DeviceList by position; the index
-        /// advances only after a successful add.
+        /// Entries of m_UISelectDeviceList are paired with the m_DeviceList device of the same
+        /// m_DeviceTypeForMulitDevice (devices without test items have no UI entry).
         /// </summary>
         public MultiDevicesTests(DiagnosticPlugin.DeviceManager dm)
         {
@@ -240,13 +239,12 @@ namespace Alririo.CareCenter.Diagnostic
             if (null == dm.m_UISelectDeviceList)
                 return;
             m_lDeviceList = new List<DeviceTests>();
-            int i = 0;
             foreach (ADCommonType.SelectDevice selectDevice in dm.m_UISelectDeviceList)
             {
                 try
                 {
-                    m_lDeviceList.Add(new DeviceTests(selectDevice, dm.m_DeviceList[i].m_HWInfo));
-                    i++;
+                    DiagnosticPlugin.Device device = dm.m_DeviceList.Find(d => d.m_DeviceTypeForMulitDevice == selectDevice.m_DeviceTypeForMulitDevice);
+                    m_lDeviceList.Add(new DeviceTests(selectDevice, device.m_HWInfo));
                 }
                 catch (Exception) { }
             }

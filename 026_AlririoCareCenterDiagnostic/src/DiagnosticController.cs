@@ -400,7 +400,7 @@ namespace Alririo.CareCenter.Diagnostic
                 if (ArgObj is List<GroupTestItem> && _pDeviceDiagnoser != null)
                 {
                     List<GroupTestItem> lGTI = ArgObj as List<GroupTestItem>;
-                    _pDeviceDiagnoser.SelectTest(lGTI, TestType.multiDevice);
+                    _pDeviceDiagnoser.SelectTest(lGTI, TestType.Individual);
                     LogDebug.Log.i("[ACCStd] _pDeviceDiagnoser.SelectTest");
                 }
                 else
@@ -425,9 +425,9 @@ namespace Alririo.CareCenter.Diagnostic
             LogDebug.Log.w("[DiagnosticController] [DiagnoserErrorType] Get error: " + e.GetErrorType());
             if (ErrorEvent != null)
             {
-                // Every engine error is reported as UnknownError; the engine's own type only
-                // reaches the log.
-                ErrorEvent(this, new ACCEvents.ErrorEventArgs(ACCEvents.ErrorType.UnknownError));
+                // Every engine error is reported as Diagnostic_UnknownError; the engine's own type
+                // only reaches the log.
+                ErrorEvent(this, new ACCEvents.ErrorEventArgs(ACCEvents.ErrorType.Diagnostic_UnknownError));
             }
         }
 
@@ -455,9 +455,9 @@ namespace Alririo.CareCenter.Diagnostic
 
             if (bFinishGetInitDevInfo && ErrorEvent != null)
             {
-                // ErrorType.None is used here as the signal that both engines have delivered
-                // initial device info.
-                ErrorEvent(this, new ACCEvents.ErrorEventArgs(ACCEvents.ErrorType.None));
+                // Diagnostic_InitComplete is the signal that both engines have delivered initial
+                // device info.
+                ErrorEvent(this, new ACCEvents.ErrorEventArgs(ACCEvents.ErrorType.Diagnostic_InitComplete));
             }
         }
 
@@ -472,31 +472,31 @@ namespace Alririo.CareCenter.Diagnostic
                 return;
             }
 
-            // Pass is the fallback, so an engine status with no case here is reported as Pass.
-            ACCEvents.TestProgressEventArgs.TestStatus testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Pass;
+            // None is the fallback, so an engine status with no case here is never reported as
+            // a result.
+            ACCEvents.TestProgressEventArgs.TestStatus testStatus = ACCEvents.TestProgressEventArgs.TestStatus.None;
 
             switch (e.m_TestStatus)
             {
                 case DiagnosticEvent.TestProgressEventArgs.TestStatus.Pass:
                     testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Pass;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail:
-                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Fail;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed:
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Error:
+                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Failed;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Hold:
-                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Hold;
-                    break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.WaitConfirm:
-                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.WaitConfirm;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Timeout:
+                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Timeout;
                     break;
                 case DiagnosticEvent.TestProgressEventArgs.TestStatus.Warning:
                     testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Warning;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Cancel:
-                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Cancel;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Cancelled:
+                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Cancelled;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.NotAvailable:
-                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.NotAvailable;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.NotSupported:
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice:
+                    testStatus = ACCEvents.TestProgressEventArgs.TestStatus.NotSupported;
                     break;
                 case DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing:
                     testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Testing;

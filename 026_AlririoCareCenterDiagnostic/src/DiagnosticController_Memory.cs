@@ -402,7 +402,7 @@ namespace Alririo.CareCenter.Diagnostic
                     // below is never reached for it.
                     if (_pDeviceDiagnoser != null && ArgObj is List<ADCommonType.GroupTestItem>)
                     {
-                        _pDeviceDiagnoser.SelectTest(lSrcGroupItem, ADCommonType.TestType.TestTypeDTX);
+                        _pDeviceDiagnoser.SelectTest(lSrcGroupItem, ADCommonType.TestType.Individual);
                         Log.i("[ACCStd] _pDeviceDiagnoser.SelectTest");
                         return;
                     }
@@ -435,7 +435,7 @@ namespace Alririo.CareCenter.Diagnostic
             Log.w(COMPONENT + "[DiagnoserErrorType] Get error: " + e.GetErrorType().ToString());
             if (ErrorEvent != null)
             {
-                ErrorEvent(this, new ACCEvents.ErrorEventArgs(ACCEvents.ErrorType.DEVICEDIAGNOSER_ERROR));
+                ErrorEvent(this, new ACCEvents.ErrorEventArgs(ACCEvents.ErrorType.Diagnostic_UnknownError));
             }
         }
 
@@ -461,7 +461,7 @@ namespace Alririo.CareCenter.Diagnostic
                 {
                     _bADSPlgSimpleCtlReady = true;
                 }
-                // DEVICECHANGE_MSG is raised only after both the native diagnoser and the plugin
+                // Diagnostic_InitComplete is raised only after both the native diagnoser and the plugin
                 // controller have reported device info at least once. From then on, every
                 // device-info callback from either source raises it again.
                 bReady = _bDeviceDiagnoserReady & _bADSPlgSimpleCtlReady;
@@ -471,7 +471,7 @@ namespace Alririo.CareCenter.Diagnostic
             // is used if a subscriber detaches in between.
             if (bReady && ErrorEvent != null)
             {
-                ErrorEvent(this, new ACCEvents.ErrorEventArgs(ACCEvents.ErrorType.DEVICECHANGE_MSG));
+                ErrorEvent(this, new ACCEvents.ErrorEventArgs(ACCEvents.ErrorType.Diagnostic_InitComplete));
             }
         }
 
@@ -492,32 +492,31 @@ namespace Alririo.CareCenter.Diagnostic
             if (TestProgressEvent == null)
             { return; }
             ACCEvents.TestProgressEventArgs.TestStatus teststatus = new ACCEvents.TestProgressEventArgs.TestStatus();
-            // Any status not in the list leaves the default value of the ACC status enum.
+            // Any status not in the list leaves the default value of the ACC status enum (None).
             switch (e.m_TestStatus)
             {
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.CANCELED:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.CANCELED;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Cancelled:
+                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Cancelled;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.COMPLETE:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.COMPLETE;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed:
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Error:
+                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Failed;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.FAIL:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.FAIL;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Pass:
+                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Pass;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.PASS:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.PASS;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing:
+                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Testing;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.PROCESS:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.PROCESS;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Timeout:
+                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Timeout;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.TIMEOUT:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.TIMEOUT;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Warning:
+                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Warning;
                     break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.WARNING:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.WARNING;
-                    break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.NOTSUPPORT:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.NOTSUPPORT;
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.NotSupported:
+                case DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice:
+                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.NotSupported;
                     break;
             }
 
@@ -811,25 +810,25 @@ namespace Alririo.CareCenter.Diagnostic
                 case ADCommonType.TestExcuteResult.None:
                     this.m_enTestResult = TestResult.None;
                     break;
-                case ADCommonType.TestExcuteResult.PASS:
+                case ADCommonType.TestExcuteResult.Pass:
                     this.m_enTestResult = TestResult.Pass;
                     break;
-                case ADCommonType.TestExcuteResult.FAIL:
+                case ADCommonType.TestExcuteResult.Failed:
                     this.m_enTestResult = TestResult.Failed;
                     break;
-                case ADCommonType.TestExcuteResult.TESTING:
+                case ADCommonType.TestExcuteResult.Testing:
                     this.m_enTestResult = TestResult.Testing;
                     break;
-                case ADCommonType.TestExcuteResult.CANCELLED:
+                case ADCommonType.TestExcuteResult.Cancelled:
                     this.m_enTestResult = TestResult.Cancelled;
                     break;
-                case ADCommonType.TestExcuteResult.NOTSUPPORT:
+                case ADCommonType.TestExcuteResult.NotSupported:
                     this.m_enTestResult = TestResult.NotSupported;
                     break;
-                case ADCommonType.TestExcuteResult.TIMEOUT:
+                case ADCommonType.TestExcuteResult.Timeout:
                     this.m_enTestResult = TestResult.Timeout;
                     break;
-                case ADCommonType.TestExcuteResult.WARNING:
+                case ADCommonType.TestExcuteResult.Warning:
                     this.m_enTestResult = TestResult.Warning;
                     break;
             }
@@ -855,25 +854,25 @@ namespace Alririo.CareCenter.Diagnostic
                     testresult = ADCommonType.TestExcuteResult.None;
                     break;
                 case TestResult.Pass:
-                    testresult = ADCommonType.TestExcuteResult.PASS;
+                    testresult = ADCommonType.TestExcuteResult.Pass;
                     break;
                 case TestResult.Failed:
-                    testresult = ADCommonType.TestExcuteResult.FAIL;
+                    testresult = ADCommonType.TestExcuteResult.Failed;
                     break;
                 case TestResult.Testing:
-                    testresult = ADCommonType.TestExcuteResult.TESTING;
+                    testresult = ADCommonType.TestExcuteResult.Testing;
                     break;
                 case TestResult.Cancelled:
-                    testresult = ADCommonType.TestExcuteResult.CANCELLED;
+                    testresult = ADCommonType.TestExcuteResult.Cancelled;
                     break;
                 case TestResult.NotSupported:
-                    testresult = ADCommonType.TestExcuteResult.NOTSUPPORT;
+                    testresult = ADCommonType.TestExcuteResult.NotSupported;
                     break;
                 case TestResult.Timeout:
-                    testresult = ADCommonType.TestExcuteResult.TIMEOUT;
+                    testresult = ADCommonType.TestExcuteResult.Timeout;
                     break;
                 case TestResult.Warning:
-                    testresult = ADCommonType.TestExcuteResult.WARNING;
+                    testresult = ADCommonType.TestExcuteResult.Warning;
                     break;
             }
             List<ADCommonType.CustomizeSetting> customSetting = null;

@@ -156,12 +156,15 @@ namespace DeviceDiagnoser
         #endregion
 
         #region properties
-
+        protected virtual string PluginSearchPattern
+        {
+            get { return "RAM.dll"; }
+        }
         #endregion
 
         #region native method
         [DllImport("BatteryInformation.dll")]
-        static extern Battery_Info GetBatteryInfo();
+        static extern BatteryInfoData GetBatteryInfo();
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         private static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, StringBuilder retVal, int nSize, string lpFileName);
@@ -224,7 +227,7 @@ namespace DeviceDiagnoser
         {
             // The caller owns the searcher and must dispose it. Key and selectValue are pasted
             // straight into the WQL text.
-            ManagementObjectSearcher querier = new ManagementObjectSearcher("select " + selectValue + "from " + Key);
+            ManagementObjectSearcher querier = new ManagementObjectSearcher("select " + selectValue + " from " + Key);
 
             return querier;
         }
@@ -301,9 +304,9 @@ namespace DeviceDiagnoser
             string myPath = Directory.GetCurrentDirectory();
             myPath += "\\Plugin";
             
-            // The search pattern matches only RAM.dll in the Plugin folder, so at most one
-            // assembly is loaded.
-            String[] filesList = Directory.GetFiles(myPath, "RAM.dll");
+            // Here the search pattern matches only RAM.dll in the Plugin folder, so at most one
+            // assembly is loaded; DeviceDiagnoserHandler loads every plug-in there.
+            String[] filesList = Directory.GetFiles(myPath, PluginSearchPattern);
             for(int i = 0; i < filesList.Length; i++)
             {
                 Assembly myDllAssembly;
@@ -426,7 +429,7 @@ namespace DeviceDiagnoser
                 {
                     // A null property makes ToString throw here. That is caught below and leaves
                     // Model unset.
-                    m_SystemInfo.Add(SystemInfoKey.Model, info.GetPropertyValue("Name").ToString() == null ? "None" : info.GetPropertyValue("Name").ToString().Trim());
+                    m_SystemInfo.Add(SystemInfoKey.ProductName, info.GetPropertyValue("Name").ToString() == null ? "None" : info.GetPropertyValue("Name").ToString().Trim());
                 }
             }
             catch (Exception ex)
@@ -440,8 +443,8 @@ namespace DeviceDiagnoser
 
                 foreach (ManagementObject info in querier.Get())
                 {
-                    m_SystemInfo.Add(SystemInfoKey.BIOSVendor, info.GetPropertyValue("Manufacturer").ToString() == null ? "None" : info.GetPropertyValue("Manufacturer").ToString().Trim());
-                    m_SystemInfo.Add(SystemInfoKey.BIOSRevision, info.GetPropertyValue("SMBIOSBIOSVersion").ToString() == null ? "None" : info.GetPropertyValue("SMBIOSBIOSVersion").ToString().Trim());
+                    m_SystemInfo.Add(SystemInfoKey.BIOSManufacturer, info.GetPropertyValue("Manufacturer").ToString() == null ? "None" : info.GetPropertyValue("Manufacturer").ToString().Trim());
+                    m_SystemInfo.Add(SystemInfoKey.BIOSVersion, info.GetPropertyValue("SMBIOSBIOSVersion").ToString() == null ? "None" : info.GetPropertyValue("SMBIOSBIOSVersion").ToString().Trim());
                     m_SystemInfo.Add(SystemInfoKey.BIOSReleaseDate, info.GetPropertyValue("ReleaseDate").ToString() == null ? "None" : info.GetPropertyValue("ReleaseDate").ToString().Trim());
 
                     string newSN = string.Empty;
@@ -449,7 +452,7 @@ namespace DeviceDiagnoser
 
                     if (newSN != string.Empty)
                     {
-                        m_SystemInfo.Add(SystemInfoKey.SN, newSN);
+                        m_SystemInfo.Add(SystemInfoKey.SerialNumber, newSN);
 
                         // The checks need at least 22 characters, though the substrings read only
                         // up to index 19.
@@ -474,7 +477,7 @@ namespace DeviceDiagnoser
                             string PartNumber = newSN.Substring(0, 10);
 
                             m_SystemInfo.Add(SystemInfoKey.SNID, SNID);
-                            m_SystemInfo.Add(SystemInfoKey.PN, PartNumber);
+                            m_SystemInfo.Add(SystemInfoKey.PartNumber, PartNumber);
                         }
                         else
                         {
@@ -498,7 +501,7 @@ namespace DeviceDiagnoser
                 if (m_IsWinPEOS)
                 {
                     // On WinPE the OS name is fixed and WMI is not queried.
-                    m_SystemInfo.Add(SystemInfoKey.OSver, "Windows PE");
+                    m_SystemInfo.Add(SystemInfoKey.OSVersion, "Windows PE");
                     m_OSVersion = "Windows PE";
                 }
                 else
@@ -510,7 +513,7 @@ namespace DeviceDiagnoser
                         if (info.GetPropertyValue("Caption") != null)
                         {
 
-                            m_SystemInfo.Add(SystemInfoKey.OSver, info.GetPropertyValue("Caption").ToString().Trim());
+                            m_SystemInfo.Add(SystemInfoKey.OSVersion, info.GetPropertyValue("Caption").ToString().Trim());
 
                             m_OSVersion = info.GetPropertyValue("Caption").ToString().Trim();
                         }
@@ -521,7 +524,7 @@ namespace DeviceDiagnoser
                             OperatingSystem osInfo = Environment.OSVersion;
                             if (osInfo.VersionString != null)
                             {
-                                m_SystemInfo.Add(SystemInfoKey.OSver, osInfo.VersionString.Trim());
+                                m_SystemInfo.Add(SystemInfoKey.OSVersion, osInfo.VersionString.Trim());
                                 m_OSVersion = osInfo.VersionString.Trim();
                             }
                         }
@@ -537,7 +540,7 @@ namespace DeviceDiagnoser
             {
                 Log.d("Diagnoser::GetSystemInfo, Now Get FUB Info ");
                 string InfoString_FUB = string.Empty;
-                FUB FUB = new FUB();
+                FUB_Memory FUB = new FUB_Memory();
                 InfoString_FUB = FUB.GetFUBString();
 
                 // Takes the five characters at offset 10. A string shorter than 15 characters
@@ -591,7 +594,7 @@ namespace DeviceDiagnoser
             {
                 type = "Unknown";
             }
-            m_SystemInfo.Add(SystemInfoKey.Type, type);
+            m_SystemInfo.Add(SystemInfoKey.SmBiosType, type);
 
             try
             {
@@ -601,13 +604,13 @@ namespace DeviceDiagnoser
                 {
                     // On failure MBSN is set to empty. This only succeeds if the block threw
                     // before adding MBSN, since the key can be added only once.
-                    m_SystemInfo.Add(SystemInfoKey.MBSN, info.GetPropertyValue("SerialNumber").ToString() == null ? "None" : info.GetPropertyValue("SerialNumber").ToString().Trim());
+                    m_SystemInfo.Add(SystemInfoKey.MainboardSerialNumber, info.GetPropertyValue("SerialNumber").ToString() == null ? "None" : info.GetPropertyValue("SerialNumber").ToString().Trim());
                 }
             }
             catch (Exception ex)
             {
                 Log.e("Diagnoser::GetSystemInfo, Get System Info Win32_BaseBoard error " + ex.Message);
-                m_SystemInfo.Add(SystemInfoKey.MBSN, string.Empty);
+                m_SystemInfo.Add(SystemInfoKey.MainboardSerialNumber, string.Empty);
             }
 
             foreach (KeyValuePair<SystemInfoKey, string> item in m_SystemInfo)
@@ -874,7 +877,7 @@ namespace DeviceDiagnoser
             {
                 // The host is told before and after the device list is rebuilt, using the same
                 // args object with m_ChangedStatus switched.
-                e.m_ChangedStatus = ChangedStatus.Before;
+                e.m_ChangedStatus = ChangedStatus.ChangedStart;
                 m_InfoUpdateEventHandler(this, e);
             }
 
@@ -891,7 +894,7 @@ namespace DeviceDiagnoser
 
             if (m_InfoUpdateEventHandler != null)
             {
-                e.m_ChangedStatus = ChangedStatus.After;
+                e.m_ChangedStatus = ChangedStatus.ChangedEnd;
                 m_InfoUpdateEventHandler(this, e);
             }
         }
@@ -1134,13 +1137,13 @@ namespace DeviceDiagnoser
                 partbatteryInfoList.Add(new BatteryInformation(BatteryInformation.Key.DesignedVoltage, "DesignedVoltage", battDataOut.DesignedVoltage <= 0 ? "Not Supported" : battDataOut.DesignedVoltage.ToString() + " mV"));
                 switch (battIndex)
                 {
-                    case BatteryIndex.Battery_1:
+                    case BatteryIndex.PrimaryBattery:
                         primary = partbatteryInfoList;
                         break;
-                    case BatteryIndex.Battery_2:
+                    case BatteryIndex.SecondaryBattery:
                         secondary = partbatteryInfoList;
                         break;
-                    case BatteryIndex.Battery_3:
+                    case BatteryIndex.ThirdBattery:
                         third = partbatteryInfoList;
                         break;
                     default:
@@ -1198,7 +1201,7 @@ namespace DeviceDiagnoser
 
                 string DeviceName = BatteryInfoQuery.Instance.GetOneBattStringInfo(battIndex, BatteryInfoKey.DeviceName);
                 string SerialNumber = BatteryInfoQuery.Instance.GetOneBattStringInfo(battIndex, BatteryInfoKey.SerialNumber);
-                string ManufactureName = BatteryInfoQuery.Instance.GetOneBattStringInfo(battIndex, BatteryInfoKey.ManufactureName);
+                string ManufactureName = BatteryInfoQuery.Instance.GetOneBattStringInfo(battIndex, BatteryInfoKey.Manufacturer);
                 string Chemistry = BatteryInfoQuery.Instance.GetOneBattStringInfo(battIndex, BatteryInfoKey.Chemistry);
 
                 List<BatteryInformation> batteryInfoList = new List<BatteryInformation>();
@@ -1289,13 +1292,13 @@ namespace DeviceDiagnoser
 
                 switch (battIndex)
                 {
-                    case BatteryIndex.Battery_1:
+                    case BatteryIndex.PrimaryBattery:
                         primary = batteryInfoList;
                         break;
-                    case BatteryIndex.Battery_2:
+                    case BatteryIndex.SecondaryBattery:
                         secondary = batteryInfoList;
                         break;
-                    case BatteryIndex.Battery_3:
+                    case BatteryIndex.ThirdBattery:
                         third = batteryInfoList;
                         break;
                     default:
@@ -1431,21 +1434,21 @@ namespace DeviceDiagnoser
                     else if (m_ErrorTypeHandler != null) m_ErrorTypeHandler(this, new ErrorEventArgs(ErrorType.TestItemNoSupportInScript, "This script is not support in this machine."));
                     break;
 
-                case TestType.FinalShort:
+                case TestType.FinalTest_Short:
                     if (m_FinalShortGroupTestItemList.Count > 0)
-                        SelectTest(m_FinalShortGroupTestItemList, TestType.FinalShort);
+                        SelectTest(m_FinalShortGroupTestItemList, TestType.FinalTest_Short);
                     else if (m_ErrorTypeHandler != null) m_ErrorTypeHandler(this, new ErrorEventArgs(ErrorType.TestItemNoSupportInScript, "This script is not support in this machine."));
                     break;
 
-                case TestType.FinalNormal:
+                case TestType.FinalTest_Normal:
                     if (m_FinalNormalGroupTestItemList.Count > 0)
-                        SelectTest(m_FinalNormalGroupTestItemList, TestType.FinalNormal);
+                        SelectTest(m_FinalNormalGroupTestItemList, TestType.FinalTest_Normal);
                     else if (m_ErrorTypeHandler != null) m_ErrorTypeHandler(this, new ErrorEventArgs(ErrorType.TestItemNoSupportInScript, "This script is not support in this machine."));
                     break;
 
-                case TestType.FinalExtended:
+                case TestType.FinalTest_Extended:
                     if (m_FinalExtendedGroupTestItemList.Count > 0)
-                        SelectTest(m_FinalExtendedGroupTestItemList, TestType.FinalExtended);
+                        SelectTest(m_FinalExtendedGroupTestItemList, TestType.FinalTest_Extended);
                     else if (m_ErrorTypeHandler != null) m_ErrorTypeHandler(this, new ErrorEventArgs(ErrorType.TestItemNoSupportInScript, "This script is not support in this machine."));
                     break;
 
@@ -1646,7 +1649,7 @@ namespace DeviceDiagnoser
                     // blocks are parsed but not used.
                     m_CustomizeGroupTestItemList = ConvertScriptToGroupList(m_LoadScriptItemList.FirstOrDefault());
 
-                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.CustomizeAdd));
+                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.CustomizeLoadScriptDone));
                 }
             }
             catch (Exception ex)
@@ -1701,7 +1704,7 @@ namespace DeviceDiagnoser
 
                     break;
 
-                case TestType.FinalShort:
+                case TestType.FinalTest_Short:
                     // Only the first script seen for each Final type is kept in its field, even
                     // though the list is rebuilt from bScriptItem.
                     if (m_SSScriptItem == null) m_SSScriptItem = bScriptItem;
@@ -1712,7 +1715,7 @@ namespace DeviceDiagnoser
 
                     break;
 
-                case TestType.FinalNormal:
+                case TestType.FinalTest_Normal:
                     if (m_SNScriptItem == null) m_SNScriptItem = bScriptItem;
 
                     // Check if Final Normal is already loaded
@@ -1722,7 +1725,7 @@ namespace DeviceDiagnoser
 
                     break;
 
-                case TestType.FinalExtended:
+                case TestType.FinalTest_Extended:
                     if (m_SEScriptItem == null) m_SEScriptItem = bScriptItem;
 
                     // Check if Final Extended is already loaded
@@ -1746,27 +1749,27 @@ namespace DeviceDiagnoser
             {
                 case TestType.QuickScan:
                     m_QuickScanGroupTestItemList = ConvertScriptToGroupList(bScriptItem);
-                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.QuickScan));
+                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.QuickScanLoadScriptDone));
                     break;
 
-                case TestType.FinalShort:
+                case TestType.FinalTest_Short:
                     m_FinalShortGroupTestItemList = ConvertScriptToGroupList(bScriptItem);
-                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.FinalShort));
+                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.SOAKShortLoadScriptDone));
                     break;
 
-                case TestType.FinalNormal:
+                case TestType.FinalTest_Normal:
                     m_FinalNormalGroupTestItemList = ConvertScriptToGroupList(bScriptItem);
-                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.FinalNormal));
+                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.SOAKNormalLoadScriptDone));
                     break;
 
-                case TestType.FinalExtended:
+                case TestType.FinalTest_Extended:
                     m_FinalExtendedGroupTestItemList = ConvertScriptToGroupList(bScriptItem);
-                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.FinalExtended));
+                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.SOAKExtendedLoadScriptDone));
                     break;
 
                 case TestType.Customize:
                     m_CustomizeGroupTestItemList = ConvertScriptToGroupList(bScriptItem);
-                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.CustomizeAdd));
+                    if (m_LoadScriptEventHandler != null) m_LoadScriptEventHandler(this, new LoadScriptEventArgs(LoadScriptEventArgs.LoadScriptStatus.CustomizeLoadScriptDone));
                     break;
 
                 default:
@@ -2108,7 +2111,7 @@ namespace DeviceDiagnoser
             {
                 foreach (DiskDriveDetail itemDetail in driveDetailList)
                 {
-                    if (itemDetail.driveType == HDDDriveType.HardwareRAID && itemDetail.m_ModelName.Contains(ModelName))
+                    if (itemDetail.driveType == HDDDriveType.RAID0Array && itemDetail.m_ModelName.Contains(ModelName))
                         return true;
                 }
             }
@@ -2562,8 +2565,7 @@ namespace DeviceDiagnoser
                     (parallelGroupList == null || parallelGroupList.Count == 0))
                 {
                     Log.d("[DeviceDiagnoser] SelectTest(): TestItemNoSupportInScript");
-                    // m_ErrorTypeHandler is called without a null check here.
-                    m_ErrorTypeHandler(this, new ErrorEventArgs(ErrorType.TestItemNoSupportInScript, "This script is not support in this machine."));
+                    if (m_ErrorTypeHandler != null) m_ErrorTypeHandler(this, new ErrorEventArgs(ErrorType.TestItemNoSupportInScript, "This script is not support in this machine."));
                     return;
                 }
 
@@ -2598,34 +2600,31 @@ namespace DeviceDiagnoser
                 deviceType = groupList[0].m_SelectDeviceList[0].m_DeviceType; //only run per one device.           
                 if (deviceType.Equals("HardDisk"))
                 {
-                    // A new worker thread is created on every call. Earlier workers are not
-                    // stopped and keep waiting on the same shared event.
-                    RunGroupListThread = null; 
+                    // The worker is created on the first call only; later calls just wake it.
                     if (RunGroupListThread == null)
                     {
                         RunGroupListThread = new Thread(ThreadRunGroup);
                         RunGroupListThread.Start();
-                        // Wakes a worker to pop the queue. The AutoResetEvent lets one waiting
-                        // worker through per Set.
-                        m_RunAutoWait.Set();
                     }
+                    // Wakes the worker to pop the queue. The AutoResetEvent lets one waiting
+                    // worker through per Set.
+                    m_RunAutoWait.Set();
                 }
                 else if(deviceType.Equals("RAM"))
                 {
-                    RunGroupListThread_memory = null; 
                     if (RunGroupListThread_memory == null)
                     {
                         RunGroupListThread_memory = new Thread(ThreadRunGroup_memory);
                         RunGroupListThread_memory.Start();
-                        m_RunAutoWait_memory.Set();
                     }
+                    m_RunAutoWait_memory.Set();
                 }
 
             }
             catch (Exception ex)
             {
                 Log.e("[DeviceDiagnoser] SelectTest()", ex);
-                m_ErrorTypeHandler(this, new ErrorEventArgs(ErrorType.TestItemNoSupportInScript, "This script is not support in this machine."));
+                if (m_ErrorTypeHandler != null) m_ErrorTypeHandler(this, new ErrorEventArgs(ErrorType.TestItemNoSupportInScript, "This script is not support in this machine."));
                 return;
             }
         }
@@ -2661,8 +2660,8 @@ namespace DeviceDiagnoser
             string sSerialNumber = "NA";
             if (m_SystemInfo.ContainsKey(SystemInfoKey.SNID))
                 sSNID = m_SystemInfo[SystemInfoKey.SNID];
-            if (m_SystemInfo.ContainsKey(SystemInfoKey.SN))
-                sSerialNumber = m_SystemInfo[SystemInfoKey.SN];
+            if (m_SystemInfo.ContainsKey(SystemInfoKey.SerialNumber))
+                sSerialNumber = m_SystemInfo[SystemInfoKey.SerialNumber];
             SetTestIsActive(sSNID, sSerialNumber);
         }
 
@@ -3106,7 +3105,7 @@ namespace DeviceDiagnoser
                                             // Final Short, whatever type was requested.
                                             if (testDeivce.m_DeviceType == "Keyboard" && _bFlag_QAModeFinalTest)
                                             {
-                                                deviceMgr.RunTest(TestType.FinalShort, testItem, testDeivce);
+                                                deviceMgr.RunTest(TestType.FinalTest_Short, testItem, testDeivce);
                                             }
                                             else
                                             {
@@ -3182,7 +3181,7 @@ namespace DeviceDiagnoser
 
                                         if (testDeivce.m_DeviceType == "Keyboard" && _bFlag_QAModeFinalTest)
                                         {
-                                            deviceMgr.RunTest(TestType.FinalShort, testItem, testDeivce);
+                                            deviceMgr.RunTest(TestType.FinalTest_Short, testItem, testDeivce);
                                         }
                                         else
                                         {
@@ -3274,7 +3273,7 @@ namespace DeviceDiagnoser
 
                                         if (testDeivce.m_DeviceType == "Keyboard" && _bFlag_QAModeFinalTest)
                                         {
-                                            deviceMgr.RunTest(TestType.FinalShort, testItem, testDeivce);
+                                            deviceMgr.RunTest(TestType.FinalTest_Short, testItem, testDeivce);
                                         }
                                         else
                                         {

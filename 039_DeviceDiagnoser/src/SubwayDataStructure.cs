@@ -34,7 +34,7 @@ namespace DeviceDiagnoser
     public class GroupQueueStructure
     {
         public List<GroupTestItem> m_GroupList = new List<GroupTestItem>();
-        public TestType m_TestType = TestType.unknown;
+        public TestType m_TestType = TestType.None;
         public bool m_IsMultiDeviceParallel = false;
 
         public GroupQueueStructure(List<GroupTestItem> groupList, TestType testType, bool isMultiDeviceParallel)

@@ -65,7 +65,7 @@ namespace RAM
             // sets IsBreakTest, so a running sweep stops.
             if (_Flag_IsCancelResult)
             {
-                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle, _cycle, 0, "Checkerboard Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancel, Etime));
+                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle, _cycle, 0, "Checkerboard Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
             }
             base.OnClosed(e);
         }
@@ -386,7 +386,7 @@ namespace RAM
                                                 LogDebug.Log.d("[RAM][CheckerboardTest DoTest][Send Progress Event] new progress value = " + progress_value.ToString("0.0000"));
                                                 if (_Flag_IsCancelResult == false)
                                                 {
-                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)progress_value, _cycle, Count, 0, print_pattern, "Test Result: Memory Test is Pass!" + print_pattern, TestProgressEventArgs.TestStatus.Work));
+                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)progress_value, _cycle, Count, 0, print_pattern, "Test Result: Memory Test is Pass!" + print_pattern, TestProgressEventArgs.TestStatus.Testing));
                                                 }
                                             }
                                         }
@@ -432,7 +432,7 @@ namespace RAM
                                                 {
                                                     if (_Flag_IsCancelResult == false)
                                                     {
-                                                        m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)progress_value, _cycle, Count, 0, print_pattern, "Test Result: Memory Test is Pass!" + print_pattern, TestProgressEventArgs.TestStatus.Work));
+                                                        m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)progress_value, _cycle, Count, 0, print_pattern, "Test Result: Memory Test is Pass!" + print_pattern, TestProgressEventArgs.TestStatus.Testing));
                                                     }
                                                 }
                                             }
@@ -478,7 +478,7 @@ namespace RAM
                                                         {
                                                             if (_Flag_IsCancelResult == false)
                                                             {
-                                                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)progress_value, _cycle, Count, 0, print_pattern, "Test Result: Memory Test is Pass!" + print_pattern, TestProgressEventArgs.TestStatus.Work));
+                                                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)progress_value, _cycle, Count, 0, print_pattern, "Test Result: Memory Test is Pass!" + print_pattern, TestProgressEventArgs.TestStatus.Testing));
                                                             }
                                                         }
                                                     }
@@ -645,7 +645,7 @@ namespace RAM
             Etime = new ADCommonType.ExecutionTime();
             if (m_TestProgressEvent != null && _Flag_IsCancelResult == false)
             {
-                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 0, _cycle, 0, 0, "", string.Empty, TestProgressEventArgs.TestStatus.Work));
+                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 0, _cycle, 0, 0, "", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
 
             // Stops at the first failing cycle. DoTest gets a 1-based cycle number.
@@ -683,7 +683,7 @@ namespace RAM
                     {
                         Etime.m_EndTime = DateTime.Now;
                         //Send progress event: Pass + Work Finish
-                        m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle, _cycle, 0, "Work", "Test Result: Free memory is not enough to run this test item (now memory can test :" + Available_size + "MB)", TestProgressEventArgs.TestStatus.ExceptPass, Etime));
+                        m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle, _cycle, 0, "Work", "Test Result: Free memory is not enough to run this test item (now memory can test :" + Available_size + "MB)", TestProgressEventArgs.TestStatus.Warning, Etime));
 
                     }
                     else
@@ -700,7 +700,7 @@ namespace RAM
                     // Send progress event: Fail + Work Finish
                     Etime.m_EndTime = DateTime.Now;
                     LogDebug.Log.d("[RAM][CheckerboardTest Test Complete] Test Result = FAIL");
-                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle, _cycle, 0, "Work", "Test Result: Memory Test is Failed! It failed by pattern:" + log_pattern, TestProgressEventArgs.TestStatus.Fail, Etime));
+                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle, _cycle, 0, "Work", "Test Result: Memory Test is Failed! It failed by pattern:" + log_pattern, TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
             }
 

@@ -181,6 +181,12 @@ namespace RAM
 
             Log.t("RAM->MemoryManager.cs: RunDeviceTestItem() select_mode = " + select_mode);
 
+            // The item is pending until OneTestFinshHandler drops it after the test ends.
+            lock (_Fuctiontest)
+            {
+                _Fuctiontest.Add(testItem);
+            }
+
             switch (testItem.m_OptionName)
             {
                 case RAM_MEM_Test:
@@ -196,12 +202,17 @@ namespace RAM
                     RAMP.ShowDialog();
                     break;
             }
+
+            // The test has ended: report it finished, which raises all-done when nothing is left.
+            OneTestItemFinish += OneTestFinshHandler;
+            OneTestItemFinish(testItem.m_OptionName, EventArgs.Empty);
         }
 
         public override void CancelTest(string testItemName, string deviceName)
         {
             // Only the Ram_Process last stored in RAMP is cancelled. deviceName is not used, and
-            // unknown test names do nothing.
+            // unknown test names, or no test started yet, do nothing.
+            if (RAMP == null) return;
             switch (testItemName)
             {
                 case RAM_MEM_Test:

@@ -145,12 +145,12 @@ namespace RAM
             // generate m_DeviceTypeForMulitDevice
             base.GenerateDeviceTypeForMulitDevice(count);
 
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.CAPACITY, "Size", m_Capacity, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.MANUFACTURER, "Manufacturer", m_Manufacturer, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.TOTAL_PH_MEM, "Total Physical Memory", m_TotalSize, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.FREE_PH_MEM, "Free Physical Memory", m_FreeSize, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.PAGE_FILE_SIZE, "Page File Size", m_PageFileSize, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.TYPE, "Memory Type", m_MemoryType, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Capacity, "Size", m_Capacity, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Manufacturer, "Manufacturer", m_Manufacturer, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.TotalPhysicalMemory, "Total Physical Memory", m_TotalSize, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.FreePhysicalMemory, "Free Physical Memory", m_FreeSize, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.PageFileSize, "Page File Size", m_PageFileSize, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.MemoryType, "Memory Type", m_MemoryType, m_Type));
         }
 
 

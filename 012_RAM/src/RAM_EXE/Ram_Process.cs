@@ -72,7 +72,7 @@ namespace RAM_EXE
             {
                 LogDebug.Log.i("WM_RAMProgress:" + m_ram.Msg);
                 if (m_TestProgressEvent != null)
-                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, m_ram.WParam.ToInt32(), g_cycle, m_ram.LParam.ToInt32(), 0, "work", "Test Result: Memory Test is Pass!" + string.Empty, TestProgressEventArgs.TestStatus.TESTING));
+                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, m_ram.WParam.ToInt32(), g_cycle, m_ram.LParam.ToInt32(), 0, "work", "Test Result: Memory Test is Pass!" + string.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
 
             // Pass, fail and not-enough-memory each report 100 and close the form, which ends
@@ -84,7 +84,7 @@ namespace RAM_EXE
                 {
                     // update endTime
                     Etime.m_EndTime = DateTime.Now;
-                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, 100, g_cycle, g_cycle, 0, "Work", string.Empty, TestProgressEventArgs.TestStatus.PASS,Etime));
+                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, 100, g_cycle, g_cycle, 0, "Work", string.Empty, TestProgressEventArgs.TestStatus.Pass,Etime));
                 }                  
                 this.Close();
             }
@@ -96,7 +96,7 @@ namespace RAM_EXE
                 {
                     // update endTime
                     Etime.m_EndTime = DateTime.Now;
-                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, 100, g_cycle, g_cycle, 0, "Work", string.Empty, TestProgressEventArgs.TestStatus.FAIL, Etime));
+                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, 100, g_cycle, g_cycle, 0, "Work", string.Empty, TestProgressEventArgs.TestStatus.Failed, Etime));
                 }                  
 
                 this.Close();
@@ -109,8 +109,18 @@ namespace RAM_EXE
                 {
                     // update endTime
                     Etime.m_EndTime = DateTime.Now;
+                    // RAM_TEST.exe sends no size with this message, so the free memory is read here.
+                    try
+                    {
+                        foreach (System.Management.ManagementObject mo in new System.Management.ManagementObjectSearcher("select FreePhysicalMemory from Win32_OperatingSystem").Get())
+                            Available_size = Convert.ToInt32(mo["FreePhysicalMemory"]) / 1024;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogDebug.Log.e("Memory WM_RAMNot: read free memory", ex);
+                    }
                     string ErrMsg = "Test Result: Free memory is not enough to run this test item (now memory can test :" + Available_size + "MB)";
-                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, 100, g_cycle, g_cycle, 0, "Work", ErrMsg, TestProgressEventArgs.TestStatus.USER_CANCEL, Etime));
+                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, 100, g_cycle, g_cycle, 0, "Work", ErrMsg, TestProgressEventArgs.TestStatus.Cancelled, Etime));
                 }                  
 
                 this.Close();
@@ -129,7 +139,7 @@ namespace RAM_EXE
             {
                 // update endTime
                 Etime.m_EndTime = DateTime.Now;
-                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, 100, g_cycle, g_cycle, 0, g_OptionName, "Cancelled by user", TestProgressEventArgs.TestStatus.ABORT, Etime));
+                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, g_OptionName, 100, g_cycle, g_cycle, 0, g_OptionName, "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
             }
             this.Close();
 

@@ -69,7 +69,7 @@ namespace RamTest
             if (_Flag_IsCancelResult == true)
             {
                 m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle,
-                    _cycle, 0, "Full Pattern Test", "Cancelled by user" , DiagnosticEvent.TestProgressEventArgs.TestStatus.TestCancelled));
+                    _cycle, 0, "Full Pattern Test", "Cancelled by user" , DiagnosticEvent.TestProgressEventArgs.TestStatus.Cancelled));
             }
             base.OnClosed(e);
         }
@@ -425,7 +425,7 @@ namespace RamTest
                                     if (_Flag_IsCancelResult == false)
                                     {
                                         m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)total_progress, _cycle,
-                                            Count, 0, pattern_now, "Test Result: Memory Test is Pass!" + pattern_now, DiagnosticEvent.TestProgressEventArgs.TestStatus.TestRunning));
+                                            Count, 0, pattern_now, "Test Result: Memory Test is Pass!" + pattern_now, DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing));
                                     }
                                 }
                             }
@@ -477,7 +477,7 @@ namespace RamTest
                                             if (_Flag_IsCancelResult == false)
                                             {
                                                 m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)total_progress, _cycle,
-                                                    Count, 0, pattern_now, "Test Result: Memory Test is Pass!" + pattern_now, DiagnosticEvent.TestProgressEventArgs.TestStatus.TestRunning));
+                                                    Count, 0, pattern_now, "Test Result: Memory Test is Pass!" + pattern_now, DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing));
                                             }
                                         }
                                     }
@@ -532,7 +532,7 @@ namespace RamTest
                                                 if (_Flag_IsCancelResult == false)
                                                 {
                                                     m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, (float)total_progress, _cycle,
-                                                        Count, 0, pattern_now, "Test Result: Memory Test is Pass!" + pattern_now, DiagnosticEvent.TestProgressEventArgs.TestStatus.TestRunning));
+                                                        Count, 0, pattern_now, "Test Result: Memory Test is Pass!" + pattern_now, DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing));
                                                 }
                                             }
                                         }
@@ -721,7 +721,7 @@ namespace RamTest
                 LogDebug.Log.d("[RAM][DoTest][Send Progress Event] new progress value 4 = ");
                 if (_Flag_IsCancelResult == false)
                 {
-                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 0, _cycle, 0, 0, "", string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.TestRunning));
+                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 0, _cycle, 0, 0, "", string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing));
                 }
             }
 
@@ -759,13 +759,13 @@ namespace RamTest
                     {
                         Etime.m_EndTime = DateTime.Now;
                         m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle,
-                          _cycle, 0, "Work", "Test Result: Free memory is not enough to run this test item (now memory can test :" + Available_size + "MB)", DiagnosticEvent.TestProgressEventArgs.TestStatus.TestCaseNotApplicable, Etime));
+                          _cycle, 0, "Work", "Test Result: Free memory is not enough to run this test item (now memory can test :" + Available_size + "MB)", DiagnosticEvent.TestProgressEventArgs.TestStatus.NotSupported, Etime));
                     }
                     else
                     {
                         Etime.m_EndTime = DateTime.Now;
                         m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle,
-                          _cycle, 0, "Work", string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.TestPass, Etime));
+                          _cycle, 0, "Work", string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.Pass, Etime));
                     }
                 }
                 else
@@ -773,7 +773,7 @@ namespace RamTest
                     Etime.m_EndTime = DateTime.Now;
                     LogDebug.Log.d("[RAM][Test Complete] Test Result = FAIL");
                     m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, Device_Name, Fuctiontype, 100, _cycle,
-                          _cycle, 0, "Work", "Test Result: Memory Test is Failed! It failed by pattern:" + log_pattern, DiagnosticEvent.TestProgressEventArgs.TestStatus.TestFail, Etime));
+                          _cycle, 0, "Work", "Test Result: Memory Test is Failed! It failed by pattern:" + log_pattern, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
             }
             Close();
