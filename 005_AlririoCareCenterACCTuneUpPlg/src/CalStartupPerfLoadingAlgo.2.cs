@@ -37,7 +37,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         }
 
         /// <summary>
-        /// Only enabled apps count. None adds 20, High 10, Medium 5, Low 1, and any other level
+        /// Only enabled apps count. None and VeryHigh add 20, High 10, Medium 5, Low 1, and any other level
         /// adds nothing. For example, two enabled High apps and one enabled Low app give 21.
         /// </summary>
         public int TotalLoadingAPPImpactWeight(ObservableCollection<StartupPerfData> startupAPPs)
@@ -45,9 +45,9 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             int Number = 0;
             for (int i = 0; i < startupAPPs.Count(); i++)
             {
-                if (startupAPPs[i].Action == StartupAppAction.Enable)
+                if (startupAPPs[i].Action == OperationTypes.Enable)
                 {
-                    if (startupAPPs[i].Appimpact == ApplicationImactLevel.None)
+                    if (startupAPPs[i].Appimpact == ApplicationImactLevel.None || startupAPPs[i].Appimpact == ApplicationImactLevel.VeryHigh)
                     {
                         Number += 20;
                     }
@@ -77,7 +77,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             int Number = 0;
             for (int i = 0; i < startupAPPs.Count(); i++)
             {
-                if (startupAPPs[i].Action == StartupAppAction.Enable)
+                if (startupAPPs[i].Action == OperationTypes.Enable)
                 {
                     if (startupAPPs[i].Appimpact == ApplicationImactLevel.None)
                     {
@@ -127,7 +127,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             int Number = 0;
             for (int i = 0; i < startupAPPs.Count(); i++)
             {
-                if (startupAPPs[i].Action == StartupAppAction.Enable)
+                if (startupAPPs[i].Action == OperationTypes.Enable)
                 {
                     Number++;
                 }

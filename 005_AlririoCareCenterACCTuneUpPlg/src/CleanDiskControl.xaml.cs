@@ -20,11 +20,11 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Alririo.CareCenter.ACCPipes;
+using ACCPipes;
 using Alririo.CareCenter.ACCUIElements;
-using Alririo.CareCenter.ACCUIElements.Dialog;
+using static Alririo.CareCenter.ACCUIElements.Dialog;
 using Alririo.CareCenter.ACCUtilities;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 using PelroRix;
 
 namespace Alririo.CareCenter.ACCTuneUpPlg
@@ -1233,7 +1233,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     detailtext,
                     DialogType_B_oneBtn.img.warning,
                     (string)Application.Current.FindResource("MUI_OK"));
-                Dialog.Box._Show(Dialog.Type.DialogType_B_oneBtn, dialogParameters);
+                Dialog.Box._Show(Dialog.Type.B_1Btn, dialogParameters);
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -1243,7 +1243,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     detailtext,
                     DialogType_B_oneBtn.img.warning,
                     (string)Application.Current.FindResource("MUI_OK"));
-                Dialog.Box._Show(Dialog.Type.DialogType_B_oneBtn, dialogParameters);
+                Dialog.Box._Show(Dialog.Type.B_1Btn, dialogParameters);
             }
             catch (Exception ex)
             {
@@ -1253,7 +1253,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     detailtext,
                     DialogType_B_oneBtn.img.warning,
                     (string)Application.Current.FindResource("MUI_OK"));
-                Dialog.Box._Show(Dialog.Type.DialogType_B_oneBtn, dialogParameters);
+                Dialog.Box._Show(Dialog.Type.B_1Btn, dialogParameters);
             }
         }
 
@@ -2396,7 +2396,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             DialogType_S.arg dialogParametersMsg = new DialogType_S.arg((string)Application.Current.FindResource("MUI_DiskCleaner"),
                 MUIStringCleanDiskData.Instance.DiskCleanerTips,
                 "OK");
-            Dialog.Box._Show(Dialog.Type.DialogType_S, dialogParametersMsg);
+            Dialog.Box._Show(Dialog.Type.S, dialogParametersMsg);
         }
 
         /// <summary>

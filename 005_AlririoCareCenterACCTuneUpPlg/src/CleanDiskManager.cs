@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 
 using Alririo.CareCenter.ACCTuneUpPlg;
-using Alririo.CareCenter.ACCTuneUpPlg.UI.new_core;
 using LogDebug;
 
 namespace Alririo.CareCenter.ACCTuneUpPlg

@@ -76,7 +76,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             try
             {
                 // If subscribing fails, the page still works but gets no running-status changes.
-                MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(MonitorEnums.MonitorObjectNames.Monitor_Tuner.ToString(), RunningStatus);
+                MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), RunningStatus);
             }
             catch(Exception ex)
             {
@@ -153,7 +153,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         /// </summary>
         void RunningStatus(RunningStatusData data)
         {
-            if (data.Status == MonitorEnums.MonitorRunningStatus.Running)
+            if (data.Status == MonitorEnums.MonitorRunningStatus.Executing)
             {
                 ApplyCleaningStyle(CleaningStatus.DisableButtonOnly);
                 return;
@@ -471,7 +471,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     strSubDescription = (string)System.Windows.Application.Current.FindResource("MUI_FileCannotDelete");
                 }
                 DialogType_B_oneBtn.arg _arg = new DialogType_B_oneBtn.arg(strSubDescription, strSizeOfDeleteJunkFiles, DialogType_B.img.delete, (string)System.Windows.Application.Current.FindResource("MUI_OK"));
-                Dialog.Box._Show(Dialog.Type.DType_B_oneBtn, _arg);
+                Dialog.Box._Show(Dialog.Type.B_1Btn, _arg);
             }));
             // Outside S mode, controls are re-enabled later by the pipe message handler or by the
             // next timer Update, not here.
@@ -502,10 +502,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             DialogType_B.arg _arg = new DialogType_B.arg((String)System.Windows.Application.Current.FindResource("MUI_DeleteJunkFiles"),
                 (String)System.Windows.Application.Current.FindResource("MUI_CleanRemind"),
                 DialogType_B.img.delete, (String)System.Windows.Application.Current.FindResource("MUI_OK"), (String)System.Windows.Application.Current.FindResource("MUI_Cancel"));
-            int _r = Dialog.Box._Show(Dialog.Type.DType_B, _arg);
+            int _r = Dialog.Box._Show(Dialog.Type.B, _arg);
             switch (_r)
             {
-                case Dialog.Return.OK:
+                case 1:
                     Clean();
                     break;
                 default:
@@ -770,7 +770,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             _tDes.Inlines.Add(sDescription_RecycleBin);
             HowItWorkWindowUserControl _uc = new HowItWorkWindowUserControl(_tDes, string.Empty);
             DialogType_E.arg _arg = new DialogType_E.arg((string)System.Windows.Application.Current.FindResource("MUI_DeleteJunkFiles"), _uc, null, (string)System.Windows.Application.Current.FindResource("MUI_OK"));
-            Dialog.Box._Show(Dialog.Type.DType_E, _arg);
+            Dialog.Box._Show(Dialog.Type.E, _arg);
         }
 
         /// <summary>
@@ -828,7 +828,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     img_CleanStatusRunning.Visibility = Visibility.Hidden;
                     if (isShowFinishMark)
                     {
-                        img_CleanStatusFinish.Visibility = Visibility.Hidden;
+                        img_CleanStatusFinish.Visibility = Visibility.Visible;
                     }
 
                     chkbox_RecycleBins.IsEnabled = true;
@@ -878,7 +878,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             try
             {
-                if(MonitorToUICallBackTable.Instance.GetMonitorRunningStatus(MonitorEnums.MonitorObjectNames.Monitor_Tuner.ToString()) == MonitorEnums.MonitorRunningStatus.Running)
+                if(MonitorToUICallBackTable.Instance.GetMonitorRunningStatus(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString()) == MonitorEnums.MonitorRunningStatus.Executing)
                 {
                     ApplyCleaningStyle(CleaningStatus.DisableAll);
                     return;

@@ -110,7 +110,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             string uninstallRegKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
             using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(uninstallRegKey))
             {
-                foreach (string skName in rk.GetSubKeyNames())
+                foreach (string skName in rk?.GetSubKeyNames() ?? new string[0])
                 {
                     // Entries without a DisplayName are skipped by the null check.
                     string displayName = (string)rk.OpenSubKey(skName).GetValue("DisplayName");
@@ -138,7 +138,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 string uninstallRegKey64bit = "SOFTWARE\\WOW6432node\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
                 using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(uninstallRegKey64bit))
                 {
-                    foreach (string skName in rk.GetSubKeyNames())
+                    foreach (string skName in rk?.GetSubKeyNames() ?? new string[0])
                     {
                         string displayName = (string)rk.OpenSubKey(skName).GetValue("DisplayName");
                         if (displayName != null && displayName.IndexOf(str_Displayname, StringComparison.CurrentCultureIgnoreCase) != -1)
@@ -398,7 +398,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                                     string str1 = text.Substring(text.IndexOf(","));
                                     string str2 = text.Substring(0, text.Count() - 2);
                                     string str3 = text.Trim();
-                                    strFirefoxCacheDir = text;
+                                    strFirefoxCacheDir = str1.Substring(str1.IndexOf("\"") + 1, str1.LastIndexOf("\"") - str1.IndexOf("\"") - 1).Replace("\\\\", "\\");
                                     bFindItem = true;
                                     break;
                                 }
@@ -447,11 +447,11 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                     using (RegistryKey reg = Registry.ClassesRoot.OpenSubKey(@"ChromeHTML\shell\open\command"))
                     {                      
-                        const string cmdKey = "(Default)"; 
-                        var cmd = reg.GetValue(cmdKey) as string;
+                        const string cmdKey = ""; 
+                        var cmd = reg?.GetValue(cmdKey) as string;
 
                         #region Get the cache path that the user defined
-                        int i = strChromeCacheDir.IndexOf(@"–disk-cache-dir=");
+                        int i = cmd == null ? -1 : cmd.IndexOf(@"–disk-cache-dir=");
                         if (i != -1)
                         {
                             int j = cmd.IndexOf("\"", i);

@@ -79,7 +79,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             iDPI = CheckEnvironment.Instance.DPI;                    // Change the icon resource by DPI 
             string str_Brand = CheckEnvironment.Instance.Brand.Replace(" ", String.Empty);
-            if (CheckEnvironment.Instance.CheckModelType() == Plugin.ACCPlugin.ModelType.ENTERPRISE)
+            if (CheckEnvironment.Instance.CheckModelType() == Plugin.ACCPlugin.ModelType.Commercial)
             {
                 // Load the resource by DPI 
                 try
@@ -124,7 +124,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 tb_NameContent.Text = name;
 
                 string strDescription = TuneupUtility.Instance.GetFileTypeDescription(extension);
-                if (extension == String.Empty)
+                if (strDescription == String.Empty)
                 {
                     strDescription = extension.TrimStart('.');
                 }

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using LogDebug;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 using Alririo.CareCenter.HDDType;
 using System.IO;
 using System.Globalization;
@@ -29,7 +29,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         public System.IO.DriveType _type;
 
         //defrag status
-        private DefragStatus _status = DefragStatus.NORMAL;
+        private DefragStatus _status = DefragStatus.READY;
 
         //DriveType = 1(SSD only)
         public Alririo.CareCenter.HDDType.DriveType _diskType = new Alririo.CareCenter.HDDType.DriveType();
@@ -66,7 +66,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
         Monitor_daNetLib4.MonitorDataHelper _dataHelper;
 
-        public Disk(string volumeId, string name, string label, string format, string fragment, DateTime lastRunTime, System.IO.DriveType type, HDDType.DriveType diskType, DefragStatus status = DefragStatus.NORMAL)
+        public Disk(string volumeId, string name, string label, string format, string fragment, DateTime lastRunTime, System.IO.DriveType type, HDDType.DriveType diskType, DefragStatus status = DefragStatus.READY)
         {
             InitializeComponent();
 
@@ -133,7 +133,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             // If registration throws, the row is still built but receives no live status changes.
             try
             {
-                MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(MonitorEnums.MonitorObjectNames.DEFRAGMANAGER_PLG.ToString(), RunningStatus);
+                MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), RunningStatus);
             }
             catch (Exception)
             {
@@ -185,7 +185,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             Brush textBlockBrush;
             Brush surfaceBrush;
 
-            if (CheckEnvironment.Instance.CheckModelType() == ModelType.TP160WH)
+            if (HardwareDeviceManager.GetMachineType() == HardwareDeviceManager.MachineType.AIO)
             {
                 //set color to gray for normal
                 textBlockBrush = (System.Windows.Media.Brush)brush.ConvertFromString("#FF333333");
@@ -206,10 +206,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             this.grDisk.Background = surfaceBrush;
 
-            if (CheckEnvironment.Instance.CheckModelType() == ModelType.TP160WH)
+            if (HardwareDeviceManager.GetMachineType() == HardwareDeviceManager.MachineType.AIO)
             {
-                this.OptimizingWaiting.Type = WaitingAnimation.WattingStyle.GRID_DISK;
-                this.AnalyzingWaiting.Type = WaitingAnimation.WattingStyle.GRID_DISK;
+                this.OptimizingWaiting.Type = WaitingAnimation.WattingStyle.BlackMedium;
+                this.AnalyzingWaiting.Type = WaitingAnimation.WattingStyle.BlackMedium;
             }
         }
 
@@ -221,13 +221,13 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             // The helper is created once on first use and reused for later checks.
             if (_dataHelper == null)
             {
-                _dataHelper = new MonitorDataHelper(MonitorEnums.Plugins.ACCDefragPlg);
+                _dataHelper = new MonitorDataHelper(MonitorEnums.Plugins.TuneUp);
             }
 
             object data;
             // The flag is read under the drive name. Only "true" in any case counts as running;
             // null or any other value means not running.
-            data = (object)_dataHelper.GetRegistryKeyValue(MonitorEnums.MonitorObjectNames.DEFRAGMANAGER_PLG.ToString(), _name);
+            data = (object)_dataHelper.GetRegistryKeyValue(MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), _name);
             if (data != null && data.ToString().ToLower().Equals("true"))
             {
                 nIsDefragDoing = true;
@@ -312,7 +312,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 m_nLockCheckBox = true;
                 checkBoxDisk.Opacity = 0.5;
             }
-            else if (_diskType == HDDType.DriveType.UNKNOWN)
+            else if (_diskType == HDDType.DriveType.UnKnown)
             {
                 background = this.FindResource("ImgDiskTypeHDD") as ImageBrush;
                 m_nLockCheckBox = true;
@@ -342,7 +342,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             // Unsupported drives get an empty brush, so no status image is shown and the level
             // text reads "Not supported".
-            if (_diskType == HDDType.DriveType.SSD || _diskType == HDDType.DriveType.EMMC || _type == System.IO.DriveType.Removable || _diskType == HDDType.DriveType.UNKNOWN)
+            if (_diskType == HDDType.DriveType.SSD || _diskType == HDDType.DriveType.EMMC || _type == System.IO.DriveType.Removable || _diskType == HDDType.DriveType.UnKnown)
             {
                 this.tbkDefragLevel.Text = (string)Application.Current.FindResource("MUI_Not_Supported");
                 _lastRunTime = ""; //don't show lastrun time
@@ -373,7 +373,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             // The checkbox enabled state is only touched in NONE or NORMAL. During a running state
             // it is left as it was.
-            if (_status == DefragStatus.NONE || _status == DefragStatus.NORMAL)
+            if (_status == DefragStatus.UNKNOWN || _status == DefragStatus.READY)
             {
                 if (m_nLockCheckBox)
                 {
@@ -389,7 +389,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             //Check lock
             if (CheckDefragIsDoing())
             {
-                _status = DefragStatus.OPTIMIZING;
+                _status = DefragStatus.DEFRAGMENTING;
                 ChangeStatus(_status);
             }
         }
@@ -442,7 +442,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     return item;
                 }
             }
-            return DefragStatus.NONE;
+            return DefragStatus.UNKNOWN;
         }
 
         public string GetName()
@@ -463,9 +463,9 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             // the width of the widest panel.
             switch (status)
             {
-                case DefragStatus.NORMAL:
+                case DefragStatus.READY:
                     {
-                        _status = DefragStatus.NORMAL;
+                        _status = DefragStatus.READY;
 
                         grAnalyzing.Visibility = Visibility.Hidden;
                         grNormal.Visibility = Visibility.Visible;
@@ -510,9 +510,9 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     }
                     break;
 
-                case DefragStatus.OPTIMIZING:
+                case DefragStatus.DEFRAGMENTING:
                     {
-                        _status = DefragStatus.OPTIMIZING;
+                        _status = DefragStatus.DEFRAGMENTING;
 
                         grOptimizing.Visibility = Visibility.Visible;
                         grAnalyzing.Visibility = Visibility.Hidden;
@@ -541,9 +541,9 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     }
                     break;
 
-                case DefragStatus.WATING:
+                case DefragStatus.WAITING:
                     {
-                        _status = DefragStatus.WATING;
+                        _status = DefragStatus.WAITING;
 
                         grWaiting.Visibility = Visibility.Visible;
                         grAnalyzing.Visibility = Visibility.Hidden;
@@ -635,7 +635,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             // Unlike the constructor, this never shows a last-run date for an unsupported drive,
             // even a known one. For every other drive with no recorded run it shows "Never", fixed
             // or not.
-            if (diskType == HDDType.DriveType.SSD || diskType == HDDType.DriveType.EMMC || type == System.IO.DriveType.Removable || diskType == HDDType.DriveType.UNKNOWN)
+            if (diskType == HDDType.DriveType.SSD || diskType == HDDType.DriveType.EMMC || type == System.IO.DriveType.Removable || diskType == HDDType.DriveType.UnKnown)
             {
                 _lastRunTime = ""; //don't show lastrun time
             }

@@ -39,7 +39,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         private Thread thread;
         private AutoResetEvent _analyzeEvent;
         private AutoResetEvent _optimizeResetEvent;
-        DeviceChangeDetector _pDiskChangeDetector;
+        Alririo.CareCenter.ACCUtilities.DeviceChangeDetector _pDiskChangeDetector;
 
         private bool _bLockUI = false;
         private bool _bLaunchByCortana = false;
@@ -142,7 +142,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             DgLog.Log.i($@"{logDefrag}[DiskDefragControl_Loaded] START.");
 
-            Guid diskGuid = PnPDeviceHandler.GetDeviceInterfaceGuid(DeviceInterfaceGUID.Disk);
+            Guid diskGuid = PnPDeviceHandler.GetDeviceInterfaceGuid(DeviceInterfaceGUID.GUID_DEVINTERFACE_DISK);
 
             _pDiskChangeDetector = DeviceChnageInstance.Instance.GetDeviceChangeInstance(diskGuid);
             _pDiskChangeDetector.DevicesChangeEvent += TriggerDeviceTimerCheck;
@@ -202,8 +202,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             foreach (Disk disk in lvDrives.Items)
             {
-                if ((!disk.GetStatus().Equals(DefragStatus.Idle)) &&
-                    (!disk.GetStatus().Equals(DefragStatus.Complete)))
+                if ((!disk.GetStatus().Equals(DefragStatus.READY)) &&
+                    (!disk.GetStatus().Equals(DefragStatus.READY)))
                 {
                     CancelAnalyzeOrDefrag(disk);
                 }
@@ -240,14 +240,14 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 if (init && !CheckODD(diskInfo.DiskName))
                 {
                     var findInADS = lstADSHDDInfor.Find(item => (item._Partition.Equals(diskInfo.DiskName, StringComparison.OrdinalIgnoreCase)));
-                    var typ = Alririo.CareCenter.HDDType.DriveType.Unknown;
+                    var typ = Alririo.CareCenter.HDDType.DriveType.UnKnown;
                     if (findInADS != null)
                         typ = findInADS._DeviceType;
                     DgLog.Log.i($@"{logDefrag}[DiskDefragInit] Drive: " + diskInfo.DiskName + " type = " + typ);
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         disk = new Disk(diskInfo.VolumeID, diskInfo.DiskName, diskInfo.DiskLabel, diskInfo.DiskFormat,
-                            diskInfo.FragmentSpace, diskInfo.LastRunTime, diskInfo.Type, typ, DefragStatus.Idle);
+                            diskInfo.FragmentSpace, diskInfo.LastRunTime, diskInfo.Type, typ, DefragStatus.READY);
                         disk.cancelObj += new Disk.Delegate(CancelAnalyzeOrDefrag);
                         disk.checkedObj += new Disk.Delegate(AddCheckedDrive);
                         disk.uncheckedObj += new Disk.Delegate(RemoveCheckedDrive);
@@ -259,7 +259,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                         if (disk._type != System.IO.DriveType.Removable)
                         {
-                            if (disk._diskType == Alririo.CareCenter.HDDType.DriveType.Local)
+                            if (disk._diskType == Alririo.CareCenter.HDDType.DriveType.HDD)
                             {
                                 _canDefragDriveCount++;
                             }
@@ -343,15 +343,15 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             switch (drive.GetStatus())
             {
-                case DefragStatus.Waiting:
+                case DefragStatus.WAITING:
                     RemoveCheckedDrive(drive);
                     CompleteWorkByDisk(drive);
                     break;
-                case DefragStatus.Defraging:
+                case DefragStatus.DEFRAGMENTING:
                     KillDefragProcess();
                     CompleteWorkByDisk(drive);
                     break;
-                case DefragStatus.Analyzing:
+                case DefragStatus.ANALYZING:
                     KillDefragProcess();
                     CompleteWorkByDisk(drive);
                     break;
@@ -395,7 +395,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     var findInADS = lstADSHDDInfor.Find(item => (item._Partition.Equals(finddisk.DiskName, StringComparison.OrdinalIgnoreCase)));
                     if (findInADS == null)
                     {
-                        disk.Update(finddisk.DiskName, finddisk.DiskLabel, finddisk.DiskFormat, finddisk.FragmentSpace, finddisk.LastRunTime, finddisk.Type, Alririo.CareCenter.HDDType.DriveType.Unknown);
+                        disk.Update(finddisk.DiskName, finddisk.DiskLabel, finddisk.DiskFormat, finddisk.FragmentSpace, finddisk.LastRunTime, finddisk.Type, Alririo.CareCenter.HDDType.DriveType.UnKnown);
                     }
                     else
                     {
@@ -451,7 +451,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                                     var finddisk = lstADSHDDInfor.Find(ADSdisk => ADSdisk._Partition.Equals(diskInfo.DiskName, StringComparison.OrdinalIgnoreCase));
                                     if (finddisk == null)
                                     {
-                                        item.Update(diskInfo.DiskName, diskInfo.DiskLabel, diskInfo.DiskFormat, diskInfo.FragmentSpace, diskInfo.LastRunTime, diskInfo.Type, Alririo.CareCenter.HDDType.DriveType.Unknown);
+                                        item.Update(diskInfo.DiskName, diskInfo.DiskLabel, diskInfo.DiskFormat, diskInfo.FragmentSpace, diskInfo.LastRunTime, diskInfo.Type, Alririo.CareCenter.HDDType.DriveType.UnKnown);
                                     }
                                     else
                                     {
@@ -463,7 +463,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                                 if (item._type != System.IO.DriveType.Removable)
                                 {
-                                    if (item._diskType != Alririo.CareCenter.HDDType.DriveType.Local)
+                                    if (item._diskType != Alririo.CareCenter.HDDType.DriveType.HDD)
                                     {
                                         _canDefragDriveCount++;
                                     }
@@ -476,13 +476,13 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                             {
                                 //no such disk exists => insert to list
                                 var findInADS = lstADSHDDInfor.Find(ADSdisk => ADSdisk._Partition.Equals(diskInfo.DiskName, StringComparison.OrdinalIgnoreCase));
-                                var typ = Alririo.CareCenter.HDDType.DriveType.Unknown;
+                                var typ = Alririo.CareCenter.HDDType.DriveType.UnKnown;
                                 if (findInADS != null)
                                     typ = findInADS._DeviceType;
                                 this.Dispatcher.BeginInvoke(new Action(() =>
                                 {
                                     disk = new Disk(diskInfo.VolumeID, diskInfo.DiskName, diskInfo.DiskLabel, diskInfo.DiskFormat,
-                                        diskInfo.FragmentSpace, diskInfo.LastRunTime, diskInfo.Type, typ, DefragStatus.Idle);
+                                        diskInfo.FragmentSpace, diskInfo.LastRunTime, diskInfo.Type, typ, DefragStatus.READY);
                                     disk.cancelObj += new Disk.Delegate(CancelAnalyzeOrDefrag);
                                     disk.checkedObj += new Disk.Delegate(AddCheckedDrive);
                                     disk.uncheckedObj += new Disk.Delegate(RemoveCheckedDrive);
@@ -496,7 +496,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                                     if (disk._type != System.IO.DriveType.Removable)
                                     {
-                                        if (disk._diskType != Alririo.CareCenter.HDDType.DriveType.Local)
+                                        if (disk._diskType != Alririo.CareCenter.HDDType.DriveType.HDD)
                                         {
                                             _canDefragDriveCount++;
                                         }
@@ -554,7 +554,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 {
                     analyzeDisk = _qRequestQueue.Pull();
 
-                    ChangeStatusByDisk(analyzeDisk, DefragStatus.Analyzing);
+                    ChangeStatusByDisk(analyzeDisk, DefragStatus.ANALYZING);
                     analyzeDisk.DiskAnalyze();
                     CompleteWorkByDisk(analyzeDisk);
                 }
@@ -578,7 +578,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     optimizeDisk = _qRequestQueue.Pull();
                     _lCheckedDrives.Remove(optimizeDisk);
 
-                    ChangeStatusByDisk(optimizeDisk, DefragStatus.Defraging);
+                    ChangeStatusByDisk(optimizeDisk, DefragStatus.DEFRAGMENTING);
                     updateRegisterKeyflag(true);
                     optimizeDisk.DiskOptimize();
                     CompleteWorkByDisk(optimizeDisk);
@@ -598,7 +598,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 _lCheckedDrives.Remove(analyzeDisk);
-                analyzeDisk.ChangeStatus(DefragStatus.Idle);
+                analyzeDisk.ChangeStatus(DefragStatus.READY);
                 analyzeDisk.checkBoxDisk.IsChecked = false;
             }));
             updateRegisterKeyflag(false);
@@ -617,8 +617,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         private void updateRegisterKeyflag(bool executing)
         {
             if (_dataHelper == null)
-                _dataHelper = new MonitorDataHelper(MonitorEnums.Plugins.ACCTUNEUP);
-            _dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.UIStatus.ToString(), "UIExecuting", executing.ToString().ToLower());
+                _dataHelper = new MonitorDataHelper(MonitorEnums.Plugins.TuneUp);
+            _dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), "UIExecuting", executing.ToString().ToLower());
         }
         #endregion
 
@@ -629,7 +629,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             foreach (Disk disk in _lCheckedDrives)
             {
-                disk.ChangeStatus(DefragStatus.Waiting);
+                disk.ChangeStatus(DefragStatus.WAITING);
             }
 
             this.thread = new Thread(new ThreadStart(this.AnalyzeWorker));
@@ -649,7 +649,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             foreach (Disk disk in _lCheckedDrives)
             {
-                disk.ChangeStatus(DefragStatus.Waiting);
+                disk.ChangeStatus(DefragStatus.WAITING);
             }
 
             this.thread = new Thread(new ThreadStart(this.OptimizeWorker));
@@ -834,7 +834,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             DialogType_S.arg tmp_HowItworkingData = new DialogType_S.arg(title, msg, (string)Application.Current.FindResource("MUI_OK"));
 
 
-            ACCUIElements.Dialog.Box._Show(ACCUIElements.Dialog.Type.HOWITWORK, tmp_HowItworkingData);
+            ACCUIElements.Dialog.Box._Show(ACCUIElements.Dialog.Type.S, tmp_HowItworkingData);
 
             SendGAManager.Instance.SendGA(GADefine.ActionName.TUNEUP_STAET, GADefine.ActionValue.Info_Defrag, null);
         }

@@ -236,7 +236,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 // The service receives the start info flattened to a "Name=value;" string, then
                 // the status word it echoes back, then the arguments.
                 TransferData SendData = new TransferData();
-                SendData.Command = Commands.DoCMD;
+                SendData.Command = Commands.StartProcess;
                 ((List<object>)SendData.argList).Add(GetPropertyValues(defrag));
                 ((List<object>)SendData.argList).Add("Analyze");
                 ((List<object>)SendData.argList).Add(arguments);
@@ -280,8 +280,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 proDefrag.WindowStyle = ProcessWindowStyle.Hidden;
         
                 TransferData SendData = new TransferData();
-                SendData.Command = Commands.DoCMD;
-                ((List<object>)SendData.argList).Add(proDefrag);
+                SendData.Command = Commands.StartProcess;
+                ((List<object>)SendData.argList).Add(GetPropertyValues(proDefrag));
                 ((List<object>)SendData.argList).Add("Optimize");
                 ((List<object>)SendData.argList).Add(drive);
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using Alririo.CareCenter.ACCUtilities;
 
 namespace Alririo.CareCenter.ACCTuneUpPlg
 {
@@ -113,7 +114,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             iDpi = CheckEnvironment.Instance.DPI;
             CheckEnvironment.Instance.Brand.Replace(" ", string.Empty);
 
-            if (ACCUtilities.CheckEnvironment.Instance.CheckModelType() == Plugin.ACCPlugin.ModelType.CARECENTER)
+            if (ACCUtilities.CheckEnvironment.Instance.CheckModelType() == Plugin.ACCPlugin.ModelType.Consumer)
             {
                 // If there is no style file for this DPI, the Source assignment throws and the 96
                 // DPI style is used instead. For example, DPI 120 tries AlririoStyle_120.xaml

@@ -82,7 +82,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             DPI = CheckEnvironment.Instance.DPI;
             CheckEnvironment.Instance.Brand.Replace(" ", string.Empty);
 
-            if (CheckEnvironment.Instance.CheckModelType() == Alririo.CareCenter.Plugin.ACCPlugin.ModelType.CareCenter)
+            if (CheckEnvironment.Instance.CheckModelType() == Alririo.CareCenter.Plugin.ACCPlugin.ModelType.Consumer)
             {
                 try
                 {

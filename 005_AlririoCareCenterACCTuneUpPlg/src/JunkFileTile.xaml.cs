@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using Alririo.CareCenter.ACCUtilities;
 
 namespace Alririo.CareCenter.ACCTuneUpPlg
 {

@@ -39,7 +39,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 myDocumentString = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 if (!myDocumentString.Equals(String.Empty))
                 {
-                    _lstrMusicPath.Add(myDocumentString);
+                    _lstrDocumentPath.Add(myDocumentString);
                 }
 
             }
@@ -66,7 +66,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 myPicturesString = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
                 if (!myPicturesString.Equals(String.Empty))
                 {
-                    _lstrMusicPath.Add(myPicturesString);
+                    _lstrPicturesPath.Add(myPicturesString);
                 }
             }
             catch (Exception e)
@@ -79,7 +79,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 myVideosStirng = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos);
                 if (!myVideosStirng.Equals(String.Empty))
                 {
-                    _lstrMusicPath.Add(myVideosStirng);
+                    _lstrVideosPath.Add(myVideosStirng);
                 }
             }
             catch (Exception e)

@@ -46,8 +46,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             // Each client comes from its own factory and key name, and both are built only here,
             // once per instance.
-            _tuneUpGA = _gaFactory.CreateGAClient(Alririo.CareCenter.ACCUtilities.GADefine.KeyName.TuneUp);
-            _tuneUpSettingGA = _gaSettingFactory.CreateGAClient(Alririo.CareCenter.ACCUtilities.GADefine.KeyName.Tuneup_SettingWin);
+            _tuneUpGA = _gaFactory.CreateGAClient(Alririo.CareCenter.ACCUtilities.GADefine.KeyName.Tune_up);
+            _tuneUpSettingGA = _gaSettingFactory.CreateGAClient(Alririo.CareCenter.ACCUtilities.GADefine.KeyName.Setting);
         }
         #endregion
 

@@ -212,7 +212,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                         return string.Empty;
                     }
 
-                    string strMidParse = str_ProcessText.Substring(iPosProcessStart, iPosNodeEnd - iPosProcessStart + 1 + 1);
+                    string strMidParse = str_ProcessText.Substring(iPosProcessStart, iPosNodeEnd - iPosProcessStart + 1);
                     string strAttributeParse = ProcessAttributeSubParse(strMidParse);
                     strReplaceString += strAttributeParse;
 
@@ -237,7 +237,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 catch (Exception e)
                 {
                     LogDebug.Log.e(NAME + "[ProcessSubParse] can't parse process element: " + iPosProcessStart.ToString() + " to " + iPosNodeEnd.ToString(), e);
-                    continue;
+                    return string.Empty;
                 }
             }
             return strReplaceString;

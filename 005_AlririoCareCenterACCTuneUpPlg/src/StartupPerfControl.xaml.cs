@@ -15,10 +15,10 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Xml.XPath;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 using Alririo.CareCenter.ACCUIElements;
 using Alririo.CareCenter.ACCUtilities;
-using static Alririo.CareCenter.ACCTuneUpPlg.RegistryUtils;
+using RegistryUtils;
 using CB = Alririo.CareCenter.ACCUIElements.DialogType_B.arg;
 
 namespace Alririo.CareCenter.ACCTuneUpPlg
@@ -123,7 +123,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 strOptimized = "Optimized";
             }
 
-            if (CheckEnvironment.Instance.CheckModelType() == ModelType.C)
+            if (CheckEnvironment.Instance.CheckModelType() == ModelType.Consumer)
             {
 
                 try
@@ -277,6 +277,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         private static RegistryMonitor reg_MonitorHKCURun = null;
         private static RegistryMonitor reg_MonitorHKLMRun = null;
         private static RegistryMonitor reg_MonitorHKLMWow6432Run = null;
+        private EventHandler _hHKCURun, _hHKLMRun, _hHKLMWow6432Run;
 
         /// <summary>
         /// Watches the HKCU Run key, the HKLM Run key and, on 64-bit Windows only, the WOW6432Node
@@ -288,16 +289,18 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             {
                 reg_MonitorHKCURun = new RegistryMonitor(Microsoft.Win32.RegistryHive.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Run");
             }
-            reg_MonitorHKCURun.RegChanged -= new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKCURun); });
-            reg_MonitorHKCURun.RegChanged += new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKCURun); });
+            _hHKCURun = _hHKCURun ?? new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKCURun); });
+            reg_MonitorHKCURun.RegChanged -= _hHKCURun;
+            reg_MonitorHKCURun.RegChanged += _hHKCURun;
             reg_MonitorHKCURun.Start();
 
             if (reg_MonitorHKLMRun == null)
             {
                 reg_MonitorHKLMRun = new RegistryMonitor(Microsoft.Win32.RegistryHive.LocalMachine, @"Software\Microsoft\Windows\CurrentVersion\Run");
             }
-            reg_MonitorHKLMRun.RegChanged -= new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMRun); });
-            reg_MonitorHKLMRun.RegChanged += new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMRun); });
+            _hHKLMRun = _hHKLMRun ?? new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMRun); });
+            reg_MonitorHKLMRun.RegChanged -= _hHKLMRun;
+            reg_MonitorHKLMRun.RegChanged += _hHKLMRun;
             reg_MonitorHKLMRun.Start();
 
             // The WOW6432Node Run key exists only on 64-bit Windows.
@@ -307,8 +310,9 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 {
                     reg_MonitorHKLMWow6432Run = new RegistryMonitor(Microsoft.Win32.RegistryHive.LocalMachine, @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run");
                 }
-                reg_MonitorHKLMWow6432Run.RegChanged -= new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMWow6432Run); });
-                reg_MonitorHKLMWow6432Run.RegChanged += new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMWow6432Run); });
+                _hHKLMWow6432Run = _hHKLMWow6432Run ?? new EventHandler((s, event_e) => { OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMWow6432Run); });
+                reg_MonitorHKLMWow6432Run.RegChanged -= _hHKLMWow6432Run;
+                reg_MonitorHKLMWow6432Run.RegChanged += _hHKLMWow6432Run;
                 reg_MonitorHKLMWow6432Run.Start();
             }
         }
@@ -597,7 +601,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             HowItWorkWindowUserControl howItWorkControl = new HowItWorkWindowUserControl(text2, string.Empty);
 
             DialogType_E.arg a = new DialogType_E.arg((String)Application.Current.FindResource("MUI_StartupAplications"), howItWorkControl, "", (String)Application.Current.FindResource("MUI_OK"));
-            Dialog.Box._Show(ACCUIElements.Dialog.Type.SpecialRestore, a);
+            Dialog.Box._Show(ACCUIElements.Dialog.Type.E, a);
         }
 
         /// <summary>
@@ -611,7 +615,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 string title = (String)Application.Current.FindResource("MUI_RestoreDefaultApp");
                 string content = (String)Application.Current.FindResource("MUI_RestoreDefaultDescription");
                 CB a = new CB(title, content, DialogType_B.img.warning, (string)Application.Current.FindResource("MUI_OK"), (string)Application.Current.FindResource("MUI_Cancel"));
-                int userBtn = Dialog.Box._Show(ACCUIElements.Dialog.Type.T2, a);
+                int userBtn = Dialog.Box._Show(ACCUIElements.Dialog.Type.B, a);
                 if (userBtn == 1)
                 {
                     btn_Option.IsEnabled = false;
@@ -1177,7 +1181,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             Dispatcher.Invoke(() =>
             {
                 string content = (String)Application.Current.FindResource("MUI_Startup_Application_Optimized_Content");
-                if (CheckEnvironment.Instance.CheckModelType() == ModelType.C)
+                if (CheckEnvironment.Instance.CheckModelType() == ModelType.Consumer)
                 {
                     // Fills the %Alririo Care Center% placeholder with the brand with its spaces
                     // removed, plus a product suffix that depends on the model type. For example,
@@ -1189,7 +1193,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     content = content.Replace("%Alririo Care Center%", CheckEnvironment.Instance.Brand.Replace(" ", string.Empty) + " ControlCenter");
                 }
                 DialogType_B_oneBtn.arg a = new DialogType_B_oneBtn.arg((String)Application.Current.FindResource("MUI_Startup_Application_Optimized_Title"), content, DialogType_B.img.ok, (String)Application.Current.FindResource("MUI_OK"));
-                Dialog.Box._Show(Dialog.Type.btn2_oneString, a);
+                Dialog.Box._Show(Dialog.Type.B_1Btn, a);
                 // The grid is re-enabled only after _Show returns.
                 lsv_Tuneup.IsHitTestVisible = true;
                 lsv_Tuneup.IsEnabled = true;

@@ -47,9 +47,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         public void ListDisk()
         {
             _Timer = new DispatcherTimer();
-            // TimeSpan(long) counts 100-ns ticks, so 5000 ticks is 0.5 ms and the tick comes
-            // almost at once.
-            _Timer.Interval = new TimeSpan(5000);
+            _Timer.Interval = TimeSpan.FromMilliseconds(5000);
             _Timer.Tick += new EventHandler(LoadDiskSpace);
             _Timer.Start();
         }

@@ -1,7 +1,6 @@
 using Alririo.CareCenter.ACCTuneUpPlg;
 using Alririo.CareCenter.ACCUIElements;
 using Alririo.CareCenter.ACCUtilities;
-using ACCUtilities;
 using LogDebug;
 using System;
 using System.Collections.Generic;
@@ -11,13 +10,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 using Microsoft.Win32;
-using Util;
-using Alririo.CareCenter.Plugin.ACCProductMessage;
-using Alririo.CareCenter.Plugin.ACCDataModel;
-using Alririo.CareCenter.Dialog.Dialogs;
-using CITReport;
 
 
 namespace Alririo.CareCenter.ACCTuneUpPlg
@@ -100,7 +94,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             dpi = CheckEnvironment.Instance.DPI;
             string brand = (CheckEnvironment.Instance.Brand).Replace(" ", string.Empty);
 
-            if (Alririo.CareCenter.ACCUtilities.CheckEnvironment.Instance.CheckModelType() == Plugin.ACCPlugin.ModelType.CareCenter)
+            if (Alririo.CareCenter.ACCUtilities.CheckEnvironment.Instance.CheckModelType() == Plugin.ACCPlugin.ModelType.Consumer)
             {
                 try
                 {
@@ -238,6 +232,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             tile2x2DiskCleaner = new Tile2x2DiskCleaner();
             tile2x2StartApp = new Tile2x2StartApp();
+            AddEvents();
             InitTileJunkFile(false);
 
             if (_pDiskDefragControl == null)
@@ -343,9 +338,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 // This wires the start-app tile to the startup control only if GetTiles has
                 // already created that tile.
                 AddEvents();
-                // The disk-cleaner tab carries ActionValue.StartApp, so PageChangeCallBack reports
-                // visits to it as TuneUpPlg_NewStartAppSoftware.
-                _tabCleanDisk = new TabPageStructure(_strMUIDiskCleaner, _pCleanDiskControl, GADefine.ActionName.TuneUpPlg, GADefine.ActionValue.StartApp);
+                _tabCleanDisk = new TabPageStructure(_strMUIDiskCleaner, _pCleanDiskControl, GADefine.ActionName.TuneUpPlg, GADefine.ActionValue.Click_DiskCleanner_Tab);
                 _tabCleanJunk = new TabPageStructure(_strMUICleanJunkFiles, _pCleanJunkControl, GADefine.ActionName.TuneUpPlg, GADefine.ActionValue.CleanJunk);
 
                 // In S mode _tabStartup and _tabDiskDefrag stay null, which the null checks before
@@ -464,58 +457,6 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             }
             _tabController = null;
 
-        }
-    }
-
-    /// <summary>
-    /// Caches DPI and brand from the ACCUtilities class of the same name at first access. The
-    /// values are not refreshed for the rest of the process.
-    /// </summary>
-    public class CheckEnvironment
-    {
-        private const string NAME = "[CheckEnvironment] ";
-        private int _iDPI;
-        private string _strBrand;
-        private static CheckEnvironment _pCheckEnvironment = null;
-        private static object _pInstanceLock = new object();
-        public static CheckEnvironment Instance
-        {
-            get
-            {
-                // Double-checked lock: the outer test skips locking once the instance exists, and
-                // the inner test stops two racing threads from both creating it.
-                if (_pCheckEnvironment == null)
-                {
-                    lock (_pInstanceLock)
-                    {
-                        if (_pCheckEnvironment == null)
-                        {
-                            _pCheckEnvironment = new CheckEnvironment();
-                        }
-                    }
-                }
-
-                return _pCheckEnvironment;
-            }
-        }
-
-        private string _strPluginType = string.Empty;
-        public CheckEnvironment()
-        {
-            // Fully qualified because this class has the same name; unqualified, the call would
-            // resolve to this class itself.
-            _iDPI = Alririo.CareCenter.ACCUtilities.CheckEnvironment.Instance.CheckDPI();
-            _strBrand = Alririo.CareCenter.ACCUtilities.CheckEnvironment.Instance.CheckBrand();
-        }
-
-        public int DPI
-        {
-            get { return _iDPI; }
-        }
-
-        public string Brand
-        {
-            get { return _strBrand; }
         }
     }
 }

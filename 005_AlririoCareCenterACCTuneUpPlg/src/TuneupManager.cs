@@ -6,7 +6,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
     using System.Windows.Controls;
     using Alririo.CareCenter.ACCUIElements;
     using Alririo.CareCenter.ACCUtilities;
-    using Alririo.CareCenter.ACCUtilities.GAFactory;
+    using static Alririo.CareCenter.ACCUtilities.GAFactory;
     using Alririo.CareCenter.Plugin;
     using Monitor_daNetLib4;
 
@@ -261,7 +261,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 _inInitialSmartSettingPage = true;
 
                 // A missing key, or any value other than "On", starts the switch off.
-                _SmartTuneDiskDefrag = GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames.DiskDefrag, "FlagSmartTune");
+                _SmartTuneDiskDefrag = GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames.AllDrivesDefragment, "FlagSmartTune");
                 _SmartTuneJunkFile = GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames.DeleteJunkFiles, "FlagSmartTune");
                 _browserCache = GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames.DeleteJunkFiles, "CleanBrowserCache");
                 _temporarily = GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames.DeleteJunkFiles, "CleanTempFolder");
@@ -304,13 +304,13 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             string value = string.Empty;
             if (state)
             {
-                value = MonitorEnums.MonitorStatus.On.ToString();
+                value = MonitorEnums.MonitorStatus.Enable.ToString();
             }
             else
             {
-                value = MonitorEnums.MonitorStatus.Off.ToString();
+                value = MonitorEnums.MonitorStatus.Disable.ToString();
             }
-            _dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), "CleanTempFolder", value, MonitorEnums.RegistryValueType.String);
+            _dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), "CleanTempFolder", value, MonitorEnums.RegistryValueType.toString);
 
             DetectJunkFileStatus();
         }
@@ -322,13 +322,13 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             string value = string.Empty;
             if (state)
             {
-                value = MonitorEnums.MonitorStatus.On.ToString();
+                value = MonitorEnums.MonitorStatus.Enable.ToString();
             }
             else
             {
-                value = MonitorEnums.MonitorStatus.Off.ToString();
+                value = MonitorEnums.MonitorStatus.Disable.ToString();
             }
-            _dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), "CleanRecycleBin", value, MonitorEnums.RegistryValueType.String);
+            _dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), "CleanRecycleBin", value, MonitorEnums.RegistryValueType.toString);
 
             DetectJunkFileStatus();
         }
@@ -340,13 +340,13 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             string value = string.Empty;
             if (state)
             {
-                value = MonitorEnums.MonitorStatus.On.ToString();
+                value = MonitorEnums.MonitorStatus.Enable.ToString();
             }
             else
             {
-                value = MonitorEnums.MonitorStatus.Off.ToString();
+                value = MonitorEnums.MonitorStatus.Disable.ToString();
             }
-            _dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), "CleanBrowserCache", value, MonitorEnums.RegistryValueType.String);
+            _dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), "CleanBrowserCache", value, MonitorEnums.RegistryValueType.toString);
 
             DetectJunkFileStatus();
         }
@@ -368,17 +368,17 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         /// </summary>
         private void SmartTune_DiskEvent(bool state)
         {
-            MonitorEnums.MonitorStatus value = MonitorEnums.MonitorStatus.Unknown;
+            MonitorEnums.MonitorStatus value = MonitorEnums.MonitorStatus.Unknow;
             if (state)
             {
-                value = MonitorEnums.MonitorStatus.On;
+                value = MonitorEnums.MonitorStatus.Enable;
             }
             else
             {
-                value = MonitorEnums.MonitorStatus.Off;
+                value = MonitorEnums.MonitorStatus.Disable;
             }
 
-            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DiskDefrag.ToString(), MonitorEnums.MonitorCondition.FlagSmartTune.ToString(), value.ToString(), MonitorEnums.RegistryValueType.String);
+            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), MonitorEnums.MonitorCondition.FlagSmartTune.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
             _gaSetting.SendData(GADefine.ActionName.TouchAction, GADefine.ActionValue.AutoPerformanceTunningTouchAction, state == true ? "on" : "off");
         }
 
@@ -388,17 +388,17 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         /// </summary>
         private void SmartTune_JunkFleEvent(bool state)
         {
-            MonitorEnums.MonitorStatus value = MonitorEnums.MonitorStatus.Unknown;
+            MonitorEnums.MonitorStatus value = MonitorEnums.MonitorStatus.Unknow;
             if (state)
             {
-                value = MonitorEnums.MonitorStatus.On;
+                value = MonitorEnums.MonitorStatus.Enable;
             }
             else
             {
-                value = MonitorEnums.MonitorStatus.Off;
+                value = MonitorEnums.MonitorStatus.Disable;
             }
 
-            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), MonitorEnums.MonitorCondition.FlagSmartTune.ToString(), value.ToString(), MonitorEnums.RegistryValueType.String);
+            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), MonitorEnums.MonitorCondition.FlagSmartTune.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
             _gaSetting.SendData(GADefine.ActionName.TouchAction, GADefine.ActionValue.AutoPerformanceJunkFileTouchAction, state == true ? "on" : "off");
 
             SetSubItemsVisibity(state);
@@ -444,7 +444,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             bool isEnalbe = false;
             string status = (string)_dataHelper.GetRegistryKeyValue(_monitorName.ToString(), keyName);
-            if (status != null && status.Equals(MonitorEnums.MonitorStatus.On.ToString()))
+            if (status != null && status.Equals(MonitorEnums.MonitorStatus.Enable.ToString()))
             {
                 isEnalbe = true;
             }
@@ -465,8 +465,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 _inInitialSettingPage = true;
 
                 _NotifyJunkFile = GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames.DeleteJunkFiles);
-                _NotifyDiskDefrag = GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames.DiskDefrag);
-                _NotifyStartupApp = GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames.StartupApp);
+                _NotifyDiskDefrag = GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames.AllDrivesDefragment);
+                _NotifyStartupApp = GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames.StartUpApps);
 
                 // One switch covers three monitors. It starts on only when all three have ShowIcon
                 // set to "On"; any mix starts it off.
@@ -495,26 +495,26 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         private void Notify_Event(bool state)
         {
             _gaSetting.SendData(GADefine.ActionName.MonitorTouchAction, GADefine.ActionValue.MonitorAutoPerformanceWarningTouchAction, state == true ? "on" : "off");
-            MonitorEnums.MonitorStatus value = MonitorEnums.MonitorStatus.Unknown;
+            MonitorEnums.MonitorStatus value = MonitorEnums.MonitorStatus.Unknow;
             if (state)
             {
-                value = MonitorEnums.MonitorStatus.On;
+                value = MonitorEnums.MonitorStatus.Enable;
             }
             else
             {
-                value = MonitorEnums.MonitorStatus.Off;
+                value = MonitorEnums.MonitorStatus.Disable;
             }
 
-            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), MonitorEnums.MonitorCondition.ShowIcon.ToString(), value.ToString(), MonitorEnums.RegistryValueType.String);
-            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DiskDefrag.ToString(), MonitorEnums.MonitorCondition.ShowIcon.ToString(), value.ToString(), MonitorEnums.RegistryValueType.String);
-            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.StartupApp.ToString(), MonitorEnums.MonitorCondition.ShowIcon.ToString(), value.ToString(), MonitorEnums.RegistryValueType.String);
+            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), MonitorEnums.MonitorCondition.FlagNotify.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
+            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), MonitorEnums.MonitorCondition.FlagNotify.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
+            this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.StartUpApps.ToString(), MonitorEnums.MonitorCondition.FlagNotify.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
         }
 
         private bool GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames _monitorName)
         {
             bool isEnalbe = false;
-            string status = (string)_dataHelper.GetRegistryKeyValue(_monitorName.ToString(), MonitorEnums.MonitorCondition.ShowIcon.ToString());
-            if (status != null && status.Equals(MonitorEnums.MonitorStatus.On.ToString()))
+            string status = (string)_dataHelper.GetRegistryKeyValue(_monitorName.ToString(), MonitorEnums.MonitorCondition.FlagNotify.ToString());
+            if (status != null && status.Equals(MonitorEnums.MonitorStatus.Enable.ToString()))
             {
                 isEnalbe = true;
             }
@@ -527,7 +527,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         public TuneupManager()
         {
             GAFactory factory = new GAFactory();
-            _gaSetting = factory.CreateGAClient(GADefine.KeyName.TuneUp);
+            _gaSetting = factory.CreateGAClient(GADefine.KeyName.Tune_up);
 
             // Only ever sets the static flag to true; nothing here sets it back to false.
             if (OSVersion.Instance.GetOSVersion() == OSVersionEnum.Win7)
@@ -536,14 +536,14 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             }
 
             _control = new TuneUpInnerControl();
-            _dataHelper = new MonitorDataHelper(MonitorEnums.Plugins.ACCTuneUpPlg);
+            _dataHelper = new MonitorDataHelper(MonitorEnums.Plugins.TuneUp);
         }
 
         #endregion
 
         public override PluginType GetPluginType()
         {
-            return PluginType.BuiltIn;
+            return PluginType.TuneUp;
         }
 
         #region Get Function
@@ -556,7 +556,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         /// <summary>
         /// The requested size is ignored; every tile the control has is returned.
         /// </summary>
-        public override List<object> GetUITiles(TileSize tileSize = TileSize.WxH_4x2 | TileSize.WxH_3x1 | TileSize.WxH_2x1)
+        public override List<object> GetUITiles(TileSize tileSize = TileSize.Defaule)
         {
             return _control.GetTiles();
         }

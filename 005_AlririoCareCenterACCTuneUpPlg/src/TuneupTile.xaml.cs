@@ -11,6 +11,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using Alririo.CareCenter.ACCUIElements;
+    using Alririo.CareCenter.ACCUtilities;
 
     /// <summary>
     /// A size ready for display: the number, its unit, and an optional prefix that is shown before
