@@ -9,7 +9,7 @@ using System.Windows.Automation;
 
 using Alririo.CareCenter.ACCEvents;
 using Alririo.CareCenter.ACCUtilities;
-using Alririo.CareCenter.ACCMonitorData;
+using Alririo.CareCenter.HDDType;
 using Alririo.CareCenter.Diagnostic;
 using Alririo.CareCenter.ACCUIElements;
 using System.Windows.Forms;
@@ -222,6 +222,7 @@ namespace Alririo.CareCenter.ACCStd
                     // Check the network status
                     _bNetworkAvailable = (NetWorkStatus.IsNetworkAvailable(0, false)) ? true : false;
                     // Register the Network Status change event
+                    _pNetworkCheckTimer.Elapsed += new System.Timers.ElapsedEventHandler(NetworkCheckTimer_Elapsed);
                     System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += new System.Net.NetworkInformation.NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
                 }
                 catch (Exception ex)
@@ -418,6 +419,12 @@ namespace Alririo.CareCenter.ACCStd
                 {
                     FillHDDTestItems(ref just_tmp_MultiDevicesTests);
                 }
+                else if (just_tmp_MultiDevicesTests.m_strDeviceType.Equals(this.LAN_TYPE) ||
+                         just_tmp_MultiDevicesTests.m_strDeviceType.Equals(this.WIFI_TYPE) ||
+                         just_tmp_MultiDevicesTests.m_strDeviceType.Equals(this.MOBILE_BROADBAND_TYPE))
+                {
+                    FillNetworkTestItems(ref just_tmp_MultiDevicesTests, runPing);
+                }
             }
 
             _pDiagnosticController.StartTest(testList);
@@ -434,10 +441,11 @@ namespace Alririo.CareCenter.ACCStd
             //Get device type from testList
             string deviceType = testList.First().m_strDeviceType;
             
-            // For battery only a flag is set. The controller is not told to stop.
+            // For battery the run is reported cancelled. The controller is not told to stop.
             if (deviceType.Equals(BATTERY_TYPE))
             {
                 _bCancelBatteryTest = true;
+                DoCancelBatteryTest(testList.First());
                 return;
             }
             else if (deviceType.Equals(HDD_TYPE))
@@ -454,8 +462,8 @@ namespace Alririo.CareCenter.ACCStd
 
         /// <summary>
         /// It's used to get the final test result.
-        /// 1. TestResult.eWarning: if any test item returns warning.
-        /// 2. TestResult.eSuccess: the test result is neither TestResult.eWarning nor TestResult.eWarning.
+        /// 1. TestResult.Warning: if any test item returns warning.
+        /// 2. TestResult.Pass: the test result is neither TestResult.Warning nor TestResult.Warning.
         /// </summary>
         /// <param name="testList"></param>
         /// <returns></returns>
@@ -465,7 +473,7 @@ namespace Alririo.CareCenter.ACCStd
             // ignored. Network entries accumulate: once one gives eSuccess it is kept, and while
             // the network is unavailable a network entry gives eFailed. An empty list gives eNone.
             // As a side effect, the HDDTesting and RAMTesting flags are cleared.
-            TestResult tmpFinalTestResult = TestResult.eNone;
+            TestResult tmpFinalTestResult = TestResult.None;
 
             foreach (MultiDevicesTests mdt in testList)
             {
@@ -479,9 +487,9 @@ namespace Alririo.CareCenter.ACCStd
                          mdt.m_strDeviceType == MOBILE_BROADBAND_TYPE)
                 {
                     TestResult tempresult = NetworkTestResult(mdt);
-                    if (tmpFinalTestResult != TestResult.eSuccess)
+                    if (tmpFinalTestResult != TestResult.Pass)
                     {
-                        tmpFinalTestResult = (_bNetworkAvailable) ? tempresult : TestResult.eFailed;
+                        tmpFinalTestResult = (_bNetworkAvailable) ? tempresult : TestResult.Failed;
                     }
                 }
                 else if (mdt.m_strDeviceType == BATTERY_TYPE)
@@ -562,7 +570,7 @@ namespace Alririo.CareCenter.ACCStd
 
             // Types other than HardDisk, BatteryManager and Network, RAM included, give eNone
             // here.
-            return TestResult.eNone;
+            return TestResult.None;
         }
 
         /// <summary>
@@ -579,18 +587,18 @@ namespace Alririo.CareCenter.ACCStd
         /// It's used to get the drive list from the diagnostic devices, NVMe and Optane drives kept apart.
         /// </summary>
         /// <returns></returns>
-        public List<MainWindow.HDDDeviceInfo> GetHDDInformation_Detail_Version()
+        public List<HDDDeviceInfo> GetHDDInformation_Detail_Version()
         {
             LogDebug.Log.i("[AccStd] GetHDDInformation_Detail_Version() start!");
-            List<MainWindow.HDDDeviceInfo> lDeviceInfo = new List<MainWindow.HDDDeviceInfo>();
+            List<HDDDeviceInfo> lDeviceInfo = new List<HDDDeviceInfo>();
             // The null checks use the static controller instance, while the list below is read
             // from _pDiagnosticController.
-            if (DiagnosticController._DiagnosticControllerInstance == null)
+            if (DiagnosticController_Memory._DiagnosticControllerInstance == null)
             {
                 LogDebug.Log.i("[AccStd] GetHDDInformation_Detail_Version() _DiagnosticControllerInstance is null");
                 return lDeviceInfo;
             }
-            if (DiagnosticController._DiagnosticControllerInstance._Devices == null)
+            if (DiagnosticController_Memory._DiagnosticControllerInstance._Devices == null)
             {
                 LogDebug.Log.i("[AccStd] GetHDDInformation_Detail_Version() _DiagnosticControllerInstance._Devices is null");
                 return lDeviceInfo;
@@ -616,7 +624,7 @@ namespace Alririo.CareCenter.ACCStd
                         // the type, matched without regard to case. An entry with fewer fields
                         // throws, is logged, and is left out, and the loop carries on.
                         string typeStr = fields[2].ToUpperInvariant();
-                        MainWindow.DriveType driveType;
+                        DriveType driveType;
                         switch (typeStr)
                         {
                             case "HDD":
@@ -624,41 +632,41 @@ namespace Alririo.CareCenter.ACCStd
                             case "USBSTORAGE_HDD":
                             case "RAID0COMPONENT_HDD":
                             case "RAID0COMPONENT_NVME_HDD":
-                                driveType = MainWindow.DriveType.HDD;
+                                driveType = DriveType.HDD;
                                 break;
                             case "SSD":
                             case "RAID0COMPONENT_SSD":
                             case "SSDSCSI":
                             case "USBSTORAGE_SSD":
                             case "RAID0ARRAY":
-                                driveType = MainWindow.DriveType.SSD;
+                                driveType = DriveType.SSD;
                                 break;
                             case "EMMC":
-                                driveType = MainWindow.DriveType.EMMC;
+                                driveType = DriveType.EMMC;
                                 break;
                             case "NVME_SSD":
                             case "RAID0COMPONENT_NVME_SSD":
-                                driveType = MainWindow.DriveType.NvME;
+                                driveType = DriveType.NvME;
                                 break;
                             // Unlike GetHDDInformation, this version keeps NVMe and both Optane
                             // kinds as their own drive types. Example:
                             // "RAID0COMPONENT_OPTANE_NVME_SSD" gives OPTANE_SSD here but UnKnown
                             // in GetHDDInformation.
                             case "RAID0COMPONENT_OPTANE_NVME_HDD":
-                                driveType = MainWindow.DriveType.OPTANE;
+                                driveType = DriveType.OPTANE;
                                 break;
                             case "RAID0COMPONENT_OPTANE_NVME_SSD":
-                                driveType = MainWindow.DriveType.OPTANE_SSD;
+                                driveType = DriveType.OPTANE_SSD;
                                 break;
                             case "UFS":
-                                driveType = MainWindow.DriveType.UFS;
+                                driveType = DriveType.UFS;
                                 break;
                             default:
-                                driveType = MainWindow.DriveType.UnKnown;
+                                driveType = DriveType.UnKnown;
                                 break;
                         }
                         LogDebug.Log.i("[AccStd] GetHDDInformation_Detail_Version " + typeStr + " " + driveType.ToString());
-                        lDeviceInfo.Add(new MainWindow.HDDDeviceInfo(fields[0], fields[1], driveType, fields[3]));
+                        lDeviceInfo.Add(new HDDDeviceInfo(fields[0], fields[1], driveType, fields[3]));
                         LogDebug.Log.i("[AccStd] device.m_CustomizeData is " + customizeData);
                     }
                     catch (Exception ex)
@@ -677,16 +685,16 @@ namespace Alririo.CareCenter.ACCStd
         /// It's used to get the drive list from the diagnostic devices.
         /// </summary>
         /// <returns></returns>
-        public List<MainWindow.HDDDeviceInfo> GetHDDInformation()
+        public List<HDDDeviceInfo> GetHDDInformation()
         {
             LogDebug.Log.i("[AccStd] GetHDDInformation() start!");
-            List<MainWindow.HDDDeviceInfo> lDeviceInfo = new List<MainWindow.HDDDeviceInfo>();
-            if (DiagnosticController._DiagnosticControllerInstance == null)
+            List<HDDDeviceInfo> lDeviceInfo = new List<HDDDeviceInfo>();
+            if (DiagnosticController_Memory._DiagnosticControllerInstance == null)
             {
                 LogDebug.Log.i("[AccStd] GetHDDInformation() _DiagnosticControllerInstance is null");
                 return lDeviceInfo;
             }
-            if (DiagnosticController._DiagnosticControllerInstance._Devices == null)
+            if (DiagnosticController_Memory._DiagnosticControllerInstance._Devices == null)
             {
                 LogDebug.Log.i("[AccStd] GetHDDInformation() _DiagnosticControllerInstance._Devices is null");
                 return lDeviceInfo;
@@ -709,7 +717,7 @@ namespace Alririo.CareCenter.ACCStd
                     {
                         string[] fields = customizeData.Split(';');
                         string typeStr = fields[2].ToUpperInvariant();
-                        MainWindow.DriveType driveType;
+                        DriveType driveType;
                         switch (typeStr)
                         {
                             case "HDD":
@@ -720,7 +728,7 @@ namespace Alririo.CareCenter.ACCStd
                             // Here NVMe types fold into SSD and Optane HDD into HDD.
                             // RAID0COMPONENT_OPTANE_NVME_SSD has no case and falls to UnKnown.
                             case "RAID0COMPONENT_OPTANE_NVME_HDD":
-                                driveType = MainWindow.DriveType.HDD;
+                                driveType = DriveType.HDD;
                                 break;
                             case "SSD":
                             case "RAID0COMPONENT_SSD":
@@ -729,20 +737,20 @@ namespace Alririo.CareCenter.ACCStd
                             case "RAID0ARRAY":
                             case "NVME_SSD":
                             case "RAID0COMPONENT_NVME_SSD":
-                                driveType = MainWindow.DriveType.SSD;
+                                driveType = DriveType.SSD;
                                 break;
                             case "EMMC":
-                                driveType = MainWindow.DriveType.EMMC;
+                                driveType = DriveType.EMMC;
                                 break;
                             case "UFS":
-                                driveType = MainWindow.DriveType.UFS;
+                                driveType = DriveType.UFS;
                                 break;
                             default:
-                                driveType = MainWindow.DriveType.UnKnown;
+                                driveType = DriveType.UnKnown;
                                 break;
                         }
                         LogDebug.Log.i("[AccStd] GetHDDInformation " + typeStr + " " + driveType.ToString());
-                        lDeviceInfo.Add(new MainWindow.HDDDeviceInfo(fields[0], fields[1], driveType, fields[3]));
+                        lDeviceInfo.Add(new HDDDeviceInfo(fields[0], fields[1], driveType, fields[3]));
                         LogDebug.Log.i("[AccStd] device.m_CustomizeData is " + customizeData);
                     }
                     catch (Exception ex)
@@ -844,7 +852,7 @@ namespace Alririo.CareCenter.ACCStd
         {
             // eTesting and eCancelled are never stored, so a cancelled run leaves the previous
             // result and time in place.
-            if (result == TestResult.eTesting || result == TestResult.eCancelled)
+            if (result == TestResult.Testing || result == TestResult.Cancelled)
             {
                 LogDebug.Log.d(LogPrefix + "RecordTestResult: result = " + result.ToString() + ", skip to record it.");
                 return;
@@ -982,7 +990,7 @@ namespace Alririo.CareCenter.ACCStd
                 _lBatteryList = batteryMultiDevicesTestsList;
 
                 if (ErrorEvent != null)
-                    ErrorEvent(this, new ErrorEventArgs(ErrorType.eGetDeviceDone));
+                    ErrorEvent(this, new ErrorEventArgs(ErrorType.Diagnostic_BasicDeviceInfo));
             }
             catch (Exception ex)
             {
@@ -1053,9 +1061,9 @@ namespace Alririo.CareCenter.ACCStd
 
                 foreach (DiagDeviceInfo deviceInfo in dvItem.m_lDeviceInfo)
                 {
-                    // Only the first HDDType entry counts. The compare with "USB" is exact and
-                    // case-sensitive here. With no HDDType entry the device is treated as not USB.
-                    if (deviceInfo.m_key == DiagDeviceInfo.Key.HDDType)
+                    // Only the first DiskType entry counts. The compare with "USB" is exact and
+                    // case-sensitive here. With no DiskType entry the device is treated as not USB.
+                    if (deviceInfo.m_key == DiagDeviceInfo.Key.DiskType)
                     {
                         if (!deviceInfo.m_value.Equals("USB"))
                             break;
@@ -1135,11 +1143,11 @@ namespace Alririo.CareCenter.ACCStd
         private void DoCancelBatteryTest(MultiDevicesTests mdt)
         {
             _bCancelBatteryTest = false;
-            _enBatteryTestResult = TestResult.eCancelled;
+            _enBatteryTestResult = TestResult.Cancelled;
             TestProgressEvent(this, new TestProgressEventArgs(mdt.m_strDeviceType,
                                                                 mdt.m_lDeviceList[0].m_strDeviceTypeForMulitDevice,
                                                                 mdt.m_lDeviceList[0].m_strDeviceCaptionForUI,
-                                                                "All", 100.0f, 0, "", "", TestProgressEventArgs.TestStatus.eFinish, true));
+                                                                "All", 100.0f, 0, "", "", TestProgressEventArgs.TestStatus.Pass, true));
                                                                                                                                                                 
         }
 
@@ -1147,7 +1155,7 @@ namespace Alririo.CareCenter.ACCStd
         private TestResult HDDTestResult(MultiDevicesTests input)
         {
             //Init the test result
-            TestResult tmpFinalResult = TestResult.eSuccess;
+            TestResult tmpFinalResult = TestResult.Pass;
 
             // Rules: a selected item still at eTesting or eNone makes the whole result eTesting at
             // once. eCancelled returns at once. eFailed, eTimeout and eWarning all lower the
@@ -1163,24 +1171,24 @@ namespace Alririo.CareCenter.ACCStd
                         continue;
 
                     bSelected = true;
-                    if (tItem.m_enTestResult == TestResult.eTesting || tItem.m_enTestResult == TestResult.eNone)
+                    if (tItem.m_enTestResult == TestResult.Testing || tItem.m_enTestResult == TestResult.None)
                     {
                         //NOTE!!! The check here is a walkaround for the UI.
-                        //Some devices return TestResult.eTesting but its test progress is 100.0f.
+                        //Some devices return TestResult.Testing but its test progress is 100.0f.
                         LogDebug.Log.e(_strName + ", HDDTestResult: some test item(" + dvItem.m_strDeviceCaptionForUI + ": " + tItem.m_strOptionName + ") are still in testing?");
-                        return TestResult.eTesting;
+                        return TestResult.Testing;
                     }
 
-                    if (tItem.m_enTestResult == TestResult.eCancelled)
-                        return TestResult.eCancelled;
+                    if (tItem.m_enTestResult == TestResult.Cancelled)
+                        return TestResult.Cancelled;
 
-                    if (tItem.m_enTestResult == TestResult.eFailed || tItem.m_enTestResult == TestResult.eTimeout || tItem.m_enTestResult == TestResult.eWarning)
-                        tmpFinalResult = TestResult.eWarning;
+                    if (tItem.m_enTestResult == TestResult.Failed || tItem.m_enTestResult == TestResult.Timeout || tItem.m_enTestResult == TestResult.Warning)
+                        tmpFinalResult = TestResult.Warning;
                 }
             }
 
             if (!bSelected)
-                return TestResult.eCancelled;
+                return TestResult.Cancelled;
             else
                 return tmpFinalResult;
         }
@@ -1189,7 +1197,7 @@ namespace Alririo.CareCenter.ACCStd
         private TestResult MemoryTestResult(MultiDevicesTests input)
         {
             //Init the test result
-            TestResult tmpFinalResult = TestResult.eSuccess;
+            TestResult tmpFinalResult = TestResult.Pass;
 
             // Same rules as HDDTestResult, applied to the memory items.
             bool bSelected = false;
@@ -1202,41 +1210,41 @@ namespace Alririo.CareCenter.ACCStd
                         continue;
 
                     bSelected = true;
-                    if (tItem.m_enTestResult == TestResult.eTesting || tItem.m_enTestResult == TestResult.eNone)
+                    if (tItem.m_enTestResult == TestResult.Testing || tItem.m_enTestResult == TestResult.None)
                     {
                         //NOTE!!! The check here is a walkaround for the UI.
-                        //Some devices return TestResult.eTesting but its test progress is 100.0f.
+                        //Some devices return TestResult.Testing but its test progress is 100.0f.
                         LogDebug.Log.e(_strName + ", HDDTestResult: some test item(" + dvItem.m_strDeviceCaptionForUI + ": " + tItem.m_strOptionName + ") are still in testing?");
-                        return TestResult.eTesting;
+                        return TestResult.Testing;
                     }
 
-                    if (tItem.m_enTestResult == TestResult.eCancelled)
-                        return TestResult.eCancelled;
+                    if (tItem.m_enTestResult == TestResult.Cancelled)
+                        return TestResult.Cancelled;
 
-                    if (tItem.m_enTestResult == TestResult.eFailed || tItem.m_enTestResult == TestResult.eTimeout || tItem.m_enTestResult == TestResult.eWarning)
-                        tmpFinalResult = TestResult.eWarning;
+                    if (tItem.m_enTestResult == TestResult.Failed || tItem.m_enTestResult == TestResult.Timeout || tItem.m_enTestResult == TestResult.Warning)
+                        tmpFinalResult = TestResult.Warning;
                 }
             }
 
             if (!bSelected)
-                return TestResult.eCancelled;
+                return TestResult.Cancelled;
             else
                 return tmpFinalResult;
         }
 
         /// <summary>
         /// Devices are checked in order, and the first device that ends at eSuccess decides the
-        /// result. Otherwise the last device's eTesting or eCancelled is returned. With no devices
+        /// result. Otherwise the last device's eTesting, eCancelled or eFailed is returned. With no devices
         /// the result stays eNone.
         /// </summary>
         private TestResult NetworkTestResult(MultiDevicesTests input)
         {
             //Init the test result.
-            TestResult tmpFinalResult = TestResult.eNone;
+            TestResult tmpFinalResult = TestResult.None;
 
             foreach (DeviceTests dvItem in input.m_lDeviceList)
             {
-                tmpFinalResult = TestResult.eSuccess;
+                tmpFinalResult = TestResult.Pass;
 
                 foreach (TestItem tItem in dvItem.m_lTestItemList)
                 {
@@ -1244,28 +1252,29 @@ namespace Alririo.CareCenter.ACCStd
                     if (!tItem.m_bSelectStatus)
                         continue;
 
-                    if (tItem.m_enTestResult == TestResult.eTesting || tItem.m_enTestResult == TestResult.eNone)
+                    if (tItem.m_enTestResult == TestResult.Testing || tItem.m_enTestResult == TestResult.None)
                     {
                         //NOTE!!! The check here is a walkaround for the UI.
-                        //Some devices return TestResult.eTesting but its test progress is 100.0f.
+                        //Some devices return TestResult.Testing but its test progress is 100.0f.
                         LogDebug.Log.e(_strName + ", NetworkTestResult: some test item(" + dvItem.m_strDeviceCaptionForUI + ": " + tItem.m_strOptionName + ") are still in testing?");
-                        tmpFinalResult = TestResult.eTesting;
+                        tmpFinalResult = TestResult.Testing;
                         break;
                     }
 
-                    if (tItem.m_enTestResult == TestResult.eCancelled)
+                    if (tItem.m_enTestResult == TestResult.Cancelled)
                     {
-                        tmpFinalResult = TestResult.eCancelled;
+                        tmpFinalResult = TestResult.Cancelled;
                         break; 
                     }
 
-                    if (tItem.m_enTestResult != TestResult.eSuccess && tmpFinalResult == TestResult.eFailed)
+                    if (tItem.m_enTestResult != TestResult.Pass)
                     {
+                        tmpFinalResult = TestResult.Failed;
                         break;
                     }
                 }
 
-                if (tmpFinalResult == TestResult.eSuccess)
+                if (tmpFinalResult == TestResult.Pass)
                     break;
             }
 
@@ -1277,33 +1286,33 @@ namespace Alririo.CareCenter.ACCStd
         {
             // Inverse of TestResult.ToString, which RecordTestResult writes. Any other string,
             // including a missing or empty value, maps to eNone.
-            TestResult result = TestResult.eNone;
+            TestResult result = TestResult.None;
             switch (input)
             {
                 case "eNone" :
                 default  :
-                    result = TestResult.eNone;
+                    result = TestResult.None;
                     break;
                 case "eTesting" :
-                    result = TestResult.eTesting;
+                    result = TestResult.Testing;
                     break;
                 case "eTimeout" :
-                    result = TestResult.eTimeout;
+                    result = TestResult.Timeout;
                     break;
                 case "eWarning" :
-                    result = TestResult.eWarning;
+                    result = TestResult.Warning;
                     break;
                 case "eNotSupported" :
-                    result = TestResult.eNotSupported;
+                    result = TestResult.NotSupported;
                     break;
                 case "eSuccess" :
-                    result = TestResult.eSuccess;
+                    result = TestResult.Pass;
                     break;
                 case "eFailed" :
-                    result = TestResult.eFailed;
+                    result = TestResult.Failed;
                     break;
                 case "eCancelled" :
-                    result = TestResult.eCancelled;
+                    result = TestResult.Cancelled;
                     break;
             }
             return result;
@@ -1320,13 +1329,13 @@ namespace Alririo.CareCenter.ACCStd
             {
                 switch (result)
                 {
-                    case TestResult.eSuccess:
+                    case TestResult.Pass:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupGood");
                         break;
-                    case TestResult.eWarning:
+                    case TestResult.Warning:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention");
                         break;
-                    case TestResult.eFailed:
+                    case TestResult.Failed:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention");
                         break;
                     default:
@@ -1341,13 +1350,13 @@ namespace Alririo.CareCenter.ACCStd
             {
                 switch (result)
                 {
-                    case TestResult.eSuccess:
+                    case TestResult.Pass:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupGood");
                         break;
-                    case TestResult.eWarning:
+                    case TestResult.Warning:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention");
                         break;
-                    case TestResult.eFailed:
+                    case TestResult.Failed:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention");
                         break;
                     default:
@@ -1362,13 +1371,13 @@ namespace Alririo.CareCenter.ACCStd
             {
                 switch (result)
                 {
-                    case TestResult.eSuccess:
+                    case TestResult.Pass:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupConnect");
                         break;
-                    case TestResult.eWarning:
+                    case TestResult.Warning:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention");
                         break;
-                    case TestResult.eFailed:
+                    case TestResult.Failed:
                         tmpString = (string)System.Windows.Application.Current.FindResource("SystemCheckupNoConne");
                         break;
                     default:
@@ -1450,7 +1459,7 @@ namespace Alririo.CareCenter.ACCStd
 
         private void DiagErrorHandler(object source, ErrorEventArgs e)
         {
-            if (e.m_enErrorType == ErrorType.eGetDataDone)
+            if (e.m_enErrorType == ErrorType.Diagnostic_InitComplete)
             {
                 // This sleep blocks whichever thread raised the event for three seconds. The lists
                 // are rebuilt after the sleep, and only then is the event forwarded.
@@ -1572,25 +1581,21 @@ namespace Alririo.CareCenter.ACCStd
                 return;
             }
 
-            TestResult testResult = TestResult.eTesting;
+            TestResult testResult = TestResult.Testing;
             // Exact float equality: the final result is worked out only when the summed progress
             // is exactly 100.0f, e.g. 40 + 60 from two list entries. A sum such as 99.99f stays
-            // eTesting. At completion, any result other than eCancelled is recorded as eSuccess.
+            // eTesting. At completion, the final result of the list is recorded.
             if (totalTestProgress == 100.0f)
             {
                 if (e.m_strDeviceType == HDD_TYPE)
                 {
                     testResult = GetFinalTestResult(_lHDDList);
-                    if (testResult != TestResult.eCancelled)
-                        testResult = TestResult.eSuccess;
                     string modelName = string.Empty;
                     HardwareDeviceManager.GetModelName(ref modelName);
                 }
                 else if (e.m_strDeviceType == Memory_TYPE)
                 {
                     testResult = GetFinalTestResult(_lMemoryList);
-                    if (testResult != TestResult.eCancelled)
-                        testResult = TestResult.eSuccess;
                 }
             }
 
@@ -1683,10 +1688,10 @@ namespace Alririo.CareCenter.ACCStd
         {
             if (e.m_DeviceType.Equals(HDD_TYPE))
             {
-                // The disk list is rebuilt only for a Refresh status. Other disk changes are
+                // The disk list is rebuilt only for a ChangedEnd status. Other disk changes are
                 // forwarded with the current list. Battery and memory lists below are always
                 // rebuilt.
-                if (e.m_ChangedStatus == ChangedStatus.Refresh)
+                if (e.m_ChangedStatus == ChangedStatus.ChangedEnd)
                 {
                     _lHDDList = GetSpecificTestItems(DeviceType.HardDisk);
                 }
@@ -1753,7 +1758,7 @@ namespace Alririo.CareCenter.ACCStd
             {
                 // eNone is also what a missing record maps to, so until a real result exists the
                 // ini is read again on every access.
-                if (_enBatteryResult == TestResult.eNone)
+                if (_enBatteryResult == TestResult.None)
                 {
                     // try to load saved result
                     string resultStr;
@@ -1773,7 +1778,7 @@ namespace Alririo.CareCenter.ACCStd
         {
             get
             {
-                if (_enNetworkResult == TestResult.eNone)
+                if (_enNetworkResult == TestResult.None)
                 {
                     // try to load saved result
                     string resultStr;

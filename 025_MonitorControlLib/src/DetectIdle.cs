@@ -13,7 +13,7 @@ namespace MonitorControlLib
     {
         public class SystemLoadingEventArgs : EventArgs
         {
-           public MonitorEnums.SystemLoadingStatus _status = MonitorEnums.SystemLoadingStatus.Other;
+           public MonitorEnums.SystemLoadingStatus _status = MonitorEnums.SystemLoadingStatus.Unknow;
 
             public SystemLoadingEventArgs(MonitorEnums.SystemLoadingStatus status)
             {
@@ -69,7 +69,7 @@ namespace MonitorControlLib
         int CPU_threshold = 70;
 		int DISK_threshold = 90;
 
-        private MonitorEnums.SystemLoadingStatus _sysLoadingStatus = MonitorEnums.SystemLoadingStatus.Other;
+        private MonitorEnums.SystemLoadingStatus _sysLoadingStatus = MonitorEnums.SystemLoadingStatus.Unknow;
 
         public static DetectIdle Inst
         {
@@ -131,14 +131,14 @@ namespace MonitorControlLib
         /// </summary>
         MonitorEnums.SystemLoadingStatus DetectStatus()
         {
-            MonitorEnums.SystemLoadingStatus newStatus = MonitorEnums.SystemLoadingStatus.OverLead;
+            MonitorEnums.SystemLoadingStatus newStatus = MonitorEnums.SystemLoadingStatus.Busy;
 
             if (cpuUsage_list_Avg <= CPU_threshold && diskUsage_list_Avg <= DISK_threshold)
             {
                 newStatus = MonitorEnums.SystemLoadingStatus.Normal;
                 if(CheckUserIdle())
                 {
-                    newStatus = MonitorEnums.SystemLoadingStatus.IDEAL;
+                    newStatus = MonitorEnums.SystemLoadingStatus.Idle;
                 }
             }
 
@@ -148,7 +148,7 @@ namespace MonitorControlLib
         private void NotifyIfStatusChanged(MonitorEnums.SystemLoadingStatus _newStatus)
         {
             // Other is never reported to listeners.
-            if (_newStatus == MonitorEnums.SystemLoadingStatus.Other) return;
+            if (_newStatus == MonitorEnums.SystemLoadingStatus.Unknow) return;
 
             if (_sysLoadingStatus == _newStatus) return;
             
@@ -175,7 +175,7 @@ namespace MonitorControlLib
             else
             {
                 isIdle = false;
-                _sysLoadingStatus = MonitorEnums.SystemLoadingStatus.OverLead;
+                _sysLoadingStatus = MonitorEnums.SystemLoadingStatus.Busy;
 
             }
 

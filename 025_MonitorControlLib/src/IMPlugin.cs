@@ -10,7 +10,7 @@ namespace MonitorControlLib
 	public abstract class IMPlugin
 	{
 		protected MonitorSelector _MonitorSelector;
-        public MonitorEnums.Plugins _pluginName = MonitorEnums.Plugins.None;
+        public MonitorEnums.Plugins _pluginName = MonitorEnums.Plugins.Unknow;
 
         public abstract void InitMonitorObjects();
 
@@ -20,7 +20,7 @@ namespace MonitorControlLib
         /// </summary>
         protected void SetPluginType(MonitorEnums.Plugins _p)
         {
-            if(_p!=MonitorEnums.Plugins.None)
+            if(_p!=MonitorEnums.Plugins.Unknow)
             _pluginName = _p;
             _MonitorSelector = new MonitorSelector(_pluginName);
         }
@@ -30,7 +30,7 @@ namespace MonitorControlLib
         /// </summary>
         public void SetMonitorStatus(string _monitorName, MonitorEnums.MonitorStatus _status)
         {
-            if (_status == MonitorEnums.MonitorStatus.Un_Defined)
+            if (_status == MonitorEnums.MonitorStatus.Unknow)
                 return;
 
             _MonitorSelector.SetMonitorStatus(_monitorName,_status);

@@ -18,7 +18,7 @@ namespace MonitorControlLib
 	public abstract class IMonitorObject
 	{
 		public string _monitorName = string.Empty;
-        public MonitorEnums.MonitorRunningStatus _monitorRunningStatus = MonitorEnums.MonitorRunningStatus.NotRunning;
+        public MonitorEnums.MonitorRunningStatus _monitorRunningStatus = MonitorEnums.MonitorRunningStatus.NotExecute;
 
         /// <summary>
         /// Replaced as a whole by ReGetRegistryKeyTable with the current registry contents.
@@ -81,13 +81,13 @@ namespace MonitorControlLib
         /// </summary>
         public void MonitorIsRunning(List<object> _argList = null)
         {
-            _monitorRunningStatus = MonitorEnums.MonitorRunningStatus.Running;
+            _monitorRunningStatus = MonitorEnums.MonitorRunningStatus.Executing;
             MonitorManager.Instance.UpdateMonitorRunningStatus(_monitorName, _monitorRunningStatus, _argList);
         }
 
         public void MonitorIsNotRunning(List<object> _argList = null)
         {
-            _monitorRunningStatus = MonitorEnums.MonitorRunningStatus.NotRunning;
+            _monitorRunningStatus = MonitorEnums.MonitorRunningStatus.NotExecute;
             MonitorManager.Instance.UpdateMonitorRunningStatus(_monitorName, _monitorRunningStatus, _argList);
         }
 
@@ -97,7 +97,7 @@ namespace MonitorControlLib
         /// </summary>
         public bool IsNotifyMode()
         {
-            var _falg = _dataHelper.GetRegistryKeyValue(_monitorName.ToString(), MonitorEnums.MonitorCondition.NotifyMode.ToString());
+            var _falg = _dataHelper.GetRegistryKeyValue(_monitorName.ToString(), MonitorEnums.MonitorCondition.FlagNotify.ToString());
             bool isNotifyMode = false;
             if (_falg != null)
             {
@@ -110,7 +110,7 @@ namespace MonitorControlLib
 
         public bool IsSmartTuneMode()
         {
-            var _falg = _dataHelper.GetRegistryKeyValue(_monitorName.ToString(), MonitorEnums.MonitorCondition.ST.ToString());
+            var _falg = _dataHelper.GetRegistryKeyValue(_monitorName.ToString(), MonitorEnums.MonitorCondition.FlagSmartTune.ToString());
             bool isSTmode = false;
             if (_falg != null)
             {

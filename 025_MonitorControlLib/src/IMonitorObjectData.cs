@@ -30,7 +30,7 @@ namespace MonitorControlLib
             // The thread runs SetStatus with None, which matches no case, so it ends at once.
             // Release later aborts this thread.
             _Thread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(SetStatus)) ;
-            _Thread.Start(MonitorEnums.MonitorObjectStatus.None);
+            _Thread.Start(MonitorEnums.MonitorObjectStatus.ThreadInitial);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace MonitorControlLib
                 case MonitorEnums.MonitorObjectStatus.StopMonitor:
                     isSuccess = StopMonitor();
                     break;
-                case MonitorEnums.MonitorObjectStatus.Sync:
+                case MonitorEnums.MonitorObjectStatus.SyncMonitorStatusAsRegistryKey:
                     isSuccess = SyncMonitorStatusAsRegistryKey();
                     break;
                 case MonitorEnums.MonitorObjectStatus.Release:
@@ -111,12 +111,12 @@ namespace MonitorControlLib
         {
             bool isSuccess = false;
             ReGetRegistryKeyTable();
-            if (!_monitorObj._valueLists.ContainsKey(MonitorEnums.Attributes.Default.ToString())
+            if (!_monitorObj._valueLists.ContainsKey(MonitorEnums.Attributes.MonitorStatus.ToString())
                 && !_monitorObj.ToString().Equals("ACCSupportMonitor.MonitorSendOOBE"))
             {
                 return isSuccess;
             }
-            if (!_monitorObj._valueLists.ContainsKey(MonitorEnums.Attributes.Default.ToString())
+            if (!_monitorObj._valueLists.ContainsKey(MonitorEnums.Attributes.MonitorStatus.ToString())
                  && _monitorObj.ToString().Equals("ACCSupportMonitor.MonitorSendOOBE"))
             {
                 try
@@ -130,7 +130,7 @@ namespace MonitorControlLib
                 
                 return isSuccess;
             }
-            MonitorEnums.MonitorStatus _defaultStatus = MonitorEnums.ConvertStringToEnum_MonitorStatus(_monitorObj._valueLists[MonitorEnums.Attributes.Default.ToString()]);
+            MonitorEnums.MonitorStatus _defaultStatus = MonitorEnums.ConvertStringToEnum_MonitorStatus(_monitorObj._valueLists[MonitorEnums.Attributes.MonitorStatus.ToString()]);
             switch (_defaultStatus)
             {
                 case MonitorEnums.MonitorStatus.Enable:
@@ -139,8 +139,8 @@ namespace MonitorControlLib
                 case MonitorEnums.MonitorStatus.Disable:
                     isSuccess = StopMonitor();
                     break;
-                case MonitorEnums.MonitorStatus.Un_Defined:
-                    _monitorObj._monitorStatus = MonitorEnums.MonitorStatus.Un_Defined;
+                case MonitorEnums.MonitorStatus.Unknow:
+                    _monitorObj._monitorStatus = MonitorEnums.MonitorStatus.Unknow;
                     break;
                 default: break;
             }

@@ -34,7 +34,7 @@ namespace MonitorControlLib
             }
         }
 
-        public MonitorEnums.SystemLoadingStatus _loadingStatus = MonitorEnums.SystemLoadingStatus.Other;
+        public MonitorEnums.SystemLoadingStatus _loadingStatus = MonitorEnums.SystemLoadingStatus.Unknow;
         private MonitorManager()
         {
             _plugins = new Dictionary<MonitorEnums.Plugins, IMPlugin>();
@@ -61,12 +61,17 @@ namespace MonitorControlLib
         }
 
         /// <summary>
-        /// Initialises and launches every plugin whatever the load status. The status is only
-        /// recorded, and _isLaunched is not set here.
+        /// Launches the plugins at once when the system is already Normal or Idle; otherwise the
+        /// idle detection launches them through SystemLoadingChanged.
         /// </summary>
         public void LaunchManager()
         {
             _loadingStatus = DetectIdle.Inst.GetSysLoadingStatus();
+            DetectIdle.Inst._EvtSystemLoadingStatusChanged += SystemLoadingChanged;
+            if (_loadingStatus == MonitorEnums.SystemLoadingStatus.Busy
+                || _loadingStatus == MonitorEnums.SystemLoadingStatus.Unknow || _isLaunched)
+                return;
+            _isLaunched = true;
                 foreach (IMPlugin p in _plugins.Values)
                 {
                     Log.i("[MonitorManager] initial " + p._pluginName);
@@ -93,7 +98,7 @@ namespace MonitorControlLib
         }
 
         /// <summary>
-        /// Acts only before launch. Normal or IDEAL starts the monitors; OverLead and Other only
+        /// Acts only before launch. Normal or Idle starts the monitors; Busy and Unknow only
         /// record the status.
         /// </summary>
         void SystemLoadingChanged(object sender, SystemLoadingEventArgs e)
@@ -101,8 +106,8 @@ namespace MonitorControlLib
             if (_isLaunched) return;
 
             _loadingStatus = e._status;
-            if (_loadingStatus != MonitorEnums.SystemLoadingStatus.OverLead
-                && _loadingStatus != MonitorEnums.SystemLoadingStatus.Other)
+            if (_loadingStatus != MonitorEnums.SystemLoadingStatus.Busy
+                && _loadingStatus != MonitorEnums.SystemLoadingStatus.Unknow)
             {
                 InitMonitors();
             }
@@ -114,10 +119,10 @@ namespace MonitorControlLib
         /// </summary>
         public MonitorEnums.MonitorStatus GetMonitorObjStatus(MonitorEnums.Plugins _plugName, string _monitorName)
         {
-            MonitorEnums.MonitorStatus retStatus = MonitorEnums.MonitorStatus.Un_Defined;
+            MonitorEnums.MonitorStatus retStatus = MonitorEnums.MonitorStatus.Unknow;
 
             if (!_plugins.ContainsKey(_plugName))
-                retStatus = MonitorEnums.MonitorStatus.Un_Defined;
+                retStatus = MonitorEnums.MonitorStatus.Unknow;
             else
                 retStatus = _plugins[_plugName].GetMonitorStatus(_monitorName); 
 

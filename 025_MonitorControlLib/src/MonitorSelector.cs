@@ -109,7 +109,7 @@ namespace MonitorControlLib
                             _monitor.SetStatus(MonitorEnums.MonitorObjectStatus.FirstLaunch);
                         }
                     }
-                    _monitor.SetStatus(MonitorEnums.MonitorObjectStatus.Sync);
+                    _monitor.SetStatus(MonitorEnums.MonitorObjectStatus.SyncMonitorStatusAsRegistryKey);
                 }
             }		
         }

@@ -1,8 +1,9 @@
 using Alririo.CareCenter.ACCNotifyShow;
 using Alririo.CareCenter.ACCUtilities;
-using Alririo.CareCenter.ACCUtilities.GADefine;
+using static Alririo.CareCenter.ACCUtilities.GADefine;
 using Microsoft.Win32;
 using MonitorControlLib;
+using RegistryUtils;
 using System;
 using System.IO;
 using System.Reflection;
@@ -76,7 +77,11 @@ namespace VelnoVia
                 }
                 // The notification is shown before analytics and logging, so a failure in either
                 // of those does not prevent it.
-                NamePipeManagement.Instance.showNotify("AOM Agent", MyText);
+                NotifyPopup NPI = new NotifyPopup();
+                NPI.initial_Balloon(CommItem._AppIcon);
+                NPI.BalloonClick += NPI_BalloonClick;
+                NPI.ToastClick += NPI_ToastClick;
+                NPI.show("AOM Agent", MyText, CommItem._AppID);
                 // GA out new policy coming
                 MonitorPlugin._ga.SendData((ActionName)Enum.Parse(typeof(ActionName), "NOTIFY"), (ActionValue)Enum.Parse(typeof(ActionValue), "NewPolicy"));
                 // Write the logs to Notification History
@@ -84,7 +89,7 @@ namespace VelnoVia
                 {
                     // A failure to write history is swallowed, so the change handler never throws
                     // because of logging.
-                    LogHistory.In("AOM Agent", MyText, "AOM_Agent", true, LogHistory.iconImg.ALRIRIO_LOGO);
+                    LogHistory.In("AOM Agent", MyText, "AOM_Agent", true, LogHistory.iconImg.None);
                 }
                 catch (Exception)
                 {

@@ -1,6 +1,7 @@
-using Alririo.CareCenter.ACCUtilities.GADefine;
+using static Alririo.CareCenter.ACCUtilities.GADefine;
 using Alririo.CareCenter.ACCUtilities;
 using MonitorControlLib;
+using RegistryUtils;
 using System;
 using System.IO;
 using System.Reflection;

@@ -1,6 +1,6 @@
 using Alririo.CareCenter.ACCUtilities;
-using Alririo.CareCenter.ACCUtilities.GADefine;
-using Monitor_daNetLib4.MonitorEnums;
+using static Alririo.CareCenter.ACCUtilities.GADefine;
+using static Monitor_daNetLib4.MonitorEnums;
 using MonitorControlLib;
 using System;
 using System.Linq;
@@ -27,10 +27,10 @@ namespace VelnoVia
         public MonitorPlugin()
         {
             //create and register monitor object.
-            this.SetPluginType(Plugins.AOMAgentMonitor);
+            this.SetPluginType(Plugins.AOM_Agent);
 
             GAFactory _gafactory = new GAFactory();
-            _ga = _gafactory.CreateGAClient(KeyName.GAHotkeyKeyA);
+            _ga = _gafactory.CreateGAClient(KeyName.AOM_Agent);
         }
 
         // Function to filter this function that is only for ALRIRIO device
@@ -57,8 +57,8 @@ namespace VelnoVia
                 _MNPC = new MonitorNewPolicyCome();
 
                 _MNPC._monitorName = this.PluginName_PolicyCome;
-                // The ALL status is set before the object is handed to the selector.
-                _MNPC._monitorStatus = MonitorStatus.ALL;
+                // The Enable status is set before the object is handed to the selector.
+                _MNPC._monitorStatus = MonitorStatus.Enable;
                 _MonitorSelector.AddMonitorObj(_MNPC);
             }
             if (_MNSC == null)
@@ -66,7 +66,7 @@ namespace VelnoVia
                 _MNSC = new MonitorNewSoftwareCome();
 
                 _MNSC._monitorName = this.PluginName_SoftwareCome;
-                _MNSC._monitorStatus = MonitorStatus.ALL;
+                _MNSC._monitorStatus = MonitorStatus.Enable;
                 _MonitorSelector.AddMonitorObj(_MNSC);
             }
         }

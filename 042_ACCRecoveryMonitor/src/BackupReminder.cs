@@ -53,8 +53,12 @@ namespace ACCRecoveryMonitor
                     // Application.Current must exist when this runs.
                     string msg = System.Windows.Application.Current.Resources["Create_FD_Now"] as string;
 
-                    NamePipeManagement.Instance.showNotify("AlririoRecovery", msg);
-                    LogHistory.In("AlririoRecovery", "Create factory default back up now", "eRecovery", true, LogHistory.iconImg.Normal);
+                    NotifyPopup NPI = new NotifyPopup();
+                    NPI.initial_Balloon(CommItem._AppIcon);
+                    NPI.BalloonClick += NPI_BalloonClick;
+                    NPI.ToastClick += NPI_ToastClick;
+                    NPI.show("AlririoRecovery", msg, CommItem._AppID);
+                    LogHistory.In("AlririoRecovery", "Create factory default back up now", "eRecovery", true, LogHistory.iconImg.None);
                 }
             }
             catch (Exception ex)

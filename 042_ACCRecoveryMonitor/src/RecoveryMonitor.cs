@@ -9,7 +9,7 @@ namespace ACCRecoveryMonitor
         readonly string PluginName_RecoveryBackup = "PluginName_RecoveryBackUp";
         public RecoveryMonitor()
         {
-            base.SetPluginType(MonitorEnums.Plugins.PluginMajor_RecoveryMgnt);
+            base.SetPluginType(MonitorEnums.Plugins.eRecovery);
         }
         override public bool FilterMonitor()
         {
@@ -29,7 +29,7 @@ namespace ACCRecoveryMonitor
             BackupReminder MO_reminder = new BackupReminder();
             // The monitor is registered already running, under the name used to look it up.
             MO_reminder._monitorName = PluginName_RecoveryBackup;
-            MO_reminder._monitorStatus = MonitorEnums.MonitorStatus.RUN;
+            MO_reminder._monitorStatus = MonitorEnums.MonitorStatus.Enable;
 
             _MonitorSelector.AddMonitorObj(MO_reminder);
 
