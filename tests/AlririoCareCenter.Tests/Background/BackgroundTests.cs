@@ -59,7 +59,9 @@ namespace AlririoCareCenter.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\OEM\CareCenterTest_" + id, false);
+                // A resent message may still be written while the key goes; Mono's registry then
+                // refuses the delete, which leaves only a test key behind.
+                try { Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\OEM\CareCenterTest_" + id, false); } catch (System.IO.IOException) { }
             }
         }
 
