@@ -33,8 +33,8 @@ namespace MelnoMex
 
         private GA()
         {
-            ga_name = gaFactory.CreateGAClient(GADefine.KeyName.HWHealthMonitor);
-            ga_name2 = gaFactory.CreateGAClient(GADefine.KeyName.QuateLin);
+            ga_name = gaFactory.CreateGAClient(GADefine.KeyName.Health_Monitor);
+            ga_name2 = gaFactory.CreateGAClient(GADefine.KeyName.Checkup);
         }
     }
 }

@@ -1,4 +1,3 @@
-using ACCUIElements;
 using Alririo.CareCenter.ACCUtilities;
 using System;
 using System.Windows;

@@ -1,5 +1,5 @@
 using Alririo.CareCenter.ACCUIElements;
-using Alririo.CareCenter.ACCUIElements.DialogType_S;
+using static Alririo.CareCenter.ACCUIElements.DialogType_S;
 using Alririo.CareCenter.ACCUtilities;
 using Alririo.CareCenter.HDDType;
 using ACCPipes;
@@ -45,7 +45,7 @@ namespace MelnoMex {
         // Subscribe Display On Events
         private Guid GUID_CONSOLE_DISPLAY_STATE = new Guid("14BA7004-1DDE-43B2-AE6B-93C8AAF6DC22");
 
-        private MonitorDataHelper MDH = new MonitorDataHelper(MonitorEnums.Plugins.HardwareHealthMonitor);
+        private MonitorDataHelper MDH = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitoring);
 
         private ReadWriteIni writeIni = new ReadWriteIni();
         private FileSystemWatcher _watch = new FileSystemWatcher();
@@ -105,6 +105,7 @@ namespace MelnoMex {
             } else {
                 ACCADSManager._Instance.DriveFinishEvent += ACCADSmanager_DriveInitailFinishHandler;
                 ACCADSManager._Instance.DriveChangeEvent += ACCADSmanager_Instance_DriveEventHandler;
+                ACCADSManager._Instance.StartMonitor();
             }
 
             // MainWindow may not have a presentation source yet, and then source is null. The
@@ -258,7 +259,7 @@ namespace MelnoMex {
              */
 
             if (MDH.GetRegistryKeyValue("HWMonitor_Smart", "SMARTtest") == null)
-                MDH.UpdateValue("HWMonitor_Smart", "SMARTtest", 0, MonitorEnums.RegistryValueType.DWORD);
+                MDH.UpdateValue("HWMonitor_Smart", "SMARTtest", 0, MonitorEnums.RegistryValueType.toInteger);
             // The registry value is created as 0 just above when it is missing, so this cast
             // always has a value to unbox.
             SMART_checkbox.IsChecked = ((int)MDH.GetRegistryKeyValue("HWMonitor_Smart", "SMARTtest") == 1) ? true : false;
@@ -795,7 +796,7 @@ namespace MelnoMex {
                                     Log.i("[QuateLin_HWHealth] Disk Name: " + str_Name + " and INI_SN: " + str_HDDSN + " and ADS_SN: " + device._HDDSN);
                                     if (str_HDDSN.Trim() == device._HDDSN.Trim())
                                     {
-                                        if (device._DeviceType == DriveType.SATA || device._DeviceType == DriveType.PCIe)
+                                        if (device._DeviceType == Alririo.CareCenter.HDDType.DriveType.HDD || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.SSD || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.NvME || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.OPTANE || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.OPTANE_SSD)
                                         {
                                             find_HDDSN = true;
                                             break;
@@ -869,7 +870,7 @@ namespace MelnoMex {
                                     Log.i("[QuateLin_HWHealth] Disk Name: " + str_Name + " and INI_SN: " + str_HDDSN + " and ADS_SN: " + device._HDDSN);
                                     if (str_HDDSN.Trim() == device._HDDSN.Trim())
                                     {
-                                        if (device._DeviceType == DriveType.SATA || device._DeviceType == DriveType.PCIe)
+                                        if (device._DeviceType == Alririo.CareCenter.HDDType.DriveType.HDD || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.SSD || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.NvME || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.OPTANE || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.OPTANE_SSD)
                                         {
                                             find_HDDSN = true;
                                             break;
@@ -1019,7 +1020,7 @@ namespace MelnoMex {
 
             int checked4REG = ischecked ? 1 : 0;
 
-            MDH.UpdateValue("HWMonitor_Smart", "SMARTtest", checked4REG, MonitorEnums.RegistryValueType.DWORD);
+            MDH.UpdateValue("HWMonitor_Smart", "SMARTtest", checked4REG, MonitorEnums.RegistryValueType.toInteger);
         }
 
         private void FanSuggestion_Click(object sender, RoutedEventArgs e)
@@ -1054,7 +1055,7 @@ namespace MelnoMex {
         private void showMsgBox()
         {
             arg msgArg = new arg(msgTitle, msgDescription, (string)Application.Current.FindResource("MUI_OK"));
-            Alririo.CareCenter.ACCUIElements.Dialog.Box._Show(Alririo.CareCenter.ACCUIElements.Dialog.Type._notify, msgArg);
+            Alririo.CareCenter.ACCUIElements.Dialog.Box._Show(Alririo.CareCenter.ACCUIElements.Dialog.Type.S, msgArg);
         }
 
         private void btn_HowItWork_Click(object sender, RoutedEventArgs e)

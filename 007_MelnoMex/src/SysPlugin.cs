@@ -25,10 +25,6 @@ namespace MelnoMex
 
         public override bool SupportEnvironment()
         {
-            if (_ModelType == ModelType.Both)
-            {
-                return false;
-            }
             if (EnvironmentHelper._Instance.Get_IS_S_Mode_Result())
             {
                 return false;
@@ -60,9 +56,9 @@ namespace MelnoMex
             // is not recorded.
             if (Convert.ToInt64(readValue4) != 0) return false;
 
-            MonitorDataHelper hhelper = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitor);
+            MonitorDataHelper hhelper = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitoring);
             // The stored state is written as a DWord, so it must fit 32 bits.
-            hhelper.UpdateValue("HWMonitor_Smart", "HWMEnable", Convert.ToInt64(readValue2), MonitorEnums.RegistryValueType.DWord);
+            hhelper.UpdateValue("HWMonitor_Smart", "HWMEnable", Convert.ToInt64(readValue2), MonitorEnums.RegistryValueType.toInteger);
             return true;
         }
 
@@ -74,10 +70,10 @@ namespace MelnoMex
         public override PluginType GetPluginType()
         {
            
-            return PluginType.HWMonitor;
+            return PluginType.HWMonitoring;
         }
 
-        public override object GetUITile(TileSize tileSize = TileSize.Double)
+        public override object GetUITile(TileSize tileSize = TileSize.Template_2x1)
         {
             // Creating the tile also creates the detail view so both exist after the first tile
             // request.

@@ -73,7 +73,11 @@ namespace Alririo.CareCenter.Diagnostic
             AudioDeviceState,
 
             HardwareID,
-            Others
+            Others,
+
+            ProviderName,
+            ChargeRate,
+            DeviceName
         }
 
         public Key m_key;

@@ -422,8 +422,8 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
             // The HWMonitor_Smart isTesting value is reset to "False" on every release, whichever
             // panels were created.
-            Monitor_daNetLib4.MonitorDataHelper diagPLuginreg = new Monitor_daNetLib4.MonitorDataHelper(Monitor_daNetLib4.MonitorEnums.Plugins.DiagnosticPlguin);
-            diagPLuginreg.UpdateValue("HWMonitor_Smart", "isTesting", "False", Monitor_daNetLib4.MonitorEnums.RegistryValueType.NORMAL);
+            Monitor_daNetLib4.MonitorDataHelper diagPLuginreg = new Monitor_daNetLib4.MonitorDataHelper(Monitor_daNetLib4.MonitorEnums.Plugins.HWMonitoring);
+            diagPLuginreg.UpdateValue("HWMonitor_Smart", "isTesting", "False", Monitor_daNetLib4.MonitorEnums.RegistryValueType.toString);
         }
 
         /// <summary>

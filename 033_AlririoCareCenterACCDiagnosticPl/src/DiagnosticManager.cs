@@ -82,14 +82,13 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
         private bool _isComplete = false;
 
-        private IACCPluginUser _pPluginUser;
         private DiagnosticController _pDiagnosticController;
         private List<MultiDevicesTests> _lHDDList;
         private List<MultiDevicesTests> _lNetworkList;
         private List<MultiDevicesTests> _lMemoryList;
         private List<MultiDevicesTests> _lBatteryList;
         private bool _bCancelBatteryTest = false;
-        private TestResult _enBatteryTestResult = TestResult.Unknown;
+        private TestResult _enBatteryTestResult = TestResult.None;
 
         private List<MultiDevicesTests> _lHddTestList;
         private List<MultiDevicesTests> _lBatteryTestList;
@@ -98,10 +97,10 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         private bool _bNetworkInfoNeedUpdate = false;
         private bool _bNetworkAvailable = false;
 
-        private TestResult _enBatteryResult = TestResult.Unknown;
-        private TestResult _enNetworkResult = TestResult.Unknown;
-        private TestResult _enCalibrationResult = TestResult.Unknown;
-        private TestResult _enMemoryResult = TestResult.Unknown;
+        private TestResult _enBatteryResult = TestResult.None;
+        private TestResult _enNetworkResult = TestResult.None;
+        private TestResult _enCalibrationResult = TestResult.None;
+        private TestResult _enMemoryResult = TestResult.None;
 
         private DiagnosticCg _pDiagnosticCg = null;//avoid memory leak
         private DiagnosticTile _pHDDTile = null;
@@ -219,10 +218,10 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             return obj;
         }
 
-        public override List<Object> GetUITiles(TileSize tileSize = TileSize.ALL)
+        public override List<Object> GetUITiles(TileSize tileSize = TileSize.Defaule)
         {
             // Setup runs only on the first call; later calls just return the tile list. The list
-            // stays empty until the first ReloadTile.
+            // stays empty until the first Diagnostic_InitComplete.
             if (_isFirst)
             {
                 _isFirst = false;
@@ -400,7 +399,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
         public override PluginType GetPluginType()
         {
-            return PluginType.SystemDiag;
+            return PluginType.CheckUp;
         }
 
         /// <summary>
@@ -527,7 +526,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         /// </summary>
         public TestResult GetFinalTestResult(List<MultiDevicesTests> testList)
         {
-            TestResult finalResult = TestResult.Unknown;
+            TestResult finalResult = TestResult.None;
             foreach (MultiDevicesTests mdt in testList)
             {
                 if (mdt.m_strDeviceType == HDD_TYPE)
@@ -568,7 +567,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
             if (deviceType.Equals(HDD_TYPE))
             {
-                TestResult _enHDDResult = TestResult.Unknown;
+                TestResult _enHDDResult = TestResult.None;
 
                 string HDD_Key = HDD_TYPE;
                 if (!string.IsNullOrEmpty(serialNumber))
@@ -586,7 +585,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 LogDebug.Log.e("Get_Harddisk_status_ini result:" + resultStr.ToString());
 
                 // The INI reader returns "Unknown" or "NULL" in place of a value. Both end as
-                // TestResult.Unknown, since RecordResult2TestResult has no case for "NULL".
+                // TestResult.None, since RecordResult2TestResult has no case for "NULL".
                 if (resultStr == "Unknown")
                 {
                     _enHDDResult = RecordResult2TestResult("NULL");
@@ -599,7 +598,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     // repeated with the disk model name as key.
                     TransferData data = new TransferData();
                     ((List<object>)data.argList).Add(serialNumber);
-                    data.Command = Commands.REQ_DELETESHARE;
+                    data.Command = Commands.GetHDDModelname;
                     PipeClient client = new PipeClient();
                     try
                     {
@@ -632,7 +631,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         TransferData data1 = new TransferData();
 
                         ((List<object>)data1.argList).Add(index);
-                        data1.Command = Commands.REQ_DELETESHARE;
+                        data1.Command = Commands.GetHDDModelname;
                         PipeClient client1 = new PipeClient();
                         try
                         {
@@ -674,7 +673,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 return m_enCalibrationResult;
             }
 
-            return TestResult.Unknown;
+            return TestResult.None;
         }
         /// <summary>
         /// Returns the model name of the _WMIList entry whose serial matches exactly. It returns an
@@ -744,7 +743,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     TransferData data = new TransferData();
 
                     ((List<object>)data.argList).Add(serialNumber);
-                    data.Command = Commands.REQ_DELETESHARE;
+                    data.Command = Commands.GetHDDModelname;
 
                     PipeClient client = new PipeClient();
 
@@ -778,7 +777,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         TransferData data1 = new TransferData();
 
                         ((List<object>)data1.argList).Add(index);
-                        data1.Command = Commands.REQ_DELETESHARE;
+                        data1.Command = Commands.GetHDDModelname;
 
                         PipeClient client1 = new PipeClient();
 
@@ -814,12 +813,6 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         _dtHDDTestTime = DateTime.Parse(timeStr, provider, DateTimeStyles.AssumeLocal);
                         _dtHDDTestTime = _dtHDDTestTime.ToLocalTime();
                     }
-                }
-                else
-                {
-                    CultureInfo provider = new CultureInfo("en-US", true);
-                    _dtHDDTestTime = DateTime.Parse(timeStr, provider, DateTimeStyles.AssumeLocal);
-                    _dtHDDTestTime = _dtHDDTestTime.ToLocalTime();
                 }
 
                 _dictHDDTestTime[serialNumber] = _dtHDDTestTime;
@@ -954,7 +947,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         /// Builds the disk list from _WMIList, which must be filled before tick 2 of
         /// CallbackMethod. If it is not, the exception is logged and no list is built. USB drives
         /// are skipped whatever their case. All other disks go into one DeviceTests as serial,
-        /// model name and size triples. The method ends by raising ReloadDeviceList.
+        /// model name and size triples. The method ends by raising Diagnostic_BasicDeviceInfo.
         /// </summary>
         private void ThreadGetDeviceType()
         {
@@ -968,9 +961,9 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 {
                     if (true != _WMIList[index].HardDriveType.Equals("USB", StringComparison.OrdinalIgnoreCase))
                     {
-                        DeviceInfo.Add(new DiagDeviceInfo(DiagDeviceInfo.Key.SERIAL_NUMBER, _WMIList[index].HardDriveSN));
-                        DeviceInfo.Add(new DiagDeviceInfo(DiagDeviceInfo.Key.MODEL_NAME, _WMIList[index].HardDeviceName));
-                        DeviceInfo.Add(new DiagDeviceInfo(DiagDeviceInfo.Key.TOTAL_SIZE, _WMIList[index].HardDriveSize));
+                        DeviceInfo.Add(new DiagDeviceInfo(DiagDeviceInfo.Key.SerialNumber, _WMIList[index].HardDriveSN));
+                        DeviceInfo.Add(new DiagDeviceInfo(DiagDeviceInfo.Key.ModelName, _WMIList[index].HardDeviceName));
+                        DeviceInfo.Add(new DiagDeviceInfo(DiagDeviceInfo.Key.Capacity, _WMIList[index].HardDriveSize));
                     }
                 }
 
@@ -986,7 +979,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 List<DiagDeviceInfo> BatteryDeviceInfo = new List<DiagDeviceInfo>();
                 for (int index = 0; index < DeviceName.Count; index++)
                 {
-                    BatteryDeviceInfo.Add(new DiagDeviceInfo(DiagDeviceInfo.Key.MODEL_NAME, DeviceName[index]));
+                    BatteryDeviceInfo.Add(new DiagDeviceInfo(DiagDeviceInfo.Key.ModelName, DeviceName[index]));
                 }
                 List<DeviceTests> lstBattery = new List<DeviceTests>();
                 lstBattery.Add(new DeviceTests(BatteryDeviceInfo));
@@ -996,7 +989,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 //End Check the harddisk by wmi.
                 if (ErrorEvent != null)
                 {
-                    ErrorEvent.Invoke(this, new ErrorEventArgs(ErrorType.ReloadDeviceList));
+                    ErrorEvent.Invoke(this, new ErrorEventArgs(ErrorType.Diagnostic_BasicDeviceInfo));
                 }
             }
             catch (Exception ex)
@@ -1038,6 +1031,12 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                             continue;
                         }
                         break;
+                    case DeviceType.RAM:
+                        if (!mdt.m_strDeviceType.Equals(Memory_TYPE))
+                        {
+                            continue;
+                        }
+                        break;
                     default:
                         break;
                 }
@@ -1068,7 +1067,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 {
                     // A disk counts as USB only if its PROVIDER_NAME is exactly "USB". This check
                     // is case-sensitive, unlike the one in ThreadGetDeviceType.
-                    if (item.m_key == DiagDeviceInfo.Key.PROVIDER_NAME)
+                    if (item.m_key == DiagDeviceInfo.Key.ProviderName)
                     {
                         if (!item.m_value.Equals("USB"))
                         {
@@ -1175,7 +1174,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             _enBatteryTestResult = TestResult.Cancelled;
             TestProgressEvent(this, new TestProgressEventArgs(mdt.m_strDeviceType, mdt.m_lDeviceList[0].m_strDeviceTypeForMulitDevice,
                 mdt.m_lDeviceList[0].m_strDeviceCaptionForUI, "All", 100, 0, string.Empty, string.Empty,
-                TestProgressEventArgs.TestStatus.TEST_CANCELD, true));
+                TestProgressEventArgs.TestStatus.Cancelled, true));
         }
 
         /// <summary>
@@ -1190,7 +1189,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 TestProgressEvent(this, new TestProgressEventArgs(
                     mdt.m_strDeviceType, mdt.m_lDeviceList[0].m_strDeviceTypeForMulitDevice,
                     mdt.m_lDeviceList[0].m_strDeviceCaptionForUI, "All",
-                    0, 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.TESTING, true));
+                    0, 0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
             }
 
             ThreadPool.QueueUserWorkItem(stateInfo =>
@@ -1205,7 +1204,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                             TestProgressEvent(this, new TestProgressEventArgs(
                                 mdt.m_strDeviceType, mdt.m_lDeviceList[0].m_strDeviceTypeForMulitDevice,
                                 mdt.m_lDeviceList[0].m_strDeviceCaptionForUI, "All", i * 33,
-                                0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.TESTING, true));
+                                0, string.Empty, string.Empty, TestProgressEventArgs.TestStatus.Testing, true));
                         }), DispatcherPriority.ApplicationIdle);
                         Thread.Sleep(500);
 
@@ -1231,25 +1230,25 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         double dDesignCapacity = 0;
                         double dFullChargedCapacity = 0;
                         int iChargeRate = 0;
-                        TestProgressEventArgs.TestStatus enStatus = TestProgressEventArgs.TestStatus.TEST_DONE_PASS;
+                        TestProgressEventArgs.TestStatus enStatus = TestProgressEventArgs.TestStatus.Pass;
 
                         foreach (DeviceTests dt in mdt.m_lDeviceList)
                         {
                             foreach (DiagDeviceInfo dd in dt.m_lDeviceInfo)
                             {
                                 string value = dd.m_value;
-                                if (dd.m_key == DiagDeviceInfo.Key.CAPACITY_DESIGN)
+                                if (dd.m_key == DiagDeviceInfo.Key.DesignCapacity)
                                 {
                                     // The capacity is the number before the first space, so "45000
                                     // mWh" gives 45000. A value with no space throws; Invoke
                                     // rethrows it on the worker, and the outer catch logs it.
                                     dDesignCapacity = Convert.ToDouble(value.Remove(value.IndexOf(" ")));
                                 }
-                                else if (dd.m_key == DiagDeviceInfo.Key.CAPACITY_FULL_CHARGED)
+                                else if (dd.m_key == DiagDeviceInfo.Key.MAXCapacity)
                                 {
                                     dFullChargedCapacity = Convert.ToDouble(value.Remove(value.IndexOf(" ")));
                                 }
-                                else if (dd.m_key == DiagDeviceInfo.Key.CHARGE_RATE)
+                                else if (dd.m_key == DiagDeviceInfo.Key.ChargeRate)
                                 {
                                     iChargeRate = Convert.ToInt32(value);
                                 }
@@ -1265,12 +1264,12 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         {
                             if (iChargeRate < 1000)
                             {
-                                enStatus = TestProgressEventArgs.TestStatus.TEST_DONE_FAIL;
+                                enStatus = TestProgressEventArgs.TestStatus.Failed;
                                 _enBatteryTestResult = TestResult.Failed;
                             }
                             else
                             {
-                                enStatus = TestProgressEventArgs.TestStatus.TEST_DONE_WARNING;
+                                enStatus = TestProgressEventArgs.TestStatus.Warning;
                                 _enBatteryTestResult = TestResult.Warning;
                             }
                         }
@@ -1314,7 +1313,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     if (ti.m_bSelectStatus)
                     {
                         bNoSelect = true;
-                        if (ti.m_enTestResult == TestResult.Unknown || ti.m_enTestResult == TestResult.Testing)
+                        if (ti.m_enTestResult == TestResult.None || ti.m_enTestResult == TestResult.Testing)
                         {
                             LogDebug.Log.e(_strName + ", HDDTestResult: some test item(" + dt.m_strDeviceCaptionForUI + ": " + ti.m_strOptionName + ") are still in testing?");
                             return TestResult.Testing;
@@ -1337,7 +1336,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
         private TestResult NetworkTestResult(MultiDevicesTests input)
         {
-            TestResult finalResult = TestResult.Unknown;
+            TestResult finalResult = TestResult.None;
             foreach (DeviceTests dt in input.m_lDeviceList)
             {
                 // Each adapter starts as Pass, and the loop ends at the first adapter that still
@@ -1349,7 +1348,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 {
                     if (ti.m_bSelectStatus)
                     {
-                        if (ti.m_enTestResult == TestResult.Unknown || ti.m_enTestResult == TestResult.Testing)
+                        if (ti.m_enTestResult == TestResult.None || ti.m_enTestResult == TestResult.Testing)
                         {
                             LogDebug.Log.e(_strName + ", NetworkTestResult: some test item(" + dt.m_strDeviceCaptionForUI + ": " + ti.m_strOptionName + ") are still in testing?");
                             finalResult = TestResult.Testing;
@@ -1440,11 +1439,11 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
         /// <summary>
         /// Maps stored enum names back to results. "Timeout" becomes Failed and "None" becomes
-        /// NoCheck; anything else, including "NULL" and "Unknown", becomes Unknown.
+        /// None; anything else, including "NULL" and "Unknown", becomes None too.
         /// </summary>
         private TestResult RecordResult2TestResult(string input)
         {
-            TestResult result = TestResult.Unknown;
+            TestResult result = TestResult.None;
             switch (input)
             {
                 case "Testing":
@@ -1469,10 +1468,10 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     result = TestResult.Cancelled;
                     break;
                 case "None":
-                    result = TestResult.NoCheck;
+                    result = TestResult.None;
                     break;
                 default:
-                    result = TestResult.Unknown;
+                    result = TestResult.None;
                     break;
             }
 
@@ -1553,7 +1552,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             {
                 // The file is read only while the cached value is Unknown, so a stored "Unknown"
                 // or a missing entry is read again on every access.
-                if (_enBatteryResult == TestResult.Unknown)
+                if (_enBatteryResult == TestResult.None)
                 {
                     string resultStr;
                     lock (_pReadWriteIni)
@@ -1569,7 +1568,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         {
             get
             {
-                if (_enCalibrationResult == TestResult.Unknown)
+                if (_enCalibrationResult == TestResult.None)
                 {
                     string resultStr;
                     lock (_pReadWriteIni)
@@ -1581,11 +1580,14 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 return _enCalibrationResult;
             }
         }
+        /// <summary>
+        /// The memory test runs in the background program, which records its result, so like
+        /// m_dtMemoryTestTime this reads the file on every access.
+        /// </summary>
         public TestResult m_enMemoryResult
         {
             get
             {
-                if (_enMemoryResult == TestResult.Unknown)
                 {
                     string resultStr;
                     lock (_pReadWriteIni)
@@ -1601,7 +1603,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         {
             get
             {
-                if (_enNetworkResult == TestResult.Unknown)
+                if (_enNetworkResult == TestResult.None)
                 {
                     string resultStr;
                     lock (_pReadWriteIni)
@@ -1710,12 +1712,6 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         _dtMemoryTestResult = _dtMemoryTestResult.ToLocalTime();
                     }
                 }
-                else
-                {
-                    CultureInfo provider = new CultureInfo("en-US", true);
-                    _dtMemoryTestResult = DateTime.Parse(timeStr, provider, DateTimeStyles.AssumeLocal);
-                    _dtMemoryTestResult = _dtMemoryTestResult.ToLocalTime();
-                }
 
                 _dtMemoryTestTime = _dtMemoryTestResult;
                 return _dtMemoryTestResult;
@@ -1769,7 +1765,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         #region event handler
         private void DiagErrorHandler(Object source, ErrorEventArgs e)
         {
-            if (e.m_enErrorType == ErrorType.ReloadTile)
+            if (e.m_enErrorType == ErrorType.Diagnostic_InitComplete)
             {
                 // This sleeps 3 s on the thread that raised the event before reading the lists
                 // from the controller.
@@ -1826,7 +1822,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     }
                     if (PluginEvent != null)
                     {
-                        PluginEvent(this, new PluginEventArgs(PluginEventType.ReLoad));
+                        PluginEvent(this, new PluginEventArgs(PluginEventType.TileUpdate));
                     }
 
                     //Move to GetReady, check network as early as possible.
@@ -1837,15 +1833,15 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     }
                 }));
 
-                // SendReloadEvent is sent only on the first ReloadTile.
+                // SendReloadEvent is sent only on the first Diagnostic_InitComplete.
                 if (!_isComplete)
                 {
                     _isComplete = true;
-                    SendReloadEvent(PluginType.SystemDiag);
+                    SendReloadEvent(PluginType.CheckUp);
                 }
             }
 
-            // Every error, ReloadTile included, is passed on to listeners.
+            // Every error, Diagnostic_InitComplete included, is passed on to listeners.
             if (ErrorEvent != null)
             {
                 ErrorEvent(source, e);
@@ -1908,7 +1904,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             {
                 // The disk list is reloaded only when a disk is added; other disk changes are only
                 // forwarded.
-                if (e.m_ChangedStatus == ChangedStatus.ADD)
+                if (e.m_ChangedStatus == ChangedStatus.ChangedEnd)
                 {
                     _lHDDList = GetSpecificTestItems(DeviceType.HardDisk);
                 }

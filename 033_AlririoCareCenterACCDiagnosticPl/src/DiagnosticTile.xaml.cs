@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Alririo.CareCenter.ACCEvents;
 using Alririo.CareCenter.Diagnostic;
-using LogExtensions;
 
 namespace Alririo.CareCenter.ACCDiagnosticPlg
 {
@@ -66,20 +65,20 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         {
             // MinValue stands for no record and makes TimeCheck show the "none" text.
             DateTime LastTime = System.DateTime.MinValue;
-            TestResult worseTestResult=TestResult.NA;
+            TestResult worseTestResult=TestResult.None;
 
             switch (_enDeviceType)
             {
                 case DeviceType.HardDisk:
                     this.TileHWTypeImg.Style = this.FindResource("TileHDDIcon") as Style;
 
-                    TestResult tResultHDDToday = TestResult.NA;
+                    TestResult tResultHDDToday = TestResult.None;
                     DateTime dtHDDTime = DateTime.MinValue;
 
                     // Scans the NTF and backup test records of every disk. A Pass keeps the newest
                     // time seen. The first Fail or Warning met stops the scan, and its own time is
                     // shown even if it is older. Example: Pass on day 5 then Warning on day 2
-                    // gives Warning, day 2. With no matching record the result stays NA and no
+                    // gives Warning, day 2. With no matching record the result stays None and no
                     // date is shown.
                     foreach (MultiDevicesTests tDevList in _lHWList)
                     {
@@ -87,13 +86,13 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         {
                             foreach (DiagDeviceInfo tDevInfo in tDev.m_lDeviceInfo)
                             {
-                                if (tDevInfo.m_key == DiagDeviceInfo.Key.NTFTestID)
+                                if (tDevInfo.m_key == DiagDeviceInfo.Key.SerialNumber)
                                 {
                                     dtHDDTime = _pDiagnosticManager.GetRecordTime(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value);
-                                    if (_pDiagnosticManager.GetRecordResult(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value) == TestResult.Fail)
+                                    if (_pDiagnosticManager.GetRecordResult(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value) == TestResult.Failed)
                                     {
                                         LastTime = dtHDDTime;
-                                        tResultHDDToday = TestResult.Fail;
+                                        tResultHDDToday = TestResult.Failed;
                                         // This break only leaves the record loop; the checks after
                                         // the inner loops carry the stop out through the device
                                         // and list loops.
@@ -113,13 +112,13 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                     }
                                 }
 
-                                if (tDevInfo.m_key == DiagDeviceInfo.Key.BackUpTestID)
+                                if (tDevInfo.m_key == DiagDeviceInfo.Key.SerialNumber)
                                 {
                                     dtHDDTime = _pDiagnosticManager.GetRecordTime(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value);
-                                    if (_pDiagnosticManager.GetRecordResult(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value) == TestResult.Fail)
+                                    if (_pDiagnosticManager.GetRecordResult(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value) == TestResult.Failed)
                                     {
                                         LastTime = dtHDDTime;
-                                        tResultHDDToday = TestResult.Fail;
+                                        tResultHDDToday = TestResult.Failed;
                                         break;
                                     }
                                     else if (_pDiagnosticManager.GetRecordResult(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value) == TestResult.Warning)
@@ -137,11 +136,11 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                 }
                             }
 
-                            if (tResultHDDToday == TestResult.Fail || tResultHDDToday == TestResult.Warning)
+                            if (tResultHDDToday == TestResult.Failed || tResultHDDToday == TestResult.Warning)
                                 break;
                         }
 
-                        if (tResultHDDToday == TestResult.Fail || tResultHDDToday == TestResult.Warning)
+                        if (tResultHDDToday == TestResult.Failed || tResultHDDToday == TestResult.Warning)
                             break;
                     }
 
@@ -220,12 +219,12 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         }
 
         /// <summary>
-        /// Only the two unsupported-hardware errors refresh the list. The tile text is not redrawn
+        /// Only an engine error refreshes the list. The tile text is not redrawn
         /// here; the new list is used by the next completed test.
         /// </summary>
         private void DiagErrorHandler(object source, ErrorEventArgs e)
         {
-            if (e.m_enErrorType == ErrorType.LenovoHardwareNotSupport || e.m_enErrorType == ErrorType.DiagnosticNotSupport)
+            if (e.m_enErrorType == ErrorType.Diagnostic_UnknownError)
             {
                 _lHWList = _pDiagnosticManager.GetSpecificDeviceInfo(_enDeviceType);
             }
@@ -276,13 +275,12 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
                     if (_enDeviceType == DeviceType.HardDisk)
                     {
-                        // The label is reset before the switch, so Skip or Unknown leaves the
+                        // The label is reset before the switch, so None leaves the
                         // label with no status and the last-check line unchanged.
                         TileHWStatus.Text = (string)(System.Windows.Application.Current.FindResource("MUI_DiskDefraTileDrive") + ": ");
                         switch (finalTestResult)
                         {
-                            case TestResult.Skip:
-                            case TestResult.Unknown:
+                            case TestResult.None:
                                 break;
                             case TestResult.Pass:
                                 TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupGood"));
@@ -293,7 +291,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                 TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention"));
                                 TileLastTimeTitle.Text = (string)(System.Windows.Application.Current.FindResource("SystemCheckupLastCheck") + (string)(System.Windows.Application.Current.FindResource("Checkup_Today")));
                                 break;
-                            case TestResult.Fail:
+                            case TestResult.Failed:
                                 TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention"));
                                 TileLastTimeTitle.Text = (string)(System.Windows.Application.Current.FindResource("SystemCheckupLastCheck") + (string)(System.Windows.Application.Current.FindResource("Checkup_Today")));
                                 break;
@@ -306,8 +304,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         TileHWStatus.Text = (string)(System.Windows.Application.Current.FindResource("MySystem_Battery") + ": ");
                         switch (finalTestResult)
                         {
-                            case TestResult.Skip:
-                            case TestResult.Unknown:
+                            case TestResult.None:
                                 break;
                             case TestResult.Pass:
                                 TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupGood"));
@@ -317,7 +314,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                 TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention"));
                                 TileLastTimeTitle.Text = (string)(System.Windows.Application.Current.FindResource("SystemCheckupLastCheck") + (string)(System.Windows.Application.Current.FindResource("Checkup_Today")));
                                 break;
-                            case TestResult.Fail:
+                            case TestResult.Failed:
                                 TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention"));
                                 TileLastTimeTitle.Text = (string)(System.Windows.Application.Current.FindResource("SystemCheckupLastCheck") + (string)(System.Windows.Application.Current.FindResource("Checkup_Today")));
                                 break;
@@ -330,21 +327,18 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         TileHWStatus.Text = (string)(System.Windows.Application.Current.FindResource("t_Internet") + ": ");
                         switch (finalTestResult)
                         {
-                            case TestResult.Skip:
-                            case TestResult.Unknown:
+                            case TestResult.None:
                                 break;
                             case TestResult.Pass:
                                 TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupConnect"));
                                 TileLastTimeTitle.Text = (string)(System.Windows.Application.Current.FindResource("SystemCheckupLastCheck") + (string)(System.Windows.Application.Current.FindResource("Checkup_Today")));
                                 break;
                             case TestResult.Warning:
-                                TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention"));
+                                TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupNoConne"));
                                 TileLastTimeTitle.Text = (string)(System.Windows.Application.Current.FindResource("SystemCheckupLastCheck") + (string)(System.Windows.Application.Current.FindResource("Checkup_Today")));
                                 break;
-                            case TestResult.Fail:
-                                // Unlike the disk and battery tiles, a network Fail reports no
-                                // connection rather than needing attention.
-                                TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupNoConne"));
+                            case TestResult.Failed:
+                                TileHWStatus.Text += (string)(System.Windows.Application.Current.FindResource("SystemCheckupNeedAttention"));
                                 TileLastTimeTitle.Text = (string)(System.Windows.Application.Current.FindResource("SystemCheckupLastCheck") + (string)(System.Windows.Application.Current.FindResource("Checkup_Today")));
                                 break;
                             default:

@@ -30,8 +30,8 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         /// </summary>
         GA()
         {
-            ga_name = gaFactory.CreateGAClient(ACCUtilities.GADefine.KeyName.DeviceDiag);
-            ga_name2 = gaFactory.CreateGAClient(ACCUtilities.GADefine.KeyName.Scanner);
+            ga_name = gaFactory.CreateGAClient(ACCUtilities.GADefine.KeyName.Checkup);
+            ga_name2 = gaFactory.CreateGAClient(ACCUtilities.GADefine.KeyName.MainUI);
         }
         #endregion Basic
 

@@ -4,19 +4,15 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using System.IO;
-using Alririo.CareCenter.ACCPlugin;
+using DriveType = Alririo.CareCenter.HDDType.DriveType;
 using Alririo.CareCenter.Diagnostic;
-using Alririo.CareCenter.ACCUIElements.Dialog;
+using static Alririo.CareCenter.ACCUIElements.Dialog;
 using Alririo.CareCenter.ACCUtilities;
 using Microsoft.Win32;
-using CalcRestoreInfo;
-using MonitorException;
 using System.Windows.Media;
-using DiagTest;
 using Alririo.CareCenter.ACCUIElements;
 using Alririo.CareCenter.HDDType;
 using DiagnosticPlugin;
-using Alririo.CareCenter.ACCPlugin.Interface;
 using ACCPipes;
 using Monitor_daNetLib4;
 
@@ -95,9 +91,9 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             // This subscription and the pipe server subscription below share
             // _pipeServer_ReceiveMessage. Progress from either source therefore passes through the
             // same Finish_HDDTesting gate.
-            MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(MonitorEnums.MonitorObjectNames.HDD.ToString(), new MonitorToUIEvent.RunningChangeTriggerHandler(_pipeServer_ReceiveMessage));
+            MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(MonitorEnums.MonitorObjectNames.HWMonitor_Smart.ToString(), new MonitorToUIEvent.RunningChangeTriggerHandler(_pipeServer_ReceiveMessage));
 
-            _pipeServer = new ACCPipes.PipeServer(PipeServer.PipeServerType.UIServer);
+            _pipeServer = new ACCPipes.PipeServer(PipeServer.PipeServerType.BackgroundToUI);
 
             _pipeServer.Listen(PipeDef._ACCPipeName_Checkup_HardDrive);
 
@@ -140,7 +136,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                 string strInstr = (string)Application.Current.FindResource("Warning");
                                 string strText = (string)Application.Current.FindResource("MUI_Warning_ExecuteDSTfailedbyinbox10minslimitation_message");
                                 DialogType_S.arg objArg = new DialogType_S.arg(strInstr, strText, (string)Application.Current.FindResource("MUI_OK"));
-                                Box._Show(Alririo.CareCenter.ACCUIElements.Dialog.Type.MessageWithOk, objArg);
+                                Box._Show(Alririo.CareCenter.ACCUIElements.Dialog.Type.S, objArg);
 
                             }
                             else if (precentage == 100)
@@ -164,11 +160,11 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                 {
 
                                 }
-                                CgElementUpdate(TestResult.Completed, precentage);
+                                CgElementUpdate(TestResult.Pass, precentage);
                                 CgElementFullUpdate_Harddrive(_WMIList, _iHWIndex, true, _lHWList);
                                 _bTesting = false;
-                                MonitorDataHelper md = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitor);
-                                md.UpdateValue("HWMonitor_Smart", "isTesting", "False", MonitorEnums.RegistryValueType.String);
+                                MonitorDataHelper md = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitoring);
+                                md.UpdateValue("HWMonitor_Smart", "isTesting", "False", MonitorEnums.RegistryValueType.toString);
                             }
                             else
                             {
@@ -343,7 +339,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     {
                         diag.m_value = ADSModelName;
                     }
-                    if (diag.m_key == DiagDeviceInfo.Key.SN)
+                    if (diag.m_key == DiagDeviceInfo.Key.SerialNumber)
                     {
                         diag.m_value = ADSSerialNumber;
                     }
@@ -386,7 +382,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 LogDebug.Log.i("[CgElementUpdate_disk] DiagDeviceInfo.Key-> " + diag.m_key + " DiagDeviceInfo.m_value-> " + diag.m_value);
                 // The SN entry must come before ModelName in dInfoList. Otherwise serialNumber is
                 // still empty when the storage-serial fallback below is checked.
-                if (diag.m_key == DiagDeviceInfo.Key.SN)
+                if (diag.m_key == DiagDeviceInfo.Key.SerialNumber)
                 {
                     serialNumber = diag.m_value;
                 }
@@ -417,14 +413,14 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                             {
                                 serialNumber = storage._HDDSN;
                             }
-                            if (storage._DeviceType.ToString() == StorageMediaType.SSD.ToString())
+                            if (storage._DeviceType.ToString() == DriveType.SSD.ToString())
                             {
                                 _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                                 _pDiagnosticCgElement.TestStart.IsEnabled = true;
                                 find_HDDName = true;
                                 break;
                             }
-                            else if (storage._DeviceType.ToString() == StorageMediaType.NvME.ToString())
+                            else if (storage._DeviceType.ToString() == DriveType.NvME.ToString())
                             {
                                 // NvME drives found by name have all four result controls
                                 // collapsed, so no test can be started from this card.
@@ -437,21 +433,21 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                 find_HDDName = true;
                                 break;
                             }
-                            else if (storage._DeviceType.ToString() == StorageMediaType.EMMC.ToString())
+                            else if (storage._DeviceType.ToString() == DriveType.EMMC.ToString())
                             {
                                 _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageEMMCIcon");
                                 _pDiagnosticCgElement.TestStart.IsEnabled = true;
                                 find_HDDName = true;
                                 break;
                             }
-                            else if (storage._DeviceType.ToString() == StorageMediaType.UFS.ToString())
+                            else if (storage._DeviceType.ToString() == DriveType.UFS.ToString())
                             {
                                 _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDIcon");
                                 _pDiagnosticCgElement.TestStart.IsEnabled = true;
                                 find_HDDName = true;
                                 break;
                             }
-                            else if (storage._DeviceType.ToString() == StorageMediaType.OPTANE.ToString())
+                            else if (storage._DeviceType.ToString() == DriveType.OPTANE.ToString())
                             {
                                 // OPTANE types are collapsed the same way, and they set
                                 // storageType for the icon choice at the end of the method.
@@ -463,7 +459,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                 storageType = "OPTANE_HDD";
                                 break;
                             }
-                            else if (storage._DeviceType.ToString() == StorageMediaType.OPTANE_SSD.ToString())
+                            else if (storage._DeviceType.ToString() == DriveType.OPTANE_SSD.ToString())
                             {
                                 LogDebug.Log.i("OPTANE_SSD");
                                 _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
@@ -518,14 +514,14 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                             if (storage._HDDSN == ADSSerialNumber)
                             {
                                 LogDebug.Log.i("find HDD_SN");
-                                if (storage._DeviceType.ToString() == StorageMediaType.SSD.ToString())
+                                if (storage._DeviceType.ToString() == DriveType.SSD.ToString())
                                 {
                                     _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                                     _pDiagnosticCgElement.TestStart.IsEnabled = true;
 
                                     break;
                                 }
-                                else if (storage._DeviceType.ToString() == StorageMediaType.NvME.ToString())
+                                else if (storage._DeviceType.ToString() == DriveType.NvME.ToString())
                                 {
                                     _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                                     _pDiagnosticCgElement.HWResult.Text = (string)Application.Current.FindResource("MUI_Not_Supported");
@@ -533,7 +529,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
                                     break;
                                 }
-                                else if (storage._DeviceType.ToString() == StorageMediaType.OPTANE.ToString())
+                                else if (storage._DeviceType.ToString() == DriveType.OPTANE.ToString())
                                 {
                                     _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDIcon");
                                     _pDiagnosticCgElement.HWResult.Text = (string)Application.Current.FindResource("MUI_Not_Supported");  //"Not supported for this disk
@@ -542,7 +538,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
                                     break;
                                 }
-                                else if (storage._DeviceType.ToString() == StorageMediaType.OPTANE_SSD.ToString())
+                                else if (storage._DeviceType.ToString() == DriveType.OPTANE_SSD.ToString())
                                 {
                                     _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                                     _pDiagnosticCgElement.HWResult.Text = (string)Application.Current.FindResource("MUI_Not_Supported"); //"Not supported for this disk
@@ -668,14 +664,14 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 // model name against _HDDName.
                 if (WMIList[index].HardDriveSN == storage._HDDSN)
                 {
-                    if (storage._DeviceType.ToString() == StorageMediaType.SSD.ToString())
+                    if (storage._DeviceType.ToString() == DriveType.SSD.ToString())
                     {                  
                         _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                         _pDiagnosticCgElement.TestStart.IsEnabled = true;
                         find_HDDName = true;
                         break;
                     }
-                    else if (storage._DeviceType.ToString() == StorageMediaType.NvME.ToString())
+                    else if (storage._DeviceType.ToString() == DriveType.NvME.ToString())
                     {
                         _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                         _pDiagnosticCgElement.Status.Visibility = Visibility.Collapsed;
@@ -709,21 +705,21 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         find_HDDName = true;
                         break;
                     }
-                    else if (storage._DeviceType.ToString() == StorageMediaType.EMMC.ToString())
+                    else if (storage._DeviceType.ToString() == DriveType.EMMC.ToString())
                     {
                         _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageEMMCIcon");
                         _pDiagnosticCgElement.TestStart.IsEnabled = true;
                         find_HDDName = true;
                         break;
                     }
-                    else if (storage._DeviceType.ToString() == StorageMediaType.UFS.ToString())
+                    else if (storage._DeviceType.ToString() == DriveType.UFS.ToString())
                     {
                         _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDIcon");
                         _pDiagnosticCgElement.TestStart.IsEnabled = true;
                         find_HDDName = true;
                         break;
                     }
-                    else if (storage._DeviceType.ToString() == StorageMediaType.OPTANE.ToString())
+                    else if (storage._DeviceType.ToString() == DriveType.OPTANE.ToString())
                     {
                         _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDIcon");
                         _pDiagnosticCgElement.Status.Visibility = Visibility.Collapsed;
@@ -734,7 +730,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         storageType = "OPTANE_HDD";
                         break;
                     }
-                    else if (storage._DeviceType.ToString() == StorageMediaType.OPTANE_SSD.ToString())
+                    else if (storage._DeviceType.ToString() == DriveType.OPTANE_SSD.ToString())
                     {
                         LogDebug.Log.i("OPTANE_SSD");
                         _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
@@ -765,14 +761,14 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     LogDebug.Log.i("Hard drive info: Name-> " + storage._HDDName + " Type->" + storage._DeviceType + " Partition->" + storage._Partition + " SN->" + storage._HDDSN);
                     if (WMIList[index].HardModelName == storage._HDDName)
                     {
-                        if (storage._DeviceType.ToString() == StorageMediaType.SSD.ToString())
+                        if (storage._DeviceType.ToString() == DriveType.SSD.ToString())
                         {
                             _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                             _pDiagnosticCgElement.TestStart.IsEnabled = true;
 
                             break;
                         }
-                        else if (storage._DeviceType.ToString() == StorageMediaType.NvME.ToString())
+                        else if (storage._DeviceType.ToString() == DriveType.NvME.ToString())
                         {
                             _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                             _pDiagnosticCgElement.HWResult.Text = (string)Application.Current.FindResource("MUI_Not_Supported");
@@ -798,19 +794,19 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                             }
                             break;
                         }
-                        else if (storage._DeviceType.ToString() == StorageMediaType.EMMC.ToString())
+                        else if (storage._DeviceType.ToString() == DriveType.EMMC.ToString())
                         {
                             _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageEMMCIcon");
                             _pDiagnosticCgElement.TestStart.IsEnabled = true;
                             break;
                         }
-                        else if (storage._DeviceType.ToString() == StorageMediaType.UFS.ToString())
+                        else if (storage._DeviceType.ToString() == DriveType.UFS.ToString())
                         {
                             _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDIcon");
                             _pDiagnosticCgElement.TestStart.IsEnabled = true;
                             break;
                         }
-                        else if (storage._DeviceType.ToString() == StorageMediaType.OPTANE.ToString())
+                        else if (storage._DeviceType.ToString() == DriveType.OPTANE.ToString())
                         {
                             _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDIcon");
                             _pDiagnosticCgElement.HWResult.Text = (string)Application.Current.FindResource("MUI_Not_Supported");
@@ -819,7 +815,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                             storageType = "OPTANE_HDD";
                             break;
                         }
-                        else if (storage._DeviceType.ToString() == StorageMediaType.OPTANE_SSD.ToString())
+                        else if (storage._DeviceType.ToString() == DriveType.OPTANE_SSD.ToString())
                         {
                             _pDiagnosticCgElement.HWImage.Style = (Style)_pDiagnosticCg.FindResource("PageHDDSSDIcon");
                             _pDiagnosticCgElement.HWResult.Text = (string)Application.Current.FindResource("MUI_Not_Supported");  
@@ -968,7 +964,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             BrushConverter converter = new BrushConverter();
             switch (result)
             {
-                case TestResult.Completed:
+                case TestResult.Pass:
                     _pDiagnosticCgElement.HWResult.Text = (string)Application.Current.FindResource("SystemCheckupGood");
                     // The colour used for the good and not-checked results depends on whether the
                     // model type string is "Consumer".
@@ -984,13 +980,13 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     break;
 
                 case TestResult.Failed:
-                case TestResult.NeedAttention:
+                case TestResult.Warning:
                     _pDiagnosticCgElement.HWResult.Text = (string)Application.Current.FindResource("SystemCheckupNeedAttention");
                     _pDiagnosticCgElement.HWResult.Foreground = (Brush)converter.ConvertFromString("#FFFCA000");
                     _pDiagnosticCgElement.SuggestionItemsControl.Visibility = Visibility.Visible;
                     break;
 
-                case TestResult.NotChecked:
+                case TestResult.None:
                     if (CheckEnvironment.Instance.CheckModelTypeStr() == "Consumer")
                     {
                         _pDiagnosticCgElement.HWResult.Foreground = (Brush)converter.ConvertFromString("#FF83B81A");
@@ -1128,11 +1124,11 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
             // isTesting is set to True even when the command was not accepted. In this class only
             // a 100 from the service sets it back to False.
-            MonitorDataHelper md = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitor);
-            md.UpdateValue("HWMonitor_Smart", "isTesting", "True", MonitorEnums.RegistryValueType.String);
+            MonitorDataHelper md = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitoring);
+            md.UpdateValue("HWMonitor_Smart", "isTesting", "True", MonitorEnums.RegistryValueType.toString);
 
             // GA
-           Alririo.CareCenter.ACCUtilities.GA.Inst.ga_name.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.DIAGNOSTIC_RUN_DIAGNOSTIC, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.VALUE_DIAGNOSTIC_HDD_TEST, null);
+           GA.Inst.ga_name.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.DIAGNOSTIC_RUN_DIAGNOSTIC, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.VALUE_DIAGNOSTIC_HDD_TEST, null);
         }
 
         protected override void SuggestionMessageUpdate()
@@ -1140,7 +1136,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             DialogType_S.arg args = new DialogType_S.arg((string)System.Windows.Application.Current.FindResource("SystemCheckupSuggest"),
                                                            (string)System.Windows.Application.Current.FindResource("Checkup_HddSg"),
                                                            (string)System.Windows.Application.Current.FindResource("MUI_OK"));
-            Box._Show(Alririo.CareCenter.ACCUIElements.Dialog.Type.MessageWithOk, args);
+            Box._Show(Alririo.CareCenter.ACCUIElements.Dialog.Type.S, args);
         }
 
 

@@ -48,11 +48,11 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
         public void ShowDescription(TextBlock tb, string title = "")
         {
-            // A null TextBlock leaves the content unchanged. Otherwise its inlines are added in
-            // their original order.
+            // A null TextBlock leaves the content unchanged. Otherwise its inlines are moved in
+            // their original order; each Add takes the inline out of tb, so i stays at 0.
             if (tb != null)
             {
-                for (int i = 0; i < tb.Inlines.Count(); i++)
+                for (int i = 0; i < tb.Inlines.Count(); i++, i--)
                 {
                     Inline textInline = tb.Inlines.ElementAt(i);
 

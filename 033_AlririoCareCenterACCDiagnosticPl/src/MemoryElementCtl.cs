@@ -1,4 +1,4 @@
-using Alririo.CareCenter.ACCPipes;
+using ACCPipes;
 using Alririo.CareCenter.Diagnostic;
 using Alririo.CareCenter.ACCUtilities;
 using Alririo.CareCenter.ACCUIElements;
@@ -38,8 +38,8 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
             // The same handler is registered with the monitor table and with the pipe server, so a
             // progress update from either source moves the tile.
-            Monitor_daNetLib4.MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.Ram.ToString(), _pipeServer_ReceiveMessage);
-            _pipeServer = new PipeServer(PipeServer.PipeServerType.TUipe);
+            Monitor_daNetLib4.MonitorToUICallBackTable.Instance.AddRunningStatusChangeEvent(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.HWMonitor_Smart.ToString(), _pipeServer_ReceiveMessage);
+            _pipeServer = new PipeServer(PipeServer.PipeServerType.BackgroundToUI);
             _pipeServer.Listen(PipeDef._ACCPipeName_Checkup_Memory);
             _pipeServer.PipeMessage_BG_To_UI += _pipeServer_ReceiveMessage;
         }
@@ -62,14 +62,14 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 // keeps the tile in the testing state.
                 if (progress == 100)
                 {
-                    this.CgElementUpdate(TestResult.PASS, progress);
+                    this.CgElementUpdate(DiagnosticManager.Instance.GetRecordResult(_strDeviceType), progress);
                     this.CgElementFullUpdate(_lHWList, _iHWIndex, true);
                     _bTesting = false;
 
                     // This clears the isTesting flag that RunTest sets. Completion is the only
                     // place that clears it.
-                    Monitor_daNetLib4.MonitorDataHelper mdh = new Monitor_daNetLib4.MonitorDataHelper(Monitor_daNetLib4.MonitorEnums.Plugins.Diagnostic);
-                    mdh.UpdateValue("HWMonitor_Smart", "isTesting", "False", Monitor_daNetLib4.MonitorEnums.RegistryValueType.strValue);
+                    Monitor_daNetLib4.MonitorDataHelper mdh = new Monitor_daNetLib4.MonitorDataHelper(Monitor_daNetLib4.MonitorEnums.Plugins.HWMonitoring);
+                    mdh.UpdateValue("HWMonitor_Smart", "isTesting", "False", Monitor_daNetLib4.MonitorEnums.RegistryValueType.toString);
                 }
                 else
                 {
@@ -132,7 +132,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             BrushConverter brushConverter = new BrushConverter();
             switch (result)
             {
-                case TestResult.PASS:
+                case TestResult.Pass:
                     _pDiagnosticCgElement.HWResult.Text = Application.Current.FindResource("SystemCheckupGood") as string;
                     // Consumer models get a different green from other models. Failed and WARN
                     // share one amber colour.
@@ -148,7 +148,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     _pDiagnosticCgElement.SuggestionItemsControl.Visibility = Visibility.Collapsed;
                     break;
                 case TestResult.Failed:
-                case TestResult.WARN:
+                case TestResult.Warning:
                         _pDiagnosticCgElement.HWResult.Text = Application.Current.FindResource("SystemCheckupNeedAttention") as string;
 
                     _pDiagnosticCgElement.HWResult.Foreground = (Brush)brushConverter.ConvertFromString("#FFFCA000");
@@ -196,7 +196,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             LogDebug.Log.d("click Memory check now");
 
             TransferData td = new TransferData();
-            td.Command = Commands.SET_MEMORY_TEST_NOW;
+            td.Command = Commands.CgMemoryTestStart;
             PipeClient p = new PipeClient();
             bool bRet = false;
 
@@ -218,13 +218,13 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
             }
 		// isTesting is written as True whether or not the send succeeded.
-		Monitor_daNetLib4.MonitorDataHelper mdh = new Monitor_daNetLib4.MonitorDataHelper(Monitor_daNetLib4.MonitorEnums.Plugins.Diagnostic);
-            mdh.UpdateValue("HWMonitor_Smart", "isTesting", "True", Monitor_daNetLib4.MonitorEnums.RegistryValueType.strValue);
+		Monitor_daNetLib4.MonitorDataHelper mdh = new Monitor_daNetLib4.MonitorDataHelper(Monitor_daNetLib4.MonitorEnums.Plugins.HWMonitoring);
+            mdh.UpdateValue("HWMonitor_Smart", "isTesting", "True", Monitor_daNetLib4.MonitorEnums.RegistryValueType.toString);
         }
         override protected void SuggestionMessageUpdate()
         {
             DialogType_S.arg arg = new DialogType_S.arg(Application.Current.FindResource("SystemCheckupSuggest") as string, Application.Current.FindResource("Checkup_HddSg") as string, Application.Current.FindResource("MUI_OK") as string);
-            Dialog.Box._Show(Dialog.Type.Type_BatterySimple, arg);
+            Dialog.Box._Show(Dialog.Type.S, arg);
         }
     }
 }

@@ -116,7 +116,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         _pDiagnosticCgElement.HWName.ToolTip = _pDiagnosticCgElement.HWName.Text;
                         // m_iNetworkDetailResult is a bit set. A flagged Wi-Fi or mobile adapter
                         // shows "not connected" before any details are added.
-                        if ((DiagnosticManager.Instance.m_iNetworkDetailResult & (int)NetworkDetailRes.Wifi_Not_Connected) > 0)
+                        if ((DiagnosticManager.Instance.m_iNetworkDetailResult & (int)NetworkDetailResult.WifiIpCheckFailed) > 0)
                         {
                             showNotConn();
                             return;
@@ -126,7 +126,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     {
                         _pDiagnosticCgElement.HWName.Text = Application.Current.FindResource("SystemCheckupNetworkMobile") as string;
                         _pDiagnosticCgElement.HWName.ToolTip = _pDiagnosticCgElement.HWName.Text;
-                        if ((DiagnosticManager.Instance.m_iNetworkDetailResult & (int)NetworkDetailRes.Mobile_Disallow) > 0)
+                        if ((DiagnosticManager.Instance.m_iNetworkDetailResult & (int)NetworkDetailResult.MobileIpCheckFailed) > 0)
                         {
                             showNotConn();
                             return;
@@ -147,7 +147,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                             case DiagDeviceInfo.Key.SerialNumber:
                                 serialNumber = ttbdiInfo.m_value;
                                 break;
-                            case DiagDeviceInfo.Key.NetworkInfo:
+                            case DiagDeviceInfo.Key.IPAddress:
                                 if (ttbdiInfo.m_PropertyName == "IPV4 Address")
                                 {
                                     // These English titles act as markers. The second pass below
@@ -178,12 +178,12 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                     }
                                 }
                                 break;
-                            case DiagDeviceInfo.Key.NetworkSubnetMask:
+                            case DiagDeviceInfo.Key.SubnetMask:
                                 // Subnet mask and SSID entries already carry localized titles, so
                                 // the second pass adds them unchanged.
                                 itemSource.Add(new DiagnosticCgElement.DetailInfoTemplate { m_strTitle = Application.Current.FindResource("SystemCheckupNetworkMask") as string, m_strValue = ttbdiInfo.m_value });
                                 break;
-                            case DiagDeviceInfo.Key.NetworkSSID:
+                            case DiagDeviceInfo.Key.Others:
                                 if (ttbdiInfo.m_PropertyName == "SSID") itemSource.Add(new DiagnosticCgElement.DetailInfoTemplate { m_strTitle = Application.Current.FindResource("SystemCheckupNetworkAccessPoint") as string, m_strValue = ttbdiInfo.m_value });
                                 break;
                         }
@@ -265,7 +265,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             BrushConverter brushConverter = new BrushConverter();
             switch (result)
             {
-                case TestResult.PASS:
+                case TestResult.Pass:
                     this._pDiagnosticCgElement.HWResult.Text = Application.Current.FindResource("SystemCheckupConnect") as string;
                     if (CheckEnvironment.Instance.CheckModelTypeStr() == "Consumer")
                     {
@@ -292,7 +292,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     break;
 
                 case TestResult.Failed:
-                case TestResult.WARN:
+                case TestResult.Warning:
 
                     this._pDiagnosticCgElement.HWResult.Text = Application.Current.FindResource("SystemCheckupNoConne") as string;
                     //DevBug510357_networkCheck_110292 taken into account Both V4 and V6 Address present or absent, Displaying "Not Connected" accordingly."
@@ -343,38 +343,38 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             int wifiConnIndex = -1;
             int mblyConnIndex = -1;
 
-            if ((result & (int)NetworkDetailRes.GatewayV4_NA) == 0)
+            if ((result & (int)NetworkDetailResult.LanNotExist) == 0)
             {
                 lanConnIndex = 0;
             }
-            if ((result & (int)NetworkDetailRes.GatewayV6_NA) == 0)
+            if ((result & (int)NetworkDetailResult.WifiNotExist) == 0)
             {
                 wifiConnIndex = 0;
             }
-            if ((result & (int)NetworkDetailRes.GatewayVP_NA) == 0)
+            if ((result & (int)NetworkDetailResult.MobileNotExist) == 0)
             {
                 mblyConnIndex = 0;
             }
 
-            if ((result & (int)NetworkDetailRes.IPV4_NA) == 0)
+            if ((result & (int)NetworkDetailResult.LanConnCheckFailed) == 0)
             {
-                if ((result & (int)NetworkDetailRes.LAN_NOT_CONNECTED) == 0)
+                if ((result & (int)NetworkDetailResult.LanIpCheckFailed) == 0)
                 {
                     lanConnIndex = 11;
                 }
                 else lanConnIndex = 1;
             }
-            if ((result & (int)NetworkDetailRes.IPV6_NA) == 0)
+            if ((result & (int)NetworkDetailResult.WifiConnCheckFailed) == 0)
             {
-                if ((result & (int)NetworkDetailRes.Wifi_Not_Connected) == 0)
+                if ((result & (int)NetworkDetailResult.WifiIpCheckFailed) == 0)
                 {
                     wifiConnIndex = 11;
                 }
                 else wifiConnIndex = 1;
             }
-            if ((result & (int)NetworkDetailRes.IPVP_NA) == 0)
+            if ((result & (int)NetworkDetailResult.MobileConnCheckFailed) == 0)
             {
-                if ((result & (int)NetworkDetailRes.Mobile_Disallow) == 0)
+                if ((result & (int)NetworkDetailResult.MobileIpCheckFailed) == 0)
                 {
                     mblyConnIndex = 11;
                 }

@@ -58,17 +58,23 @@ namespace AlririoCareCenter.Tests
             {
                 using (NamedPipeServerStream listener = new NamedPipeServerStream(PipeDef._ACCPipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
                 {
+                    // A late retry of an earlier test's sender may reach this pipe first: skip it.
                     Task<TransferData> received = Task.Run(() =>
                     {
-                        listener.WaitForConnection();
-                        MemoryStream ms = new MemoryStream();
-                        listener.CopyTo(ms);
-                        return (TransferData)PipeDef.DeSerialize(ms.ToArray());
+                        while (true)
+                        {
+                            listener.WaitForConnection();
+                            MemoryStream ms = new MemoryStream();
+                            listener.CopyTo(ms);
+                            TransferData data = (TransferData)PipeDef.DeSerialize(ms.ToArray());
+                            if (data.Command == Commands.UpdateNotificationStatus)
+                                return data;
+                            listener.Disconnect();
+                        }
                     });
                     LogHistory.In("Startup", "Too many apps", "TuneUp", true, LogHistory.iconImg.StartupApp);
 
                     Assert.True(received.Wait(10000));
-                    Assert.Equal(Commands.UpdateNotificationStatus, received.Result.Command);
                     Assert.Equal(new object[] { "Startup", "Too many apps", "TuneUp", "StartupApp", "True" }, received.Result.argList);
                     Assert.Equal(0, Registry.CurrentUser.OpenSubKey(NotifyKey).GetValue("uinotify"));
                 }
