@@ -3,24 +3,24 @@ using System.CodeDom;
 using System.Collections.Generic;
 using System.Threading;
 using Alririo.CareCenter.Diagnostic;
-using Alririo.CareCenter.RALVIBEXEvents;
+using Alririo.CareCenter.ACCEvents;
 using System.Reflection;
 using System.Management;
 using System.IO;
 using System.Timers;
 using System.Linq;
 using System.Diagnostics;
-using Alririo.CareCenter.RALVIBEXUtilities;
+using Alririo.CareCenter.ACCUtilities;
 using Microsoft.Win32;
 
 using Monitor_daNetLib4;
 using MonitorControlLib;
-using RALVIBEXPipes;
+using ACCPipes;
 using FullScreenDetector;
 using LogDebug;
 using Library;
 
-using HardwareDeviceManager = Alririo.CareCenter.RALVIBEXUtilities.HardwareDeviceManager;
+using HardwareDeviceManager = Alririo.CareCenter.ACCUtilities.HardwareDeviceManager;
 
 
 namespace VelriVio
@@ -44,7 +44,7 @@ namespace VelriVio
 
         private double WMI_Version = 0;
 
-        MonitorDataHelper MDH = new MonitorDataHelper(MonitorEnums.Plugins.HWM_Smart);
+        MonitorDataHelper MDH = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitoring);
 
         List<MultiDevicesTests> lSpecificTestItems = new List<MultiDevicesTests>();
 
@@ -81,11 +81,11 @@ namespace VelriVio
         {
             _str_SystemDrive = System.IO.Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System));
 
-            _pipe.Listen(PipeDef._RALVIBEXPipeName_Checkup_SMART);
+            _pipe.Listen(PipeDef._ACCPipeName_Checkup_SMART);
             _pipe.PipeMessage_Checkup_SMART += new DelegateMessage_Checkup_SMART(_pipeServer_ReceiveMessage);
 
             _pipeServer = new PipeServer();
-            _pipeServer.Listen(PipeDef._RALVIBEXPipeName_SystemHealthMonitor);
+            _pipeServer.Listen(PipeDef._ACCPipeName_SystemHealthMonitor);
             _pipeServer.PipeMessage_UI_To_BG += new DelegateMessage_UI_To_BG(_pipeServer_PipeMessage);
             wmimanagementwmi.WMIGetFunction_BIOSVersion(ref WMI_Version);
             // This machine-type and firmware-version gate picks between the generic-method
@@ -140,7 +140,7 @@ namespace VelriVio
             switch (args.Command)
             {
                 // Only the status-update command is handled. Any other command is only logged.
-                case Commands.Command_UpdateHWMStatus:
+                case Commands.StartSystemHealthMonitor:
                     Log.i("Dex1 LoadStatusFromWMI()");
                     if ((HardwareDeviceManager.GetMachineType().ToString() == "Notebook" && WMI_Version >= 2.81) ||
                 (HardwareDeviceManager.GetMachineType().ToString() == "Tablet" && WMI_Version >= 2.81) ||
@@ -161,7 +161,7 @@ namespace VelriVio
 
         public override bool UpdateMonitor()
         {
-            if (_monitorStatus == MonitorEnums.MonitorStatus.Running)
+            if (_monitorStatus == MonitorEnums.MonitorStatus.Enable)
             {
                 StartMonitor();
             }
@@ -217,6 +217,13 @@ namespace VelriVio
             _pDiagnosticController.TestProgressEvent += new TestProgressEventHandler(DiagTestProgressHandler);
             _pDiagnosticController.TestAllDoneEvent += new TestAllDoneEventHandler(DiagTestAllDoneHandler);
             _pDiagnosticController.DeviceInfoUpdateEvent += new DeviceInfoUpdateEventArgsHandler(DeviceInfoUpdate);
+            // Both engines scan their devices; when both have answered, DiagErrorHandler gets
+            // Diagnostic_InitComplete and arms the periodic test.
+            ThreadPool.QueueUserWorkItem(stateInfo =>
+            {
+                _pDiagnosticController.Initial_pADSPlgSimpleCtl();
+                _pDiagnosticController.Initial_pDeviceDiagnoser();
+            });
             
             Log.i("[HWMonitorSmart] Starts");
 
@@ -233,8 +240,8 @@ namespace VelriVio
         {
             // The refresh runs only when both SMARTtest and HWMEnable are nonzero. A zero
             // HWMEnable overrides SMARTtest.
-            int iSMARTtest = (int)MDH.GetRegistryKeyValue("HWMonitor_Smart", "SMARTtest");
-            int _int_HWMonEnable = (int)MDH.GetRegistryKeyValue("HWMonitor_Smart", "HWMEnable");
+            int iSMARTtest = Convert.ToInt32(MDH.GetRegistryKeyValue("HWMonitor_Smart", "SMARTtest"));
+            int _int_HWMonEnable = Convert.ToInt32(MDH.GetRegistryKeyValue("HWMonitor_Smart", "HWMEnable"));
             if (_int_HWMonEnable == 0)
                 iSMARTtest = 0;
 
@@ -273,9 +280,9 @@ namespace VelriVio
                     // An interrupted test is reported as finished at 100 percent, and the
                     // isTesting registry flag is cleared so the next start does not wait on it.
                     _pDiagnosticController.StopTest(lSpecificTestItems);
-                    MDH.UpdateValue("HWMonitor_Smart", "isTesting", "False", MonitorEnums.RegistryValueType.Str);
+                    MDH.UpdateValue("HWMonitor_Smart", "isTesting", "False", MonitorEnums.RegistryValueType.toString);
 
-                    RunningStatusData _RunStatusData = new RunningStatusData("HWMonitor_Smart", MonitorEnums.MonitorRunningStatus.Running);
+                    RunningStatusData _RunStatusData = new RunningStatusData("HWMonitor_Smart", MonitorEnums.MonitorRunningStatus.Executing);
                     List<Object> _list_RunningStatus = new List<Object>();
                     float f = 100;
                     _list_RunningStatus.Add(f);
@@ -299,8 +306,8 @@ namespace VelriVio
             _timer.Stop();
             String _str_isTesting = (String)MDH.GetRegistryKeyValue("HWMonitor_Smart", "isTesting");
 
-            int iSMARTtest = (int)MDH.GetRegistryKeyValue("HWMonitor_Smart", "SMARTtest");
-            int _int_HWMonEnable = (int)MDH.GetRegistryKeyValue("HWMonitor_Smart", "HWMEnable");
+            int iSMARTtest = Convert.ToInt32(MDH.GetRegistryKeyValue("HWMonitor_Smart", "SMARTtest"));
+            int _int_HWMonEnable = Convert.ToInt32(MDH.GetRegistryKeyValue("HWMonitor_Smart", "HWMEnable"));
             if (_int_HWMonEnable == 0)
                 iSMARTtest = 0;
 
@@ -325,12 +332,13 @@ namespace VelriVio
 
             // The flag is set before the test starts, so other readers of the registry see a test
             // in progress from this point on.
-            MDH.UpdateValue("HWMonitor_Smart", "isTesting", "True", MonitorEnums.RegistryValueType.Str);
+            MDH.UpdateValue("HWMonitor_Smart", "isTesting", "True", MonitorEnums.RegistryValueType.toString);
 
             //Start Testing
             lAllTestItems = _pDiagnosticController.GetAllTestItems();
 
             //filter the test list to the specific device list that we want to check
+            lSpecificTestItems.Clear();
             for (int i = 0; i < lAllTestItems.Count; i++)
             {
                 MultiDevicesTests Daitem = lAllTestItems[i];
@@ -358,20 +366,24 @@ namespace VelriVio
             _pDiagnosticController.StartTest(lSpecificTestItems);
         }
 
-        private void DiagErrorHandler(object source, Alririo.CareCenter.RALVIBEXEvents.ErrorEventArgs e)
+        private void DiagErrorHandler(object source, Alririo.CareCenter.ACCEvents.ErrorEventArgs e)
         {
-            // ErrorStopTest is the signal that re-arms the periodic schedule. The period is read
-            // from the registry and written with a default on first use: 24 * 60 * 60 * 1000 =
-            // 86,400,000 ms, which is one day.
-            if (e.m_enErrorType == ErrorType.ErrorStopTest)
+            // Diagnostic_InitComplete (both engines ready) is the signal that arms the periodic
+            // schedule. The period is read from the registry and written with a default on first
+            // use: 24 * 60 * 60 * 1000 = 86,400,000 ms, which is one day.
+            if (e.m_enErrorType == ErrorType.Diagnostic_InitComplete)
             {
                 Log.i("[HWMonitorSmart] Timer Starts");
                 //Use registry value
-                if (MDH.GetRegistryKeyValue("HWMonitor_Smart", "period") == null)
+                object period = MDH.GetRegistryKeyValue("HWMonitor_Smart", "period");
+                if (period == null)
                 {
-                    MDH.UpdateValue("HWMonitor_Smart", "period", 24 * 60 * 60 * 1000, MonitorEnums.RegistryValueType.Int);
+                    period = 24 * 60 * 60 * 1000;
+                    MDH.UpdateValue("HWMonitor_Smart", "period", period, MonitorEnums.RegistryValueType.toInteger);
                 }
-                _timer.Interval = (int)MDH.GetRegistryKeyValue("HWMonitor_Smart", "period");
+                _timer.Interval = (int)period;
+                // The ready signal comes again on later device scans: the handler is kept once.
+                _timer.Elapsed -= new ElapsedEventHandler(_timer_Elapsed);
                 _timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
                 _timer.Start();
             }
@@ -392,7 +404,7 @@ namespace VelriVio
                 }
                 Log.i("[HWMonitorSmart] totalTestProgress=" + totalTestProgress);
             }
-            RunningStatusData _RunningStatusData = new RunningStatusData("HWMonitor_Smart", MonitorEnums.MonitorRunningStatus.Running);
+            RunningStatusData _RunningStatusData = new RunningStatusData("HWMonitor_Smart", MonitorEnums.MonitorRunningStatus.Executing);
             List<Object> _list_RunningStatus = new List<Object>();
             _list_RunningStatus.Add(totalTestProgress);
             MonitorIsRunning(_list_RunningStatus);
@@ -434,15 +446,15 @@ namespace VelriVio
         public void endTest()
         {
             //Stop Testing
-            MDH.UpdateValue("HWMonitor_Smart", "isTesting", "False", MonitorEnums.RegistryValueType.Str);
+            MDH.UpdateValue("HWMonitor_Smart", "isTesting", "False", MonitorEnums.RegistryValueType.toString);
             TestResult finalResult = GetFinalTestResult(lSpecificTestItems);
             Log.i("[HWMonitorSmart] GetFinalTestResult=" + finalResult);
-            // NODEVICE and NOTSUPPORT report nothing to the firmware. GOOD writes 1, and every
-            // other result, such as WARNING, writes 3.
-            if (finalResult != TestResult.NODEVICE && finalResult != TestResult.NOTSUPPORT)
+            // NotSupported (no device or no supported item) reports nothing to the firmware. Pass
+            // writes 1, and every other result, such as Warning, writes 3.
+            if (finalResult != TestResult.NotSupported)
             {
                 long _long_errorcode = 0;
-                if (finalResult == TestResult.GOOD)
+                if (finalResult == TestResult.Pass)
                 {
                     wmimanagementwmi.SetBIOSOption(BIOSOption.OEMMultiHDStatus, 1, ref _long_errorcode);
                 }
@@ -597,11 +609,11 @@ namespace VelriVio
 
         /// <summary>
         /// Only the first HardDisk entry counts toward the result. If the list has none, the result
-        /// is NONE.
+        /// is None.
         /// </summary>
         public TestResult GetFinalTestResult(List<MultiDevicesTests> testList)
         {
-            TestResult finalDcl = TestResult.NONE;
+            TestResult finalDcl = TestResult.None;
             foreach (MultiDevicesTests item in testList)
             {
                 if (item.m_strDeviceType == "HardDisk")
@@ -615,7 +627,7 @@ namespace VelriVio
         }
 
         /// <summary>
-        /// DevContainer is not reset between devices. Once one device gives a non-GOOD result,
+        /// DevContainer is not reset between devices. Once one device gives a non-Pass result,
         /// every later device is also recorded with that result.
         /// </summary>
         private TestResult HDDTestResult(MultiDevicesTests input)
@@ -626,7 +638,7 @@ namespace VelriVio
             writeIni.WriteIni_WMILog(HDDLED, "FromSMART", "1", true);
 
             loadHDDindex();
-            TestResult DevContainer = TestResult.GOOD;//default data
+            TestResult DevContainer = TestResult.Pass;//default data
             bool isHasOne = false;
             TestResult tmpOK;
 
@@ -639,7 +651,7 @@ namespace VelriVio
                     {
                         isHasOne = true;
                         tmpOK = resultConvert(ti);
-                        if (tmpOK != TestResult.GOOD)
+                        if (tmpOK != TestResult.Pass)
                         {
                             DevContainer = tmpOK;
                         }
@@ -649,11 +661,11 @@ namespace VelriVio
 
                 // A per-device result is written only when the device's DEV_ID matches one of the
                 // six loaded names. The key uses that name's 1-based slot, for example "HDD2res".
-                if (DevContainer == TestResult.GOOD || DevContainer == TestResult.WARNING)
+                if (DevContainer == TestResult.Pass || DevContainer == TestResult.Warning)
                 {
                     foreach (DiagDeviceInfo item in document.m_lDeviceInfo)
                     {
-                        if (item.m_key == DiagDeviceInfo.Key.DEV_ID)
+                        if (item.m_key == DiagDeviceInfo.Key.SerialNumber)
                         {
                             int index = findHDDindex(item.m_value);
                             if (index == -1)
@@ -665,17 +677,17 @@ namespace VelriVio
                 }
             }
 
-            // When no item was selected on any device, the result is NODEVICE, and the overall
+            // When no item was selected on any device, the result is NotSupported, and the overall
             // Status entry is left untouched.
             if (isHasOne == false)
             {
-                return TestResult.NODEVICE;
+                return TestResult.NotSupported;
             }
             else
             {
-                // The file Status entry uses the same values as the firmware report: 1 for GOOD, 3
+                // The file Status entry uses the same values as the firmware report: 1 for Pass, 3
                 // otherwise.
-                writeIni.WriteIni_WMILog(HDDLED, "Status", DevContainer == TestResult.GOOD ? "1" : "3", true);
+                writeIni.WriteIni_WMILog(HDDLED, "Status", DevContainer == TestResult.Pass ? "1" : "3", true);
                 return DevContainer;
             }
         }
@@ -722,25 +734,21 @@ namespace VelriVio
 
 
         /// <summary>
-        /// NONE and NOTSUPPORT both map to NOTSUPPORT. ERROR, WARNING and CHECKCABLE all map to
-        /// WARNING. Any other result, including GOOD, maps to GOOD.
+        /// None and NotSupported both map to NotSupported. Failed, Warning and Timeout all map to
+        /// Warning. Any other result, including Pass, maps to Pass.
         /// </summary>
         private TestResult resultConvert(TestItem ti)
         {
-            TestResult tr = TestResult.GOOD;
+            TestResult tr = TestResult.Pass;
 
-            if (ti.m_enTestResult == TestResult.NONE || ti.m_enTestResult == TestResult.NOTSUPPORT)
+            if (ti.m_enTestResult == TestResult.None || ti.m_enTestResult == TestResult.NotSupported)
             {
-                tr = TestResult.NOTSUPPORT;
+                tr = TestResult.NotSupported;
             }
-            else if (ti.m_enTestResult == TestResult.NODEVICE)
-            {
-                tr = TestResult.NODEVICE;
-            }
-            else if (ti.m_enTestResult == TestResult.ERROR || ti.m_enTestResult == TestResult.WARNING || ti.m_enTestResult == TestResult.CHECKCABLE)
+            else if (ti.m_enTestResult == TestResult.Failed || ti.m_enTestResult == TestResult.Warning || ti.m_enTestResult == TestResult.Timeout)
 
             {
-                tr = TestResult.WARNING;
+                tr = TestResult.Warning;
             }
 
             return tr;
@@ -759,7 +767,7 @@ namespace VelriVio
                 isUSB = false;
                 foreach (DiagDeviceInfo item in document.m_lDeviceInfo)
                 {
-                    if (item.m_key == DiagDeviceInfo.Key.CONNECT_TYPE)
+                    if (item.m_key == DiagDeviceInfo.Key.DiskType)
                     {
                         // Only the first CONNECT_TYPE entry is checked, and only the exact text
                         // "USB" marks the device as USB.
@@ -812,6 +820,7 @@ namespace VelriVio
         {
             Log.i("Dex2 start");
             isSupportNewHWMFunc = wmimanagementwmi.IsSupportGetHardDriveInfo();
+            writeIni.WriteIni_WMILog("General", "IsSupportGetHardDriveInfo", isSupportNewHWMFunc.ToString(), true);
             Log.i("[HWMonitor] .IsSupportGetHardDriveInfo = " + isSupportNewHWMFunc);
             string MyFolder = "C:\\ProgramData\\Alririo\\CareCenter\\HWM";
             if (!Directory.Exists(MyFolder))
@@ -947,6 +956,7 @@ namespace VelriVio
         {
             Log.i("LoadStatusFromWMI_AlririoGenericMethod start");
             isSupportNewHWMFunc = wmimanagementwmi.IsSupportGetHardDriveInfo();
+            writeIni.WriteIni_WMILog("General", "IsSupportGetHardDriveInfo", isSupportNewHWMFunc.ToString(), true);
             Log.i("[HWMonitor] .IsSupportGetHardDriveInfo = " + isSupportNewHWMFunc);
             string MyFolder = "C:\\ProgramData\\Alririo\\CareCenter\\HWM";
             if (!Directory.Exists(MyFolder))
@@ -1122,8 +1132,8 @@ namespace VelriVio
                                 {
                                     string mode = string.Empty;
                                     string serial = string.Empty;
-                                    writeIni.GetDriveInfo_ADS(ref mode, i + 1, 2, true);
-                                    writeIni.GetDriveInfo_ADS(ref serial, i + 1, 3, true);
+                                    writeIni.GetDriveInfo_ADS(ref mode, i + 1, CompareStates.DEVICETYPE, true);
+                                    writeIni.GetDriveInfo_ADS(ref serial, i + 1, CompareStates.DRVIESN, true);
                                     // The mode compare ignores case, but the serial must match
                                     // exactly. The lookup covers twenty file entries.
                                     if (mode.ToLower().Equals("nvme") && deviceNames[_deviceNum].HardDriveSN.Equals(serial))
@@ -1196,8 +1206,8 @@ namespace VelriVio
                                 {
                                     string mode = string.Empty;
                                     string serial = string.Empty;
-                                    writeIni.GetDriveInfo_ADS(ref mode, i + 1, 2, true);
-                                    writeIni.GetDriveInfo_ADS(ref serial, i + 1, 3, true);
+                                    writeIni.GetDriveInfo_ADS(ref mode, i + 1, CompareStates.DEVICETYPE, true);
+                                    writeIni.GetDriveInfo_ADS(ref serial, i + 1, CompareStates.DRVIESN, true);
                                     if (mode.ToLower().Equals("nvme") && deviceNames[_deviceNum].HardDriveSN.Equals(serial))
                                     {
                                         writeIni.WriteIni_WMILog(NvMELED, "HDD" + (newNVMe_HDDIndex + 1), deviceNames[_deviceNum].HardModelName, true);

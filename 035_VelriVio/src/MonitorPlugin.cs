@@ -1,5 +1,5 @@
 using System;
-using Monitor_daNetLib4.MonitorEnums;
+using static Monitor_daNetLib4.MonitorEnums;
 using System.Runtime.CompilerServices;
 using System.Management;
 using MonitorControlLib;
@@ -13,7 +13,7 @@ namespace VelriVio
 
         public MonitorPlugin()
         {
-            SetPluginType(Plugins.PluginHWMonitor);
+            SetPluginType(Plugins.HWMonitoring);
         }
         public override void InitMonitorObjects()
         {
@@ -21,11 +21,11 @@ namespace VelriVio
             // _MonitorSelector only once per plugin instance.
             if (MHW == null)
             {
-                MHW = new MonitorHWare() { _monitorName = PluginName_, _monitorStatus = MonitorStatus.Active };
+                MHW = new MonitorHWare() { _monitorName = PluginName_, _monitorStatus = MonitorStatus.Enable };
                 // isTesting is stored as the string "False", not a bool, because it is registered
-                // as RegistryValueType.String.
-                MHW.AddDefaultValue("isTesting", "False", RegistryValueType.String);
-                MHW.AddDefaultValue("SMARTtest", 0, RegistryValueType.Integer);
+                // as RegistryValueType.toString.
+                MHW.AddDefaultValue("isTesting", "False", RegistryValueType.toString);
+                MHW.AddDefaultValue("SMARTtest", 0, RegistryValueType.toInteger);
 
                 _MonitorSelector.AddMonitorObj(MHW);
             }

@@ -109,9 +109,10 @@ namespace VellaTo
                 if (drive.IsReady && drive.DriveType != System.IO.DriveType.Removable && !CheckODD(drive.Name, cdrom))
                 {
                     // Remove(2) turns a root such as "C:\" into "C:", the form compared with
-                    // _Partition. Drives with no matching device are kept.
+                    // _Partition. Drives with no matching device are kept; USB and network drives
+                    // come from the ADS list as UnKnown and are skipped.
                     var device = devicelist.Find(item => item._Partition.Equals(drive.Name.ToString().Remove(2), StringComparison.OrdinalIgnoreCase));
-                    if (device != null && (device._DeviceType == Alririo.CareCenter.HDDType.DriveType.UnknowHDD || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.USBHDD || device._DeviceType == Alririo.CareCenter.HDDType.DriveType.NetworkHDD))
+                    if (device != null && device._DeviceType == Alririo.CareCenter.HDDType.DriveType.UnKnown)
                         continue;
 
                     temp.DiskLabel = drive.VolumeLabel.ToString();
@@ -297,56 +298,5 @@ namespace VellaTo
         public string _SmartTune_DD_Cancel = string.Empty;
         public string _NotifySApp = string.Empty;
         public string _NotifyCDLackSpace = string.Empty;
-    }
-}
-
-namespace Shell32
-{
-    /// <summary>
-    /// The TypeIdentifier interfaces are matched to Shell32 by Guid, and their DispIds must match
-    /// the COM type library.
-    /// </summary>
-    [ComImport]
-    [DefaultMember("Title")]
-    [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
-    [TypeIdentifier]
-    public interface Folder
-    {
-        [DispId(1610743812)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        FolderItems Items();
-    }
-
-    [ComImport]
-    [DefaultMember("Name")]
-    [Guid("EDC817AA-92B8-11D1-B075-00C04FC33AA5")]
-    [TypeIdentifier]
-    public interface FolderItem2 : FolderItem
-    {        	    
-        string Path
-        {
-            [return: MarshalAs(UnmanagedType.BStr)]
-            [DispId(1610743812)]
-            get;
-        }        
-        bool IsFolder
-        {
-            [DispId(1610743816)]
-            get;
-        }      
-    }
-
-    [ComImport]
-    [Guid("744129E0-CBE5-11CE-8350-444553540000")]
-    [TypeIdentifier]
-    public interface FolderItems : IEnumerable
-    {
-        /// <summary>
-        /// DispId -4 is DISPID_NEWENUM. The custom marshaler wraps the returned IEnumVARIANT as an
-        /// IEnumerator so foreach works.
-        /// </summary>
-        [DispId(-4)]
-        [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
-        new IEnumerator GetEnumerator();
     }
 }

@@ -4,11 +4,10 @@ using System.Timers;
 using System.Management;
 using LogDebug;
 using System.Security;
-using MonitorDataHelper;
-using Monitor_daNetLib4.MonitorEnums;
+using static Monitor_daNetLib4.MonitorEnums;
 using MonitorControlLib;
-using Alririo.CareCenter.RALVIBEXUtilities;
-using Alririo.CareCenter.RALVIBEXNotifyShow;
+using Alririo.CareCenter.ACCUtilities;
+using Alririo.CareCenter.ACCNotifyShow;
 using FullScreenDetector;
 namespace VellaTo
 {
@@ -113,8 +112,12 @@ namespace VellaTo
                 // The template's "'value'" placeholder is replaced with the current free percent,
                 // e.g. "8".
                 string msg = _NotifyContent.Replace("'value'", percent.ToString());
-                NamePipeManagement.Instance.showNotify(_NotifyTitle, msg);
-                LogHistory.In(_NotifyTitle, msg, "TuneUp", true, LogHistory.iconImg.DEFAULT);
+                NotifyPopup NPI = new NotifyPopup();
+                NPI.initial_Balloon(CommItem._AppIcon);
+                NPI.BalloonClick += NPI_BalloonClick;
+                NPI.ToastClick += NPI_ToastClick;
+                NPI.show(_NotifyTitle, msg, CommItem._AppID);
+                LogHistory.In(_NotifyTitle, msg, "TuneUp", true, LogHistory.iconImg.None);
                 this.StopMonitor();
             }
         }

@@ -7,15 +7,14 @@ using Microsoft.Win32;
 using LogDebug;
 using System.Security;
 using Alririo.CareCenter.HDDType;
-using MonitorDataHelper;
-using Monitor_daNetLib4.MonitorEnums;
+using static Monitor_daNetLib4.MonitorEnums;
 using MonitorControlLib;
-using RALVIBEXPipes;
+using ACCPipes;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Alririo.CareCenter.RALVIBEXUtilities;
-using Alririo.CareCenter.RALVIBEXNotifyShow;
+using Alririo.CareCenter.ACCUtilities;
+using Alririo.CareCenter.ACCNotifyShow;
 using FullScreenDetector;
 
 namespace VellaTo
@@ -208,7 +207,7 @@ namespace VellaTo
                 {
                     // Clears each drive's "optimizing" flag that Optimize sets, in case a previous
                     // run ended before resetting it.
-                    _dataHelper.UpdateValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.DISK_DEFRAG.ToString(), drv.DiskName, "false");
+                    _dataHelper.UpdateValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), drv.DiskName, "false");
                 }
                 // With no prior action the last-run time is DateTime.MinValue, so this is true on
                 // first start.
@@ -257,7 +256,7 @@ namespace VellaTo
             if (!IsTestMode())
             {
                 // Busy systems skip the tick; test mode bypasses the idle check.
-                if (DetectIdle.Inst.GetSysLoadingStatus() == SystemLoadingStatus.SLS_Busy)
+                if (DetectIdle.Inst.GetSysLoadingStatus() == SystemLoadingStatus.Busy)
                 {
                     return;
                 }
@@ -298,16 +297,24 @@ namespace VellaTo
             // Recorded before notifying so the seven-day window counts from this warning.
             WriteLastRunTime(DateTime.Now);
             string _message = _NotifyContent.Replace("%drive%", _StringDrives);
-            NamePipeManagement.Instance.showNotify(_NotifyTitle, _message);
+            NotifyPopup NPI = new NotifyPopup();
+            NPI.initial_Balloon(CommItem._AppIcon);
+            NPI.BalloonClick += Notify_BalloonClick;
+            NPI.ToastClick += Notify_ToastClick;
+            NPI.show(_NotifyTitle, _message, CommItem._AppID);
 
-            LogHistory.In(_NotifyAutoPerformanceWarning, _message, "TuneUp", true, LogHistory.iconImg.DISK);
+            LogHistory.In(_NotifyAutoPerformanceWarning, _message, "TuneUp", true, LogHistory.iconImg.DiskDefrag);
             MonitorPlugin._ga.SendData(GADefine.ActionName.SMARTTUNE_POPUP, GADefine.ActionValue.SMARTTUNE_DISK_NEEDED_TO_BE_DEFRAGMENTED);
         }
 
         private void SmartTuneOnly()
         {
             string smartTuneMessage = this._SmartTuneStart.Replace("%drive%", _StringDrives);
-            NamePipeManagement.Instance.showNotify(_SmartTuneTitle, smartTuneMessage);
+            NotifyPopup NPI = new NotifyPopup();
+            NPI.initial_Balloon(CommItem._AppIcon);
+            NPI.BalloonClick += Smart_BalloonClick;
+            NPI.ToastClick += Smart_ToastClick;
+            NPI.show(_SmartTuneTitle, smartTuneMessage, CommItem._AppID);
             MonitorPlugin._ga.SendData(GADefine.ActionName.SMARTTUNE_POPUP, GADefine.ActionValue.SMARTTUNE_DISK_DEFRAG_START_RUNNING);
             // Written before defragmenting so a run that fails partway still counts as the last
             // action.
@@ -317,9 +324,12 @@ namespace VellaTo
                 Optimize(driver.DiskName);
             }
             string message = this._SmartTuneDone.Replace("%drive%", _StringDrives);
-            NamePipeManagement.Instance.showNotify(_SmartTuneTitle, message);
-            LogHistory.In(_SmartTuneLogTitle, message, "TuneUp", true, LogHistory.iconImg.DISK);
-            MonitorPlugin._ga.SendData(GADefine.ActionName.SMARTTUNE_POPUP, GADefine.ActionValue.SMARTTUNE_DISK_DEFRAG_START_RUNNING);
+            NotifyPopup NPI_Done = new NotifyPopup();
+            NPI_Done.initial_Balloon(CommItem._AppIcon);
+            NPI_Done.BalloonClick += Smart_BalloonClick;
+            NPI_Done.ToastClick += Smart_ToastClick;
+            NPI_Done.show(_SmartTuneTitle, message, CommItem._AppID);
+            LogHistory.In(_SmartTuneLogTitle, message, "TuneUp", true, LogHistory.iconImg.DiskDefrag);
         }
 
         /// <summary>
@@ -334,7 +344,7 @@ namespace VellaTo
             if (_valueLists.TryGetValue(_NotifyPercent, out notifyPercent) && notifyPercent != null)
             {
                 // Cast assumes the stored value is a boxed int, as registered with
-                // RegistryValueType.Int32.
+                // RegistryValueType.toInteger.
                 if (sPortion < (int)notifyPercent)
                 {
                     result = true;
@@ -347,7 +357,7 @@ namespace VellaTo
         {
             bool result = false;
             // Case-insensitive match on "true", unlike CheckDriveExecuting which matches exactly.
-            string vall = (string)this._dataHelper.GetRegistryKeyValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.DISK_DEFRAG.ToString(), "UIExecuting");
+            string vall = (string)this._dataHelper.GetRegistryKeyValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), "UIExecuting");
             if (vall != null && vall.ToLower().Equals("true"))
             {
                 result = true;
@@ -440,6 +450,17 @@ namespace VellaTo
         }
 
         /// <summary>
+        /// Update content in notification
+        /// If you need to refresh at monitor's roll
+        /// </summary>
+        /// <returns></returns>
+        public override bool UpdateMonitor()
+        {
+            // The new values in _valueLists are read where they are next used.
+            return true;
+        }
+
+        /// <summary>
         /// Stop monitoring, call this before exit from main proc
         /// </summary>
         /// <returns></returns>
@@ -476,10 +497,10 @@ namespace VellaTo
                 //Write Status to Reg
                 DiskStatus_forUI UIShowStatus = new DiskStatus_forUI();
                 UIShowStatus._diskName = drive;
-                UIShowStatus._status = DefragStatus.OPTIMIZING.ToString();
+                UIShowStatus._status = DefragStatus.DEFRAGMENTING.ToString();
                 List<Object> StatusArraylist = new List<Object>();
                 StatusArraylist.Add(UIShowStatus);
-                this._dataHelper.UpdateValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.DISK_DEFRAG.ToString(), drive, "true");
+                this._dataHelper.UpdateValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), drive, "true");
                 MonitorIsRunning(StatusArraylist);
                 myProcess.Start();
                 // Blocks the timer thread until defrag finishes, which can take a long time per
@@ -488,10 +509,10 @@ namespace VellaTo
                 //Write Status to Reg
                 DiskStatus_forUI UIShowDoneStatus = new DiskStatus_forUI();
                 UIShowDoneStatus._diskName = drive;
-                UIShowDoneStatus._status = DefragStatus.IDLE.ToString();
+                UIShowDoneStatus._status = DefragStatus.READY.ToString();
                 List<Object> DoneStatusArraylist = new List<Object>();
                 DoneStatusArraylist.Add(UIShowDoneStatus);
-                this._dataHelper.UpdateValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.DISK_DEFRAG.ToString(), drive, "false");
+                this._dataHelper.UpdateValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), drive, "false");
                 //Display process completed for 3s
                 Thread.Sleep(3000);
                 MonitorIsNotRunning(DoneStatusArraylist);
@@ -575,7 +596,7 @@ namespace VellaTo
         private bool CheckDriveExecuting(string _driveName)
         {
             bool result = false;
-            string vall = (string)this._dataHelper.GetRegistryKeyValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.DISK_DEFRAG.ToString(), _driveName);
+            string vall = (string)this._dataHelper.GetRegistryKeyValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), _driveName);
             if (vall != null && vall.Equals("true"))
             {
                 result = true;

@@ -1,10 +1,9 @@
 using LogDebug;
 using Microsoft.Win32;
-using Monitor_daNetLib4.MonitorEnums;
+using static Monitor_daNetLib4.MonitorEnums;
 using MonitorControlLib;
 using System;
-using MonitorDataHelper;
-using Alririo.CareCenter.RALVIBEXUtilities;
+using Alririo.CareCenter.ACCUtilities;
 
 namespace VellaTo
 {
@@ -15,17 +14,18 @@ namespace VellaTo
         private MonitorDiskDefragment MDD;
         private MonitorCleanDisk MCD;
         private MonitorStartUpApps MSA;
+        readonly string MonitorName_CleanDisk = "CleanDisk";
         /// <summary>
         /// Shared analytics client used by all monitors in this plugin; set once the plugin is
         /// constructed.
         /// </summary>
-        public static Alririo.CareCenter.RALVIBEXUtilities.GAFactory.IGA _ga = null;
+        public static Alririo.CareCenter.ACCUtilities.GAFactory.IGA _ga = null;
 
         public MonitorPlugin()
         {
-            SetPluginType(Plugins.SmartTune);
+            SetPluginType(Plugins.TuneUp);
             GAFactory gAFactory = new GAFactory();
-            _ga = gAFactory.CreateGAClient(GADefine.KeyName.TUNEUP);
+            _ga = gAFactory.CreateGAClient(GADefine.KeyName.Tune_up);
         }
 
         /// <summary>
@@ -38,20 +38,20 @@ namespace VellaTo
             {
                 try{
                     this.MDJF = new MonitorDeleteJunkFiles();
-                    this.MDJF._monitorName = MonitorObjectNames.DELETE_JUNK_FILES.ToString();
-                    this.MDJF._monitorStatus = MonitorStatus.Yes;
+                    this.MDJF._monitorName = MonitorObjectNames.DeleteJunkFiles.ToString();
+                    this.MDJF._monitorStatus = MonitorStatus.Enable;
                     // Defaults are written with the monitor's own initial field values, e.g.
                     // 7200000 ms interval and 10 percent.
-                    this.MDJF.AddDefaultValue(this.MDJF._NotifyInterval_second, this.MDJF._scanInterval, RegistryValueType.Int32);
-                    this.MDJF.AddDefaultValue("Test", "false", RegistryValueType.String);
-                    this.MDJF.AddDefaultValue(this.MDJF._NotifyPercent, this.MDJF._notifyPercent, RegistryValueType.Int32);
-                    this.MDJF.AddDefaultValue(this.MDJF._CleanRecycleBin, MonitorStatus.Yes.ToString(), RegistryValueType.String);
-                    this.MDJF.AddDefaultValue(this.MDJF._CleanTempFolder, MonitorStatus.Yes.ToString(), RegistryValueType.String);
-                    this.MDJF.AddDefaultValue(this.MDJF._CleanBrowserCache, MonitorStatus.Yes.ToString(), RegistryValueType.String);
+                    this.MDJF.AddDefaultValue(this.MDJF._NotifyInterval_second, this.MDJF._scanInterval, RegistryValueType.toInteger);
+                    this.MDJF.AddDefaultValue("Test", "false", RegistryValueType.toString);
+                    this.MDJF.AddDefaultValue(this.MDJF._NotifyPercent, this.MDJF._notifyPercent, RegistryValueType.toInteger);
+                    this.MDJF.AddDefaultValue(this.MDJF._CleanRecycleBin, MonitorStatus.Enable.ToString(), RegistryValueType.toString);
+                    this.MDJF.AddDefaultValue(this.MDJF._CleanTempFolder, MonitorStatus.Enable.ToString(), RegistryValueType.toString);
+                    this.MDJF.AddDefaultValue(this.MDJF._CleanBrowserCache, MonitorStatus.Enable.ToString(), RegistryValueType.toString);
                     // Both smart-tune and notify modes default to off, so nothing acts until a
                     // setting enables them.
-                    this.MDJF.AddDefaultValue(MonitorCondition.SMART_TUNE.ToString(), MonitorStatus.No.ToString(), RegistryValueType.String);
-                    this.MDJF.AddDefaultValue(MonitorCondition.NOTIFY.ToString(), MonitorStatus.No.ToString(), RegistryValueType.String);
+                    this.MDJF.AddDefaultValue(MonitorCondition.FlagSmartTune.ToString(), MonitorStatus.Disable.ToString(), RegistryValueType.toString);
+                    this.MDJF.AddDefaultValue(MonitorCondition.FlagNotify.ToString(), MonitorStatus.Disable.ToString(), RegistryValueType.toString);
                     LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add delete junk files monitor default value done.");
                     this._MonitorSelector.AddMonitorObj(this.MDJF);
                     LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add delete junk files monitor done.");
@@ -67,15 +67,15 @@ namespace VellaTo
                 try
                 {
                     this.MDD = new MonitorDiskDefragment();
-                    this.MDD._monitorName = MonitorObjectNames.DISK_DEFRAG.ToString();
-                    this.MDD._monitorStatus = MonitorStatus.Yes;
+                    this.MDD._monitorName = MonitorObjectNames.AllDrivesDefragment.ToString();
+                    this.MDD._monitorStatus = MonitorStatus.Enable;
                     // Same defaults as the junk-file monitor: interval in milliseconds, threshold
                     // in percent, modes off.
-                    this.MDD.AddDefaultValue(MDD._NotifyInterval_second, this.MDD._scanInterval, RegistryValueType.Int32);
-                    this.MDD.AddDefaultValue(MDD._NotifyPercent, MDD._notifyPercent, RegistryValueType.Int32);
-                    this.MDD.AddDefaultValue("Test", "false", RegistryValueType.String);
-                    this.MDD.AddDefaultValue(MonitorCondition.SMART_TUNE.ToString(), MonitorStatus.No.ToString(), RegistryValueType.String);
-                    this.MDD.AddDefaultValue(MonitorCondition.NOTIFY.ToString(), MonitorStatus.No.ToString(), RegistryValueType.String);
+                    this.MDD.AddDefaultValue(MDD._NotifyInterval_second, this.MDD._scanInterval, RegistryValueType.toInteger);
+                    this.MDD.AddDefaultValue(MDD._NotifyPercent, MDD._notifyPercent, RegistryValueType.toInteger);
+                    this.MDD.AddDefaultValue("Test", "false", RegistryValueType.toString);
+                    this.MDD.AddDefaultValue(MonitorCondition.FlagSmartTune.ToString(), MonitorStatus.Disable.ToString(), RegistryValueType.toString);
+                    this.MDD.AddDefaultValue(MonitorCondition.FlagNotify.ToString(), MonitorStatus.Disable.ToString(), RegistryValueType.toString);
                     LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add disk defragment monitor default value done.");
                     this._MonitorSelector.AddMonitorObj(this.MDD);
                     LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add disk defragment monitor done.");
@@ -91,17 +91,17 @@ namespace VellaTo
                 try
                 {
                     this.MSA = new MonitorStartUpApps();
-                    this.MSA._monitorName = MonitorObjectNames.STARTUP_APPLICATION.ToString();
-                    this.MSA._monitorStatus = MonitorStatus.Yes;
+                    this.MSA._monitorName = MonitorObjectNames.StartUpApps.ToString();
+                    this.MSA._monitorStatus = MonitorStatus.Enable;
                     // The startup monitor is still registered on Windows 7, but with status No.
-                    if (OSVersion.Instance.GetOSVersion() == OSVersionEnum.W7)
+                    if (OSVersion.Instance.GetOSVersion() == OSVersionEnum.Win7)
                     {
                         LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Disable startup application monitor because OS version is Win7.");
-                        this.MSA._monitorStatus = MonitorStatus.No;
+                        this.MSA._monitorStatus = MonitorStatus.Disable;
                     }
 
-                    this.MSA.AddDefaultValue("Test", "false", RegistryValueType.String);
-                    this.MSA.AddDefaultValue(MonitorCondition.NOTIFY.ToString(), MonitorStatus.No.ToString(), RegistryValueType.String);
+                    this.MSA.AddDefaultValue("Test", "false", RegistryValueType.toString);
+                    this.MSA.AddDefaultValue(MonitorCondition.FlagNotify.ToString(), MonitorStatus.Disable.ToString(), RegistryValueType.toString);
                     LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add startup application monitor default value done.");
                     this._MonitorSelector.AddMonitorObj(this.MSA);
                     LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add startup application monitor done.");
@@ -109,6 +109,27 @@ namespace VellaTo
                 catch (Exception e)
                 {
                     Log.e(CLASSNAME + "[InitMonitorObjects] Initial startup application monitor failed, exception: " + e.Message);
+                }
+            }
+
+            if (null == MCD)
+            {
+                try
+                {
+                    this.MCD = new MonitorCleanDisk();
+                    this.MCD._monitorName = MonitorName_CleanDisk;
+                    this.MCD._monitorStatus = MonitorStatus.Enable;
+                    this.MCD.AddDefaultValue(MCD._NotifyInterval_second, this.MCD._scanInterval, RegistryValueType.toInteger);
+                    this.MCD.AddDefaultValue(MCD._NotifyPercent, MCD._notifyPercent, RegistryValueType.toInteger);
+                    this.MCD.AddDefaultValue("Test", "false", RegistryValueType.toString);
+                    this.MCD.AddDefaultValue(MonitorCondition.FlagNotify.ToString(), MonitorStatus.Disable.ToString(), RegistryValueType.toString);
+                    LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add clean disk monitor default value done.");
+                    this._MonitorSelector.AddMonitorObj(this.MCD);
+                    LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add clean disk monitor done.");
+                }
+                catch (Exception e)
+                {
+                    Log.e(CLASSNAME + "[InitMonitorObjects] Initial clean disk monitor failed, exception: " + e.Message);
                 }
             }
         }

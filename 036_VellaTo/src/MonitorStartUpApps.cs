@@ -2,12 +2,11 @@ using System;
 using System.Collections.ObjectModel;
 using System.Timers;
 using LogDebug;
-using MonitorDataHelper;
-using Monitor_daNetLib4.MonitorEnums;
+using static Monitor_daNetLib4.MonitorEnums;
 using MonitorControlLib;
-using Alririo.CareCenter.RALVIBEXTuneUpPlg;
-using Alririo.CareCenter.RALVIBEXUtilities;
-using Alririo.CareCenter.RALVIBEXNotifyShow;
+using Alririo.CareCenter.ACCTuneUpPlg;
+using Alririo.CareCenter.ACCUtilities;
+using Alririo.CareCenter.ACCNotifyShow;
 using FullScreenDetector;
 
 namespace VellaTo
@@ -75,8 +74,12 @@ namespace VellaTo
                 // Notifies when the loading score exceeds 15, or always in test mode.
                 if (m_StartupLoading.StartupLoadingScore > 15 || IsTestMode())
                 {
-                    NamePipeManagement.Instance.showNotify(_NotifyTitle, _NotifyContent);
-                    LogHistory.In(_NotifyAutoPerformanceWarning, _NotifyContent, "TuneUp", true, LogHistory.iconImg.STARTUP_APPS);
+                    NotifyPopup NPI = new NotifyPopup();
+                    NPI.initial_Balloon(CommItem._AppIcon);
+                    NPI.BalloonClick += NPI_BalloonClick;
+                    NPI.ToastClick += NPI_ToastClick;
+                    NPI.show(_NotifyTitle, _NotifyContent, CommItem._AppID);
+                    LogHistory.In(_NotifyAutoPerformanceWarning, _NotifyContent, "TuneUp", true, LogHistory.iconImg.StartupApp);
                     MonitorPlugin._ga.SendData(GADefine.ActionName.SMARTTUNE_POPUP, GADefine.ActionValue.SMARTTUNE_TURN_ON_STARTUP_BALLOON);
                 }   
                 

@@ -254,4 +254,316 @@ namespace ACCSupportMonitor.WS_UAT_GREGV2 {
             return ((ACCSupportMonitor.WS_UAT_GREGV2.WebServiceCustomerRegistrationType)(this)).RegisterProductV4Async(inValue);
         }
     }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.4084.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="urn:acergroup.registration")]
+    public class RegisterEmailOOBE : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private Registration registrationField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public Registration registration {
+            get {
+                return this.registrationField;
+            }
+            set {
+                this.registrationField = value;
+                this.RaisePropertyChanged("registration");
+            }
+        }
+        
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.4084.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="urn:acergroup.registration")]
+    public class RegisterEmailOOBEResponse : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private RegistrationStatus registerEmailOOBEResultField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public RegistrationStatus RegisterEmailOOBEResult {
+            get {
+                return this.registerEmailOOBEResultField;
+            }
+            set {
+                this.registerEmailOOBEResultField = value;
+                this.RaisePropertyChanged("RegisterEmailOOBEResult");
+            }
+        }
+        
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public class RegisterEmailOOBERequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="urn:acergroup.registration", Order=0)]
+        public ACCSupportMonitor.WS_UAT_GREGV2.RegisterEmailOOBE RegisterEmailOOBE;
+        
+        public RegisterEmailOOBERequest() {
+        }
+        
+        public RegisterEmailOOBERequest(ACCSupportMonitor.WS_UAT_GREGV2.RegisterEmailOOBE RegisterEmailOOBE) {
+            this.RegisterEmailOOBE = RegisterEmailOOBE;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public class RegisterEmailOOBEResponse1 {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="urn:acergroup.registration", Order=0)]
+        public ACCSupportMonitor.WS_UAT_GREGV2.RegisterEmailOOBEResponse RegisterEmailOOBEResponse;
+        
+        public RegisterEmailOOBEResponse1() {
+        }
+        
+        public RegisterEmailOOBEResponse1(ACCSupportMonitor.WS_UAT_GREGV2.RegisterEmailOOBEResponse RegisterEmailOOBEResponse) {
+            this.RegisterEmailOOBEResponse = RegisterEmailOOBEResponse;
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.4084.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="urn:acergroup.registration")]
+    public class RegisterEmailOOBEV2 : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private Registration registrationField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public Registration registration {
+            get {
+                return this.registrationField;
+            }
+            set {
+                this.registrationField = value;
+                this.RaisePropertyChanged("registration");
+            }
+        }
+        
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.4084.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="urn:acergroup.registration")]
+    public class RegisterEmailOOBEV2Response : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private RegistrationStatus registerEmailOOBEV2ResultField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public RegistrationStatus RegisterEmailOOBEV2Result {
+            get {
+                return this.registerEmailOOBEV2ResultField;
+            }
+            set {
+                this.registerEmailOOBEV2ResultField = value;
+                this.RaisePropertyChanged("RegisterEmailOOBEV2Result");
+            }
+        }
+        
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public class RegisterEmailOOBEV2Request {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="urn:acergroup.registration", Order=0)]
+        public ACCSupportMonitor.WS_UAT_GREGV2.RegisterEmailOOBEV2 RegisterEmailOOBEV2;
+        
+        public RegisterEmailOOBEV2Request() {
+        }
+        
+        public RegisterEmailOOBEV2Request(ACCSupportMonitor.WS_UAT_GREGV2.RegisterEmailOOBEV2 RegisterEmailOOBEV2) {
+            this.RegisterEmailOOBEV2 = RegisterEmailOOBEV2;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public class RegisterEmailOOBEV2Response1 {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="urn:acergroup.registration", Order=0)]
+        public ACCSupportMonitor.WS_UAT_GREGV2.RegisterEmailOOBEV2Response RegisterEmailOOBEV2Response;
+        
+        public RegisterEmailOOBEV2Response1() {
+        }
+        
+        public RegisterEmailOOBEV2Response1(ACCSupportMonitor.WS_UAT_GREGV2.RegisterEmailOOBEV2Response RegisterEmailOOBEV2Response) {
+            this.RegisterEmailOOBEV2Response = RegisterEmailOOBEV2Response;
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.4084.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:acergroup.registration")]
+    public class Registration : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        private string serialNumberField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
+        public string serialNumber {
+            get {
+                return this.serialNumberField;
+            }
+            set {
+                this.serialNumberField = value;
+                this.RaisePropertyChanged("serialNumber");
+            }
+        }
+        
+        private string brandField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=1)]
+        public string brand {
+            get {
+                return this.brandField;
+            }
+            set {
+                this.brandField = value;
+                this.RaisePropertyChanged("brand");
+            }
+        }
+        
+        private string countryField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=2)]
+        public string country {
+            get {
+                return this.countryField;
+            }
+            set {
+                this.countryField = value;
+                this.RaisePropertyChanged("country");
+            }
+        }
+        
+        private string languageField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=3)]
+        public string language {
+            get {
+                return this.languageField;
+            }
+            set {
+                this.languageField = value;
+                this.RaisePropertyChanged("language");
+            }
+        }
+        
+        private string osField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(Order=4)]
+        public string os {
+            get {
+                return this.osField;
+            }
+            set {
+                this.osField = value;
+                this.RaisePropertyChanged("os");
+            }
+        }
+        
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.4084.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:acergroup.registration")]
+    public class RegistrationStatus : object, System.ComponentModel.INotifyPropertyChanged {
+        
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
 }
