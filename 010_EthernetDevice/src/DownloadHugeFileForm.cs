@@ -14,7 +14,7 @@ namespace EthernetDevice
         /// <summary>
         /// In bytes, since it is compared with FileInfo.Length.
         /// </summary>
-        private const long FILESIZE = 1024L;
+        private const long FILESIZE = 1024L * 1024L * 1024L;
         private const string FILEPICKERTITLE = "Alririo-Diagnostic please select a file";
         private const uint WM_CLOSE = 0x10;
 
@@ -98,9 +98,9 @@ namespace EthernetDevice
 
                 // The relative name puts the copy in the current directory and keeps the source
                 // extension. The completed handler deletes the same name.
-                m_WebClient.DownloadFileAsync(url, "HugeDownloadTest" + m_FileExtention);
                 m_WebClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(webClient_DownloadProgressChanged);
                 m_WebClient.DownloadFileCompleted += new AsyncCompletedEventHandler(webClient_DownloadFileCompleted);
+                m_WebClient.DownloadFileAsync(url, "HugeDownloadTest" + m_FileExtention);
             }
             else
             {
@@ -115,7 +115,7 @@ namespace EthernetDevice
 
             if(m_TestProgressEvent != null)
             {
-                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_CurrentDeviceName, "Download Huge File Test", e.ProgressPercentage, "Download Huge File Test", string.Empty, TestProgressEventArgs.TestStatus.Processing));
+                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_CurrentDeviceName, "Download Huge File Test", e.ProgressPercentage, "Download Huge File Test", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
         }
 

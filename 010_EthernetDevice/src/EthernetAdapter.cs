@@ -11,6 +11,7 @@ using DiagnosticEvent;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using System.IO;
+using WiFiDevice;
 
 
 namespace EthernetDevice
@@ -217,11 +218,11 @@ namespace EthernetDevice
                 //Set HardwareInfo collection
                 if(m_IsNetEnable == "True")
                 {
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4Address, "IPV4 Address", m_IPV4Address, m_Type));
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4Address, "IPV6 Address", m_IPV6Address, m_Type));
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4Address, "IPV4 DHCP Server", m_DHCPAddress, m_Type));
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4Address, "IPV4 Default Gateway", m_IPV4GatewayAddress, m_Type));
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4Address, "IPV6 Default Gateway", m_IPV6GatewayAddress, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Address", m_IPV4Address, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Address", m_IPV6Address, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 DHCP Server", m_DHCPAddress, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Default Gateway", m_IPV4GatewayAddress, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Default Gateway", m_IPV6GatewayAddress, m_Type));
                     m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Speed, "Speed", m_Speed, m_Type));
                 }
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SubnetMask, "Subnet Mask", m_Mask, m_Type));                             
@@ -234,8 +235,8 @@ namespace EthernetDevice
             #endregion
 
             //Set HardwareInfo collection
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Name, "Model Name", m_Name, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardWareID, "HardWare ID(s)", m_HWIDs, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", m_Name, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardwareID, "HardWare ID(s)", m_HWIDs, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DriverVersion, "Driver Version", m_DriverVersion, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Manufacturer, "Manufacturer", m_Manufacturer, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.MACAddress, "MAC Address", m_MACAddress, m_Type));
@@ -279,12 +280,12 @@ namespace EthernetDevice
                 // The problem is not reported when the user cancelled the hint prompt, so a
                 // cancelled run sends only the opening Testing event.
                 if (m_TestProgressEvent != null && !EthernetManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100f, "Connectivity Check", "No network cable was detected", TestProgressEventArgs.TestStatus.Problem));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100f, "Connectivity Check", "No network cable was detected", TestProgressEventArgs.TestStatus.Failed));
             }
             else if (m_IsACCMode && !CheckInterfaceID(m_GUID, NetworkInterfaceType.Ethernet))
             {
                 if (m_TestProgressEvent != null)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100f, "Connectivity Check", "No network cable was detected", TestProgressEventArgs.TestStatus.Problem));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100f, "Connectivity Check", "No network cable was detected", TestProgressEventArgs.TestStatus.Failed));
             }
             else
             {
@@ -314,7 +315,7 @@ namespace EthernetDevice
                             Log.d(string.Format("[EthernetAdapter] THREAD_CONNECTIVITY_CHECK(): Reslut of {0}: {1}", "Connectivity Check", MediaStatus == 0 ? "Pass" : "Fail"));
                             if (m_TestProgressEvent != null)
                             {
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100f, "Connectivity Check", MediaStatus == 0 ? string.Empty : "Adapter Media Status is Disconnect", MediaStatus == 0 ? TestProgressEventArgs.TestStatus.Pass : TestProgressEventArgs.TestStatus.Problem, Etime));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100f, "Connectivity Check", MediaStatus == 0 ? string.Empty : "Adapter Media Status is Disconnect", MediaStatus == 0 ? TestProgressEventArgs.TestStatus.Pass : TestProgressEventArgs.TestStatus.Failed, Etime));
                             }
                         }
                     }
@@ -326,7 +327,7 @@ namespace EthernetDevice
                     if (m_TestProgressEvent != null)
                     {
                         Etime.m_EndTime = DateTime.Now; //当前时间
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100f, "Connectivity Check", "Unknown Error", TestProgressEventArgs.TestStatus.Problem, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100f, "Connectivity Check", "Unknown Error", TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                 }
              }                
@@ -344,7 +345,7 @@ namespace EthernetDevice
             if (!m_IsACCMode && !IsEthernetConnected("IP Address Check"))
             {
                 if (m_TestProgressEvent != null && !EthernetManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100f, "IP Address Check", "No network cable was detected", TestProgressEventArgs.TestStatus.Problem));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100f, "IP Address Check", "No network cable was detected", TestProgressEventArgs.TestStatus.Failed));
             }
             else
             {
@@ -359,12 +360,12 @@ namespace EthernetDevice
                         // The IP address form gets the event handler and Etime, so Pass and
                         // Problem results come from the form itself. Only Abort is reported here,
                         // as a cancel.
-                        ipAddressForm = new IPAddressForm(m_TestProgressEvent, m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", Etime);
+                        ipAddressForm = new IPAddressForm(m_TestProgressEvent, m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", Etime, NetworkInterfaceType.Ethernet);
                         DialogResult result = ipAddressForm.ShowDialog();
                         if (result == DialogResult.Abort)
                         {
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100f, "IP Address Check", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancel));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100f, "IP Address Check", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled));
                         }
                     }
                 }
@@ -373,7 +374,7 @@ namespace EthernetDevice
                     Log.e("[EthernetAdapter] THREAD_IPADDRESS_CHECK()", err);
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100f, "IP Address Check", "Unknown Error", TestProgressEventArgs.TestStatus.Problem));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100f, "IP Address Check", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                     }
                 }
             }
@@ -394,7 +395,7 @@ namespace EthernetDevice
             if (!m_IsACCMode && !IsEthernetConnected("Ping Function Test"))
             {
                 if (m_TestProgressEvent != null && !EthernetManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100f, "Ping Function Test", "No network cable was detected", TestProgressEventArgs.TestStatus.Problem));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100f, "Ping Function Test", "No network cable was detected", TestProgressEventArgs.TestStatus.Failed));
             }
             else
             {
@@ -411,7 +412,7 @@ namespace EthernetDevice
                         if (result == DialogResult.Abort)
                         {
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100f, "Ping Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancel));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100f, "Ping Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled));
                         }
                     }
                 }
@@ -420,7 +421,7 @@ namespace EthernetDevice
                     Log.e("[EthernetAdapter] THREAD_PING_TEST()", err);
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100f, "Ping Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Problem));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100f, "Ping Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                     }
                 }
             }
@@ -439,7 +440,7 @@ namespace EthernetDevice
             if (!m_IsACCMode && !IsEthernetConnected("Browse Function Test"))
             {
                 if (m_TestProgressEvent != null && !EthernetManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100f, "Browse Function Test", "No network cable was detected", TestProgressEventArgs.TestStatus.Problem));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100f, "Browse Function Test", "No network cable was detected", TestProgressEventArgs.TestStatus.Failed));
             }
             else
             {
@@ -463,12 +464,12 @@ namespace EthernetDevice
                     {
                         if (m_TestProgressEvent != null)
                         {
-                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100f, "Browse Function Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Problem, Etime));
+                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100f, "Browse Function Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Failed, Etime));
                         }
                     }
                     else if (result == DialogResult.Cancel && m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100f, "Browse Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancel, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100f, "Browse Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
                     }
                 }
                 catch (Exception err)
@@ -476,7 +477,7 @@ namespace EthernetDevice
                     Log.e("[EthernetAdapter] THREAD_BROWSE_TEST()", err);
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100f, "Browse Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Problem));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100f, "Browse Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                     }
                 }
             }
@@ -495,7 +496,7 @@ namespace EthernetDevice
             if (!m_IsACCMode && !IsEthernetConnected("Download Huge File Test"))
             {
                 if (m_TestProgressEvent != null && !EthernetManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "No network cable was detected", TestProgressEventArgs.TestStatus.Problem));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "No network cable was detected", TestProgressEventArgs.TestStatus.Failed));
             }
             else
             {
@@ -515,21 +516,21 @@ namespace EthernetDevice
                     {
                         if (m_TestProgressEvent != null)
                         {
-                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Problem, Etime));
+                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Failed, Etime));
                         }
                     }
                     else if (result == DialogResult.Ignore)
                     {
                         if (m_TestProgressEvent != null)
                         {
-                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "Download fail", TestProgressEventArgs.TestStatus.Problem, Etime));
+                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "Download fail", TestProgressEventArgs.TestStatus.Failed, Etime));
                         }
                     }
                     else if (result == DialogResult.Cancel)
                     {
                         if (m_TestProgressEvent != null)
                         {
-                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancel));
+                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled));
                         }
                     }
                 }
@@ -538,7 +539,7 @@ namespace EthernetDevice
                     Log.e("[EthernetAdapter] THREAD_DOWNLOAD_TEST()", err);
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "Unknown Error", TestProgressEventArgs.TestStatus.Problem));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100f, "Download Huge File Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                     }
                 }
             }
@@ -549,9 +550,7 @@ namespace EthernetDevice
         /// </summary>
         public void THREAD_DOWNLOAD_TEST()
         {
-            // No Etime is created in this method. IsEthernetConnected writes into the Etime left
-            // over from the last test that ran, and if no earlier test created one, a prompt here
-            // throws.
+            Etime = new ExecutionTime();
             if (m_TestProgressEvent != null)
                 m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 1f, "Download Function Test", string.Empty, TestProgressEventArgs.TestStatus.Testing));
 
@@ -559,7 +558,7 @@ namespace EthernetDevice
             if (!m_IsACCMode && !IsEthernetConnected("Download Function Test"))
             {
                 if (m_TestProgressEvent != null && !EthernetManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", "No network cable was detected", TestProgressEventArgs.TestStatus.Problem));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", "No network cable was detected", TestProgressEventArgs.TestStatus.Failed));
             }
             else
             {
@@ -580,21 +579,21 @@ namespace EthernetDevice
                     {
                         if (m_TestProgressEvent != null)
                         {
-                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Problem));
+                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Failed));
                         }
                     }
                     else if (result == DialogResult.Ignore)
                     {
                         if (m_TestProgressEvent != null)
                         {
-                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Problem));
+                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Failed));
                         }
                     }
                     else if (result == DialogResult.Cancel)
                     {
                         if (m_TestProgressEvent != null)
                         {
-                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancel));
+                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled));
                         }
                     }
 
@@ -604,7 +603,7 @@ namespace EthernetDevice
                     Log.e("[EthernetAdapter] THREAD_DOWNLOAD_TEST()", err);
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Problem));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100f, "Download Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                     }
                 }
             }
@@ -663,9 +662,9 @@ namespace EthernetDevice
                 case DialogResult.Yes:
                     return TestExcuteResult.Pass;
                 case DialogResult.Cancel:
-                    return TestExcuteResult.Cancel;
+                    return TestExcuteResult.Cancelled;
                 default:
-                    return TestExcuteResult.Fail;
+                    return TestExcuteResult.Failed;
             }
         }
         /// <summary>

@@ -7,12 +7,13 @@ using ADCommonType;
 using DiagnosticEvent;
 using DiagnosticPlugin;
 using System.Threading;
+using WiFiDevice;
 
 namespace EthernetDevice
 {
     public class EthernetManager : DeviceManager
     {
-        static public HintMessage hintMessage = new HintMessage();
+        static public HintMessage hintMessage = new HintMessage(sRemindConnect);
 
         public const string CONNECTIVITY_CHECK = "Connectivity Check";
         public const string IPADDRESS_CHECK = "IP Address Check";
@@ -73,10 +74,9 @@ namespace EthernetDevice
                                 // being skipped.
                                 if (ni == null)
                                     break;
-                                // Any PPP interface that is up is added under the current card,
-                                // and the card then skips the Ethernet match below through the
-                                // continue.
-                                if (ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType == NetworkInterfaceType.Ppp)
+                                // A PPP interface of this card that is up is added, and the card
+                                // then skips the Ethernet match below through the continue.
+                                if (ni.Id == sGUID && ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType == NetworkInterfaceType.Ppp)
                                 {
                                     HasEthernet = true;
                                     // The index advances once per added adapter, not once per WMI
@@ -242,7 +242,7 @@ namespace EthernetDevice
                                 {
                                     // Driver data is matched by device name, so the name read from
                                     // WMI just above has to be set first.
-                                    List<WmiPnPSignedDriver> drvList = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.Net);
+                                    List<WmiPnPSignedDriver> drvList = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.NET);
                                     // An empty driver list continues the adapter loop. IP, DNS,
                                     // the info entries and the update event are all skipped for
                                     // this adapter on this change.
@@ -296,13 +296,13 @@ namespace EthernetDevice
                                             {
                                                 ethernetAdapter.m_IPV4GatewayAddress = gip.Address.ToString();
 
-                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HasItem, "IPV4 Default Gateway", ethernetAdapter.m_IPV4GatewayAddress, m_Type));
+                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Default Gateway", ethernetAdapter.m_IPV4GatewayAddress, m_Type));
                                             }
                                             else
                                             {
                                                 ethernetAdapter.m_IPV6GatewayAddress = gip.Address.ToString();
 
-                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HasItem, "IPV6 Default Gateway", ethernetAdapter.m_IPV6GatewayAddress, m_Type));
+                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Default Gateway", ethernetAdapter.m_IPV6GatewayAddress, m_Type));
                                             }
                                         }
 
@@ -314,14 +314,14 @@ namespace EthernetDevice
                                                 ethernetAdapter.m_IPV4Address = uac.Address.ToString();
                                                 ethernetAdapter.m_Mask = uac.IPv4Mask.ToString();
 
-                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HasItem, "IPV4 Address", ethernetAdapter.m_IPV4Address, m_Type));
+                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Address", ethernetAdapter.m_IPV4Address, m_Type));
                                                 ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SubnetMask, "Subnet Mask", ethernetAdapter.m_Mask, m_Type));
                                             }
                                             else
                                             {
                                                 ethernetAdapter.m_IPV6Address = uac.Address.ToString();
 
-                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HasItem, "IPV6 Address", ethernetAdapter.m_IPV6Address, m_Type));
+                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Address", ethernetAdapter.m_IPV6Address, m_Type));
                                             }
                                         }
 
@@ -368,7 +368,7 @@ namespace EthernetDevice
                                     {
                                         if (dnsinfo["DNSDomain"] != null)
                                         {
-                                            ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HasItem, "DNS Domain", dnsinfo["DNSDomain"].ToString(), m_Type));
+                                            ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "DNS Domain", dnsinfo["DNSDomain"].ToString(), m_Type));
                                         }
                                         // DNSServerSearchOrder is a string array in WMI. Each
                                         // server becomes a separate info entry, in search order.
@@ -377,7 +377,7 @@ namespace EthernetDevice
                                             string[] dns = (string[])dnsinfo["DNSServerSearchOrder"];
                                             foreach (string address in dns)
                                             {
-                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HasItem, "DNS Server", address, m_Type));
+                                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "DNS Server", address, m_Type));
                                             }
                                         }
                                     }
@@ -393,13 +393,13 @@ namespace EthernetDevice
                                 // The fixed entries are appended after the address entries, so the
                                 // order of entries in the list reflects this order of steps.
                                 ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", ethernetAdapter.m_Name, m_Type));
-                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HWIDs, "HardWare ID(s)", ethernetAdapter.m_HWIDs, m_Type));
+                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardwareID, "HardWare ID(s)", ethernetAdapter.m_HWIDs, m_Type));
                                 ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DriverVersion, "Driver Version", ethernetAdapter.m_DriverVersion, m_Type));
                                 ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Manufacturer, "Manufacturer", ethernetAdapter.m_Manufacturer, m_Type));
                                 ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.MACAddress, "MAC Address", ethernetAdapter.m_MACAddress, m_Type));
-                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HasItem, "IPV4 DHCP Server", ethernetAdapter.m_DHCPAddress, m_Type));
-                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ENABLE, "Net Enable", ethernetAdapter.m_IsNetEnable, m_Type));
-                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ENABLE, "DHCP Enable", ethernetAdapter.m_IsDHCPEnable, m_Type));
+                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 DHCP Server", ethernetAdapter.m_DHCPAddress, m_Type));
+                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnable, "Net Enable", ethernetAdapter.m_IsNetEnable, m_Type));
+                                ethernetAdapter.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnable, "DHCP Enable", ethernetAdapter.m_IsDHCPEnable, m_Type));
                                 LogDebug.Log.d("[EthernetManager] NetworkAddressChanged() Count of HWInfo: " + ethernetAdapter.m_HWInfo.Count);
                                 // The event carries this adapter's own device type, so the host
                                 // can update just that device when several adapters exist.
@@ -459,12 +459,12 @@ namespace EthernetDevice
                 }
             }
 
-            // A device that is no longer enumerated is reported as skipped at 100% rather than
+            // A device that is no longer enumerated is reported as NoDevice at 100% rather than
             // failing silently.
             if (!exist)
             {
                 if (m_TestProgressEvent != null)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", TestProgressEventArgs.TestStatus.Skip));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", TestProgressEventArgs.TestStatus.NoDevice));
                 return;
             }
 
@@ -824,7 +824,7 @@ namespace EthernetDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, deviceName, CONNECTIVITY_CHECK, 100, CONNECTIVITY_CHECK, sCancel, TestProgressEventArgs.TestStatus.Cancel));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, deviceName, CONNECTIVITY_CHECK, 100, CONNECTIVITY_CHECK, sCancel, TestProgressEventArgs.TestStatus.Cancelled));
 
                             break;
                         }
@@ -848,7 +848,7 @@ namespace EthernetDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, IPADDRESS_CHECK, 100, IPADDRESS_CHECK, sCancel, TestProgressEventArgs.TestStatus.Cancel));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, IPADDRESS_CHECK, 100, IPADDRESS_CHECK, sCancel, TestProgressEventArgs.TestStatus.Cancelled));
 
                             break;
                         }
@@ -870,7 +870,7 @@ namespace EthernetDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, PING_TEST, 100, PING_TEST, sCancel, TestProgressEventArgs.TestStatus.Cancel));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, PING_TEST, 100, PING_TEST, sCancel, TestProgressEventArgs.TestStatus.Cancelled));
 
                             break;
                         }
@@ -889,7 +889,7 @@ namespace EthernetDevice
                                 ethernetAdapter.browseForm.CancelProcess();
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, BROWSE_TEST, 100, BROWSE_TEST, sCancel, TestProgressEventArgs.TestStatus.Cancel));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, BROWSE_TEST, 100, BROWSE_TEST, sCancel, TestProgressEventArgs.TestStatus.Cancelled));
 
                             break;
                         }
@@ -906,7 +906,7 @@ namespace EthernetDevice
                                 ethernetAdapter.downloadForm.CancelProcess();
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, DOWNLOAD_TEST, 100, DOWNLOAD_TEST, sCancel, TestProgressEventArgs.TestStatus.Cancel));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, DOWNLOAD_TEST, 100, DOWNLOAD_TEST, sCancel, TestProgressEventArgs.TestStatus.Cancelled));
 
                             break;
                         }
@@ -923,7 +923,7 @@ namespace EthernetDevice
                                 ethernetAdapter.m_HugeFileForm.CancelProcess();
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, DOWNLOAD_HUGEFILE_TEST, 100, DOWNLOAD_HUGEFILE_TEST, sCancel, TestProgressEventArgs.TestStatus.Cancel));
+                                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, ethernetAdapter.m_DeviceTypeForMulitDevice, DOWNLOAD_HUGEFILE_TEST, 100, DOWNLOAD_HUGEFILE_TEST, sCancel, TestProgressEventArgs.TestStatus.Cancelled));
 
                             break;
                         }

@@ -67,7 +67,7 @@ namespace EthernetDevice
                 // No progress is reported when a cancel arrived before the test started.
                 if (testProgressEvent != null && pingSuccess > -1)
                 {
-                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Processing));
+                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Testing));
                 }
                 // Counts successful replies from here on; -1 is reserved for cancel.
                 pingSuccess = 0;//success time
@@ -98,7 +98,7 @@ namespace EthernetDevice
                     if (testProgressEvent != null && pingSuccess > -1)
                     {
                         Etime.m_EndTime = DateTime.Now;
-                        testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "Can not find the gateway address", TestProgressEventArgs.TestStatus.Fail, Etime));
+                        testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "Can not find the gateway address", TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                     return DialogResult.No;
                 }
@@ -112,7 +112,7 @@ namespace EthernetDevice
                         if (testProgressEvent != null && pingSuccess > -1)
                         {
                             Etime.m_EndTime = DateTime.Now;
-                            testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "The gateway address can not be " + pingAddress, TestProgressEventArgs.TestStatus.Fail, Etime));
+                            testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "The gateway address can not be " + pingAddress, TestProgressEventArgs.TestStatus.Failed, Etime));
                         }
                         return DialogResult.No;
                     }
@@ -158,7 +158,7 @@ namespace EthernetDevice
                             if (testProgressEvent != null && pingSuccess > -1)
                             {
                                 // Five attempts give progress of 20, 40, 60, 80 and 100.
-                                testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, (i + 1) * 20, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Processing));
+                                testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, (i + 1) * 20, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Testing));
                             }
 
                             if (reply.Status == IPStatus.Success)
@@ -202,7 +202,7 @@ namespace EthernetDevice
                             else
                             {
                                 Etime.m_EndTime = DateTime.Now;
-                                testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, LogMessage, TestProgressEventArgs.TestStatus.Fail, Etime));
+                                testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, LogMessage, TestProgressEventArgs.TestStatus.Failed, Etime));
                                 result = DialogResult.No;
                             }
                         }
@@ -233,7 +233,7 @@ namespace EthernetDevice
                 if (testProgressEvent != null && pingSuccess > -1)
                 {
                     Etime.m_EndTime = DateTime.Now;
-                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, e.ToString(), TestProgressEventArgs.TestStatus.Fail, Etime));
+                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, e.ToString(), TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 return DialogResult.No;
             }

@@ -2,6 +2,7 @@ using DiagnosticEvent;
 using LogDebug;
 using MbnApi;
 using System;
+using System.Runtime.InteropServices.ComTypes;
 
 namespace MobileBroadbandDevice
 {
@@ -23,7 +24,7 @@ namespace MobileBroadbandDevice
         /// Must hold the cookie returned by Advise before disconnects pass the threshold, because
         /// Unadvise uses it.
         /// </summary>
-        public uint cookie;
+        public int cookie;
 
         public ConnectionEventsSink(TestProgressEventHandler tProgressEvent, String sType,String sDeviceTypeForMulitDevice,int iThreshold , System.Timers.Timer tCheckTimer, System.Timers.Timer tReconnectTimer,IConnectionPoint iConnectionPoint)
         {
@@ -72,7 +73,7 @@ namespace MobileBroadbandDevice
                     ReconnectTimer.Stop();
                     this.ConnectionPoint.Unadvise(this.cookie);
                     Log.d("[MobileBroadbandDevice] IMbnConnectionEvents() icp.Unadvise: " + this.cookie);
-                    this.ResultSender.SendProgress(100 ,TestProgressEventArgs.TestStatus.FAIL, String.Format("The disconnect count({0}) is over the allowed times({1})", DisconnectCount, DisconnectTimesThreshold));
+                    this.ResultSender.SendProgress(100 ,TestProgressEventArgs.TestStatus.Failed, String.Format("The disconnect count({0}) is over the allowed times({1})", DisconnectCount, DisconnectTimesThreshold));
                 }
                 else
                 {

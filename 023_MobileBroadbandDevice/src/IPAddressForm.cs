@@ -77,7 +77,7 @@ namespace MobileBroadbandDevice
                 if (testProgressEvent!=null)
                 {
                     testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK,
-                    1 ,sIPADDRESS_CHECK, String.Empty, TestProgressEventArgs.TestStatus.RUNNING));
+                    1 ,sIPADDRESS_CHECK, String.Empty, TestProgressEventArgs.TestStatus.Testing));
                 }
 
                 string CurrentInterfaceID = string.Empty;
@@ -101,7 +101,7 @@ namespace MobileBroadbandDevice
                     {
                         Etime.m_EndTime = DateTime.Now;
                         testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK,
-                        100, sIPADDRESS_CHECK, "Can not find network device.", TestProgressEventArgs.TestStatus.FAIL, Etime));
+                        100, sIPADDRESS_CHECK, "Can not find network device.", TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                     return DialogResult.No;
                 }
@@ -152,7 +152,7 @@ namespace MobileBroadbandDevice
                                 {
                                     Etime.m_EndTime = DateTime.Now;
                                     testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK,
-                                    100 , sIPADDRESS_CHECK, "IP address compare fail.", TestProgressEventArgs.TestStatus.FAIL, Etime));
+                                    100 , sIPADDRESS_CHECK, "IP address compare fail.", TestProgressEventArgs.TestStatus.Failed, Etime));
                                 }
                                 // The first rejected IPv4 address ends the whole check, so later
                                 // addresses and adapters are not reported.
@@ -234,7 +234,7 @@ namespace MobileBroadbandDevice
                 {
                     Etime.m_EndTime = DateTime.Now;
                     testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK,
-                    100 , sIPADDRESS_CHECK, sLog, TestProgressEventArgs.TestStatus.SUCCESS, Etime));
+                    100 , sIPADDRESS_CHECK, sLog, TestProgressEventArgs.TestStatus.Pass, Etime));
                 }
                 return DialogResult.Yes;
             }
@@ -245,7 +245,7 @@ namespace MobileBroadbandDevice
                 {
                     Etime.m_EndTime = DateTime.Now;
                     testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK,
-                    100 , sIPADDRESS_CHECK, "Some Exception Occur", TestProgressEventArgs.TestStatus.FAIL));
+                    100 , sIPADDRESS_CHECK, "Some Exception Occur", TestProgressEventArgs.TestStatus.Failed));
                 }
                 return DialogResult.No;
             }

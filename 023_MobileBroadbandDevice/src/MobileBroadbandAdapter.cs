@@ -8,6 +8,8 @@ using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using System.Management;
 using System.Timers;
+using System.Runtime.InteropServices.ComTypes;
+using WiFiDevice;
 
 namespace MobileBroadbandDevice
 {
@@ -58,7 +60,7 @@ namespace MobileBroadbandDevice
 
         private IConnectionPoint connPoint;
         private ConnectionEventsSink connEvtsSink;
-        private uint cookie;
+        private int cookie;
 
         public MobileBroadbandAdapter(IMbnInterface mobileInterface, Int32 count, Boolean IsACCMode)
             : this(mobileInterface, count)
@@ -153,7 +155,7 @@ namespace MobileBroadbandDevice
                                         // shown as "150Mbps". The adapter is matched by
                                         // description, not by GUID.
                                         m_Speed = (ipAdapter.TrasmitLinkSpeed / 1000000.0).ToString() + "Mbps";
-                                        m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.LinkSpeed, "Speed", m_Speed, m_Type));
+                                        m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.Speed, "Speed", m_Speed, m_Type));
                                     }
                                 }
                             }
@@ -178,7 +180,7 @@ namespace MobileBroadbandDevice
 
                 //Driver Version
                 MBN_INTERFACE_CAPS info2 = mobileInterface.GetInterfaceCapability();
-                WmiPnPSignedDriver[] m_PnPSignedDrivers = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.NET);
+                WmiPnPSignedDriver[] m_PnPSignedDrivers = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.NET).ToArray();
                 foreach (WmiPnPSignedDriver driver in m_PnPSignedDrivers)
                 {
                     // The driver version comes from the NET-class driver whose friendly name
@@ -239,7 +241,7 @@ namespace MobileBroadbandDevice
                                 foreach (IMbnConnection connection in connections)
                                 {
                                     m_SSID = connection.ConnectionID;
-                                    m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.SSID, "SSID", m_SSID, m_Type));
+                                    m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.Others, "SSID", m_SSID, m_Type));
                                     break;
                                 }
                             }
@@ -250,7 +252,7 @@ namespace MobileBroadbandDevice
 
                             m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.ModelName, "Modle Name", m_Name, m_Type));
                             m_HWIDs = DeviceManager.GetOneDriverHardwareIDs(m_Name, false);
-                            m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.ComponentID, "HardWare ID(s)", m_HWIDs, m_Type));
+                            m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.HardwareID, "HardWare ID(s)", m_HWIDs, m_Type));
                             m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.DriverVersion, "Driver Version", m_DriverVersion, m_Type));
                             m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.Manufacturer, "Manufacturer", m_Manufacturer, m_Type));
                             m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.FirmwareVersion, "Firmware Version", m_FirmwareVersion, m_Type));
@@ -274,7 +276,7 @@ namespace MobileBroadbandDevice
 
             // The stability threshold is exposed as a user-editable UInt32 setting, seeded from
             // m_AllowDisconnectCount, which defaults to 0 disconnections.
-            CustomizeSetting settings = new CustomizeSetting(CustomizeSetting.Type.NUM_UINT32, str_title_CustomizeThreshold, str_title_CustomizeThreshold);
+            CustomizeSetting settings = new CustomizeSetting(CustomizeSetting.Type.Input_Interge, str_title_CustomizeThreshold, str_title_CustomizeThreshold);
             settings.SetParameterValue(System.Convert.ToInt32(m_AllowDisconnectCount));
             TestItemFromPlugin testiteem = new TestItemFromPlugin(this, "Connection Stability Test", "FunctionTest", true, settings);
             m_TestItemFormPluginList.Add(testiteem);
@@ -286,7 +288,7 @@ namespace MobileBroadbandDevice
             Etime = new ExecutionTime();
             if (m_TestProgressEvent != null)
             {
-                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 1, "Signal Check", String.Empty, TestProgressEventArgs.TestStatus.TestRunning));
+                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 1, "Signal Check", String.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
 
             if (m_IsACCMode == false)
@@ -298,7 +300,7 @@ namespace MobileBroadbandDevice
                 {
                     if ((m_TestProgressEvent != null) && (MobileBroadbandManager.hintMessage.bIsCancel == false))
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -313,21 +315,21 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", String.Empty, TestProgressEventArgs.TestStatus.TestSucceed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", String.Empty, TestProgressEventArgs.TestStatus.Pass, Etime));
                     }
                 }
                 else if (result == DialogResult.No)
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.TestFailed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                 }
                 else if (result == DialogResult.Cancel)
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", "Cancelled by user", TestProgressEventArgs.TestStatus.TestCanceled, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
                     }
                 }
             }
@@ -336,7 +338,7 @@ namespace MobileBroadbandDevice
                 LogDebug.Log.e("[MobileBroadbandAdapter] THREAD_SIGNAL_CHECK()", ex);
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", "Unknown Error", TestProgressEventArgs.TestStatus.TestFailed));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100, "Signal Check", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                 }
             }
             signalForm = null;
@@ -356,7 +358,7 @@ namespace MobileBroadbandDevice
                 {
                     if ((m_TestProgressEvent != null) && (MobileBroadbandManager.hintMessage.bIsCancel == false))
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100, "Connectivity Check", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100, "Connectivity Check", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -368,7 +370,7 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100, "Connectivity Check", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100, "Connectivity Check", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -386,7 +388,7 @@ namespace MobileBroadbandDevice
 
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 1, "Connectivity Check", String.Empty, TestProgressEventArgs.TestStatus.TestRunning));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 1, "Connectivity Check", String.Empty, TestProgressEventArgs.TestStatus.Testing));
                 }
 
                 MBN_ACTIVATION_STATE activationState = new MBN_ACTIVATION_STATE();
@@ -394,11 +396,7 @@ namespace MobileBroadbandDevice
 
                 MbnInterfaceManager interfaceManager = new MbnInterfaceManagerClass();
                 IMbnInterfaceManager ifManager = (IMbnInterfaceManager)interfaceManager;
-                IMbnInterface[] mbnInterface = (IMbnInterface[])ifManager.GetInterfaces();
-
-                // The state is read from the first interface the manager returns, not necessarily
-                // the one this adapter wraps. An empty array throws and is reported as a failure.
-                IMbnConnection mbnConnection = mbnInterface[0].GetConnection();
+                IMbnConnection mbnConnection = ifManager.GetInterface(m_GUID).GetConnection();
                 mbnConnection.GetConnectionState(out activationState, out bstrError);
 
                 Etime.m_EndTime = DateTime.Now;
@@ -407,7 +405,7 @@ namespace MobileBroadbandDevice
 
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100, "Connectivity Check", ((MBN_ACTIVATION_STATE)activationState).ToString(), (activationState == MBN_ACTIVATION_STATE.MBN_ACTIVATION_STATE_ACTIVATED) ? TestProgressEventArgs.TestStatus.TestSucceed : TestProgressEventArgs.TestStatus.TestFailed, Etime));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100, "Connectivity Check", ((MBN_ACTIVATION_STATE)activationState).ToString(), (activationState == MBN_ACTIVATION_STATE.MBN_ACTIVATION_STATE_ACTIVATED) ? TestProgressEventArgs.TestStatus.Pass : TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
             }
             catch (Exception ex)
@@ -429,7 +427,7 @@ namespace MobileBroadbandDevice
                 if (m_TestProgressEvent != null)
                 {
                     Etime.m_EndTime = DateTime.Now;
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100, "Connectivity Check", ConnectionResult, TestProgressEventArgs.TestStatus.TestFailed, Etime));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100, "Connectivity Check", ConnectionResult, TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
             }
         }
@@ -440,7 +438,7 @@ namespace MobileBroadbandDevice
             Etime = new ExecutionTime();
             if (m_TestProgressEvent != null)
             {
-                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 1, "IP Address Check", String.Empty, TestProgressEventArgs.TestStatus.TestRunning));
+                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 1, "IP Address Check", String.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
 
             if (m_IsACCMode == false)
@@ -449,7 +447,7 @@ namespace MobileBroadbandDevice
                 {
                     if ((m_TestProgressEvent != null) && (MobileBroadbandManager.hintMessage.bIsCancel == false))
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100, "IP Address Check", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100, "IP Address Check", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -471,7 +469,7 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100, "IP Address Check", String.Empty, TestProgressEventArgs.TestStatus.TestCanceled));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100, "IP Address Check", String.Empty, TestProgressEventArgs.TestStatus.Cancelled));
                     }
                 }
             }
@@ -480,7 +478,7 @@ namespace MobileBroadbandDevice
                 LogDebug.Log.e("[MobileBroadbandAdapter] THREAD_IPADDRESS_CHECK()", ex);
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100, "IP Address Check", "Unknown Error", TestProgressEventArgs.TestStatus.TestFailed));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100, "IP Address Check", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                 }
             }
             ipAddressForm = null;
@@ -492,7 +490,7 @@ namespace MobileBroadbandDevice
             Etime = new ExecutionTime();
             if (m_TestProgressEvent != null)
             {
-                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 1, "Ping Function Test", String.Empty, TestProgressEventArgs.TestStatus.TestRunning));
+                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 1, "Ping Function Test", String.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
 
             if (m_IsACCMode == false)
@@ -501,7 +499,7 @@ namespace MobileBroadbandDevice
                 {
                     if ((m_TestProgressEvent != null) && (MobileBroadbandManager.hintMessage.bIsCancel == false))
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100, "Ping Function Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100, "Ping Function Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -522,7 +520,7 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100, "Ping Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.TestCanceled));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100, "Ping Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled));
                     }
                 }
             }
@@ -531,7 +529,7 @@ namespace MobileBroadbandDevice
                 LogDebug.Log.e("[MobileBroadbandAdapter] THREAD_PING_TEST()", ex);
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100, "Ping Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.TestFailed));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100, "Ping Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                 }
             }
             pingForm = null;
@@ -543,7 +541,7 @@ namespace MobileBroadbandDevice
             Etime = new ExecutionTime();
             if (m_TestProgressEvent != null)
             {
-                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 1, "Browse Function Test", String.Empty, TestProgressEventArgs.TestStatus.TestRunning));
+                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 1, "Browse Function Test", String.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
 
             if (m_IsACCMode == false)
@@ -552,7 +550,7 @@ namespace MobileBroadbandDevice
                 {
                     if ((m_TestProgressEvent != null) && (MobileBroadbandManager.hintMessage.bIsCancel == false))
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -568,21 +566,21 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", String.Empty, TestProgressEventArgs.TestStatus.TestSucceed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", String.Empty, TestProgressEventArgs.TestStatus.Pass, Etime));
                     }
                 }
                 else if (result == DialogResult.No)
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.TestFailed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                 }
                 else if (result == DialogResult.Cancel)
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.TestCanceled, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
                     }
                 }
             }
@@ -591,7 +589,7 @@ namespace MobileBroadbandDevice
                 LogDebug.Log.e("[MobileBroadbandAdapter] THREAD_BROWSE_TEST()", ex);
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.TestFailed));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100, "Browse Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                 }
             }
             browseForm = null;
@@ -603,7 +601,7 @@ namespace MobileBroadbandDevice
             Etime = new ExecutionTime();
             if (m_TestProgressEvent != null)
             {
-                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 1, "Download Function Test", String.Empty, TestProgressEventArgs.TestStatus.TestRunning));
+                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 1, "Download Function Test", String.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
 
             if (m_IsACCMode == false)
@@ -612,7 +610,7 @@ namespace MobileBroadbandDevice
                 {
                     if ((m_TestProgressEvent != null) && (MobileBroadbandManager.hintMessage.bIsCancel == false))
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -628,28 +626,28 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", String.Empty, TestProgressEventArgs.TestStatus.TestSucceed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", String.Empty, TestProgressEventArgs.TestStatus.Pass, Etime));
                     }
                 }
                 else if (result == DialogResult.No)
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.TestFailed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                 }
                 else if (result == DialogResult.Ignore)
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.TestFailed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                 }
                 else if (result == DialogResult.Cancel)
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.TestCanceled, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
                     }
                 }
             }
@@ -658,7 +656,7 @@ namespace MobileBroadbandDevice
                 LogDebug.Log.e("[MobileBroadbandAdapter] THREAD_DOWNLOAD_TEST()", ex);
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.TestFailed));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100, "Download Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                 }
             }
             downloadForm = null;
@@ -748,11 +746,11 @@ namespace MobileBroadbandDevice
             switch (dResult)
             {
                 case DialogResult.Cancel:
-                    return TestExcuteResult.Cancel;
+                    return TestExcuteResult.Cancelled;
                 case DialogResult.Yes:
                     return TestExcuteResult.Pass;
                 default:
-                    return TestExcuteResult.Fail;
+                    return TestExcuteResult.Failed;
             }
         } //private TestExcuteResult ConvertToTestExcuteResult(System.Windows.Forms.DialogResult dResult)
 
@@ -801,7 +799,7 @@ namespace MobileBroadbandDevice
             Etime = new ExecutionTime();
             if (m_TestProgressEvent != null)
             {
-                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 1, "Connection Stability Test", String.Empty, TestProgressEventArgs.TestStatus.TestRunning));
+                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 1, "Connection Stability Test", String.Empty, TestProgressEventArgs.TestStatus.Testing));
             }
 
             if (m_IsACCMode == false)
@@ -810,7 +808,7 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -821,7 +819,7 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.TestFailed));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                     }
                     return;
                 }
@@ -908,7 +906,7 @@ namespace MobileBroadbandDevice
                 LogDebug.Log.e("[MobileBroadbandAdapter] THREAD_STABILITY_CHECK()", ex);
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", "Unknown Error", TestProgressEventArgs.TestStatus.TestFailed));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                 }
             }
         } //public void THREAD_STABILITY_CHECK(Int32 TotalTimeInSecond, Int32 Threshold)
@@ -938,7 +936,7 @@ namespace MobileBroadbandDevice
                     if (m_TestProgressEvent != null)
                     {
                         Etime.m_EndTime = DateTime.Now;
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", String.Empty, TestProgressEventArgs.TestStatus.TestSucceed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", String.Empty, TestProgressEventArgs.TestStatus.Pass, Etime));
                     }
                 }
             }
@@ -954,7 +952,7 @@ namespace MobileBroadbandDevice
                 {
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", Percentage, "Connection Stability Test", String.Empty, TestProgressEventArgs.TestStatus.TestRunning));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", Percentage, "Connection Stability Test", String.Empty, TestProgressEventArgs.TestStatus.Testing));
                     }
                 }
             }
@@ -985,7 +983,7 @@ namespace MobileBroadbandDevice
                     if (m_TestProgressEvent != null)
                     {
                         Etime.m_EndTime = DateTime.Now;
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", String.Format("The disconnect count({0}) is over the allowed times({1})", connEvtsSink.DisconnectCount, DisconnectTimesThreshold), TestProgressEventArgs.TestStatus.TestFailed, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", String.Format("The disconnect count({0}) is over the allowed times({1})", connEvtsSink.DisconnectCount, DisconnectTimesThreshold), TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                 }
             }

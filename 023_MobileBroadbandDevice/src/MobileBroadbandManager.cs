@@ -11,6 +11,7 @@ using ADCommonType;
 using System.Collections.Generic;
 using System.Linq;
 using MbnApi;
+using WiFiDevice;
 
 namespace MobileBroadbandDevice
 {
@@ -43,7 +44,7 @@ namespace MobileBroadbandDevice
         /// Shared by every adapter and test. Each run resets its cancel flag first, so a cancel
         /// left over from an earlier run does not end the new one.
         /// </summary>
-        public static HintMessage hintMessage = new HintMessage();
+        public static HintMessage hintMessage = new HintMessage(sRemindConnect);
         /// <summary>
         /// Static, so the refresh of one adapter is serialized across all manager instances and
         /// across overlapping NetworkChange callbacks, which can arrive on different threads.
@@ -234,7 +235,7 @@ namespace MobileBroadbandDevice
                             {
                                 // Driver data is matched by device name, so this step depends on
                                 // m_Name from the WMI step above.
-                                List<WmiPnPSignedDriver> pnpDriverList = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.Net);
+                                List<WmiPnPSignedDriver> pnpDriverList = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.NET);
                                 // Inside the adapter loop, this continue moves to the next
                                 // adapter. For this interface it skips the IP, DNS, connection and
                                 // summary entries and the info update, and it also skips the break
@@ -270,12 +271,12 @@ namespace MobileBroadbandDevice
                                         if (!address.Address.IsIPv6LinkLocal)//IPv4
                                         {
                                             device.m_IPV4GatewayAddress = address.Address.ToString();
-                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Network, "IPV4 Default Gateway", device.m_IPV4GatewayAddress, this.m_Type));
+                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Default Gateway", device.m_IPV4GatewayAddress, this.m_Type));
                                         }
                                         else//IPv6
                                         {
                                             device.m_IPV6GatewayAddress = address.Address.ToString();
-                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Network, "IPV6 Default Gateway", device.m_IPV6GatewayAddress, this.m_Type));
+                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Default Gateway", device.m_IPV6GatewayAddress, this.m_Type));
                                         }
                                     }
 
@@ -286,13 +287,13 @@ namespace MobileBroadbandDevice
                                         {
                                             device.m_IPV4Address = item.Address.ToString();
                                             device.m_Mask = item.IPv4Mask.ToString();
-                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Network, "IPV4 Address", device.m_IPV4Address, this.m_Type));
-                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Mask, "Subnet Mask", device.m_Mask, this.m_Type));
+                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Address", device.m_IPV4Address, this.m_Type));
+                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SubnetMask, "Subnet Mask", device.m_Mask, this.m_Type));
                                         }
                                         else//IPv6
                                         {
                                             device.m_IPV6Address = item.Address.ToString();
-                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Network, "IPV6 Address", device.m_IPV6Address, this.m_Type));
+                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Address", device.m_IPV6Address, this.m_Type));
                                         }
                                     }
 
@@ -335,7 +336,7 @@ namespace MobileBroadbandDevice
                                 {
                                     if (manageObject["DNSDomain"] != null)
                                     {
-                                        device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Network, "DNS Domain", manageObject["DNSDomain"].ToString(), this.m_Type));
+                                        device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "DNS Domain", manageObject["DNSDomain"].ToString(), this.m_Type));
                                     }
 
                                     if (manageObject["DNSServerSearchOrder"] != null)
@@ -345,7 +346,7 @@ namespace MobileBroadbandDevice
                                         string[] strDnsServer = (string[])manageObject["DNSServerSearchOrder"];
                                         foreach (string strValue in strDnsServer)
                                         {
-                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Network, "DNS Server", strValue, this.m_Type));
+                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "DNS Server", strValue, this.m_Type));
                                         }
                                     }
                                 }
@@ -369,7 +370,7 @@ namespace MobileBroadbandDevice
                                 foreach (IMbnConnection mbnConnection in mbnConnections)
                                 {
                                     device.m_SSID = mbnConnection.ConnectionID;
-                                    device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SSID, "SSID", device.m_SSID, this.m_Type));
+                                    device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Others, "SSID", device.m_SSID, this.m_Type));
                                     break;
                                 }
                             }
@@ -380,14 +381,14 @@ namespace MobileBroadbandDevice
 
                             // These summary entries are added even when the earlier lookups
                             // failed, so they show whatever values the adapter held last.
-                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Model, "Model Name", device.m_Name, this.m_Type));
-                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardwareIDs, "HardWare ID(s)", device.m_HWIDs, this.m_Type));
+                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", device.m_Name, this.m_Type));
+                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardwareID, "HardWare ID(s)", device.m_HWIDs, this.m_Type));
                             device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DriverVersion, "Driver Version", device.m_DriverVersion, this.m_Type));
-                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Company, "Manufacturer", device.m_Manufacturer, this.m_Type));
-                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.MAC, "MAC Address", device.m_MACAddress, this.m_Type));
-                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Network, "IPV4 DHCP Server", device.m_DHCPAddress, this.m_Type));
-                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Status, "Net Enable", device.m_IsNetEnable, this.m_Type));
-                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Status, "DHCP Enable", device.m_IsDHCPEnable, this.m_Type));
+                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Manufacturer, "Manufacturer", device.m_Manufacturer, this.m_Type));
+                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.MACAddress, "MAC Address", device.m_MACAddress, this.m_Type));
+                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 DHCP Server", device.m_DHCPAddress, this.m_Type));
+                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnable, "Net Enable", device.m_IsNetEnable, this.m_Type));
+                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnable, "DHCP Enable", device.m_IsDHCPEnable, this.m_Type));
 
                             Log.d("[EthernetManager] NetworkAddressChanged() Count of HWInfo: " + device.m_HWInfo.Count);
                             if (m_InfoUpdateEvent != null) m_InfoUpdateEvent(this, new InformationUpdateEventArgs(m_Type, device.m_DeviceTypeForMulitDevice ,device.m_HWInfo));
@@ -396,18 +397,10 @@ namespace MobileBroadbandDevice
                         break;
                     }
                 }
-
-                // On the first system interface that matches no adapter, the scan stops. Any later
-                // interfaces are not checked.
-                if (!isDeviceExist)
-                {
-                    break;
-                }
             }
 
-            // A general refresh is requested when the scan stopped on an unmatched interface, or
-            // when fewer adapters were refreshed than are known.
-            if (!isDeviceExist || count < this.m_DeviceList.Count)
+            // A general refresh is requested when fewer adapters were refreshed than are known.
+            if (count < this.m_DeviceList.Count)
             {
                 if (m_InfoUpdateEvent != null) m_InfoUpdateEvent(this, new InformationUpdateEventArgs(m_Type, true));//For update Win ME     
             }
@@ -419,6 +412,14 @@ namespace MobileBroadbandDevice
         private void TestProgressUpdate(Object source, TestProgressEventArgs e)
         {
             m_TestProgressEvent(this, e);
+            if (e.m_Percentage >= 100 && e.m_TestStatus != TestProgressEventArgs.TestStatus.Testing && e.m_TestStatus != TestProgressEventArgs.TestStatus.Hide)
+            {
+                TestExcuteResult result;
+                if (!Enum.TryParse(e.m_TestStatus.ToString(), out result))
+                    result = TestExcuteResult.Failed;
+                SetItemFinish(e.m_DeviceTypeForMultiDevice, e.m_FunctionType, result);
+                SendAllDone();
+            }
         }
 
         /// <summary>
@@ -837,7 +838,7 @@ namespace MobileBroadbandDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, SIGNAL_CHECK, 100, SIGNAL_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, SIGNAL_CHECK, 100, SIGNAL_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
                             
                             break;
                         }
@@ -860,7 +861,7 @@ namespace MobileBroadbandDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, deviceName, CONNECTIVITY_CHECK, 100, CONNECTIVITY_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, deviceName, CONNECTIVITY_CHECK, 100, CONNECTIVITY_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                             break;
                         }
@@ -883,7 +884,7 @@ namespace MobileBroadbandDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, deviceName, IPADDRESS_CHECK, 100, IPADDRESS_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, deviceName, IPADDRESS_CHECK, 100, IPADDRESS_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                             break;
                         }
@@ -904,7 +905,7 @@ namespace MobileBroadbandDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, PING_TEST, 100, PING_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, PING_TEST, 100, PING_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
                             
                             break;
                         }
@@ -923,7 +924,7 @@ namespace MobileBroadbandDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, BROWSE_TEST, 100, BROWSE_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, BROWSE_TEST, 100, BROWSE_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                             break;
                         }
@@ -942,7 +943,7 @@ namespace MobileBroadbandDevice
                             }
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, DOWNLOAD_TEST, 100, DOWNLOAD_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, DOWNLOAD_TEST, 100, DOWNLOAD_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                             break;
                         }
@@ -959,7 +960,7 @@ namespace MobileBroadbandDevice
                             device.CancelStabilityTest();
 
                             if (m_TestProgressEvent != null)
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, STABILITY_TEST, 100, STABILITY_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, STABILITY_TEST, 100, STABILITY_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                             break;
                         }
@@ -993,7 +994,7 @@ namespace MobileBroadbandDevice
                         {
                             // Items that already have a result keep it. Only items still Unknown
                             // are cancelled and reported.
-                            if (testItem.m_TestResult == TestExcuteResult.Unknown)
+                            if (testItem.m_TestResult == TestExcuteResult.None)
                             {
                                 switch (testItem.m_OptionName)
                                 {
@@ -1008,7 +1009,7 @@ namespace MobileBroadbandDevice
                                                 }
 
                                                 if (m_TestProgressEvent != null)
-                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, SIGNAL_CHECK, 100, SIGNAL_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, SIGNAL_CHECK, 100, SIGNAL_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                                                 break;
                                             }
@@ -1024,7 +1025,7 @@ namespace MobileBroadbandDevice
                                         }
 
                                         if (m_TestProgressEvent != null)
-                                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, CONNECTIVITY_CHECK, 100, CONNECTIVITY_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, CONNECTIVITY_CHECK, 100, CONNECTIVITY_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
                                         break;
                                     case MobileBroadbandManager.IPADDRESS_CHECK:
                                         foreach (MobileBroadbandAdapter device in this.m_DeviceList)
@@ -1036,7 +1037,7 @@ namespace MobileBroadbandDevice
                                                     device.ipAddressForm.CancelProcess();
                                                 }
                                                 if (m_TestProgressEvent != null)
-                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, IPADDRESS_CHECK, 100, IPADDRESS_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, IPADDRESS_CHECK, 100, IPADDRESS_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                                                 break;
                                             }
@@ -1052,7 +1053,7 @@ namespace MobileBroadbandDevice
                                                     device.pingForm.CancelProcess();
                                                 }
                                                 if (m_TestProgressEvent != null)
-                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, PING_TEST, 100, PING_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, PING_TEST, 100, PING_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                                                 break;
                                             }
@@ -1068,7 +1069,7 @@ namespace MobileBroadbandDevice
                                                     device.browseForm.CancelProcess();
                                                 }
                                                 if (m_TestProgressEvent != null)
-                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, BROWSE_TEST, 100, BROWSE_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, BROWSE_TEST, 100, BROWSE_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                                                 break;
                                             }
@@ -1084,7 +1085,7 @@ namespace MobileBroadbandDevice
                                                     device.downloadForm.CancelProcess();
                                                 }
                                                 if (m_TestProgressEvent != null)
-                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, DOWNLOAD_TEST, 100, DOWNLOAD_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                                                    m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, device.m_DeviceTypeForMulitDevice, DOWNLOAD_TEST, 100, DOWNLOAD_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                                                 break;
                                             }
@@ -1100,12 +1101,12 @@ namespace MobileBroadbandDevice
                         // marked Fail, so the UI does not wait on any of them.
                         if (m_TestProgressEvent != null)
                         {
-                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, SIGNAL_CHECK, 100, SIGNAL_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
-                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, CONNECTIVITY_CHECK, 100, CONNECTIVITY_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
-                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, IPADDRESS_CHECK, 100, IPADDRESS_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
-                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, PING_TEST, 100, PING_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
-                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, BROWSE_TEST, 100, BROWSE_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
-                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, DOWNLOAD_TEST, 100, DOWNLOAD_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail));
+                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, SIGNAL_CHECK, 100, SIGNAL_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
+                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, CONNECTIVITY_CHECK, 100, CONNECTIVITY_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
+                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, IPADDRESS_CHECK, 100, IPADDRESS_CHECK, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
+                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, PING_TEST, 100, PING_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
+                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, BROWSE_TEST, 100, BROWSE_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
+                            m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(this.m_Type, inUI_device.m_DeviceTypeForMulitDevice, DOWNLOAD_TEST, 100, DOWNLOAD_TEST, MobileBroadbandManager.sCancel, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed));
 
                             // The all-done event is raised here only when this empty device is the
                             // last in the list, and the method then returns. LastOrDefault is

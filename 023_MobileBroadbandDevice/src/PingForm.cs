@@ -77,7 +77,7 @@ namespace MobileBroadbandDevice
                     {
                         // Every report is gated on pingSuccess > -1 so nothing is sent after
                         // cancellation.
-                        this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Running));
+                        this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Testing));
                     }
                 }
                 // From here pingSuccess counts successful replies. This reset also clears a -1
@@ -187,7 +187,7 @@ namespace MobileBroadbandDevice
                                 {
                                     // Progress goes 20, 40, 60, 80, 100 across the 5 tries, after
                                     // the initial 5 reported before address lookup.
-                                    this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, (i + 1) * 20, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Running));
+                                    this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, (i + 1) * 20, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Testing));
                                 }
                             }
 
@@ -223,12 +223,12 @@ namespace MobileBroadbandDevice
                             if (this.pingSuccess > 2)
                             {
                                 Etime.m_EndTime = DateTime.Now;
-                                this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, LogMessage, TestProgressEventArgs.TestStatus.Passed,Etime));
+                                this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, LogMessage, TestProgressEventArgs.TestStatus.Pass,Etime));
                             }
                             else if (this.pingSuccess > 0)
                             {
                                 Etime.m_EndTime = DateTime.Now;
-                                this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "WARNING: \n" + LogMessage, TestProgressEventArgs.TestStatus.Passed, Etime));
+                                this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "WARNING: \n" + LogMessage, TestProgressEventArgs.TestStatus.Pass, Etime));
                             }
                             else
                             {

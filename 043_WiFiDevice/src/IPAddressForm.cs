@@ -14,10 +14,12 @@ namespace WiFiDevice
         private string sType;
         private string sCurrentDeviceName;
         private string sIPADDRESS_CHECK;
+        private NetworkInterfaceType m_ConType;
         private DialogResult dResult = new DialogResult();
         public ExecutionTime Etime;
-        public IPAddressForm(TestProgressEventHandler m_TestProgressEvent, string m_Type, string CurrentDeviceName, string IPADDRESS_CHECK, ExecutionTime executiontime)
+        public IPAddressForm(TestProgressEventHandler m_TestProgressEvent, string m_Type, string CurrentDeviceName, string IPADDRESS_CHECK, ExecutionTime executiontime, NetworkInterfaceType conType = NetworkInterfaceType.Wireless80211)
         {
+            m_ConType = conType;
             Etime = executiontime;
             InitializeComponent();
             CheckForIllegalCrossThreadCalls = false;
@@ -59,12 +61,12 @@ namespace WiFiDevice
             {
                 // Progress starts at 1, and every exit path reports 100 with Pass or Fail.
                 if (testProgressEvent != null)
-                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK, 1, sIPADDRESS_CHECK, string.Empty, TestProgressEventArgs.TestStatus.Start));
+                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK, 1, sIPADDRESS_CHECK, string.Empty, TestProgressEventArgs.TestStatus.Testing));
 
                 string sInterfaceID = string.Empty;
                 string device_info = string.Empty;
                 // Get current working interface
-                sInterfaceID = this.GetInterfaceID(NetworkInterfaceType.Wireless80211);
+                sInterfaceID = this.GetInterfaceID(m_ConType);
                 // SettingID holds the interface ID, so the query selects only the configuration of
                 // the adapter found above.
                 ManagementObjectSearcher objMOS = new ManagementObjectSearcher("root\\CIMV2", string.Format("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE SettingID = '{0}'", sInterfaceID));
@@ -79,7 +81,7 @@ namespace WiFiDevice
                         // The end time is stamped just before each final event, so the reported
                         // duration spans the whole check.
                         Etime.m_EndTime = DateTime.Now;
-                        testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK, 100, sIPADDRESS_CHECK, "Can not find network device.", TestProgressEventArgs.TestStatus.Fail,Etime));
+                        testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK, 100, sIPADDRESS_CHECK, "Can not find network device.", TestProgressEventArgs.TestStatus.Failed,Etime));
                     }
                     return DialogResult.No;
                 }
@@ -119,7 +121,7 @@ namespace WiFiDevice
                                 if (testProgressEvent != null)
                                 {
                                     Etime.m_EndTime = DateTime.Now;
-                                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK, 100, sIPADDRESS_CHECK, "IP address compare fail.", TestProgressEventArgs.TestStatus.Fail, Etime));
+                                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK, 100, sIPADDRESS_CHECK, "IP address compare fail.", TestProgressEventArgs.TestStatus.Failed, Etime));
                                 }
                                 return DialogResult.No;
                             }
@@ -201,7 +203,7 @@ namespace WiFiDevice
                 if (testProgressEvent != null)
                 {
                     Etime.m_EndTime = DateTime.Now;
-                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK, 100, sIPADDRESS_CHECK, "Some Exception Occur", TestProgressEventArgs.TestStatus.Fail, Etime));
+                    testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sIPADDRESS_CHECK, 100, sIPADDRESS_CHECK, "Some Exception Occur", TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 return DialogResult.No;
             }

@@ -71,7 +71,7 @@ namespace WiFiDevice
                 // Progress starts at 5 so the bar moves before the gateway lookup, which can take
                 // several seconds.
                 if (testProgressEvent != null && pingSuccess > -1)
-                    testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.Start));
+                    testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing));
 
                 pingSuccess = 0;
 
@@ -114,7 +114,7 @@ namespace WiFiDevice
                     if (testProgressEvent != null && pingSuccess > -1)
                     {
                         Etime.m_EndTime = DateTime.Now;
-                        testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "Can not find the gateway address", DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail, Etime));
+                        testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "Can not find the gateway address", DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                     return DialogResult.No;
                 }
@@ -124,7 +124,7 @@ namespace WiFiDevice
                     if (testProgressEvent != null && pingSuccess > -1)
                     {
                         Etime.m_EndTime = DateTime.Now;
-                        testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "The gateway address can not be " + pingAddress, DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail, Etime));
+                        testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, "The gateway address can not be " + pingAddress, DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                     return DialogResult.No;
                 }
@@ -169,7 +169,7 @@ namespace WiFiDevice
                                 reply = ping.Send(pingAddress, 5000, buffer, options);
                             }
                             if (testProgressEvent != null && pingSuccess > -1)
-                                testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, ((i + 1) * 20), sPING_TEST, string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.Start));
+                                testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, ((i + 1) * 20), sPING_TEST, string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing));
                             if (reply.Status == IPStatus.Success)
                             {
                                 LogDebug.Log.d(string.Format("[WiFiDevice/PingForm] PingTest(): Reply from {0}: bytes={1} time={2}ms TTL={3}", reply.Address, reply.Buffer.Length, reply.RoundtripTime, reply.Options == null ? "Null" : reply.Options.Ttl.ToString()));
@@ -208,7 +208,7 @@ namespace WiFiDevice
                             else
                             {
                                 Etime.m_EndTime = DateTime.Now;
-                                testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, LogMessage.ToString(), DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail, Etime));
+                                testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, LogMessage.ToString(), DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed, Etime));
                                 result = DialogResult.No;
                             }
                         }
@@ -234,7 +234,7 @@ namespace WiFiDevice
                 if (testProgressEvent != null && pingSuccess > -1)
                 {
                     Etime.m_EndTime = DateTime.Now;
-                    testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, ex.ToString(), DiagnosticEvent.TestProgressEventArgs.TestStatus.Fail, Etime));
+                    testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 100, sPING_TEST, ex.ToString(), DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 return DialogResult.No;
             }

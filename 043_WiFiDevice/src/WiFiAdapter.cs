@@ -13,6 +13,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Timers;
 using NativeWifi;
+using EthernetDevice;
 
 namespace WiFiDevice
 {
@@ -201,7 +202,7 @@ namespace WiFiDevice
             // get the basic information from driver manager
             try
             {
-                List<WmiPnPSignedDriver> wmiDrivers = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.Net);
+                List<WmiPnPSignedDriver> wmiDrivers = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.NET);
                 if (wmiDrivers.Count > 0)
                 {
                     foreach (var driver in wmiDrivers)
@@ -225,7 +226,7 @@ namespace WiFiDevice
             // get the LAN speed
             try
             {
-                foreach (IPIntertop.IP_ADAPTER_ADDRESSES i in IPIntertop.GetIPAdapters(IPIntertop.FAMILY.IP_FAMILY_IPV4))
+                foreach (IPIntertop.IP_ADAPTER_ADDRESSES i in IPIntertop.GetIPAdapters(IPIntertop.FAMILY.AF_INET))
                 {
                     Log.i("[WiFiAdapter] WiFiAdapter() get adapter speed, FriendlyName = " + i.FriendlyName);
                     if (i.Description == m_Name)
@@ -300,7 +301,7 @@ namespace WiFiDevice
                         {
                             var network = networks.Where(n => WiFiManager.GetStringForSSID(n.dot11Ssid) == conAttr.profileName).FirstOrDefault();
                             m_SSID = WiFiManager.GetStringForSSID(network.dot11Ssid);
-                            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SSID, "SSID", m_SSID, m_Type));
+                            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Others, "SSID", m_SSID, m_Type));
                             break;
                         }
                     }
@@ -315,11 +316,11 @@ namespace WiFiDevice
                 // "True" from Win32_NetworkAdapter or "1" from MSFT_NetAdapter.
                 if (m_IsNetEnable == "True" || m_IsNetEnable == "1")
                 {
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4_Address, "IPV4 Address", m_IPV4Address, m_Type));
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4_Address, "IPV6 Address", m_IPV6Address, m_Type));
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4_Address, "IPV4 DHCP Server", m_DHCPAddress, m_Type));
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4_Address, "IPV4 Default Gateway", m_IPV4GatewayAddress, m_Type));
-                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPV4_Address, "IPV6 Default Gateway", m_IPV6GatewayAddress, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Address", m_IPV4Address, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Address", m_IPV6Address, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 DHCP Server", m_DHCPAddress, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Default Gateway", m_IPV4GatewayAddress, m_Type));
+                    m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Default Gateway", m_IPV6GatewayAddress, m_Type));
                     m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Speed, "Speed", m_Speed, m_Type));
                 }
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SubnetMask, "Subnet Mask", m_Mask, m_Type));
@@ -333,12 +334,12 @@ namespace WiFiDevice
             // These rows are added even when the lookups above failed, so each field is reported
             // with whatever value it holds, possibly empty.
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", m_Name, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardWare_IDs, "HardWare ID(s)", m_HWIDs, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardwareID, "HardWare ID(s)", m_HWIDs, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DriverVersion, "Driver Version", m_DriverVersion, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Manufacturer, "Manufacturer", m_Manufacturer, m_Type));
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.MACAddress, "MAC Address", m_MACAddress, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnabled, "Net Enable", m_IsNetEnable, m_Type));
-            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnabled, "DHCP Enable", m_IsDHCPEnable, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnable, "Net Enable", m_IsNetEnable, m_Type));
+            m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnable, "DHCP Enable", m_IsDHCPEnable, m_Type));
             #endregion
         }
 
@@ -355,7 +356,7 @@ namespace WiFiDevice
             m_TestItemFormPluginList.Add(new TestItemFromPlugin(this, "Ping Function Test", "FunctionTest", true, null));
             m_TestItemFormPluginList.Add(new TestItemFromPlugin(this, "Browse Function Test", "FunctionTest", true, null));
             m_TestItemFormPluginList.Add(new TestItemFromPlugin(this, "Download Function Test", "FunctionTest", true, null));
-            CustomizeSetting testItemInfo = new CustomizeSetting(CustomizeSetting.Type.Setting, str_title_CustomizeThreshold, str_title_CustomizeThreshold);
+            CustomizeSetting testItemInfo = new CustomizeSetting(CustomizeSetting.Type.Input_Interge, str_title_CustomizeThreshold, str_title_CustomizeThreshold);
             testItemInfo.SetParameterValue(Convert.ToInt32(m_AllowDisconnectCount));
             TestItemFromPlugin test_Stability = new TestItemFromPlugin(this, "Connection Stability Test", "FunctionTest", true, testItemInfo);
             m_TestItemFormPluginList.Add(test_Stability);
@@ -367,13 +368,13 @@ namespace WiFiDevice
         public void THREAD_SIGNAL_CHECK()
         {
             Etime = new ExecutionTime();
-            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 1.0f, "Signal Check", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 1.0f, "Signal Check", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             // Outside ACC mode the user may be asked to reconnect first. When the user cancelled,
             // no Abnormal result is sent, so a cancel is not reported as a failure.
             if (!m_IsACCMode && !IsWiFiConnected("Signal Check"))
             {
                 if (m_TestProgressEvent != null && !WiFiManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", "No network connection was detected",TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", "No network connection was detected",TestProgressEventArgs.TestStatus.Failed));
                 return;
             }
 
@@ -388,21 +389,21 @@ namespace WiFiDevice
                 // results produce no final event.
                 if (dResult == DialogResult.Yes)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", string.Empty, TestProgressEventArgs.TestStatus.Nromal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime));
                 }
                 else if (dResult == DialogResult.No)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 else if (dResult == DialogResult.Cancel)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", "Cancelled by user", TestProgressEventArgs.TestStatus.Skip, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
                 }
             }
             catch (Exception e)
             {
                 Log.e("[WifiAdapter] THREAD_SIGNAL_CHECK()", e);
-                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", "Unknown Error", TestProgressEventArgs.TestStatus.Abnormal));
+                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Signal Check", 100.0f, "Signal Check", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
             }
             signalForm = null;
         }
@@ -412,18 +413,18 @@ namespace WiFiDevice
         public void THREAD_CONNECTIVITY_CHECK()
         {
             Etime = new ExecutionTime();
-            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 1.0f, "Connectivity Check", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 1.0f, "Connectivity Check", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             if (!m_IsACCMode && !IsWiFiConnected("Connectivity Check"))
             {
                 if (m_TestProgressEvent != null && !WiFiManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100.0f, "Connectivity Check", "No network connection was detected",TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100.0f, "Connectivity Check", "No network connection was detected",TestProgressEventArgs.TestStatus.Failed));
                 return;
             }
             else if (m_IsACCMode && !CheckInterfaceID(m_GUID, NetworkInterfaceType.Wireless80211))
             {
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100.0f, "Connectivity Check", "No network connection was detected", TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100.0f, "Connectivity Check", "No network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                 }
                 return;
             }
@@ -442,7 +443,7 @@ namespace WiFiDevice
                     Log.d(string.Format("[WiFiManager] THREAD_CONNECTIVITY_CHECK(): Reslut of {0}: {1}", "Connectivity Check", ret == true ? "Pass" : "Fail"));
                     if (m_TestProgressEvent != null)
                     {
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100.0f, "Connectivity Check", ret == true ? string.Empty : "Detect Connectivity Fail", ret == true ? TestProgressEventArgs.TestStatus.Nromal : TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100.0f, "Connectivity Check", ret == true ? string.Empty : "Detect Connectivity Fail", ret == true ? TestProgressEventArgs.TestStatus.Pass : TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                 }
             }
@@ -452,7 +453,7 @@ namespace WiFiDevice
                 if (m_TestProgressEvent != null)
                 {
                     Etime.m_EndTime = DateTime.Now;
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100.0f, "Connectivity Check", "Unknown Error", TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connectivity Check", 100.0f, "Connectivity Check", "Unknown Error", TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
             }
         }
@@ -533,11 +534,11 @@ namespace WiFiDevice
             // it, so the handler stays attached once.
             timer.Elapsed += new ElapsedEventHandler(TimerCallbackFunc);
             timer.Start();
-            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 1.0f, "IP Address Check", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 1.0f, "IP Address Check", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             if (!m_IsACCMode && !IsWiFiConnected("IP Address Check"))
             {
                 if (m_TestProgressEvent != null && !WiFiManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100.0f, "IP Address Check", "No network connection was detected",TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100.0f, "IP Address Check", "No network connection was detected",TestProgressEventArgs.TestStatus.Failed));
             }
             else
             {
@@ -561,14 +562,14 @@ namespace WiFiDevice
                         // it reports the other outcomes itself.
                         if (dResult == DialogResult.Abort)
                         {
-                            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100.0f, "IP Address Check", string.Empty, TestProgressEventArgs.TestStatus.Skip));
+                            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100.0f, "IP Address Check", string.Empty, TestProgressEventArgs.TestStatus.Cancelled));
                         }
                     }
                 }
                 catch (Exception e)
                 {
                     Log.e("[WifiAdapter] THREAD_IPADDRESS_CHECK()", e);
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100.0f, "IP Address Check", "Unknown Error", TestProgressEventArgs.TestStatus.Abnormal));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "IP Address Check", 100.0f, "IP Address Check", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
                 }
             }
             ipAddressForm = null;
@@ -582,11 +583,11 @@ namespace WiFiDevice
         public void THREAD_PING_TEST()
         {
             Etime = new ExecutionTime();
-            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 1.0f, "Ping Function Test", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 1.0f, "Ping Function Test", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             if (!m_IsACCMode && !IsWiFiConnected("Ping Function Test"))
             {
                 if (m_TestProgressEvent != null && !WiFiManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100.0f, "Ping Function Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100.0f, "Ping Function Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Failed));
                 return;
             }
             try
@@ -602,14 +603,14 @@ namespace WiFiDevice
 
                     if (dResult == DialogResult.Abort)
                     {
-                        if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100.0f, "Ping Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Skip));
+                        if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100.0f, "Ping Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled));
                     }
                 }
             }
             catch (Exception e)
             {
                 Log.e("[WifiAdapter] THREAD_PING_TEST()", e);
-                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100.0f, "Ping Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Abnormal));
+                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Ping Function Test", 100.0f, "Ping Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
             }
             pingForm = null;
         }
@@ -619,11 +620,11 @@ namespace WiFiDevice
         public void THREAD_BROWSE_TEST()
         {
             Etime = new ExecutionTime();
-            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 1.0f, "Browse Function Test", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 1.0f, "Browse Function Test", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             if (!m_IsACCMode && !IsWiFiConnected("Browse Function Test"))
             {
                 if (m_TestProgressEvent != null && !WiFiManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Failed));
                 return;
             }
             try
@@ -633,21 +634,21 @@ namespace WiFiDevice
                 Etime.m_EndTime = DateTime.Now;
                 if (dResult == DialogResult.Yes)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", string.Empty, TestProgressEventArgs.TestStatus.Nromal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime));
                 }
                 else if (dResult == DialogResult.No)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 else if (dResult == DialogResult.Cancel)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Skip, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
                 }
             }
             catch (Exception e)
             {
                 Log.e("[WifiAdapter] THREAD_BROWSE_TEST()", e);
-                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Abnormal));
+                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Browse Function Test", 100.0f, "Browse Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
             }
             browseForm = null;
         }
@@ -657,11 +658,11 @@ namespace WiFiDevice
         public void THREAD_DOWNLOAD_HUGE_FILE_TEST()
         {
             Etime = new ExecutionTime();
-            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 1.0f, "Download Huge File Test", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 1.0f, "Download Huge File Test", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             if (!m_IsACCMode && !IsWiFiConnected("Download Huge File Test"))
             {
                 if (m_TestProgressEvent != null && !WiFiManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Failed));
                 return;
             }
             try
@@ -671,25 +672,25 @@ namespace WiFiDevice
                 Etime.m_EndTime = DateTime.Now;
                 if (dResult == DialogResult.Yes)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", string.Empty, TestProgressEventArgs.TestStatus.Nromal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime));
                 }
                 else if (dResult == DialogResult.No)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "User click the \"Fail\" button", TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 else if (dResult == DialogResult.Ignore)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "Download fail", TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "Download fail", TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 else if (dResult == DialogResult.Cancel)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Skip, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
                 }
             }
             catch (Exception e)
             {
                 Log.e("[WifiAdapter] THREAD_DOWNLOAD_HUGE_FILE_TEST()", e);
-                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "Unknown Error", TestProgressEventArgs.TestStatus.Abnormal));
+                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Huge File Test", 100.0f, "Download Huge File Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
             }
             m_HugeFileForm = null;
         }
@@ -697,11 +698,11 @@ namespace WiFiDevice
         public void THREAD_DOWNLOAD_TEST()
         {
             Etime = new ExecutionTime();
-            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 1.0f, "Download Function Test", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+            if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 1.0f, "Download Function Test", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             if (!m_IsACCMode && !IsWiFiConnected("Download Function Test"))
             {
                 if (m_TestProgressEvent != null && !WiFiManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Failed));
                 return;
             }
             try
@@ -712,25 +713,25 @@ namespace WiFiDevice
                 if (dResult == DialogResult.Yes)
                 {
                     // Even on Yes the form's sErrorMessage is passed on as the result message.
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Nromal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Pass, Etime));
                 }
                 else if (dResult == DialogResult.No)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 else if (dResult == DialogResult.Ignore)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", downloadForm.sErrorMessage, TestProgressEventArgs.TestStatus.Failed, Etime));
                 }
                 else if (dResult == DialogResult.Cancel)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Skip, Etime));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", "Cancelled by user", TestProgressEventArgs.TestStatus.Cancelled, Etime));
                 }
             }
             catch (Exception e)
             {
                 Log.e("[WifiAdapter] THREAD_DOWNLOAD_TEST()", e);
-                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Abnormal));
+                if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Download Function Test", 100.0f, "Download Function Test", "Unknown Error", TestProgressEventArgs.TestStatus.Failed));
             }
             downloadForm = null;
         }
@@ -785,11 +786,11 @@ namespace WiFiDevice
             switch (dResult)
             {
                 case DialogResult.Yes:
-                    return TestExcuteResult.Success;
+                    return TestExcuteResult.Pass;
                 case DialogResult.Cancel:
-                    return TestExcuteResult.Cancel;
+                    return TestExcuteResult.Cancelled;
             }
-            return TestExcuteResult.Fail;
+            return TestExcuteResult.Failed;
         }
 
         /// <summary>
@@ -852,18 +853,18 @@ namespace WiFiDevice
         {
             Etime = new ExecutionTime();
             if (m_TestProgressEvent != null)
-                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 1.0f, "Connection Stability Test", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+                m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 1.0f, "Connection Stability Test", string.Empty, TestProgressEventArgs.TestStatus.Testing));
             if (!m_IsACCMode && !IsWiFiConnected("Connection Stability Test"))
             {
                 if (m_TestProgressEvent != null && !WiFiManager.hintMessage.bIsCancel)
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", "No network connection was detected",TestProgressEventArgs.TestStatus.Failed));
                 return;
             }
             else if (m_IsACCMode && !CheckInterfaceID(m_GUID, NetworkInterfaceType.Wireless80211))
             {
                 if (m_TestProgressEvent != null)
                 {
-                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", "No network connection was detected", TestProgressEventArgs.TestStatus.Abnormal));
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", "No network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                 }
                 return;
             }
@@ -958,7 +959,7 @@ namespace WiFiDevice
                     if (m_TestProgressEvent != null)
                     {
                         Etime.m_EndTime = DateTime.Now;
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", "The disconnect count(" + DisconnectCount.ToString() + ") is over the allowed times(" + DisconnectTimesThreshold.ToString() + ")", TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", "The disconnect count(" + DisconnectCount.ToString() + ") is over the allowed times(" + DisconnectTimesThreshold.ToString() + ")", TestProgressEventArgs.TestStatus.Failed, Etime));
                     }
                 }
             }
@@ -1005,7 +1006,7 @@ namespace WiFiDevice
                         if (m_TestProgressEvent != null)
                         {
                             Etime.m_EndTime = DateTime.Now;
-                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", "The disconnect count(" + DisconnectCount.ToString() + ") is over the allowed times(" + DisconnectTimesThreshold.ToString() + ")", TestProgressEventArgs.TestStatus.Abnormal, Etime));
+                            m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", "The disconnect count(" + DisconnectCount.ToString() + ") is over the allowed times(" + DisconnectTimesThreshold.ToString() + ")", TestProgressEventArgs.TestStatus.Failed, Etime));
                         }
                     }
                     else
@@ -1073,7 +1074,7 @@ namespace WiFiDevice
                     if (m_TestProgressEvent != null)
                     {
                         Etime.m_EndTime = DateTime.Now;
-                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", string.Empty, TestProgressEventArgs.TestStatus.Nromal, Etime));
+                        m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100.0f, "Connection Stability Test", string.Empty, TestProgressEventArgs.TestStatus.Pass, Etime));
                     }
                 }
             }
@@ -1087,7 +1088,7 @@ namespace WiFiDevice
                 // being overwritten by 0.
                 if (percentageComplete > 0)
                 {
-                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", (float)percentageComplete, "Connection Stability Test", string.Empty, TestProgressEventArgs.TestStatus.InProgress));
+                    if (m_TestProgressEvent != null) m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", (float)percentageComplete, "Connection Stability Test", string.Empty, TestProgressEventArgs.TestStatus.Testing));
                 }
             }
         }

@@ -67,7 +67,7 @@ namespace WiFiDevice
         /// <summary>
         /// Global hintMessage object.
         /// </summary>
-        public static HintMessage hintMessage = new HintMessage();
+        public static HintMessage hintMessage = new HintMessage(sRemindConnect);
 
         /// <summary>
         /// This lock is static, so every WiFiManager instance shares it. It serialises the rebuild
@@ -250,9 +250,9 @@ namespace WiFiDevice
                 }
                 SetAllTestItmeList();
 
-                // The stability item's period is forced to STABILITY_TEST_SECOND (180 s) after the
-                // item list is built. RunDeviceTestItem later passes this period to
-                // THREAD_STABILITY_CHECK.
+                // The stability item's period is forced to STABILITY_TEST_SECOND (180 s) in the item
+                // list. SetAllTestItmeList fills that list on a worker thread, so the list may still be
+                // empty here; RunDeviceTestItem falls back to STABILITY_TEST_SECOND for an unset period.
                 foreach (SelectDevice device in m_UISelectDeviceList)
                 {
                     foreach (DeviceTestItem testItem in device.m_TestItemList)
@@ -383,6 +383,7 @@ namespace WiFiDevice
                                     // device is already known and is selected by GUID alone.
                                     ManagementObjectSearcher manager = DeviceManager.GetManagementSearcher(@"Win32_NetworkAdapter");
                                     var adapterList = manager.Get();
+                                    bool matched = false;
                                     foreach (var adapter in adapterList)
                                     {
                                         if (adapter.GetPropertyValue("Name") != null && adapter.GetPropertyValue("MACAddress") != null && adapter.GetPropertyValue("GUID") != null && adapter.GetPropertyValue("Manufacturer") != null && adapter.GetPropertyValue("AdapterTypeID") != null && adapter.GetPropertyValue("GUID").Equals(card.Id))
@@ -395,14 +396,14 @@ namespace WiFiDevice
                                             // null, ToString throws, the catch below logs the
                                             // error, and the MSFT_NetAdapter fallback is skipped.
                                             device.m_IsNetEnable = adapter.GetPropertyValue("NetEnabled").ToString();
+                                            matched = true;
                                             break;
                                         }
                                     }
-                                    // The MSFT_NetAdapter lookup runs only when all five fields
-                                    // are still null, that is, when no Win32_NetworkAdapter row
-                                    // matched. Here "Net Enable" takes MediaConnectState in place
-                                    // of NetEnabled.
-                                    if (device.m_Name == null && device.m_GUID == null && device.m_Manufacturer == null && device.m_MACAddress == null && device.m_IsNetEnable == null)
+                                    // The MSFT_NetAdapter lookup runs only when no
+                                    // Win32_NetworkAdapter row matched. Here "Net Enable" takes
+                                    // MediaConnectState in place of NetEnabled.
+                                    if (!matched)
                                     {
                                         manager = new ManagementObjectSearcher(@"root\StandardCimv2", string.Format(@"SELECT * FROM MSFT_NetAdapter"));
                                         adapterList = manager.Get();
@@ -433,7 +434,7 @@ namespace WiFiDevice
                                 {
                                     // Driver data is matched to the device by exact device name,
                                     // so it depends on m_Name filled in by the WMI step above.
-                                    List<WmiPnPSignedDriver> driverList = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.WLAN);
+                                    List<WmiPnPSignedDriver> driverList = DeviceManager.GetOneDeviceClassDriverData(DeviceClass.NET);
                                     if (driverList.Count == 0)
                                     {
                                         // This continue applies to the loop over m_DeviceList. It
@@ -505,12 +506,12 @@ namespace WiFiDevice
                                             if (!gateAddress.Address.IsIPv6LinkLocal)
                                             {
                                                 device.m_IPV4GatewayAddress = gateAddress.Address.ToString();
-                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_IPV4_ADDRESS, "IPV4 Default Gateway", device.m_IPV4GatewayAddress, m_Type));
+                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Default Gateway", device.m_IPV4GatewayAddress, m_Type));
                                             }
                                             else
                                             {
                                                 device.m_IPV6GatewayAddress = gateAddress.Address.ToString();
-                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_IPV4_ADDRESS, "IPV6 Default Gateway", device.m_IPV6GatewayAddress, m_Type));
+                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Default Gateway", device.m_IPV6GatewayAddress, m_Type));
                                             }
                                         }
 
@@ -524,20 +525,20 @@ namespace WiFiDevice
                                             {
                                                 device.m_IPV4Address = ipAddress.Address.ToString();
                                                 device.m_Mask = ipAddress.IPv4Mask.ToString();
-                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_IPV4_ADDRESS, "IPV4 Address", device.m_IPV4Address, m_Type));
-                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_MASK_ADDRESS, "Subnet Mask", device.m_Mask, m_Type));
+                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 Address", device.m_IPV4Address, m_Type));
+                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.SubnetMask, "Subnet Mask", device.m_Mask, m_Type));
                                             }
                                             else
                                             {
                                                 device.m_IPV6Address = ipAddress.Address.ToString();
-                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_IPV4_ADDRESS, "IPV6 Address", device.m_IPV6Address, m_Type));
+                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV6 Address", device.m_IPV6Address, m_Type));
                                             }
                                         }
 
                                         // The link speed is found by matching the native adapter
                                         // description to card.Description and covers AF_INET
                                         // adapters only.
-                                        List<IPIntertop.IP_ADAPTER_ADDRESSES> ipAdapterAddressesGetSpeedHigh = IPIntertop.GetIPAdapters(IPIntertop.FAMILY.AF_INET);
+                                        IPIntertop.IP_ADAPTER_ADDRESSES[] ipAdapterAddressesGetSpeedHigh = IPIntertop.GetIPAdapters(IPIntertop.FAMILY.AF_INET);
                                         foreach (IPIntertop.IP_ADAPTER_ADDRESSES aip in ipAdapterAddressesGetSpeedHigh)
                                         {
                                             if (aip.Description == card.Description)
@@ -545,7 +546,7 @@ namespace WiFiDevice
                                                 // TrasmitLinkSpeed is in bits per second. For
                                                 // example, 866700000 / 1000000.0 gives "866.7Mbps".
                                                 device.m_Speed = (aip.TrasmitLinkSpeed / 1000000.0).ToString() + "Mbps";
-                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_SPEED, "Speed", device.m_Speed, m_Type));
+                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Speed, "Speed", device.m_Speed, m_Type));
                                             }
                                         }
                                     }
@@ -587,7 +588,7 @@ namespace WiFiDevice
                                             // GetStringForSSID is then called on it, and if that
                                             // throws, the catch below leaves the SSID empty.
                                             device.m_SSID = GetStringForSSID(FirstNetwork.dot11Ssid);
-                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_SSID, "SSID", device.m_SSID, m_Type));
+                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Others, "SSID", device.m_SSID, m_Type));
                                             break;
                                         }
                                         // If the interface lists no visible networks, the SSID is
@@ -614,7 +615,7 @@ namespace WiFiDevice
                                     {
                                         if (network["DNSDomain"] != null)
                                         {
-                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_IPV4_ADDRESS, "DNS Domain", network["DNSDomain"].ToString(), m_Type));
+                                            device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "DNS Domain", network["DNSDomain"].ToString(), m_Type));
                                         }
                                         if (network["DNSServerSearchOrder"] != null)
                                         {
@@ -623,7 +624,7 @@ namespace WiFiDevice
                                             var DNSServerSearchOrder = (string[])network["DNSServerSearchOrder"];
                                             foreach (string DNSServerSearch in DNSServerSearchOrder)
                                             {
-                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_IPV4_ADDRESS, "DNS Server", DNSServerSearch, m_Type));
+                                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "DNS Server", DNSServerSearch, m_Type));
                                             }
                                         }
                                     }
@@ -637,14 +638,14 @@ namespace WiFiDevice
 
                                 // These rows are added on every pass, even when a value is null
                                 // because an earlier step failed or found nothing.
-                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_MODEL_NAME, "Model Name", device.m_Name, m_Type));
-                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_HWIDS, "HardWare ID(s)", device.m_HWIDs, m_Type));
-                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_DRIVER_VERSION, "Driver Version", device.m_DriverVersion, m_Type));
-                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_MANUFACTURER, "Manufacturer", device.m_Manufacturer, m_Type));
-                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_MAC_ADDRESS, "MAC Address", device.m_MACAddress, m_Type));
-                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_IPV4_ADDRESS, "IPV4 DHCP Server", device.m_DHCPAddress, m_Type));
-                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_ENABLE, "Net Enable", device.m_IsNetEnable, m_Type));
-                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.INFO_WIFI_ENABLE, "DHCP Enable", device.m_IsDHCPEnable, m_Type));
+                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", device.m_Name, m_Type));
+                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.HardwareID, "HardWare ID(s)", device.m_HWIDs, m_Type));
+                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DriverVersion, "Driver Version", device.m_DriverVersion, m_Type));
+                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.Manufacturer, "Manufacturer", device.m_Manufacturer, m_Type));
+                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.MACAddress, "MAC Address", device.m_MACAddress, m_Type));
+                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.IPAddress, "IPV4 DHCP Server", device.m_DHCPAddress, m_Type));
+                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnable, "Net Enable", device.m_IsNetEnable, m_Type));
+                                device.m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.NetEnable, "DHCP Enable", device.m_IsDHCPEnable, m_Type));
                                 #endregion
 
                                 Log.d(@"[WiFiManager] NetworkAddressChanged() Count of HWInfo: " + device.m_HWInfo.Count);
@@ -859,7 +860,7 @@ namespace WiFiDevice
                                 {
                                     setting = testItem.CustomizeSettingList[0].GetParameterValue();
                                 }
-                                device.THREAD_STABILITY_CHECK(testItem.m_PeriodSec, setting);
+                                device.THREAD_STABILITY_CHECK(testItem.m_PeriodSec > 0 ? testItem.m_PeriodSec : STABILITY_TEST_SECOND, setting);
                                 break;
                             }
                         }
@@ -1420,7 +1421,7 @@ namespace WiFiDevice
                         {
                             // Only items whose result is still UnKnown are cancelled. Items that
                             // have already passed or failed keep their result.
-                            if (testitem.m_TestResult == TestExcuteResult.UnKnown)
+                            if (testitem.m_TestResult == TestExcuteResult.None)
                             {
                                 switch (testitem.m_OptionName)
                                 {
