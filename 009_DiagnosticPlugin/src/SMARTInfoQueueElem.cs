@@ -119,7 +119,7 @@ namespace DiagnosticPlugin
                 }
                 i("[SMARTInfoQueueElem] DoWork(): Start to read smart information for disk id: " + detail.m_iDiskDriveNumber + " - " + detail.m_iRAIDCompNumber);
                 SMARTInfo Current_SMARTInfo = new SMARTInfo();
-                // USB, RAID and unknown drives are not queried. Only USB and RAID add a
+                // Other, RAID array and unknown drives are not queried. Only other and RAID add a
                 // user-visible note, and unknown drives are skipped silently.
                 if (detail.driveType == HDDDriveType.UNKNOWN || detail.driveType == HDDDriveType.OTHER || detail.driveType == HDDDriveType.RAID0Array)
                 {

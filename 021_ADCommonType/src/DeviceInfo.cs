@@ -67,7 +67,9 @@ namespace ADCommonType
             AudioDeviceState,
 
             HardwareID,
-            Others
+            Others,
+
+            ProviderName
         }
 
         public Key m_key;

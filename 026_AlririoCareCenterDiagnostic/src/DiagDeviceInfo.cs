@@ -297,6 +297,11 @@ namespace Alririo.CareCenter.Diagnostic
                         m_key = Key.Others;
                         break;
                     }
+                case DeviceInfo.Key.ProviderName:
+                    {
+                        m_key = Key.ProviderName;
+                        break;
+                    }
                 case DeviceInfo.Key.PageFileSize:
                     {
                         m_key = Key.PageFileSize;

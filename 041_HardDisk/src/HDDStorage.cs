@@ -589,6 +589,8 @@ namespace HardDisk
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.FirmwareVersion, "Firmware Version", m_drivedetail.m_FirmwareVer, m_Type));
             if (m_drivedetail.driveType.ToString() != string.Empty)
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DiskType, "Disk Type", m_drivedetail.driveType.ToString(), m_Type));
+            if (m_drivedetail.m_interface != string.Empty)
+                m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ProviderName, "Provider Name", m_drivedetail.m_interface, m_Type));
             #endregion
             GetPartitionLetter();
             GetPartitionSizeInfo();
@@ -3556,7 +3558,7 @@ namespace HardDisk
         /// <summary>
         /// Builds the smartctl device argument from the drive type: CSMI RAID components use
         /// "/dev/csmi&lt;raid&gt;,&lt;component&gt;", CSMI/RST single drives use controller 0 with
-        /// the disk number as port, STD types use the prepared m_sCmdSmartctl, and all others use
+        /// the disk number as port, USB storage types use the prepared m_sCmdSmartctl, and all others use
         /// "/dev/pd&lt;disk number&gt;".
         /// </summary>
         private string GenerateSelfTestCommand(string command)

@@ -21,7 +21,7 @@ namespace HardDisk
         {
             foreach (DiskDriveDetail diskDetail in DiskDetailList)
             {
-                if (diskDetail.driveType == HDDDriveType.SSD || diskDetail.driveType == HDDDriveType.OTHER || diskDetail.driveType == HDDDriveType.RAID0Component_HDD || diskDetail.driveType == HDDDriveType.EMMC)
+                if (diskDetail.driveType == HDDDriveType.SSD || diskDetail.driveType == HDDDriveType.OTHER || diskDetail.driveType == HDDDriveType.RAID0Component_HDD || diskDetail.driveType == HDDDriveType.RAID0Component_SSD || diskDetail.driveType == HDDDriveType.EMMC)
                 {
                     if (diskDetail.m_IsIntel == false)
                     {

@@ -181,10 +181,13 @@ namespace RAM
 
             Log.t("RAM->MemoryManager.cs: RunDeviceTestItem() select_mode = " + select_mode);
 
-            // The item is pending until OneTestFinshHandler drops it after the test ends.
+            // The item is pending until OneTestFinshHandler drops it after the test ends. Every
+            // pending item runs in its own call here, so is_run keeps the handler from starting
+            // a pending item again and all-done comes only when the last one ends.
             lock (_Fuctiontest)
             {
                 _Fuctiontest.Add(testItem);
+                is_run = true;
             }
 
             switch (testItem.m_OptionName)
@@ -204,8 +207,7 @@ namespace RAM
             }
 
             // The test has ended: report it finished, which raises all-done when nothing is left.
-            OneTestItemFinish += OneTestFinshHandler;
-            OneTestItemFinish(testItem.m_OptionName, EventArgs.Empty);
+            OneTestFinshHandler(testItem.m_OptionName, EventArgs.Empty);
         }
 
         public override void CancelTest(string testItemName, string deviceName)
