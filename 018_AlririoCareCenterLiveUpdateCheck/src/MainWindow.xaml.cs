@@ -208,7 +208,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
             InitializeComponent();
 
             GAFactory factory = new GAFactory();
-            _ga_UpdateChecker = factory.CreateGAClient(GADefine.KeyName.UpdateChecker);
+            _ga_UpdateChecker = factory.CreateGAClient(GADefine.KeyName.Update);
 
             // The parent culture drops the region, so "ar-SA" becomes "ar". SetPosition repeats
             // the same check to anchor the window on the left.
@@ -316,7 +316,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                     
                     try
                     {
-                        if (e.GetErrorCode() == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.NOERROR && this.SupportEnvironment())
+                        if (e.GetErrorCode() == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS && this.SupportEnvironment())
                         {
                             _pUpdates = e.GetUpdates();
 
@@ -344,8 +344,16 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                                 // "{0}" into "3".
                                 sMessage = sMessage.Replace("{0}", _pUpdates.Count.ToString());
 
-                                NamePipeManagement.Instance.showNotify(sTitle, sMessage);
-                                ACCNotifyShow.LogHistory.In(sTitle, sMessage, "Update", true, ACCNotifyShow.LogHistory.iconImg.ColorFun);
+                                NotifyPopup NPI = new NotifyPopup();
+                                NPI.initial_Balloon(new System.Windows.Forms.NotifyIcon { Icon = System.Drawing.SystemIcons.Information, Visible = true });
+                                NPI.BalloonClick += NPI_BalloonClick;
+                                NPI.ToastClick += NPI_ToastClick;
+                                NPI.BalloonClosing += NPI_BalloonClosing;
+                                NPI.ToastClosing += NPI_ToastClosing;
+                                NPI.show(sTitle, sMessage, "Alririo.CareCenter.LiveUpdateChecker");
+                                SetNotification();
+                                SetPosition();
+                                ACCNotifyShow.LogHistory.In(sTitle, sMessage, "Update", true, ACCNotifyShow.LogHistory.iconImg.None);
 
                                 // App Reported on GA.
                                 _ga_UpdateChecker.SendData(GADefine.ActionName.LiveUpdate, GADefine.ActionValue.ACC_update_pop);
@@ -527,7 +535,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 {
                     string sMessage = (string)Application.Current.FindResource("NotificationMessage");
 
-                    sMessage = sMessage.Replace("2", _pUpdates.Count.ToString());
+                    sMessage = sMessage.Replace("{0}", _pUpdates.Count.ToString());
 
                     tblk_NotificationMessage.Text = sMessage;
 
@@ -714,7 +722,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                     // Ignored fix packs count each close. Once the count passes
                     // MaximumIgnoreTimes, the ignore is reported and the count starts again from
                     // 0. With a maximum of 3, the fourth close reports and resets.
-                    if (ui.FPStatus == UpdateItem.FixpackStatus.Ignored)
+                    if (ui.FPStatus == UpdateItem.FixpackStatus.GOOD)
                     {
                         ui.CurrentIgnoreTimes++;
 

@@ -2,6 +2,8 @@ namespace Alririo.CareCenter.LiveUpdate
 {
     using System;
 
+    public delegate void CheckUpdatesCompletedHandler(CheckUpdatesCompletedEventArgs e);
+
     /// <summary>
     /// Argument passes for check updates event.
     /// </summary>

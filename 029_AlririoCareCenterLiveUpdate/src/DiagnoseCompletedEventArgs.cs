@@ -2,6 +2,8 @@ namespace Alririo.CareCenter.LiveUpdate
 {
     using System;
 
+    public delegate void DiagnoseCompletedEventHandler(DiagnoseCompletedEventArgs e);
+
     /// <summary>
     /// Argument passes for diagnose end event.
     /// </summary>

@@ -2,6 +2,8 @@ namespace Alririo.CareCenter.LiveUpdate
 {
     using System;
 
+    public delegate void DownloadEventHandler(DownloadEventArgs e);
+
     /// <summary>
     /// Argument passes for Download event.
     /// </summary>

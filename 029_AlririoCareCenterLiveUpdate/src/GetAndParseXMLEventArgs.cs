@@ -2,6 +2,8 @@ using System;
 
 namespace Alririo.CareCenter.LiveUpdate
 {
+    public delegate void GetLAndParseXMLHandler(GetAndParseXMLEventArgs e);
+
     public class GetAndParseXMLEventArgs : EventArgs
     {
         Updates _alDiffItem;
@@ -18,9 +20,14 @@ namespace Alririo.CareCenter.LiveUpdate
             return _alDiffItem;
         }
 
-        public int GetErrorCode()
+        public GetLAndParseXMLErrorCode GetErrorCode()
         {
-            return _iErrorCode;
+            return (GetLAndParseXMLErrorCode)_iErrorCode;
+        }
+
+        public enum GetLAndParseXMLErrorCode
+        {
+            SUCCESS = 0,
         }
     }
 }

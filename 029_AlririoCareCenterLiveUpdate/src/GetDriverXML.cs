@@ -126,7 +126,7 @@ namespace Alririo.CareCenter.LiveUpdate
                 }
                 else
                 {
-                    File.Create(UpdaterEnvironment.GetSNFailMetaFilePath);
+                    File.Create(UpdaterEnvironment.GetSNFailMetaFilePath).Close();
                     iRe = GetPlatformInfo(URL, szBuildUserAgent, szBuildAlririo, "SN_EMPTY", szClientVersion, LocalPath, "", UpdaterEnvironment.UUID, out Msg, out szReRequestDelay);
                 }
             }
@@ -698,6 +698,10 @@ else
         {
             LogDebug.Log.t("LiveUpdater.GetDriverXML::ParseXML()");
 
+            for (int i = 0; i < oNode_Items.ChildNodes.Count; i++)
+            {
+                XmlNode oNode_Item = oNode_Items.ChildNodes[i];
+
             // UpdateItem define.
             string ObjID = String.Empty;
             string FileID = String.Empty;
@@ -724,10 +728,6 @@ else
             string R7 = String.Empty;
             string R8 = String.Empty;
             string R9 = String.Empty;
-
-            for (int i = 0; i < oNode_Items.ChildNodes.Count; i++)
-            {
-                XmlNode oNode_Item = oNode_Items.ChildNodes[i];
 
                 // Get attribute value
                 if (oNode_Item.Attributes["ObjID"] != null) // "=SqlNullValue_String=" = SqL null item

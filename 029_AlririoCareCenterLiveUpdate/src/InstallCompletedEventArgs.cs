@@ -2,6 +2,8 @@ using System;
 
 namespace Alririo.CareCenter.LiveUpdate
 {
+    public delegate void InstallCompletedEventHandler(InstallCompletedEventArgs e);
+
     /// <summary>
     /// Event driven by updater
     /// </summary>

@@ -12,6 +12,8 @@ using LogDebug;
 using Alririo.CareCenter.ACCUtilities;
 namespace Alririo.CareCenter.LiveUpdate
 {
+    public delegate void LaunchCompletedHandler(LaunchCompletedEventArgs e);
+
     public class LaunchCompletedEventArgs:EventArgs
     {
         private LaunchErrorCode _enErrorCode = LaunchErrorCode.INVOKESUCCEEDED;

@@ -231,6 +231,7 @@ namespace Alririo.CareCenter.LiveUpdate
         private void Worker(Object obj)
         {
             LogDebug.Log.t("LiveUpdater.LiveUpdateManager::Worker()");
+            bool bReported = false;
             try
             {
                 this._checkMutex.WaitOne();
@@ -245,6 +246,7 @@ namespace Alririo.CareCenter.LiveUpdate
                 if (this._fpJob.IsCancel.IsSet || this._apJob.IsCancel.IsSet)
                 {
                     this._checkMutex.ReleaseMutex();
+                    bReported = true;
                     return;
                 }
                 lock (this._updates)
@@ -266,10 +268,11 @@ namespace Alririo.CareCenter.LiveUpdate
                 {
                     this._checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR, this.Updates));
                 }
+                bReported = true;
             }
             finally
             {
-                if (this._checkUpdatesCompleted != null)
+                if (!bReported && this._checkUpdatesCompleted != null)
                 {
                     this._checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, this.Updates));
                     ///Set the flag to indicate it will download fp manifest last time its version is good or not

@@ -2,6 +2,8 @@ using System;
 
 namespace Alririo.CareCenter.LiveUpdate
 {
+    public delegate void NotifyEventHandler(NotifyEventArgs e);
+
     public class NotifyEventArgs : EventArgs
     {
         private DownloadManagerReturnCode _enStatusCode;

@@ -2,6 +2,8 @@ using System;
 
 namespace Alririo.CareCenter.LiveUpdate
 {
+    public delegate void PostCommandCompletedEventHandler(PostCommandCompletedEventArgs e);
+
     public class PostCommandCompletedEventArgs : EventArgs
     {
         private PostCommandErrorCode _enErrorCode;

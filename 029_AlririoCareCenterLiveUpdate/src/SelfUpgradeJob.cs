@@ -58,14 +58,14 @@ namespace Alririo.CareCenter.LiveUpdate
 
 
         /// <summary>
-        /// Runs the upgrade batch with the listed files and pattern. Returns true only on LaunchOk.
+        /// Runs the upgrade batch with the listed files and pattern. Returns true only on INVOKESUCCEEDED.
         /// </summary>
         public bool StartInstall()
         {
             LogDebug.Log.t("LiveUpdater.SelfUpgradeJob::StartInstall()");
             Launcher envLaunch = new Launcher();
       
-            if (envLaunch.Launch(this.executablePath, this.includedFiles, this.cypher,true) != LaunchResult.LaunchOk)
+            if (envLaunch.Launch(this.executablePath, this.includedFiles, this.cypher,true) != LaunchCompletedEventArgs.LaunchErrorCode.INVOKESUCCEEDED)
             {
                 return false;
             }

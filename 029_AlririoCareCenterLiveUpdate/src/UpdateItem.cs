@@ -16,7 +16,7 @@ namespace Alririo.CareCenter.LiveUpdate
         {
             add
             {
-                _downloadEvent = value;
+                _downloadEvent += value;
             }
             remove
             {
@@ -261,7 +261,7 @@ namespace Alririo.CareCenter.LiveUpdate
         {
             add
             {
-                _installCompleted = value;
+                _installCompleted += value;
             }
             remove
             {
@@ -655,9 +655,9 @@ namespace Alririo.CareCenter.LiveUpdate
         private void DiagnosticDownloadEvent(NotifyEventArgs e)
         {
             LogDebug.Log.t("LiveUpdater.UpdateItem::DiagnosticDownloadEvent()");
-            // QUEUED notifications are skipped before the busy check, because they arrive while
-            // the job is still pending.
-            if (e.GetStatus() == NotifyEventArgs.DownloadManagerReturnCode.QUEUED)
+            // TRANSFERRING notifications are skipped before the busy check, because they arrive
+            // while the zip is still on its way.
+            if (e.GetStatus() == NotifyEventArgs.DownloadManagerReturnCode.TRANSFERRING)
             {
                 return;
             }
