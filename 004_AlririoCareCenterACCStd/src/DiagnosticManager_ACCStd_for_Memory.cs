@@ -550,7 +550,7 @@ namespace Alririo.CareCenter.ACCStd
                 }
                 lock (_pReadWriteIni)
                 {
-                    resultStr = _pReadWriteIni.GetIni(RecordSection, RecordResultPrefix + section, ReadWriteIni.IniLocation.eConfig);
+                    resultStr = _pReadWriteIni.GetIni(RecordSection, RecordResultPrefix + section, ReadWriteIni.IniLocation._LOCAL);
                 }
 
                 TestResult result = RecordResult2TestResult(resultStr);
@@ -796,7 +796,7 @@ namespace Alririo.CareCenter.ACCStd
                 }
                 lock (_pReadWriteIni)
                 {
-                    timeStr = _pReadWriteIni.GetIni(RecordSection, RecordTimePrefix + section, ReadWriteIni.IniLocation.eConfig);
+                    timeStr = _pReadWriteIni.GetIni(RecordSection, RecordTimePrefix + section, ReadWriteIni.IniLocation._LOCAL);
                 }
 
                 // The literal "NULL" counts as no record and is cached as DateTime.MinValue.
@@ -895,10 +895,10 @@ namespace Alririo.CareCenter.ACCStd
                     section = section + "_" + serialNumber;
                 }
 
-                _pReadWriteIni.WriteIni(RecordSection, RecordResultPrefix + section, result.ToString(), ReadWriteIni.IniLocation.eConfig);
+                _pReadWriteIni.WriteIni(RecordSection, RecordResultPrefix + section, result.ToString(), ReadWriteIni.IniLocation._LOCAL);
                 // The stored time is a short date in en-US form (month/day/year), with no time of
                 // day. A reload through DateTime.TryParse therefore yields midnight.
-                _pReadWriteIni.WriteIni(RecordSection, RecordTimePrefix + section, DateTime.Now.ToString("d", CultureInfo.CreateSpecificCulture("en-US")), ReadWriteIni.IniLocation.eConfig);
+                _pReadWriteIni.WriteIni(RecordSection, RecordTimePrefix + section, DateTime.Now.ToString("d", CultureInfo.CreateSpecificCulture("en-US")), ReadWriteIni.IniLocation._LOCAL);
                 
 
                 LogDebug.Log.d(LogPrefix + "_pReadWriteIni result : " + result.ToString() + " time : " + DateTime.Now.ToString("d", CultureInfo.CreateSpecificCulture("en-US")));
@@ -1289,29 +1289,29 @@ namespace Alririo.CareCenter.ACCStd
             TestResult result = TestResult.None;
             switch (input)
             {
-                case "eNone" :
+                case "None" :
                 default  :
                     result = TestResult.None;
                     break;
-                case "eTesting" :
+                case "Testing" :
                     result = TestResult.Testing;
                     break;
-                case "eTimeout" :
+                case "Timeout" :
                     result = TestResult.Timeout;
                     break;
-                case "eWarning" :
+                case "Warning" :
                     result = TestResult.Warning;
                     break;
-                case "eNotSupported" :
+                case "NotSupported" :
                     result = TestResult.NotSupported;
                     break;
-                case "eSuccess" :
+                case "Pass" :
                     result = TestResult.Pass;
                     break;
-                case "eFailed" :
+                case "Failed" :
                     result = TestResult.Failed;
                     break;
-                case "eCancelled" :
+                case "Cancelled" :
                     result = TestResult.Cancelled;
                     break;
             }
@@ -1764,7 +1764,7 @@ namespace Alririo.CareCenter.ACCStd
                     string resultStr;
                     lock (_pReadWriteIni)
                     {
-                        resultStr = _pReadWriteIni.GetIni(RecordSection, RecordResultPrefix + BATTERY_TYPE, ReadWriteIni.IniLocation.eConfig);
+                        resultStr = _pReadWriteIni.GetIni(RecordSection, RecordResultPrefix + BATTERY_TYPE, ReadWriteIni.IniLocation._LOCAL);
                     }
 
                     _enBatteryResult = RecordResult2TestResult(resultStr);
@@ -1784,7 +1784,7 @@ namespace Alririo.CareCenter.ACCStd
                     string resultStr;
                     lock (_pReadWriteIni)
                     {
-                        resultStr = _pReadWriteIni.GetIni(RecordSection, RecordResultPrefix + NETWORK_TYPE, ReadWriteIni.IniLocation.eConfig);
+                        resultStr = _pReadWriteIni.GetIni(RecordSection, RecordResultPrefix + NETWORK_TYPE, ReadWriteIni.IniLocation._LOCAL);
                     }
 
                     _enNetworkResult = RecordResult2TestResult(resultStr);
@@ -1805,7 +1805,7 @@ namespace Alririo.CareCenter.ACCStd
 
                     lock (_pReadWriteIni)
                     {
-                        timeStr = _pReadWriteIni.GetIni(RecordSection, RecordTimePrefix + BATTERY_TYPE, ReadWriteIni.IniLocation.eConfig);
+                        timeStr = _pReadWriteIni.GetIni(RecordSection, RecordTimePrefix + BATTERY_TYPE, ReadWriteIni.IniLocation._LOCAL);
                     }
 
                     // "NULL" returns DateTime.MinValue without caching, so the next access reads
@@ -1839,7 +1839,7 @@ namespace Alririo.CareCenter.ACCStd
                     string timeStr;
                     lock (_pReadWriteIni)
                     {
-                        timeStr = _pReadWriteIni.GetIni(RecordSection, RecordTimePrefix + NETWORK_TYPE, ReadWriteIni.IniLocation.eConfig);
+                        timeStr = _pReadWriteIni.GetIni(RecordSection, RecordTimePrefix + NETWORK_TYPE, ReadWriteIni.IniLocation._LOCAL);
                     }
 
                     // Same rules as m_dtBatteryTestTime, for the network record.

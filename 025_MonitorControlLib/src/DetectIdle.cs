@@ -126,8 +126,8 @@ namespace MonitorControlLib
         }
 
         /// <summary>
-        /// Both limits are inclusive. CPU 70 and disk 90 give Normal, and CPU 70.1 gives OverLead.
-        /// Normal becomes IDEAL when the user is still idle.
+        /// Both limits are inclusive. CPU 70 and disk 90 give Normal, and CPU 70.1 gives Busy.
+        /// Normal becomes Idle when the user is still idle.
         /// </summary>
         MonitorEnums.SystemLoadingStatus DetectStatus()
         {
@@ -147,7 +147,7 @@ namespace MonitorControlLib
         bool _lock = false;
         private void NotifyIfStatusChanged(MonitorEnums.SystemLoadingStatus _newStatus)
         {
-            // Other is never reported to listeners.
+            // Unknow is never reported to listeners.
             if (_newStatus == MonitorEnums.SystemLoadingStatus.Unknow) return;
 
             if (_sysLoadingStatus == _newStatus) return;
@@ -161,8 +161,8 @@ namespace MonitorControlLib
         }
 
         /// <summary>
-        /// A non-idle result sets the status to OverLead without raising the event. The next
-        /// averaged Normal or IDEAL then counts as a change and is reported again.
+        /// A non-idle result sets the status to Busy without raising the event. The next
+        /// averaged Normal or Idle then counts as a change and is reported again.
         /// </summary>
         public bool CheckUserIdle()
         {

@@ -15,7 +15,7 @@ namespace MonitorControlLib
         public abstract void InitMonitorObjects();
 
         /// <summary>
-        /// None keeps the current name but still creates a new selector, which drops any monitors
+        /// Unknow keeps the current name but still creates a new selector, which drops any monitors
         /// added earlier.
         /// </summary>
         protected void SetPluginType(MonitorEnums.Plugins _p)
@@ -26,7 +26,7 @@ namespace MonitorControlLib
         }
 
         /// <summary>
-        /// Un_Defined requests are ignored.
+        /// Unknow requests are ignored.
         /// </summary>
         public void SetMonitorStatus(string _monitorName, MonitorEnums.MonitorStatus _status)
         {

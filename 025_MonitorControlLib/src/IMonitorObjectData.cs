@@ -27,7 +27,7 @@ namespace MonitorControlLib
             _dataHelper = helper;
             _monitorObj._dataHelper = _dataHelper;
             
-            // The thread runs SetStatus with None, which matches no case, so it ends at once.
+            // The thread runs SetStatus with ThreadInitial, which matches no case, so it ends at once.
             // Release later aborts this thread.
             _Thread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(SetStatus)) ;
             _Thread.Start(MonitorEnums.MonitorObjectStatus.ThreadInitial);
@@ -102,8 +102,8 @@ namespace MonitorControlLib
         }
 
         /// <summary>
-        /// Reloads the registry values, then applies the Default attribute: Enable starts the
-        /// monitor, Disable stops it, and Un_Defined only marks it. Without Default nothing
+        /// Reloads the registry values, then applies the MonitorStatus attribute: Enable starts the
+        /// monitor, Disable stops it, and Unknow only marks it. Without MonitorStatus nothing
         /// happens, except that ACCSupportMonitor.MonitorSendOOBE is started anyway with exceptions
         /// swallowed, and the call still returns false.
         /// </summary>

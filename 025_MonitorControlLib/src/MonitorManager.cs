@@ -114,7 +114,7 @@ namespace MonitorControlLib
         }
 
         /// <summary>
-        /// An unknown plugin gives Un_Defined. An unknown monitor name in a known plugin throws
+        /// An unknown plugin gives Unknow. An unknown monitor name in a known plugin throws
         /// KeyNotFoundException from the selector's dictionary.
         /// </summary>
         public MonitorEnums.MonitorStatus GetMonitorObjStatus(MonitorEnums.Plugins _plugName, string _monitorName)

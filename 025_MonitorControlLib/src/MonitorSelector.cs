@@ -55,7 +55,7 @@ namespace MonitorControlLib
         }
         /// <summary>
         /// Acts only on Enable to Disable or Disable to Enable. Setting the same status, or any
-        /// change from Un_Defined, does nothing.
+        /// change from Unknow, does nothing.
         /// </summary>
         public void SetMonitorStatus(string _monitorName, MonitorEnums.MonitorStatus _newStatus)
         {
@@ -83,7 +83,7 @@ namespace MonitorControlLib
 
 		/// <summary>
 		/// A monitor with no subkey under the plugin key, or with missing defaults, gets
-		/// FirstLaunch. Every monitor is then synced to its registry Default. If the plugin key is
+		/// FirstLaunch. Every monitor is then synced to its registry MonitorStatus. If the plugin key is
 		/// absent, no monitor is touched.
 		/// </summary>
 		public void NormalLaunch()

@@ -659,7 +659,7 @@ namespace VelriVio
                     }
                 }
 
-                // A per-device result is written only when the device's DEV_ID matches one of the
+                // A per-device result is written only when the device's SerialNumber matches one of the
                 // six loaded names. The key uses that name's 1-based slot, for example "HDD2res".
                 if (DevContainer == TestResult.Pass || DevContainer == TestResult.Warning)
                 {
@@ -741,7 +741,7 @@ namespace VelriVio
         {
             TestResult tr = TestResult.Pass;
 
-            if (ti.m_enTestResult == TestResult.None || ti.m_enTestResult == TestResult.NotSupported)
+            if (ti.m_enTestResult == TestResult.None || ti.m_enTestResult == TestResult.NotSupported || ti.m_enTestResult == TestResult.Testing || ti.m_enTestResult == TestResult.Cancelled)
             {
                 tr = TestResult.NotSupported;
             }
@@ -769,7 +769,7 @@ namespace VelriVio
                 {
                     if (item.m_key == DiagDeviceInfo.Key.DiskType)
                     {
-                        // Only the first CONNECT_TYPE entry is checked, and only the exact text
+                        // Only the first DiskType entry is checked, and only the exact text
                         // "USB" marks the device as USB.
                         if (item.m_value.Equals("USB"))
                             isUSB = true;

@@ -60,8 +60,9 @@ namespace AlririoCareCenter.Tests
             finally
             {
                 // A resent message may still be written while the key goes; Mono's registry then
-                // refuses the delete, which leaves only a test key behind.
-                try { Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\OEM\CareCenterTest_" + id, false); } catch (System.IO.IOException) { }
+                // refuses the delete (IOException, or InvalidOperationException when the key got
+                // a subkey again), which leaves only a test key behind.
+                try { Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\OEM\CareCenterTest_" + id, false); } catch (Exception e) when (e is System.IO.IOException || e is InvalidOperationException) { }
             }
         }
 
