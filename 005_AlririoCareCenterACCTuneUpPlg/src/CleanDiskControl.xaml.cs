@@ -412,6 +412,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                         DataSort("PureFileSize", ListSortDirection.Descending);
 
                     }));
+
+                Guid diskGuid = DiagnosticPlugin.PnPDeviceHandler.GetDeviceInterfaceGuid(DiagnosticPlugin.DeviceInterfaceGUID.GUID_DEVINTERFACE_DISK);
+                _pDiskChangeDetector = DeviceChnageInstance.Instance.GetDeviceChangeInstance(diskGuid);
+                _pDiskChangeDetector.DevicesChangeEvent += TriggerDeviceTimerCheck;
             }
             catch (Exception ex)
             {

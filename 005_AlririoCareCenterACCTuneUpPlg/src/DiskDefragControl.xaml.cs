@@ -463,7 +463,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                                 if (item._type != System.IO.DriveType.Removable)
                                 {
-                                    if (item._diskType != Alririo.CareCenter.HDDType.DriveType.HDD)
+                                    if (item._diskType == Alririo.CareCenter.HDDType.DriveType.HDD)
                                     {
                                         _canDefragDriveCount++;
                                     }
@@ -496,7 +496,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                                     if (disk._type != System.IO.DriveType.Removable)
                                     {
-                                        if (disk._diskType != Alririo.CareCenter.HDDType.DriveType.HDD)
+                                        if (disk._diskType == Alririo.CareCenter.HDDType.DriveType.HDD)
                                         {
                                             _canDefragDriveCount++;
                                         }

@@ -422,7 +422,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         /// <summary>
         /// Needs both the tile and the startup control, otherwise nothing is wired. Removing before
         /// adding keeps exactly one subscription over repeated calls. It binds whichever
-        /// tile2x2StartApp exists at call time, so tiles built later by GetTiles are not connected.
+        /// tile2x2StartApp exists at call time; GetTiles calls it for each tile it builds.
         /// </summary>
         public void AddEvents()
         {

@@ -260,7 +260,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 // Set before the page is filled, so the page is built at most once per instance.
                 _inInitialSmartSettingPage = true;
 
-                // A missing key, or any value other than "On", starts the switch off.
+                // A missing key, or any value other than "Enable", starts the switch off.
                 _SmartTuneDiskDefrag = GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames.AllDrivesDefragment, "FlagSmartTune");
                 _SmartTuneJunkFile = GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames.DeleteJunkFiles, "FlagSmartTune");
                 _browserCache = GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames.DeleteJunkFiles, "CleanBrowserCache");
@@ -294,7 +294,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         }
 
         /// <summary>
-        /// Sub-option handlers store "On" or "Off" as a string, the form GetSmartTuneRegisterKey
+        /// Sub-option handlers store "Enable" or "Disable" as a string, the form GetSmartTuneRegisterKey
         /// compares against. They then recheck the parent switch.
         /// </summary>
         private void RegistryTemporarilyFiles(bool state)
@@ -437,7 +437,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         }
 
         /// <summary>
-        /// Only the exact string "On" counts as enabled; null and every other string read as false.
+        /// Only the exact string "Enable" counts as enabled; null and every other string read as false.
         /// A stored value that is not a string makes the cast throw InvalidCastException.
         /// </summary>
         private bool GetSmartTuneRegisterKey(MonitorEnums.MonitorObjectNames _monitorName, string keyName = "FlagSmartTune")
@@ -468,8 +468,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 _NotifyDiskDefrag = GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames.AllDrivesDefragment);
                 _NotifyStartupApp = GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames.StartUpApps);
 
-                // One switch covers three monitors. It starts on only when all three have ShowIcon
-                // set to "On"; any mix starts it off.
+                // One switch covers the monitors. It starts on only when these three have FlagNotify
+                // set to "Enable"; any mix starts it off.
                 bool InitNotify = _NotifyJunkFile && _NotifyDiskDefrag && _NotifyStartupApp;
 
                 // FindResource throws when the key is missing. That is swallowed, leaving the page
@@ -489,7 +489,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         }
 
         /// <summary>
-        /// Writes the same ShowIcon value to all three monitors, so a mixed stored state becomes
+        /// Writes the same FlagNotify value to all four monitors, so a mixed stored state becomes
         /// uniform after one toggle.
         /// </summary>
         private void Notify_Event(bool state)
@@ -508,6 +508,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.DeleteJunkFiles.ToString(), MonitorEnums.MonitorCondition.FlagNotify.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
             this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.AllDrivesDefragment.ToString(), MonitorEnums.MonitorCondition.FlagNotify.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
             this._dataHelper.UpdateValue(MonitorEnums.MonitorObjectNames.StartUpApps.ToString(), MonitorEnums.MonitorCondition.FlagNotify.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
+            this._dataHelper.UpdateValue("CleanDisk", MonitorEnums.MonitorCondition.FlagNotify.ToString(), value.ToString(), MonitorEnums.RegistryValueType.toString);
         }
 
         private bool GeNotifyRegisterKey(MonitorEnums.MonitorObjectNames _monitorName)

@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using Shell32;
 
 using Alririo.CareCenter.ACCUtilities;
+using Alririo.CareCenter.ACCTuneUpPlg;
 
 namespace VellaTo
 {
@@ -190,33 +191,6 @@ namespace VellaTo
         }       
     }
 
-    public class SizePresent
-    {
-        private string _strUnit;
-        private double _dSize;
-        private string _strSmaller;
-
-        public SizePresent(double size = 0, string unit = "", string smaller = "")
-        {
-            _strUnit = unit;
-            _dSize = size;
-            _strSmaller = smaller;
-        }
-
-        public string Unit
-        {
-            get { return _strUnit; }
-        }
-        public string Smaller
-        {
-            get { return _strSmaller; }
-        }
-        public double Size
-        {
-            get { return _dSize; }
-        }
-    }
-    
     public class StringTable
     {
         private static StringTable _instance;
