@@ -130,7 +130,9 @@ namespace MobileBroadbandDevice
                 this.SetAllTestItmeList();
 
                 // The stability period is forced on the UI copies of the item, because those
-                // copies are what RunDeviceTestItem receives.
+                // copies are what RunDeviceTestItem receives. SetAllTestItmeList fills that list on a
+                // worker thread, so the list may still be empty here; RunDeviceTestItem falls back to
+                // STABILITY_TEST_SECOND for an unset period.
                 foreach (SelectDevice device in this.m_UISelectDeviceList)
                 {
                     foreach (DeviceTestItem testItem in device.m_TestItemList)
@@ -533,7 +535,7 @@ namespace MobileBroadbandDevice
                                 parallelTimes = testItem.CustomizeSettingList[0].GetParameterValue();
                             }
 
-                            device.THREAD_STABILITY_CHECK(testItem.m_PeriodSec, parallelTimes);
+                            device.THREAD_STABILITY_CHECK(testItem.m_PeriodSec > 0 ? testItem.m_PeriodSec : MobileBroadbandManager.STABILITY_TEST_SECOND, parallelTimes);
                             break;
                         }
                     }

@@ -119,6 +119,30 @@ namespace AlririoCareCenter.Tests
         [InlineData("Ethernet")]
         [InlineData("WiFi")]
         [InlineData("MobileBroadband")]
+        public void PingTest_FailsWithoutReplies(string kind)
+        {
+            // The limited broadcast address: no echo request to it is answered here, so all five tries fail at once.
+            SetAppSetting("DefaultPingAddress", "255.255.255.255");
+            Recorder recorder = new Recorder();
+            dynamic manager;
+            dynamic adapter = CreateAdapter(kind, recorder, out manager);
+            try
+            {
+                RunOnStaThread(() => adapter.THREAD_PING_TEST());
+            }
+            finally
+            {
+                SetAppSetting("DefaultPingAddress", "127.0.0.1");
+            }
+
+            Assert.Equal(TestProgressEventArgs.TestStatus.Failed, recorder.Final.m_TestStatus);
+            Assert.DoesNotContain("Reply from", recorder.Final.m_Log);
+        }
+
+        [Theory]
+        [InlineData("Ethernet")]
+        [InlineData("WiFi")]
+        [InlineData("MobileBroadband")]
         public void DownloadTest_ReportsPassFailAndCancelFromTheForm(string kind)
         {
             string file = Path.Combine(Path.GetTempPath(), "NetworkDeviceTests_" + Guid.NewGuid().ToString("N"));
