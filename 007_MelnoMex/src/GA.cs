@@ -5,7 +5,7 @@ namespace MelnoMex
     public class GA
     {
         /// <summary>
-        /// Client created for the HWHealthMonitor key; ga_name2 uses the QuateLin key. Both are set
+        /// Client created for the Health_Monitor key; ga_name2 uses the Checkup key. Both are set
         /// once, in the private constructor.
         /// </summary>
         public GAFactory.IGA ga_name;

@@ -27,7 +27,7 @@ namespace Alririo.CareCenter.ACCNotifyShow
             enableToast = true;
         }
         /// <summary>
-        /// When balloons are enabled and the OS reports OS100, future_later or future, a toast is
+        /// When balloons are enabled and the OS reports Win10, future_later or future, a toast is
         /// shown instead and the method returns.
         /// </summary>
         public void show(string Title, string Descript, string APP_ID)

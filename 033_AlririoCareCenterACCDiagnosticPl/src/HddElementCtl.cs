@@ -949,7 +949,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
 
 
         /// <summary>
-        /// Any result other than Completed, Failed, NeedAttention or NotChecked skips the text and
+        /// Any result other than Pass, Failed, Warning or None skips the text and
         /// the date, and only runs the full update with true. The other results set the text, the
         /// colour and the last-check line, then run the full update with false.
         /// </summary>

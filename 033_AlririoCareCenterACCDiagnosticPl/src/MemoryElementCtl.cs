@@ -134,7 +134,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             {
                 case TestResult.Pass:
                     _pDiagnosticCgElement.HWResult.Text = Application.Current.FindResource("SystemCheckupGood") as string;
-                    // Consumer models get a different green from other models. Failed and WARN
+                    // Consumer models get a different green from other models. Failed and Warning
                     // share one amber colour.
                     if(CheckEnvironment.Instance.CheckModelTypeStr() == "Consumer")
                     {

@@ -42,7 +42,7 @@ namespace AlririoCareCenter.Tests
             Assert.Equal(MonitorRunningStatus.NotExecute, MonitorToUICallBackTable.Instance.GetMonitorRunningStatus("NotRegistered"));
 
             RunningStatusData data = new RunningStatusData(name, MonitorRunningStatus.Executing);
-            data.AddArgs(new System.Collections.Generic.List<object> { new DiskStatus_forUI { _diskName = "C:", _status = "OPTIMIZING" } });
+            data.AddArgs(new System.Collections.Generic.List<object> { new DiskStatus_forUI { _diskName = "C:", _status = "DEFRAGMENTING" } });
             new PipeClient().SendMsg(PipeDef._ACCPipeName_MoniorRunningStatusChange_TellUI, data, 10000);
 
             Assert.True(done.WaitOne(10000));
