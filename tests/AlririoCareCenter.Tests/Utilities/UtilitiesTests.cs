@@ -142,7 +142,8 @@ namespace AlririoCareCenter.Tests
             TransferData received = null;
             ManualResetEvent done = new ManualResetEvent(false);
             PipeServer server = new PipeServer(PipeServer.PipeServerType.Main);
-            server.PipeMessage_UI_To_BG += d => { received = d; done.Set(); };
+            // Requests other tests' senders still send to this pipe are skipped.
+            server.PipeMessage_UI_To_BG += d => { if (d.MonitorName == "showNotify") { received = d; done.Set(); } };
             server.Listen(PipeDef._ACCPipeName_NamePipeManagment);
 
             // The listener thread may not have opened the pipe yet, so the request is sent again
@@ -155,7 +156,6 @@ namespace AlririoCareCenter.Tests
             }
 
             Assert.True(arrived);
-            Assert.Equal("showNotify", received.MonitorName);
             Assert.Equal(new object[] { "AlririoRecovery", "Create now" }, received.argList);
         }
 
