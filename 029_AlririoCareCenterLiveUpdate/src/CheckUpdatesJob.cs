@@ -23,6 +23,8 @@ namespace Alririo.CareCenter.LiveUpdate
         private ArrayList _downloadJobs;
         ManualResetEventSlim _isCancel;
         ManualResetEventSlim _jobDone;
+        // The fp and ap jobs' callbacks run at the same time and share GetSNFail.meta.
+        private static readonly object _snFailLock = new object();
         #endregion
 
         /// <summary>
@@ -234,25 +236,28 @@ namespace Alririo.CareCenter.LiveUpdate
                 return;
             }
 
-            if (System.IO.File.Exists(UpdaterEnvironment.GetSNFailMetaFilePath))
+            lock (_snFailLock)
             {
-                if (0 != System.IO.File.ReadAllLines(UpdaterEnvironment.GetSNFailMetaFilePath).Length)
+                if (System.IO.File.Exists(UpdaterEnvironment.GetSNFailMetaFilePath))
+                {
+                    if (0 != System.IO.File.ReadAllLines(UpdaterEnvironment.GetSNFailMetaFilePath).Length)
+                    {
+                        if (false == UpdaterEnvironment.IsFUBDLRDone)
+                        {
+                            UpdaterEnvironment.IsFUBDLRDone = true;
+                        }
+                    }
+                    else
+                    {
+                        System.IO.File.WriteAllText(UpdaterEnvironment.GetSNFailMetaFilePath, "2");
+                    }
+                }
+                else
                 {
                     if (false == UpdaterEnvironment.IsFUBDLRDone)
                     {
                         UpdaterEnvironment.IsFUBDLRDone = true;
                     }
-                }
-                else
-                {
-                    System.IO.File.WriteAllText(UpdaterEnvironment.GetSNFailMetaFilePath, "2");
-                }
-            }
-            else
-            {
-                if (false == UpdaterEnvironment.IsFUBDLRDone)
-                {
-                    UpdaterEnvironment.IsFUBDLRDone = true;
                 }
             }
 

@@ -14,7 +14,7 @@ namespace Alririo.CareCenter.LiveUpdate
     class GetDriverXML
     {
         public const string szClientVersion = "1";
-        static string result_str = string.Empty;
+        string result_str = string.Empty;
         private static CultureInfo stCultureInfo_enUS = new CultureInfo("en-US", false);
 
         public class RequestState

@@ -73,15 +73,17 @@ namespace AlririoCareCenter.Tests
         {
             LiveUpdateManager manager = new LiveUpdateManager();
             Updates result = null;
+            CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode code = CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.STARTTOCHECK;
             ManualResetEventSlim done = new ManualResetEventSlim(false);
             manager.CheckUpdatesCompleted += e =>
             {
-                Assert.Equal(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, e.GetErrorCode());
+                code = e.GetErrorCode();
                 result = e.GetUpdates();
                 done.Set();
             };
             Assert.Equal(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.STARTTOCHECK, manager.CheckUpdates());
             Assert.True(done.Wait(30000), "check updates did not complete");
+            Assert.Equal(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, code);
             return result.Cast<DictionaryEntry>().Select(pair => (string)pair.Key).ToList();
         }
 
