@@ -235,6 +235,12 @@ namespace Alririo.CareCenter.LiveUpdate
             try
             {
                 this._checkMutex.WaitOne();
+                // A newer updater left in the self-upgrade folder is installed before the check.
+                SelfUpgradeJob selfUpgrade = new SelfUpgradeJob();
+                if (selfUpgrade.IsNeedSelfUpgrade())
+                {
+                    selfUpgrade.StartInstall();
+                }
                 this._fpJob = new CheckUpdatesJob(UpdaterEnvironment.FpManifestRemotePath, UpdaterEnvironment.FpManifestLocalPath);
                 this._apJob = new CheckUpdatesJob(UpdaterEnvironment.ApManifestRemotePath, UpdaterEnvironment.ApManifestLocalPath);
                 
