@@ -19,9 +19,16 @@ namespace AlririoCareCenter.Tests
             server.Start();
             try
             {
+                // CloseApplication gives up quietly when the listener thread has not opened the pipe
+                // yet, so it is started again until the record arrives.
                 Type program = Type.GetType("CloseApplication.Program, CloseApplication", true);
-                program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
-                Assert.True(closed.WaitOne(5000));
+                bool arrived = false;
+                for (int i = 0; i < 10 && !arrived; i++)
+                {
+                    program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
+                    arrived = closed.WaitOne(500);
+                }
+                Assert.True(arrived);
             }
             finally
             {
