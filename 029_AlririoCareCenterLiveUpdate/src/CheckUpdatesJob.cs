@@ -344,7 +344,9 @@ namespace Alririo.CareCenter.LiveUpdate
 
             try
             {
-                _checkUpgradesBarrier.SignalAndWait(_checkUpgradesCancellationTokenSource.Token);
+                // Leave instead of waiting: a response that completes synchronously runs this callback
+                // on the Worker's own thread, before the Worker reaches the barrier.
+                _checkUpgradesBarrier.RemoveParticipant();
             }
             catch (Exception ex)
             {
