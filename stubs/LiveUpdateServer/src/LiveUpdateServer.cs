@@ -173,7 +173,10 @@ namespace LiveUpdateServer
                     {
                         using (client)
                         {
-                            Answer(client.GetStream());
+                            // Keep-alive: answer requests on the connection until the client closes it.
+                            while (Answer(client.GetStream()))
+                            {
+                            }
                         }
                     }
                     catch (Exception)
@@ -200,12 +203,16 @@ namespace LiveUpdateServer
         }
 
         /// <summary>
-        /// Serves one request per connection, then closes it.
+        /// Serves one request; false once the client has closed the connection.
         /// </summary>
-        private void Answer(NetworkStream stream)
+        private bool Answer(NetworkStream stream)
         {
             ServedRequest served = new ServedRequest();
             string[] requestLine = ReadLine(stream).Split(' ');
+            if (requestLine.Length < 2)
+            {
+                return false;
+            }
             served.Method = requestLine[0];
             served.Path = Uri.UnescapeDataString(requestLine[1].Split('?')[0]);
             served.Headers = new WebHeaderCollection();
@@ -282,7 +289,7 @@ namespace LiveUpdateServer
             stream.Write(headBytes, 0, headBytes.Length);
             stream.Write(body, 0, body.Length);
             stream.Flush();
-            Thread.Sleep(50);
+            return true;
         }
     }
 }
