@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 using LogDebug;
 
@@ -15,6 +16,8 @@ namespace Alririo.CareCenter.ACCStd
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // Plugin\ and RAM_TEST.exe are found from the working directory, as in the host.
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("pack://application:,,,/AlririoCareCenterACCStd;component/src/Resources/Strings.xaml") });
             Log.i("[ACCStd] OnStartup");
             _mainWindow = new MainWindow();

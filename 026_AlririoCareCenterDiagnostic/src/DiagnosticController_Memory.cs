@@ -55,7 +55,7 @@ namespace Alririo.CareCenter.Diagnostic
 
         public DiagnosticController_Memory()
         {
-            _pDeviceDiagnoser = new DeviceDiagnoserHandler_Memory();
+            _pDeviceDiagnoser = new DeviceDiagnoserHandler();
             _pDeviceDiagnoser.m_IsACCMode      = true;
             // Both controllers send errors, device info, progress and info updates to the same
             // handlers. Battery info and all-done are wired only on the native diagnoser.

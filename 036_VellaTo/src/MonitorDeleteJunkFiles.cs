@@ -136,6 +136,8 @@ namespace VellaTo
             string title = StringTable.Instance._SmartTuneTitleWithProductName;
             ShowNotify(title, StringTable.Instance._SmartTune_DJFStart);
             List<string> cleanedItems = new List<string>();
+            // 005's junk page keeps its clean button off while this runs and reloads the sizes after.
+            MonitorIsRunning();
             try
             {
                 if (recycleBin && CleanJunkFileManager.Instance.CleanRecycleBin())
@@ -149,6 +151,7 @@ namespace VellaTo
             {
                 Log.e(CLASSNAME + " Clean junk files failed.", ex);
             }
+            MonitorIsNotRunning();
             string message = StringTable.Instance._SmartTune_DJFDone + " " + string.Join(", ", cleanedItems);
             ShowNotify(title, message);
             LogHistory.In(StringTable.Instance._SmartTuneTitleWithoutProductName, message, "TuneUp", true, LogHistory.iconImg.JunkFile);

@@ -15,8 +15,7 @@ namespace ACCRecoveryMonitor
         {
             // Windows 10 and later report major version 10, so older systems skip this plugin
             // entirely.
-            int OSMajor = System.Environment.OSVersion.Version.Major;
-            if (OSMajor < 10)
+            if (Alririo.CareCenter.ACCUtilities.OSVersion.Instance.GetOSVersion() < Alririo.CareCenter.ACCUtilities.OSVersionEnum.Win10)
             {
                 return false;
             }

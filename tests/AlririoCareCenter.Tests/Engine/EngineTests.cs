@@ -226,6 +226,20 @@ namespace AlririoCareCenter.Tests
                                  ACC.TestProgressEventArgs.TestStatus.Cancelled, ACC.TestProgressEventArgs.TestStatus.Pass }, got.ToArray());
         }
 
+        /// <summary>
+        /// ACCStd's controller (026 DiagnosticController_Memory) runs the engine that loads every plug-in of
+        /// Plugin\, so the check-up's HDD self-test finds the HardDisk group beside the RAM one.
+        /// </summary>
+        [Fact]
+        public void ACCStdController_EngineLoadsHardDiskPlugInBesideRam()
+        {
+            DiagnosticController_Memory controller = new DiagnosticController_Memory();
+            GC.SuppressFinalize(controller);
+            object engine = typeof(DiagnosticController_Memory).GetField("_pDeviceDiagnoser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+
+            Assert.IsType<DeviceDiagnoserHandler>(engine);
+        }
+
         [Fact]
         public void MultiDevicesTests_PairsHardwareInfoByDevice_AndConvertsBackToAds()
         {
