@@ -677,9 +677,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             long size = 0;
 
-            // [Embedded Issue]
             // Disable the calculation since the S mode will append the time directories. 
-            if (EnvironmentHelper._Instance.Get_IS_S_Mode_Result())
+            if (!EnvironmentHelper._Instance.Get_IS_S_Mode_Result())
             {
                 DateTime dt_Now = DateTime.Now;
 

@@ -25,7 +25,8 @@ namespace Alririo.CareCenter.Host
             MainWindow window = new MainWindow();
             MainWindow = window;
             window.Show();
-            window.LoadPlugins();
+            // The tune-up pages take these arguments only when made, before the plug-in makes them for its tiles.
+            window.LoadPlugins(Array.Find(e.Args, a => a.ToLowerInvariant() == "deletejunkfiles" || a.ToLowerInvariant() == "diskdefragment"));
 
             _pPipeServer.CloseRequested += () => Dispatcher.BeginInvoke(new Action(() => window.Close()));
             _pPipeServer.PageRequested += type => Dispatcher.BeginInvoke(new Action(() => window.ShowPluginPage(type, string.Empty)));

@@ -26,7 +26,7 @@ namespace Alririo.CareCenter.Host
             InitializeComponent();
         }
 
-        public void LoadPlugins()
+        public void LoadPlugins(string tuneUpArgument)
         {
             List<ACCPlugin> loaded = new List<ACCPlugin>();
             try
@@ -61,6 +61,10 @@ namespace Alririo.CareCenter.Host
                 plugin._reloadEvent += Plugin_ReloadEvent;
                 plugin.PluginEvent += Plugin_PluginEvent;
                 _lPlugins.Add(plugin);
+                if (tuneUpArgument != null && plugin.GetPluginType() == PluginType.TuneUp)
+                {
+                    plugin.GetUIComponent(tuneUpArgument);
+                }
                 _dictTiles[plugin] = plugin.GetUITiles(TileSize.Defaule);
             }
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Alririo.CareCenter.ACCUtilities;
 using Alririo.CareCenter.ACCTuneUpPlg;
 using Xunit;
 
@@ -14,13 +16,16 @@ namespace AlririoCareCenter.Tests
     [Collection("TuneUpLocalAppData")]
     public class TuneUpCleanTests
     {
+        private static readonly FieldInfo SMode = typeof(EnvironmentHelper).GetField("_Is_S_Mode", BindingFlags.NonPublic | BindingFlags.Instance);
+
         [Fact]
-        public void CleanTempFolderDeletesOnlyFilesUnusedForMoreThanSevenDays()
+        public void TempFileSizeAndCleanCountOnlyFilesUnusedForMoreThanSevenDays()
         {
             string root = Path.Combine(Path.GetTempPath(), "tuneup_" + Guid.NewGuid().ToString("N"));
             string temp = Path.Combine(root, "Temp");
             string saved = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
             DateTime old = DateTime.Now.AddDays(-10);
+            bool sMode = EnvironmentHelper._Instance.Get_IS_S_Mode_Result();
             try
             {
                 Directory.CreateDirectory(Path.Combine(temp, "oldDir"));
@@ -31,7 +36,10 @@ namespace AlririoCareCenter.Tests
                 WriteFile(Path.Combine(temp, "oldDir", "a.tmp"), old, old);
                 string keptInDir = WriteFile(Path.Combine(temp, "newDir", "b.tmp"), DateTime.Now, DateTime.Now);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
+                // Outside S mode (here SModeChangeDetection.exe is missing, which counts as S mode).
+                SMode.SetValue(EnvironmentHelper._Instance, false);
 
+                Assert.Equal(2, CleanJunkFileManager.Instance.GetTempFileSize());
                 Assert.True(CleanJunkFileManager.Instance.CleanTempFolder());
 
                 Assert.False(File.Exists(oldFile));
@@ -42,6 +50,7 @@ namespace AlririoCareCenter.Tests
             }
             finally
             {
+                SMode.SetValue(EnvironmentHelper._Instance, sMode);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", saved);
                 Directory.Delete(root, true);
             }
