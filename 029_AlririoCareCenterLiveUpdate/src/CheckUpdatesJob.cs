@@ -45,6 +45,14 @@ namespace Alririo.CareCenter.LiveUpdate
         {
             get { return this._jobDone; }
         }
+
+        /// <summary>
+        /// The manifest could not be fetched: the job's token was cancelled, but not by an operator.
+        /// </summary>
+        internal bool ManifestFailed
+        {
+            get { return this._checkUpgradesCancellationTokenSource.IsCancellationRequested && !this._isCancel.IsSet; }
+        }
         #endregion
 
         /// <summary>

@@ -266,6 +266,15 @@ namespace Alririo.CareCenter.LiveUpdate
                         this._updates.Update(pair.Key, pair.Value);
                     }
                 }
+                if (this._fpJob.ManifestFailed || this._apJob.ManifestFailed)
+                {
+                    UpdaterEnvironment.IsLastCheckStatusGood = false;
+                    if (this._checkUpdatesCompleted != null)
+                    {
+                        this._checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR, this.Updates));
+                    }
+                    bReported = true;
+                }
             }
             catch (System.Exception e)
             {

@@ -69,7 +69,7 @@ namespace AlririoCareCenter.Tests
                 "<installedTime /><isPresented>True</isPresented><isHidden>False</isHidden><currentIgnoreTimes>0</currentIgnoreTimes><fpStauts>" + status + "</fpStauts></node>";
         }
 
-        private static List<string> CheckUpdates()
+        private static List<string> CheckUpdates(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode expected = CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS)
         {
             LiveUpdateManager manager = new LiveUpdateManager();
             Updates result = null;
@@ -83,7 +83,9 @@ namespace AlririoCareCenter.Tests
             };
             Assert.Equal(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.STARTTOCHECK, manager.CheckUpdates());
             Assert.True(done.Wait(30000), "check updates did not complete");
-            Assert.Equal(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, code);
+            Assert.Equal(expected, code);
+            // 018 checks again at its next start only after a check that was not good.
+            Assert.Equal(expected == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, UpdaterEnvironment.IsLastCheckStatusGood);
             return result.Cast<DictionaryEntry>().Select(pair => (string)pair.Key).ToList();
         }
 
@@ -109,6 +111,15 @@ namespace AlririoCareCenter.Tests
             m_server.SetManifest("/ALU_APP/ap.xml", "1", "");
 
             Assert.Equal(new[] { "2001" }, CheckUpdates());
+        }
+
+        [Fact]
+        public void CheckUpdates_ServerStopped_IsNoGoodCheck()
+        {
+            UpdaterEnvironment.IsLastCheckStatusGood = true;
+            m_server.Dispose();
+
+            CheckUpdates(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR);
         }
 
         private UpdateItem DownloadItem(string objId, bool breakSignature)
