@@ -69,16 +69,9 @@ namespace DiagnosticPlugin
         private const byte SMART_READ_DATA = 0xD0;
         private const int SELF_TEST_STATUS_OFFSET = 363;
 
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool DeviceIoControl(IntPtr hDevice, uint dwIoControlCode, byte[] lpInBuffer, int nInBufferSize,
-            byte[] lpOutBuffer, int nOutBufferSize, ref int lpBytesReturned, IntPtr lpOverlapped);
-
-        [DllImport("NativeUtilities.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        private static extern bool ATAGetSMARTRevDriveData(IntPtr hDevice, ref byte bDriveNum, byte[] ptrRetBuf, ref ulong dwErr);
-
         public bool DoIdentifyDeviceSat(string deviceId, ref IdentifyDeviceResult result)
         {
-            IntPtr hDevice = OpenDrive(deviceId);
+            IntPtr hDevice = Win32Wrapper.OpenDevice(deviceId);
             if (hDevice == new IntPtr(Win32Wrapper.INVALID_HANDLE_VALUE))
             {
                 Log.e("[ATACommand] DoIdentifyDeviceSat(): open " + deviceId + " fail, error = " + Marshal.GetLastWin32Error());
@@ -103,7 +96,7 @@ namespace DiagnosticPlugin
                 }
                 buf[header - 8 + 6] = ATA_IDENTIFY_DEVICE;
                 int returned = 0;
-                if (!DeviceIoControl(hDevice, IOCTL_ATA_PASS_THROUGH, buf, buf.Length, buf, buf.Length, ref returned, IntPtr.Zero))
+                if (!Win32Wrapper.DeviceIoControl(hDevice, IOCTL_ATA_PASS_THROUGH, buf, buf.Length, buf, buf.Length, ref returned, IntPtr.Zero))
                 {
                     Log.e("[ATACommand] DoIdentifyDeviceSat(): IOCTL_ATA_PASS_THROUGH fail, error = " + Marshal.GetLastWin32Error());
                     return false;
@@ -142,7 +135,7 @@ namespace DiagnosticPlugin
         /// </summary>
         public bool ReadSMARTData(int driveNumber, byte[] data, ref int error)
         {
-            IntPtr hDevice = OpenDrive("\\\\.\\PhysicalDrive" + driveNumber);
+            IntPtr hDevice = Win32Wrapper.OpenDevice("\\\\.\\PhysicalDrive" + driveNumber);
             if (hDevice == new IntPtr(Win32Wrapper.INVALID_HANDLE_VALUE))
             {
                 error = Marshal.GetLastWin32Error();
@@ -152,7 +145,7 @@ namespace DiagnosticPlugin
             {
                 byte drvNum = Convert.ToByte(driveNumber);
                 ulong dwErr = 0;
-                bool bRet = ATAGetSMARTRevDriveData(hDevice, ref drvNum, data, ref dwErr);
+                bool bRet = SMARTInfoQueueElem.ATAGetSMARTRevDriveData(hDevice, ref drvNum, data, ref dwErr);
                 error = (int)dwErr;
                 return bRet;
             }
@@ -169,7 +162,7 @@ namespace DiagnosticPlugin
         {
             SMARTDSTSTATUS status = new SMARTDSTSTATUS();
             status.Self_Test_Execution_Status = -1;
-            IntPtr hDevice = OpenDrive("\\\\.\\PhysicalDrive" + driveNumber);
+            IntPtr hDevice = Win32Wrapper.OpenDevice("\\\\.\\PhysicalDrive" + driveNumber);
             if (hDevice == new IntPtr(Win32Wrapper.INVALID_HANDLE_VALUE))
             {
                 status.Error_Code = Marshal.GetLastWin32Error();
@@ -177,20 +170,8 @@ namespace DiagnosticPlugin
             }
             try
             {
-                // SENDCMDINPARAMS (32 bytes) in, SENDCMDOUTPARAMS (16 bytes + 512 data) out
-                byte[] inBuf = new byte[32];
-                BitConverter.GetBytes(512).CopyTo(inBuf, 0);
-                inBuf[4] = SMART_READ_DATA;
-                inBuf[5] = 1;
-                inBuf[6] = 1;
-                inBuf[8] = 0x4F;
-                inBuf[9] = 0xC2;
-                inBuf[10] = (byte)(0xA0 | ((driveNumber & 1) << 4));
-                inBuf[11] = ATA_SMART_CMD;
-                inBuf[12] = (byte)driveNumber;
                 byte[] outBuf = new byte[16 + 512];
-                int returned = 0;
-                if (DeviceIoControl(hDevice, SMART_RCV_DRIVE_DATA, inBuf, inBuf.Length, outBuf, outBuf.Length, ref returned, IntPtr.Zero))
+                if (SmartRcvDriveData(hDevice, driveNumber, SMART_READ_DATA, 0x4F, 0xC2, ATA_SMART_CMD, outBuf))
                 {
                     SetProgress(outBuf[16 + SELF_TEST_STATUS_OFFSET], ref status);
                 }
@@ -214,10 +195,24 @@ namespace DiagnosticPlugin
             status.Error_Code = 0;
         }
 
-        private static IntPtr OpenDrive(string deviceId)
+        /// <summary>
+        /// SMART_RCV_DRIVE_DATA: SENDCMDINPARAMS (32 bytes) with the given ATA registers in, SENDCMDOUTPARAMS
+        /// (16 bytes + 512 data) out.
+        /// </summary>
+        public static bool SmartRcvDriveData(IntPtr hDevice, int driveNumber, byte feature, byte cylLow, byte cylHigh, byte command, byte[] outBuf)
         {
-            return Win32Wrapper.CreateFile(deviceId, Win32Wrapper.GENERIC_READ | Win32Wrapper.GENERIC_WRITE,
-                Win32Wrapper.FILE_SHARE_READ | Win32Wrapper.FILE_SHARE_WRITE, IntPtr.Zero, Win32Wrapper.OPEN_EXISTING, 0, IntPtr.Zero);
+            byte[] inBuf = new byte[32];
+            BitConverter.GetBytes(512).CopyTo(inBuf, 0);
+            inBuf[4] = feature;
+            inBuf[5] = 1;
+            inBuf[6] = 1;
+            inBuf[8] = cylLow;
+            inBuf[9] = cylHigh;
+            inBuf[10] = (byte)(0xA0 | ((driveNumber & 1) << 4));
+            inBuf[11] = command;
+            inBuf[12] = (byte)driveNumber;
+            int returned = 0;
+            return Win32Wrapper.DeviceIoControl(hDevice, SMART_RCV_DRIVE_DATA, inBuf, inBuf.Length, outBuf, outBuf.Length, ref returned, IntPtr.Zero);
         }
     }
 }

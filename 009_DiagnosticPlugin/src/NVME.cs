@@ -51,10 +51,6 @@ namespace DiagnosticPlugin
         private const int SRB_IO_CONTROL_SIZE = 28;
         private const int INTEL_NVME_PAYLOAD_SIZE = 4 + 64 + 4 + 4 + 0x28;
 
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool DeviceIoControl(IntPtr hDevice, uint dwIoControlCode, byte[] lpInBuffer, int nInBufferSize,
-            byte[] lpOutBuffer, int nOutBufferSize, ref int lpBytesReturned, IntPtr lpOverlapped);
-
         public bool QueryIdentityInfo(int driveNumber, ref NVME_IDENTIFY_CONTROLLER_DATA data, ref int error)
         {
             byte[] buf = null;
@@ -137,8 +133,7 @@ namespace DiagnosticPlugin
 
         private bool QueryProtocolData(int driveNumber, int dataType, int requestValue, int dataLength, ref byte[] data, ref int error)
         {
-            IntPtr hDevice = Win32Wrapper.CreateFile("\\\\.\\PhysicalDrive" + driveNumber, Win32Wrapper.GENERIC_READ | Win32Wrapper.GENERIC_WRITE,
-                Win32Wrapper.FILE_SHARE_READ | Win32Wrapper.FILE_SHARE_WRITE, IntPtr.Zero, Win32Wrapper.OPEN_EXISTING, 0, IntPtr.Zero);
+            IntPtr hDevice = Win32Wrapper.OpenDevice("\\\\.\\PhysicalDrive" + driveNumber);
             if (hDevice == new IntPtr(Win32Wrapper.INVALID_HANDLE_VALUE))
             {
                 error = Marshal.GetLastWin32Error();
@@ -158,7 +153,7 @@ namespace DiagnosticPlugin
                 PutInt(buf, 24, PROTOCOL_SPECIFIC_DATA_SIZE);
                 PutInt(buf, 28, dataLength);
                 int returned = 0;
-                if (!DeviceIoControl(hDevice, IOCTL_STORAGE_QUERY_PROPERTY, buf, buf.Length, buf, buf.Length, ref returned, IntPtr.Zero))
+                if (!Win32Wrapper.DeviceIoControl(hDevice, IOCTL_STORAGE_QUERY_PROPERTY, buf, buf.Length, buf, buf.Length, ref returned, IntPtr.Zero))
                 {
                     error = Marshal.GetLastWin32Error();
                     Log.e("[NVME] QueryProtocolData(): DeviceIoControl fail, error = " + error);
@@ -179,8 +174,7 @@ namespace DiagnosticPlugin
 
         private bool IntelRstPassThrough(int port, byte opcode, uint nsid, uint cdw10, int dataLength, ref byte[] data, ref int error)
         {
-            IntPtr hDevice = Win32Wrapper.CreateFile("\\\\.\\Scsi0:", Win32Wrapper.GENERIC_READ | Win32Wrapper.GENERIC_WRITE,
-                Win32Wrapper.FILE_SHARE_READ | Win32Wrapper.FILE_SHARE_WRITE, IntPtr.Zero, Win32Wrapper.OPEN_EXISTING, 0, IntPtr.Zero);
+            IntPtr hDevice = Win32Wrapper.OpenDevice("\\\\.\\Scsi0:");
             if (hDevice == new IntPtr(Win32Wrapper.INVALID_HANDLE_VALUE))
             {
                 error = Marshal.GetLastWin32Error();
@@ -207,7 +201,7 @@ namespace DiagnosticPlugin
                 PutInt(buf, p + 4 + 64, 0);
                 PutInt(buf, p + 4 + 68, dataLength);
                 int returned = 0;
-                if (!DeviceIoControl(hDevice, IOCTL_SCSI_MINIPORT, buf, buf.Length, buf, buf.Length, ref returned, IntPtr.Zero))
+                if (!Win32Wrapper.DeviceIoControl(hDevice, IOCTL_SCSI_MINIPORT, buf, buf.Length, buf, buf.Length, ref returned, IntPtr.Zero))
                 {
                     error = Marshal.GetLastWin32Error();
                     Log.e("[NVME] IntelRstPassThrough(): DeviceIoControl fail, error = " + error);

@@ -14,12 +14,7 @@ namespace HardDisk
     /// </summary>
     public class ATADriveIdentityRetriever : DiskDetailRetriever
     {
-        private const uint SMART_RCV_DRIVE_DATA = 0x0007C088;
         private const byte ID_CMD = 0xEC;
-
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool DeviceIoControl(IntPtr hDevice, uint dwIoControlCode, byte[] lpInBuffer, int nInBufferSize,
-            byte[] lpOutBuffer, int nOutBufferSize, ref int lpBytesReturned, IntPtr lpOverlapped);
 
         public DiskDetailRetriever next { get; set; }
 
@@ -70,8 +65,7 @@ namespace HardDisk
         /// </summary>
         public bool GetATAIdentifyInfo(string deviceId, ref IdentifyDeviceResult result)
         {
-            IntPtr hDevice = Win32Wrapper.CreateFile(deviceId, Win32Wrapper.GENERIC_READ | Win32Wrapper.GENERIC_WRITE,
-                Win32Wrapper.FILE_SHARE_READ | Win32Wrapper.FILE_SHARE_WRITE, IntPtr.Zero, Win32Wrapper.OPEN_EXISTING, 0, IntPtr.Zero);
+            IntPtr hDevice = Win32Wrapper.OpenDevice(deviceId);
             if (hDevice == new IntPtr(Win32Wrapper.INVALID_HANDLE_VALUE))
             {
                 Log.e("[ATADriveIdentityRetriever] GetATAIdentifyInfo(): open " + deviceId + " fail, error = " + Marshal.GetLastWin32Error());
@@ -81,17 +75,9 @@ namespace HardDisk
             {
                 int driveNumber = 0;
                 int.TryParse(deviceId.Substring(deviceId.ToUpperInvariant().LastIndexOf("DRIVE") + 5), out driveNumber);
-                // SENDCMDINPARAMS in, SENDCMDOUTPARAMS (16 bytes) + 512 bytes identify data out
-                byte[] inBuf = new byte[32];
-                BitConverter.GetBytes(512).CopyTo(inBuf, 0);
-                inBuf[5] = 1;
-                inBuf[6] = 1;
-                inBuf[10] = (byte)(0xA0 | ((driveNumber & 1) << 4));
-                inBuf[11] = ID_CMD;
-                inBuf[12] = (byte)driveNumber;
+                // SENDCMDOUTPARAMS (16 bytes) + 512 bytes identify data
                 byte[] outBuf = new byte[16 + 512];
-                int returned = 0;
-                if (!DeviceIoControl(hDevice, SMART_RCV_DRIVE_DATA, inBuf, inBuf.Length, outBuf, outBuf.Length, ref returned, IntPtr.Zero))
+                if (!ATACommand.SmartRcvDriveData(hDevice, driveNumber, 0, 0, 0, ID_CMD, outBuf))
                 {
                     Log.e("[ATADriveIdentityRetriever] GetATAIdentifyInfo(): SMART_RCV_DRIVE_DATA fail, error = " + Marshal.GetLastWin32Error());
                     return false;

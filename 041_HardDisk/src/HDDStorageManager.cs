@@ -2560,15 +2560,11 @@ namespace HardDisk
                         + deviceItem.m_DeviceTypeForMulitDevice + " for test item"
                         + testItem.m_OptionName);
                     // Every test type gets the same "No Device" result.
-                    switch (testType)
+                    if (m_TestProgressEvent != null)
                     {
-                        default:
-                            if (m_TestProgressEvent != null)
-                            {
-                                m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice));
-                            }
-                            return;
+                        m_TestProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(m_Type, deviceItem.m_DeviceTypeForMulitDevice, testItem.m_OptionName, 100, testItem.m_OptionName, "No Device", DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice));
                     }
+                    return;
                 }
                 LogDebug.Log.i("[HDDStorageManager] RunDeviceTestItem(): finished device name matching. now clean the flags.");
                 // Reaching this point means a test was started, so any earlier cancel-all state is

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using ADCommonType;
 using DiagnosticPlugin;
 using LogDebug;
@@ -40,7 +39,7 @@ namespace HardDisk
                     {
                         continue;
                     }
-                    string output = RunSmartctl(device + " -i -c");
+                    string output = new SmartctlGetDiskInfo().RunSmartctlExe(device + " -i -c");
                     ParseInfo(detail, device, output);
                 }
                 catch (Exception ex)
@@ -73,24 +72,6 @@ namespace HardDisk
             }
             Log.i("[SMARTMonDiskInfo] ParseInfo(): disk " + detail.m_iDiskDriveNumber + " (" + device + "): type " + detail.driveType
                 + ", SMART: " + detail.smart.m_IsSupportSMARTInfo + ", self-test: " + detail.smart.m_IsSupportSMARTSelfTest);
-        }
-
-        private string RunSmartctl(string arguments)
-        {
-            string strResult = string.Empty;
-            Process proc = new Process();
-            proc.StartInfo.FileName = new SmartctlGetDiskInfo().GetInstallPath() + "\\smartmontools\\bin\\smartctl.exe";
-            proc.StartInfo.Arguments = arguments;
-            proc.StartInfo.UseShellExecute = false;
-            proc.StartInfo.RedirectStandardOutput = true;
-            proc.StartInfo.CreateNoWindow = true;
-            DetectProcessTimeout timeout_check = new DetectProcessTimeout();
-            timeout_check.StartTimeoutTimer(proc, true, true);
-            proc.Start();
-            strResult = proc.StandardOutput.ReadToEnd();
-            timeout_check.StopTimer();
-            proc.WaitForExit(ConstantSmartmonTool.DefaultCommandTimeout);
-            return timeout_check.m_bProcessTimeout ? string.Empty : strResult;
         }
     }
 }

@@ -189,7 +189,7 @@ namespace HardDisk
         /// string on any exception or when the timeout watcher flags the process, and callers treat
         /// an empty string as failure.
         /// </summary>
-        private String RunSmartctlExe(String strCommand)
+        internal String RunSmartctlExe(String strCommand)
         {
             String strResult = string.Empty;
             try
