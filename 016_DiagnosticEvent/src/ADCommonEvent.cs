@@ -536,11 +536,12 @@ namespace DiagnosticEvent
             this.allTestItemList = AllTestItemList;
         }
 
+        /// <summary>
+        /// This overload assigns nothing, so type, status and every list keep their defaults and
+        /// the script test list passed in is ignored.
+        /// </summary>
         public GetEventArgs(LogType type, LogStatus status, BackendScriptItem ScriptTestList)
         {
-            this.lType = type;
-            this.lStatus = status;
-            this.backendScriptItem = ScriptTestList;
         }
 
         public GetEventArgs(LogType type, LogStatus status, List<string> AllScriptNameList)
@@ -663,11 +664,6 @@ namespace DiagnosticEvent
             get { return scriptTestList; }
         }
 
-        public BackendScriptItem BackendScriptTestItem
-        {
-            get { return backendScriptItem; }
-        }
-
         public TestType GetScriptType()
         {
             return scriptType;
@@ -703,7 +699,6 @@ namespace DiagnosticEvent
         private List<string> allScriptNameList;
         private ScriptItem scriptTestItem;
         private List<ScriptItem> scriptTestList;
-        private BackendScriptItem backendScriptItem;
         private TestType scriptType;
         private string sAlertMessage = string.Empty;
         /// <summary>
