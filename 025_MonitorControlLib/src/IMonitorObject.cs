@@ -1,4 +1,5 @@
 using ACCPipes;
+using Alririo.CareCenter.ACCNotifyShow;
 using LogDebug;
 using Microsoft.Win32;
 using Monitor_daNetLib4;
@@ -163,5 +164,17 @@ namespace MonitorControlLib
             }
         }
 
+        /// <summary>
+        /// Shows a notification with the program's tray icon and app id; its balloon and toast clicks
+        /// go to the given handlers.
+        /// </summary>
+        protected void ShowNotify(string title, string message, EventHandler balloonClick, EventHandler toastClick)
+        {
+            NotifyPopup NPI = new NotifyPopup();
+            NPI.initial_Balloon(CommItem._AppIcon);
+            NPI.BalloonClick += balloonClick;
+            NPI.ToastClick += toastClick;
+            NPI.show(title, message, CommItem._AppID);
+        }
     }
 }

@@ -68,17 +68,11 @@ namespace MonitorControlLib
         {
             _loadingStatus = DetectIdle.Inst.GetSysLoadingStatus();
             DetectIdle.Inst._EvtSystemLoadingStatusChanged += SystemLoadingChanged;
-            if (_loadingStatus == MonitorEnums.SystemLoadingStatus.Busy
-                || _loadingStatus == MonitorEnums.SystemLoadingStatus.Unknow || _isLaunched)
-                return;
-            _isLaunched = true;
-                foreach (IMPlugin p in _plugins.Values)
-                {
-                    Log.i("[MonitorManager] initial " + p._pluginName);
-                    p.InitMonitorObjects();
-                    Log.i("[MonitorManager] normal launch " + p._pluginName);
-                    p.NormalLaunch();
-                }
+            if (_loadingStatus != MonitorEnums.SystemLoadingStatus.Busy
+                && _loadingStatus != MonitorEnums.SystemLoadingStatus.Unknow)
+            {
+                InitMonitors();
+            }
         }
 
         /// <summary>
@@ -92,7 +86,9 @@ namespace MonitorControlLib
             _isLaunched = true;
             foreach (IMPlugin p in _plugins.Values)
             {
+                Log.i("[MonitorManager] initial " + p._pluginName);
                 p.InitMonitorObjects();
+                Log.i("[MonitorManager] normal launch " + p._pluginName);
                 p.NormalLaunch();
             }
         }

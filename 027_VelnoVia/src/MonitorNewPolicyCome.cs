@@ -77,11 +77,7 @@ namespace VelnoVia
                 }
                 // The notification is shown before analytics and logging, so a failure in either
                 // of those does not prevent it.
-                NotifyPopup NPI = new NotifyPopup();
-                NPI.initial_Balloon(CommItem._AppIcon);
-                NPI.BalloonClick += NPI_BalloonClick;
-                NPI.ToastClick += NPI_ToastClick;
-                NPI.show("AOM Agent", MyText, CommItem._AppID);
+                ShowNotify("AOM Agent", MyText, NPI_BalloonClick, NPI_ToastClick);
                 // GA out new policy coming
                 MonitorPlugin._ga.SendData((ActionName)Enum.Parse(typeof(ActionName), "NOTIFY"), (ActionValue)Enum.Parse(typeof(ActionValue), "NewPolicy"));
                 // Write the logs to Notification History

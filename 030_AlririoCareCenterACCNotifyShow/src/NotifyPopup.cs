@@ -39,9 +39,6 @@ namespace Alririo.CareCenter.ACCNotifyShow
                     ToastNotify.Inst.show(this, Title, Descript, APP_ID);
                     return;
                 }
-            }
-            if(enableBalloon)
-            {
                 BalloonNotify.Inst.show(this, nIcon, Title, Descript, BalloonNotify.Icon.Warning);
             }
         }

@@ -112,11 +112,7 @@ namespace VellaTo
                 // The template's "'value'" placeholder is replaced with the current free percent,
                 // e.g. "8".
                 string msg = _NotifyContent.Replace("'value'", percent.ToString());
-                NotifyPopup NPI = new NotifyPopup();
-                NPI.initial_Balloon(CommItem._AppIcon);
-                NPI.BalloonClick += NPI_BalloonClick;
-                NPI.ToastClick += NPI_ToastClick;
-                NPI.show(_NotifyTitle, msg, CommItem._AppID);
+                ShowNotify(_NotifyTitle, msg, NPI_BalloonClick, NPI_ToastClick);
                 LogHistory.In(_NotifyTitle, msg, "TuneUp", true, LogHistory.iconImg.None);
                 this.StopMonitor();
             }

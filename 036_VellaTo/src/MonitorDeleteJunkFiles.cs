@@ -118,7 +118,7 @@ namespace VellaTo
         {
             string title = StringTable.Instance._NotifyTitle;
             string message = StringTable.Instance._Notify_DJFLackSpace;
-            ShowNotify(title, message);
+            ShowNotify(title, message, NPI_BalloonClick, NPI_ToastClick);
             LogHistory.In(StringTable.Instance._AutoPerformanceWarning, message, "TuneUp", true, LogHistory.iconImg.JunkFile);
         }
 
@@ -134,7 +134,7 @@ namespace VellaTo
             }
 
             string title = StringTable.Instance._SmartTuneTitleWithProductName;
-            ShowNotify(title, StringTable.Instance._SmartTune_DJFStart);
+            ShowNotify(title, StringTable.Instance._SmartTune_DJFStart, NPI_BalloonClick, NPI_ToastClick);
             List<string> cleanedItems = new List<string>();
             // 005's junk page keeps its clean button off while this runs and reloads the sizes after.
             MonitorIsRunning();
@@ -153,7 +153,7 @@ namespace VellaTo
             }
             MonitorIsNotRunning();
             string message = StringTable.Instance._SmartTune_DJFDone + " " + string.Join(", ", cleanedItems);
-            ShowNotify(title, message);
+            ShowNotify(title, message, NPI_BalloonClick, NPI_ToastClick);
             LogHistory.In(StringTable.Instance._SmartTuneTitleWithoutProductName, message, "TuneUp", true, LogHistory.iconImg.JunkFile);
         }
 
@@ -165,15 +165,6 @@ namespace VellaTo
         {
             object value = _dataHelper.GetRegistryKeyValue(_monitorName, _itemName);
             return value != null && value.ToString().Equals(MonitorStatus.Enable.ToString());
-        }
-
-        private void ShowNotify(string title, string message)
-        {
-            NotifyPopup NPI = new NotifyPopup();
-            NPI.initial_Balloon(CommItem._AppIcon);
-            NPI.BalloonClick += NPI_BalloonClick;
-            NPI.ToastClick += NPI_ToastClick;
-            NPI.show(title, message, CommItem._AppID);
         }
 
         private void NPI_BalloonClick(object sender, EventArgs e)

@@ -297,11 +297,7 @@ namespace VellaTo
             // Recorded before notifying so the seven-day window counts from this warning.
             WriteLastRunTime(DateTime.Now);
             string _message = _NotifyContent.Replace("%drive%", _StringDrives);
-            NotifyPopup NPI = new NotifyPopup();
-            NPI.initial_Balloon(CommItem._AppIcon);
-            NPI.BalloonClick += Notify_BalloonClick;
-            NPI.ToastClick += Notify_ToastClick;
-            NPI.show(_NotifyTitle, _message, CommItem._AppID);
+            ShowNotify(_NotifyTitle, _message, Notify_BalloonClick, Notify_ToastClick);
 
             LogHistory.In(_NotifyAutoPerformanceWarning, _message, "TuneUp", true, LogHistory.iconImg.DiskDefrag);
             MonitorPlugin._ga.SendData(GADefine.ActionName.SMARTTUNE_POPUP, GADefine.ActionValue.SMARTTUNE_DISK_NEEDED_TO_BE_DEFRAGMENTED);
@@ -310,11 +306,7 @@ namespace VellaTo
         private void SmartTuneOnly()
         {
             string smartTuneMessage = this._SmartTuneStart.Replace("%drive%", _StringDrives);
-            NotifyPopup NPI = new NotifyPopup();
-            NPI.initial_Balloon(CommItem._AppIcon);
-            NPI.BalloonClick += Smart_BalloonClick;
-            NPI.ToastClick += Smart_ToastClick;
-            NPI.show(_SmartTuneTitle, smartTuneMessage, CommItem._AppID);
+            ShowNotify(_SmartTuneTitle, smartTuneMessage, Smart_BalloonClick, Smart_ToastClick);
             MonitorPlugin._ga.SendData(GADefine.ActionName.SMARTTUNE_POPUP, GADefine.ActionValue.SMARTTUNE_DISK_DEFRAG_START_RUNNING);
             // Written before defragmenting so a run that fails partway still counts as the last
             // action.
@@ -324,11 +316,7 @@ namespace VellaTo
                 Optimize(driver.DiskName);
             }
             string message = this._SmartTuneDone.Replace("%drive%", _StringDrives);
-            NotifyPopup NPI_Done = new NotifyPopup();
-            NPI_Done.initial_Balloon(CommItem._AppIcon);
-            NPI_Done.BalloonClick += Smart_BalloonClick;
-            NPI_Done.ToastClick += Smart_ToastClick;
-            NPI_Done.show(_SmartTuneTitle, message, CommItem._AppID);
+            ShowNotify(_SmartTuneTitle, message, Smart_BalloonClick, Smart_ToastClick);
             LogHistory.In(_SmartTuneLogTitle, message, "TuneUp", true, LogHistory.iconImg.DiskDefrag);
         }
 

@@ -74,11 +74,7 @@ namespace VellaTo
                 // Notifies when the loading score exceeds 15, or always in test mode.
                 if (m_StartupLoading.StartupLoadingScore > 15 || IsTestMode())
                 {
-                    NotifyPopup NPI = new NotifyPopup();
-                    NPI.initial_Balloon(CommItem._AppIcon);
-                    NPI.BalloonClick += NPI_BalloonClick;
-                    NPI.ToastClick += NPI_ToastClick;
-                    NPI.show(_NotifyTitle, _NotifyContent, CommItem._AppID);
+                    ShowNotify(_NotifyTitle, _NotifyContent, NPI_BalloonClick, NPI_ToastClick);
                     LogHistory.In(_NotifyAutoPerformanceWarning, _NotifyContent, "TuneUp", true, LogHistory.iconImg.StartupApp);
                     MonitorPlugin._ga.SendData(GADefine.ActionName.SMARTTUNE_POPUP, GADefine.ActionValue.SMARTTUNE_TURN_ON_STARTUP_BALLOON);
                 }   

@@ -53,11 +53,7 @@ namespace ACCRecoveryMonitor
                     // Application.Current must exist when this runs.
                     string msg = System.Windows.Application.Current.Resources["Create_FD_Now"] as string;
 
-                    NotifyPopup NPI = new NotifyPopup();
-                    NPI.initial_Balloon(CommItem._AppIcon);
-                    NPI.BalloonClick += NPI_BalloonClick;
-                    NPI.ToastClick += NPI_ToastClick;
-                    NPI.show("AlririoRecovery", msg, CommItem._AppID);
+                    ShowNotify("AlririoRecovery", msg, NPI_BalloonClick, NPI_ToastClick);
                     LogHistory.In("AlririoRecovery", "Create factory default back up now", "eRecovery", true, LogHistory.iconImg.None);
                 }
             }

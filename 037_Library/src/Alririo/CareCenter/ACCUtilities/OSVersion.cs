@@ -23,6 +23,7 @@ namespace Alririo.CareCenter.ACCUtilities
     /// Windows version from the registry (CurrentMajorVersionNumber / CurrentVersion and
     /// CurrentBuildNumber), since Environment.OSVersion stops at 6.2 for unmanifested programs.
     /// future is Windows 10.0 build 22000 and later; future_later is a major version above 10.
+    /// Read once, when the instance is made.
     /// </summary>
     public class OSVersion
     {
@@ -42,7 +43,14 @@ namespace Alririo.CareCenter.ACCUtilities
             }
         }
 
+        private readonly OSVersionEnum _version = ReadOSVersion();
+
         public OSVersionEnum GetOSVersion()
+        {
+            return _version;
+        }
+
+        private static OSVersionEnum ReadOSVersion()
         {
             int major = Environment.OSVersion.Version.Major;
             int minor = Environment.OSVersion.Version.Minor;
