@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
 using System.IO;
-using System.Management;
 using System.Threading;
 using Microsoft.Win32;
 using Alririo.CareCenter.ACCUtilities;
@@ -148,7 +147,9 @@ namespace Alririo.CareCenter.LiveUpdate
             {
                 if (_sn == null)
                 {
-                    _sn = GetWmiValue("Win32_BIOS", "SerialNumber");
+                    string sn = string.Empty;
+                    HardwareDeviceManager.Get_WMI_Info("SELECT * FROM Win32_BIOS", "SerialNumber", ref sn);
+                    _sn = sn;
                 }
                 return _sn;
             }
@@ -241,7 +242,12 @@ namespace Alririo.CareCenter.LiveUpdate
 
         public static string Model
         {
-            get { return GetWmiValue("Win32_ComputerSystem", "Model"); }
+            get
+            {
+                string model = string.Empty;
+                HardwareDeviceManager.GetModelName(ref model);
+                return model;
+            }
         }
 
         public static string SIID
@@ -362,29 +368,6 @@ namespace Alririo.CareCenter.LiveUpdate
                 LogDebug.Log.d("LiveUpdater.UpdaterEnvironment::GetSetting()", ex);
             }
             return defaultValue;
-        }
-
-        private static string GetWmiValue(string wmiClass, string property)
-        {
-            try
-            {
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT " + property + " FROM " + wmiClass))
-                {
-                    foreach (ManagementObject mo in searcher.Get())
-                    {
-                        object value = mo[property];
-                        if (value != null)
-                        {
-                            return value.ToString().Trim();
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                LogDebug.Log.d("LiveUpdater.UpdaterEnvironment::GetWmiValue()", ex);
-            }
-            return string.Empty;
         }
 
         private static string StatusFilePath

@@ -42,18 +42,23 @@ namespace Alririo.CareCenter.ACCUtilities
         public CheckEnvironment()
         {
             _iDPI = CheckDPI();
-            _strBrand = CheckBrand();
+            _strBrand = ReadBrand();
         }
 
         public int DPI { get { return _iDPI; } }
 
         public string Brand { get { return _strBrand; } }
 
+        public string CheckBrand()
+        {
+            return _strBrand;
+        }
+
         /// <summary>
         /// Known brand name found in the system manufacturer, the manufacturer itself otherwise,
         /// "Alririo" when it cannot be read.
         /// </summary>
-        public string CheckBrand()
+        private static string ReadBrand()
         {
             string manufacturer = string.Empty;
             try

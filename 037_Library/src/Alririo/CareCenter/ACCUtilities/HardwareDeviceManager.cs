@@ -67,9 +67,20 @@ namespace Alririo.CareCenter.ACCUtilities
         /// <summary>
         /// From the PCSystemType of Win32_ComputerSystem and the chassis types of
         /// Win32_SystemEnclosure (SMBIOS: 13 all in one, 30-32 tablet/convertible/detachable,
-        /// 8-14 portable).
+        /// 8-14 portable). Read once: the chassis does not change while a program runs.
         /// </summary>
         public static MachineType GetMachineType()
+        {
+            if (_machineType == null)
+            {
+                _machineType = ReadMachineType();
+            }
+            return _machineType.Value;
+        }
+
+        private static MachineType? _machineType;
+
+        private static MachineType ReadMachineType()
         {
             try
             {
