@@ -24,7 +24,6 @@ namespace Alririo.CareCenter.ACCStd
         private const string NAME = "[ACCStdPipeServer] ";
         private const string HistoryPath = @"C:\ProgramData\Alririo\CareCenter\Notification\";
         private const string HistoryFile = HistoryPath + "notif_history.xml";
-        private const string JunkFileCsv = @"C:\ProgramData\Alririo\CareCenter\JunkFileSize.csv";
 
         private static ACCStdPipeServer _instance = null;
         private static object _pInstanceLock = new object();
@@ -264,14 +263,12 @@ namespace Alririo.CareCenter.ACCStd
         }
 
         /// <summary>
-        /// Writes "recycle,temp,browser" sizes to JunkFileSize.csv, read by ReadWriteIni.GetDriveInfo_JunkFile.
+        /// Writes the recycle bin, temp and browser cache sizes for ReadWriteIni.GetDriveInfo_JunkFile.
         /// </summary>
         private void CalDirectorySize()
         {
             CleanJunkFileManager manager = new CleanJunkFileManager();
-            string line = manager.GetRecycleBinSize() + "," + manager.GetTempFileSize() + "," + manager.GetBrowserCacheSize();
-            Directory.CreateDirectory(Path.GetDirectoryName(JunkFileCsv));
-            File.WriteAllText(JunkFileCsv, line);
+            new ReadWriteIni().WriteDriveInfo_JunkFile(manager.GetRecycleBinSize(), manager.GetTempFileSize(), manager.GetBrowserCacheSize());
         }
         #endregion
 

@@ -249,6 +249,18 @@ namespace Alririo.CareCenter.ACCUtilities
                 return false;
             }
         }
+
+        /// <summary>
+        /// Writes the junk file sizes in the column order of csvRowNumForJunkFile.
+        /// </summary>
+        public void WriteDriveInfo_JunkFile(long recycle, long temp, long browser)
+        {
+            lock (_pFileLock)
+            {
+                Directory.CreateDirectory(_strDataFolder);
+                File.WriteAllText(_strJunkFileCsv, recycle + "," + temp + "," + browser);
+            }
+        }
         #endregion
 
         #region INI file access
