@@ -202,8 +202,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             foreach (Disk disk in lvDrives.Items)
             {
-                if ((!disk.GetStatus().Equals(DefragStatus.READY)) &&
-                    (!disk.GetStatus().Equals(DefragStatus.READY)))
+                if (!disk.GetStatus().Equals(DefragStatus.READY))
                 {
                     CancelAnalyzeOrDefrag(disk);
                 }
