@@ -4,7 +4,6 @@ using System.Windows;
 using Alririo.CareCenter.ACCEvents;
 using Alririo.CareCenter.ACCUtilities;
 using Alririo.CareCenter.Diagnostic;
-using ACCPipes;
 
 namespace Alririo.CareCenter.ACCDiagnosticPlg
 {
@@ -269,21 +268,15 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             LogDebug.Log.d(LogPrefix + "CancelButton_Click");
-            if (_strDeviceType.Equals(DiagnosticManager.Instance.HDD_TYPE))
-            {
-                TransferData cmd = new TransferData();
-                cmd.Command = Commands.StopTestHardDrive;
-                PipeClient pipeClient = new PipeClient();
-                try
-                {
-                    pipeClient.SendMsg(PipeDef._ACCPipeName, cmd, 10 * 1000);
-                }
-                catch (Exception)
-                {
-                }
-                CgElementUpdate(TestResult.Cancelled, 0);
-            }
-            else if (_lHWList != null && _lHWList.Count > 0)
+            CancelTest();
+        }
+
+        /// <summary>
+        /// Stops this card's tests in the engine; the hard disk card stops its test in ACCStd instead.
+        /// </summary>
+        protected virtual void CancelTest()
+        {
+            if (_lHWList != null && _lHWList.Count > 0)
             {
                 DiagnosticManager.Instance.StopTest(_lHWList);
             }

@@ -111,29 +111,6 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                         tResultHDDToday = TestResult.Pass;
                                     }
                                 }
-
-                                if (tDevInfo.m_key == DiagDeviceInfo.Key.SerialNumber)
-                                {
-                                    dtHDDTime = _pDiagnosticManager.GetRecordTime(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value);
-                                    if (_pDiagnosticManager.GetRecordResult(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value) == TestResult.Failed)
-                                    {
-                                        LastTime = dtHDDTime;
-                                        tResultHDDToday = TestResult.Failed;
-                                        break;
-                                    }
-                                    else if (_pDiagnosticManager.GetRecordResult(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value) == TestResult.Warning)
-                                    {
-                                        LastTime = dtHDDTime;
-                                        tResultHDDToday = TestResult.Warning;
-                                        break;
-                                    }
-                                    else if (_pDiagnosticManager.GetRecordResult(_pDiagnosticManager.HDD_TYPE, tDevInfo.m_value) == TestResult.Pass)
-                                    {
-                                        if (dtHDDTime > LastTime)
-                                            LastTime = dtHDDTime;
-                                        tResultHDDToday = TestResult.Pass;
-                                    }
-                                }
                             }
 
                             if (tResultHDDToday == TestResult.Failed || tResultHDDToday == TestResult.Warning)

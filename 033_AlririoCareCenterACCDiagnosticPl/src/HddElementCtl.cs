@@ -1017,6 +1017,24 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             CgElementFullUpdate_Harddrive(_WMIList, _iHWIndex, false, _lHWList);
         }
 
+        /// <summary>
+        /// The self-test runs in ACCStd, so the stop request goes there.
+        /// </summary>
+        protected override void CancelTest()
+        {
+            TransferData cmd = new TransferData();
+            cmd.Command = Commands.StopTestHardDrive;
+            PipeClient pipeClient = new PipeClient();
+            try
+            {
+                pipeClient.SendMsg(PipeDef._ACCPipeName, cmd, 10 * 1000);
+            }
+            catch (Exception)
+            {
+            }
+            CgElementUpdate(TestResult.Cancelled, 0);
+        }
+
         protected override void RunTest()
         {
             _pDiagnosticCgElement.TestProgressBarItemsControl.Visibility = Visibility.Visible;
