@@ -472,11 +472,24 @@ namespace Alririo.CareCenter.Diagnostic
                 return;
             }
 
+            ACCEvents.TestProgressEventArgs.TestStatus testStatus = ToAccStatus(e.m_TestStatus);
+
+            ACCEvents.TestProgressEventArgs arg = new ACCEvents.TestProgressEventArgs(e.m_DeviceType, e.m_DeviceTypeForMultiDevice, e.m_DeviceCaptionForUI, e.m_FunctionType, e.m_Percentage,
+                                                e.m_remainingSec, e.m_Title, e.m_Log, testStatus, e.m_isCancelledByUser);
+            TestProgressEvent(this, arg);
+
+        }
+
+        /// <summary>
+        /// The engine's item status as the ACC status; both controllers report through it.
+        /// </summary>
+        internal static ACCEvents.TestProgressEventArgs.TestStatus ToAccStatus(DiagnosticEvent.TestProgressEventArgs.TestStatus status)
+        {
             // None is the fallback, so an engine status with no case here is never reported as
             // a result.
             ACCEvents.TestProgressEventArgs.TestStatus testStatus = ACCEvents.TestProgressEventArgs.TestStatus.None;
 
-            switch (e.m_TestStatus)
+            switch (status)
             {
                 case DiagnosticEvent.TestProgressEventArgs.TestStatus.Pass:
                     testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Pass;
@@ -502,11 +515,7 @@ namespace Alririo.CareCenter.Diagnostic
                     testStatus = ACCEvents.TestProgressEventArgs.TestStatus.Testing;
                     break;
             }
-
-            ACCEvents.TestProgressEventArgs arg = new ACCEvents.TestProgressEventArgs(e.m_DeviceType, e.m_DeviceTypeForMultiDevice, e.m_DeviceCaptionForUI, e.m_FunctionType, e.m_Percentage,
-                                                e.m_remainingSec, e.m_Title, e.m_Log, testStatus, e.m_isCancelledByUser);
-            TestProgressEvent(this, arg);
-
+            return testStatus;
         }
 
         /// <summary>

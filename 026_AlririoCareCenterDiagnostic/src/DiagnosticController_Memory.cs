@@ -491,34 +491,7 @@ namespace Alririo.CareCenter.Diagnostic
             // When nobody subscribes, the event is dropped before any conversion is done.
             if (TestProgressEvent == null)
             { return; }
-            ACCEvents.TestProgressEventArgs.TestStatus teststatus = new ACCEvents.TestProgressEventArgs.TestStatus();
-            // Any status not in the list leaves the default value of the ACC status enum (None).
-            switch (e.m_TestStatus)
-            {
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Cancelled:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Cancelled;
-                    break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Failed:
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Error:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Failed;
-                    break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Pass:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Pass;
-                    break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Testing;
-                    break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Timeout:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Timeout;
-                    break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.Warning:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.Warning;
-                    break;
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.NotSupported:
-                case DiagnosticEvent.TestProgressEventArgs.TestStatus.NoDevice:
-                    teststatus = ACCEvents.TestProgressEventArgs.TestStatus.NotSupported;
-                    break;
-            }
+            ACCEvents.TestProgressEventArgs.TestStatus teststatus = DiagnosticController.ToAccStatus(e.m_TestStatus);
 
             ACCEvents.TestProgressEventArgs arg = new ACCEvents.TestProgressEventArgs(
                                                         e.m_DeviceType,
