@@ -231,7 +231,8 @@ namespace Alririo.CareCenter.LiveUpdate
         private void Worker(Object obj)
         {
             LogDebug.Log.t("LiveUpdater.LiveUpdateManager::Worker()");
-            bool bReported = false;
+            // Reported once, in finally; null when the operator cancelled.
+            CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode? result = CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS;
             try
             {
                 this._checkMutex.WaitOne();
@@ -252,7 +253,7 @@ namespace Alririo.CareCenter.LiveUpdate
                 if (this._fpJob.IsCancel.IsSet || this._apJob.IsCancel.IsSet)
                 {
                     this._checkMutex.ReleaseMutex();
-                    bReported = true;
+                    result = null;
                     return;
                 }
                 lock (this._updates)
@@ -269,29 +270,24 @@ namespace Alririo.CareCenter.LiveUpdate
                 if (this._fpJob.ManifestFailed || this._apJob.ManifestFailed)
                 {
                     UpdaterEnvironment.IsLastCheckStatusGood = false;
-                    if (this._checkUpdatesCompleted != null)
-                    {
-                        this._checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR, this.Updates));
-                    }
-                    bReported = true;
+                    result = CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR;
                 }
             }
             catch (System.Exception e)
             {
                 LogDebug.Log.d("LiveUpdater.LiveUpdateManager::Worker()", e);
-                if (this._checkUpdatesCompleted != null)
-                {
-                    this._checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR, this.Updates));
-                }
-                bReported = true;
+                result = CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR;
             }
             finally
             {
-                if (!bReported && this._checkUpdatesCompleted != null)
+                if (result != null && this._checkUpdatesCompleted != null)
                 {
-                    this._checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, this.Updates));
+                    this._checkUpdatesCompleted(new CheckUpdatesCompletedEventArgs(result.Value, this.Updates));
                     ///Set the flag to indicate it will download fp manifest last time its version is good or not
-                    UpdaterEnvironment.IsLastCheckStatusGood = true;
+                    if (result == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS)
+                    {
+                        UpdaterEnvironment.IsLastCheckStatusGood = true;
+                    }
                 }
                 ///Recorde the last check times.
                 UpdaterEnvironment.LastUpdateTime = DateTime.Now;
