@@ -308,7 +308,7 @@ namespace MobileBroadbandDevice
 
             try
             {
-                signalForm = new SignalForm(m_Name);
+                signalForm = new SignalForm(m_Name, m_GUID);
                 DialogResult result = signalForm.ShowDialog();
                 Etime.m_EndTime = DateTime.Now;
                 if (result == DialogResult.Yes)

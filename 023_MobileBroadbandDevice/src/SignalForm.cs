@@ -1,5 +1,4 @@
 using System;
-using System.Net.NetworkInformation;
 using MbnApi;
 
 namespace MobileBroadbandDevice
@@ -11,28 +10,18 @@ namespace MobileBroadbandDevice
     public class SignalForm : WiFiDevice.SignalForm
     {
         private const uint MBN_RSSI_MAX = 31;
-        private readonly string m_Name;
+        private readonly string m_InterfaceID;
 
-        public SignalForm(string name) : base(name)
+        public SignalForm(string name, string interfaceID) : base(name)
         {
-            m_Name = name;
+            m_InterfaceID = interfaceID;
         }
 
         protected override uint GetSignalQuality()
         {
             IMbnInterfaceManager ifManager = new MbnInterfaceManager();
-            foreach (IMbnInterface mbnInterface in ifManager.GetInterfaces())
-            {
-                foreach (NetworkInterface card in NetworkInterface.GetAllNetworkInterfaces())
-                {
-                    if (card.Id == mbnInterface.InterfaceID && card.Description == m_Name)
-                    {
-                        uint strength = ((IMbnSignal)mbnInterface).GetSignalStrength();
-                        return strength > MBN_RSSI_MAX ? 0 : strength * 100 / MBN_RSSI_MAX;
-                    }
-                }
-            }
-            return 0;
+            uint strength = ((IMbnSignal)ifManager.GetInterface(m_InterfaceID)).GetSignalStrength();
+            return strength > MBN_RSSI_MAX ? 0 : strength * 100 / MBN_RSSI_MAX;
         }
     }
 }

@@ -13,14 +13,17 @@ namespace WiFiDevice
     public class SignalForm : Form
     {
         private readonly Guid m_InterfaceGuid;
+        private readonly WlanClient m_WlanClient;
+        private readonly Bitmap[] m_Images = { Properties.Resources.SignalStrength01, Properties.Resources.SignalStrength02, Properties.Resources.SignalStrength03, Properties.Resources.SignalStrength04, Properties.Resources.SignalStrength05, Properties.Resources.SignalStrength06 };
         private PictureBox m_SignalImage;
         private Label m_SignalLabel;
         private Timer m_Timer = new Timer { Interval = 1000 };
         private bool m_IsCancel = false;
 
-        public SignalForm(string name, Guid interfaceGuid) : this(name)
+        public SignalForm(string name, Guid interfaceGuid, WlanClient wlanClient) : this(name)
         {
             m_InterfaceGuid = interfaceGuid;
+            m_WlanClient = wlanClient;
         }
 
         protected SignalForm(string name)
@@ -58,7 +61,7 @@ namespace WiFiDevice
         /// </summary>
         protected virtual uint GetSignalQuality()
         {
-            foreach (WlanClient.WlanInterface wlanIface in new WlanClient().Interfaces)
+            foreach (WlanClient.WlanInterface wlanIface in m_WlanClient.Interfaces)
             {
                 if (wlanIface.InterfaceGuid == m_InterfaceGuid)
                     return wlanIface.CurrentConnection.wlanAssociationAttributes.wlanSignalQuality;
@@ -77,8 +80,7 @@ namespace WiFiDevice
             {
                 Log.e("[WiFiDevice/SignalForm] GetSignalQuality()", e);
             }
-            Bitmap[] images = { Properties.Resources.SignalStrength01, Properties.Resources.SignalStrength02, Properties.Resources.SignalStrength03, Properties.Resources.SignalStrength04, Properties.Resources.SignalStrength05, Properties.Resources.SignalStrength06 };
-            m_SignalImage.Image = images[Math.Min(quality * 6 / 100, 5u)];
+            m_SignalImage.Image = m_Images[Math.Min(quality * 6 / 100, 5u)];
             m_SignalLabel.Text = "Signal quality: " + quality + "%";
         }
 

@@ -382,7 +382,7 @@ namespace WiFiDevice
             {
                 // new Guid throws when m_GUID is empty or malformed, because the constructor could
                 // not read it. The catch below turns that into "Unknown Error".
-                signalForm = new SignalForm(m_Name, new Guid(m_GUID));
+                signalForm = new SignalForm(m_Name, new Guid(m_GUID), _WlanClient);
                 DialogResult dResult = signalForm.ShowDialog();
                 Etime.m_EndTime = DateTime.Now;
                 // The dialog maps Yes to pass, No to the user's fail and Cancel to skip. Other
