@@ -71,16 +71,6 @@ namespace AlririoCareCenter.Tests
             }
         }
 
-        private class TestManager : DeviceManager
-        {
-            public List<string> m_RunItems = new List<string>();
-
-            public override void RunDeviceTestItem(TestType testType, DeviceTestItem testItem, SelectDevice selectDevice)
-            {
-                m_RunItems.Add(testItem.m_OptionName);
-            }
-        }
-
         private static Dictionary<SystemInfoKey, string> SysInfo(string model, string os, string sn)
         {
             return new Dictionary<SystemInfoKey, string>
@@ -111,7 +101,7 @@ namespace AlririoCareCenter.Tests
         public void RunTestOnUnsupportedDeviceReportsNotSupportedAndSkipsTheItem()
         {
             LoadConfig();
-            TestManager manager = new TestManager { m_Type = "TestDev" };
+            FakeDiskManager manager = new FakeDiskManager { m_Type = "TestDev", m_ReportAtOnce = false };
             manager.m_DeviceList.Add(new TestDevice());
             List<TestProgressEventArgs> events = new List<TestProgressEventArgs>();
             manager.m_TestProgressEvent = (s, e) => events.Add(e);
@@ -126,11 +116,11 @@ namespace AlririoCareCenter.Tests
             Assert.Equal(100f, e1.m_Percentage);
             Assert.Equal("Not on this model", e1.m_Log);
             Assert.False(refused.m_SelectStatus);
-            Assert.Empty(manager.m_RunItems);
+            Assert.Empty(manager.m_Ran);
 
             manager.m_dBasicSysInfo = SysInfo("ModelA", "10", "S1");
             manager.RunTest(TestType.QuickScan, new DeviceTestItem("CheckedItem", DeviceManager.FUNCTION_TEST, true), selectDevice);
-            Assert.Equal(new[] { "CheckedItem" }, manager.m_RunItems);
+            Assert.Equal(new[] { "CheckedItem" }, manager.m_Ran);
         }
 
         [Fact]

@@ -77,9 +77,9 @@ namespace AlririoCareCenter.Tests
             return s_Controller;
         }
 
-        private static T EngineOf<T>(DiagnosticController controller)
+        private static T EngineOf<T>(object controller)
         {
-            return (T)typeof(DiagnosticController).GetField("_pDeviceDiagnoser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+            return (T)controller.GetType().GetField("_pDeviceDiagnoser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
         }
 
         private static DeviceTestItem Item(string name, bool scriptParallel)
@@ -235,9 +235,8 @@ namespace AlririoCareCenter.Tests
         {
             DiagnosticController_Memory controller = new DiagnosticController_Memory();
             GC.SuppressFinalize(controller);
-            object engine = typeof(DiagnosticController_Memory).GetField("_pDeviceDiagnoser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
 
-            Assert.IsType<DeviceDiagnoserHandler>(engine);
+            Assert.IsType<DeviceDiagnoserHandler>(EngineOf<DeviceDiagnoserHandler_Memory>(controller));
         }
 
         [Fact]

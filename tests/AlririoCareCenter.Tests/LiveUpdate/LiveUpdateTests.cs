@@ -13,7 +13,6 @@ namespace AlririoCareCenter.Tests
     /// <summary>
     /// Live update client (029) against the stand-in update server on 127.0.0.1.
     /// </summary>
-    [Collection("LiveUpdate")]
     public class LiveUpdateTests : IDisposable
     {
         private const string InstallFile = @"Application\Fixpack\FP0000000000000001\FpSetup.exe";
@@ -25,8 +24,6 @@ namespace AlririoCareCenter.Tests
         {
             m_dataPath = Path.Combine(Path.GetTempPath(), "alu_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(m_dataPath);
-            // The client's jobs block pool threads while they wait on each other; Mono adds pool threads slowly.
-            ThreadPool.SetMinThreads(32, 32);
             m_server = new LiveUpdateServer.LiveUpdateServer();
             m_server.Start();
             m_server.WritePublicKey(Path.Combine(m_dataPath, "PublicKey.xml"));

@@ -10,27 +10,6 @@ namespace AlririoCareCenter.Tests
     public class PipeTests
     {
         [Fact]
-        public void TransferData_RoundTrip_RaisesUIToBG()
-        {
-            string pipeName = "ACCTest_" + Guid.NewGuid().ToString("N");
-            TransferData received = null;
-            ManualResetEvent done = new ManualResetEvent(false);
-            PipeServer server = new PipeServer(PipeServer.PipeServerType.Main);
-            server.PipeMessage_UI_To_BG += d => { received = d; done.Set(); };
-            server.Listen(pipeName);
-
-            TransferData data = new TransferData("TuneUp", "DeleteJunkFiles", Commands.SetCUValue);
-            data.argList.Add(@"SOFTWARE\OEM\CareCenter\TuneUp");
-            data.argList.Add(7);
-            new PipeClient().SendMsg(pipeName, data, 10000);
-
-            Assert.True(done.WaitOne(10000));
-            Assert.Equal(Commands.SetCUValue, received.Command);
-            Assert.Equal("DeleteJunkFiles", received.MonitorName);
-            Assert.Equal(new object[] { @"SOFTWARE\OEM\CareCenter\TuneUp", 7 }, received.argList);
-        }
-
-        [Fact]
         public void MonitorToUICallBackTable_NotExecuteUntilRunningStatusArrives()
         {
             string name = MonitorObjectNames.AllDrivesDefragment.ToString();

@@ -7,13 +7,7 @@ using Xunit;
 
 namespace AlririoCareCenter.Tests
 {
-    // CleanTempFolder reads LocalApplicationData, which Mono takes from XDG_DATA_HOME: run alone while it is redirected.
-    [CollectionDefinition("TuneUpLocalAppData", DisableParallelization = true)]
-    public class TuneUpLocalAppDataCollection
-    {
-    }
-
-    [Collection("TuneUpLocalAppData")]
+    // CleanTempFolder reads LocalApplicationData, which Mono takes from XDG_DATA_HOME (the tests run one after another).
     public class TuneUpCleanTests
     {
         private static readonly FieldInfo SMode = typeof(EnvironmentHelper).GetField("_Is_S_Mode", BindingFlags.NonPublic | BindingFlags.Instance);

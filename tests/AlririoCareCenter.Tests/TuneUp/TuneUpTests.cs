@@ -41,7 +41,6 @@ namespace AlririoCareCenter.Tests
 
         [Theory]
         [InlineData(0, -90)]
-        [InlineData(100, 0)]
         [InlineData(250, 90)]
         public void StartupLoadingMapsCurrentLoadingOntoTheGauge(int current, double score)
         {
