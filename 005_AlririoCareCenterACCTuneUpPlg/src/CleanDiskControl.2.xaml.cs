@@ -666,8 +666,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
         /// <summary>
         /// Scans the whole drive unless in S mode, then walks the desktop, downloads and library
-        /// folders when CheckIfRunning accepts them for this drive. In non-S mode those folders can
-        /// be walked a second time after the full drive pass.
+        /// folders when CheckIfRunning accepts them for this drive. It accepts only folders that the
+        /// drive pass filters out, such as those under the user-profile parent, so none is walked twice.
         /// </summary>
         private void ScanTargetDrive(string targetPath, ref long long_ScannedSize, ref long long_PrePercentage, long long_TotalSize, string pathDesktop, string pathDownload, List<string> l_LibraryList)
         {
@@ -1852,7 +1852,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 {
                     try
                     {
-                        m_threadScan.Abort();
+                        m_threadScan.Join(1000);
                     }
                     catch (Exception ex)
                     {
