@@ -2419,9 +2419,9 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 }
                 else
                 {
-                    i_SelectedItem = (sender as ComboBox).SelectedIndex;
+                    int i_SelectedFilter = (sender as ComboBox).SelectedIndex;
 
-                    ComboBoxItem selectItem = (ComboBoxItem)(sender as ComboBox).Items[i_SelectedItem];
+                    ComboBoxItem selectItem = (ComboBoxItem)(sender as ComboBox).Items[i_SelectedFilter];
 
                     try
                     {                    
