@@ -356,7 +356,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
       _lDiskTotalSpace = l_DiskTotalSpace;
       if (l_DiskFreeSpace != 0)
       {
-        _dDiskSpaceSizePercentage = Convert.ToDouble(_lDiskFreeSpace / _lDiskTotalSpace);
+        _dDiskSpaceSizePercentage = Convert.ToDouble(_lDiskFreeSpace) / _lDiskTotalSpace * 100;
       }
       else
       {
