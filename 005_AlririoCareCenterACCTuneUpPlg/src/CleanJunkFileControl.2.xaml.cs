@@ -153,7 +153,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             }
             CalJunkFileSize();
 
-            ApplyCleaningStyle(CleaningStatus.EnableAll, false);
+            if (m_threadCleaning == null && _pThreadBrowserChecking == null && _pThreadTempFileChecking == null && _pThreadRecycleChecking == null)
+                ApplyCleaningStyle(CleaningStatus.EnableAll, false);
         }
 
         /// <summary>
@@ -232,16 +233,16 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 ApplyCleaningStyle(CleaningStatus.DisableAll, false);
 
 
-                if ((sp_BrowserCache.Visibility == System.Windows.Visibility.Hidden) || (sp_TempFiles.Visibility == System.Windows.Visibility.Hidden) || (sp_RecycleBins.Visibility == System.Windows.Visibility.Hidden))
+                Dispatcher.Invoke(new Action(() =>
                 {
-                    Dispatcher.Invoke(new Action(() =>
+                    if ((sp_BrowserCache.Visibility == System.Windows.Visibility.Hidden) || (sp_TempFiles.Visibility == System.Windows.Visibility.Hidden) || (sp_RecycleBins.Visibility == System.Windows.Visibility.Hidden))
                     {
                         sp_TempFiles.Visibility = System.Windows.Visibility.Visible;
                         sp_BrowserCache.Visibility = System.Windows.Visibility.Visible;
                         sp_RecycleBins.Visibility = System.Windows.Visibility.Visible;
-                    })
-                    );
-                }
+                    }
+                })
+                );
 
                 ApplyCleaningStyle(CleaningStatus.EnableAll, false);
                 m_thdCleanJunkFileInitial = null;
