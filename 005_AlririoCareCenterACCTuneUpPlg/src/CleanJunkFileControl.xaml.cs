@@ -83,7 +83,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             }
             // Update runs on a thread-pool thread immediately and then every 5000 ms. It refreshes
-            // sizes and re-enables all controls each time.
+            // sizes and re-enables all controls each time no cleaning or size check is running.
             TimerCallback TimerDelegate = new TimerCallback(Update);
             _timeForDriveChange = new System.Threading.Timer(TimerDelegate);
             _timeForDriveChange.Change(0, 5000);
@@ -139,6 +139,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         /// </summary>
         void Update(object state)
         {
+            if (m_threadCleaning != null || _pThreadBrowserChecking != null || _pThreadTempFileChecking != null || _pThreadRecycleChecking != null)
+            {
+                return;
+            }
             if (!EnvironmentHelper._Instance.Get_IS_S_Mode_Result())
             {
                 NamePipeManagement.Instance.CalDirectorySize();
@@ -221,15 +225,15 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 // Controls are locked while the panels are being shown, then released again.
                 ApplyCleaningStyle(CleaningStatus.DisableAll);
 
-                if (sp_BrowserCache.Visibility == Visibility.Hidden || sp_TempFiles.Visibility == Visibility.Hidden || sp_RecycleBins.Visibility == Visibility.Hidden)
+                Dispatcher.Invoke(new Action(() =>
                 {
-                    Dispatcher.Invoke(new Action(() =>
+                    if (sp_BrowserCache.Visibility == Visibility.Hidden || sp_TempFiles.Visibility == Visibility.Hidden || sp_RecycleBins.Visibility == Visibility.Hidden)
                     {
                         sp_TempFiles.Visibility = Visibility.Visible;
                         sp_BrowserCache.Visibility = Visibility.Visible;
                         sp_RecycleBins.Visibility = Visibility.Visible;
-                    }));
-                }
+                    }
+                }));
 
                 ApplyCleaningStyle(CleaningStatus.EnableAll);
                 // no need to stop the thread, release the flag directly
