@@ -65,7 +65,11 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             DiskEventArrivedEventArgs args = new DiskEventArrivedEventArgs(_qDisk,e);
             // "e" will be discarded after a while, this is the reason why we use _qDisk instead of e.NewEvent.Properties["Data"]
-            DiskEventArrived(this, args);
+            EventHandler<DiskEventArrivedEventArgs> handler = DiskEventArrived;
+            if (handler != null)
+            {
+                handler(this, args);
+            }
         }
     }
 }
