@@ -61,9 +61,11 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         private void watcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
             DiskEventArrivedEventArgs diskArgs = new DiskEventArrivedEventArgs(_qDisk, e);
-            // Raised without a null check, on a WMI thread rather than the UI thread. A subscriber
-            // must be attached before the first change arrives.
-            DiskEventArrived(this, diskArgs);
+            // Raised on a WMI thread rather than the UI thread. Changes that arrive before a
+            // subscriber is attached are dropped.
+            EventHandler<DiskEventArrivedEventArgs> handler = DiskEventArrived;
+            if (handler != null)
+                handler(this, diskArgs);
         }
 
         public event EventHandler<DiskEventArrivedEventArgs> DiskEventArrived;
