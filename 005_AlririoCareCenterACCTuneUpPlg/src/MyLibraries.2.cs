@@ -75,7 +75,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 
                 if (!myDocPath.Equals(String.Empty))
                 {
-                    _lstrMusicPath.Add(myDocPath);
+                    _lstrDocumentPath.Add(myDocPath);
                 }
             }
             catch (Exception ex)
@@ -107,7 +107,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                 if (!myPicPath.Equals(String.Empty))
                 {
-                    _lstrMusicPath.Add(myPicPath);
+                    _lstrPicturesPath.Add(myPicPath);
                 }
             }
             catch (Exception ex)
@@ -123,7 +123,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                 if (!myVideoPath.Equals(String.Empty))
                 {
-                    _lstrMusicPath.Add(myVideoPath);
+                    _lstrVideosPath.Add(myVideoPath);
                 }
             }
             catch (Exception ex)
