@@ -70,6 +70,12 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         private static RegistryUtils.RegistryMonitor reg_MonitorHKLMRun = null;
         private static RegistryUtils.RegistryMonitor reg_MonitorHKLMWow6432Run = null;
 
+        private FileSystemWatcher _allProfileWatcher = null;
+        private FileSystemWatcher _currProfileWatcher = null;
+        private EventHandler _regHKCURunHandler = null;
+        private EventHandler _regHKLMRunHandler = null;
+        private EventHandler _regHKLMWow6432RunHandler = null;
+
         #endregion
 
         [DllImport("kernel32", SetLastError = true, CharSet = CharSet.Unicode)]
@@ -175,6 +181,12 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     m_threadPerf = null;
                 }
 
+                if (_allProfileWatcher != null) { _allProfileWatcher.Dispose(); _allProfileWatcher = null; }
+                if (_currProfileWatcher != null) { _currProfileWatcher.Dispose(); _currProfileWatcher = null; }
+                if (reg_MonitorHKCURun != null && _regHKCURunHandler != null) reg_MonitorHKCURun.RegChanged -= _regHKCURunHandler;
+                if (reg_MonitorHKLMRun != null && _regHKLMRunHandler != null) reg_MonitorHKLMRun.RegChanged -= _regHKLMRunHandler;
+                if (reg_MonitorHKLMWow6432Run != null && _regHKLMWow6432RunHandler != null) reg_MonitorHKLMWow6432Run.RegChanged -= _regHKLMWow6432RunHandler;
+
                 // The collection is cleared and set to null only when it holds items. An empty
                 // collection is kept.
                 if ((m_pStartupAPPs != null) && (m_pStartupAPPs.Count() > 0))
@@ -251,7 +263,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             string strAllUsersStartup = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Microsoft\Windows\Start Menu\Programs\Startup");
             // Both the all-users and the per-user startup folders are watched. Change, create and
             // delete events go to FSW_Changed, and renames go to FSW_Renamed.
-            FileSystemWatcher allProfile = new FileSystemWatcher()
+            FileSystemWatcher allProfile = _allProfileWatcher = new FileSystemWatcher()
             {
                 Path = strAllUsersStartup,
                 EnableRaisingEvents = true,
@@ -262,7 +274,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             allProfile.Renamed += new RenamedEventHandler((s, file_Event) => FSW_Renamed(s, file_Event, ref m_pStartupAPPs));
 
             string strLocalAppDataStartup = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Windows\Start Menu\Programs\Startup");
-            FileSystemWatcher currProfile = new FileSystemWatcher()
+            FileSystemWatcher currProfile = _currProfileWatcher = new FileSystemWatcher()
             {
                 Path = strLocalAppDataStartup,
                 EnableRaisingEvents = true,
@@ -289,8 +301,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
             }
 
-            reg_MonitorHKCURun.RegChanged -= new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKCURun));
-            reg_MonitorHKCURun.RegChanged += new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKCURun));
+            if (_regHKCURunHandler == null)
+                _regHKCURunHandler = new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKCURun));
+            reg_MonitorHKCURun.RegChanged -= _regHKCURunHandler;
+            reg_MonitorHKCURun.RegChanged += _regHKCURunHandler;
             reg_MonitorHKCURun.Start();
 
 
@@ -299,8 +313,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 reg_MonitorHKLMRun = new RegistryUtils.RegistryMonitor(RegistryHive.LocalMachine, "Software\\Microsoft\\Windows\\CurrentVersion\\Run");
 
             }
-            reg_MonitorHKLMRun.RegChanged -= new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMRun));
-            reg_MonitorHKLMRun.RegChanged += new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMRun));
+            if (_regHKLMRunHandler == null)
+                _regHKLMRunHandler = new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMRun));
+            reg_MonitorHKLMRun.RegChanged -= _regHKLMRunHandler;
+            reg_MonitorHKLMRun.RegChanged += _regHKLMRunHandler;
             reg_MonitorHKLMRun.Start();
 
             // The Wow6432Node Run key is only watched on a 64-bit OS, where 32-bit programs
@@ -312,8 +328,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     reg_MonitorHKLMWow6432Run = new RegistryUtils.RegistryMonitor(RegistryHive.LocalMachine, "Software\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run");
 
                 }
-                reg_MonitorHKLMWow6432Run.RegChanged -= new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMWow6432Run));
-                reg_MonitorHKLMWow6432Run.RegChanged += new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMWow6432Run));
+                if (_regHKLMWow6432RunHandler == null)
+                    _regHKLMWow6432RunHandler = new EventHandler((s, event_e) => OnRegChanged(s, event_e, ref m_pStartupAPPs, StartupType.Reg_HKLMWow6432Run));
+                reg_MonitorHKLMWow6432Run.RegChanged -= _regHKLMWow6432RunHandler;
+                reg_MonitorHKLMWow6432Run.RegChanged += _regHKLMWow6432RunHandler;
                 reg_MonitorHKLMWow6432Run.Start();
 
             }
@@ -409,6 +427,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         public void OnRegChanged(Object sender, EventArgs e, ref ObservableCollection<StartupPerfData> startupAPPs, StartupType startupType)
         {
             StartupPerfData workingData = _pWorkingStartupPerfData;
+            if (m_pStartupAPPs == null) return;
             // Handlers for the registry and the startup folder all lock the same collection
             // object. Events arriving together are handled one at a time, each marshalling its
             // edits to the UI thread inside the lock.
