@@ -252,7 +252,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             get
             {
 
-                return _FileDescription;
+                return _strProductName;
             }
             set
             {
