@@ -73,7 +73,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                         return false;
                     }
                 }
-                xmlWriteTo += strFull.Substring(stPointer, endPointer - stPointer + 1 + 2);
+                xmlWriteTo += strFull.Substring(stPointer, endPointer - stPointer + 2);
 
                 //Second element
                 stPointer = strFull.IndexOf("<StartupData", endPointer + 2);
@@ -87,9 +87,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     }
 
                 }
-                // The copied length reaches one character past the first '>', so the root start
-                // tag is taken together with the character that follows it.
-                xmlWriteTo += strFull.Substring(stPointer, endPointer - stPointer + 1 + 1);
+                // The copied length ends at the first '>', so only the root start tag is taken.
+                xmlWriteTo += strFull.Substring(stPointer, endPointer - stPointer + 1);
 
                 //Next to parse process element
                 stPointer = strFull.IndexOf("<Process");
@@ -108,7 +107,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                         return false;
                     }
                     // Each slice runs from "<Process" through the 10 characters of "</Process>".
-                    string strProcess = ProcessSubParse(strFull.Substring(stPointer, endPointer - stPointer + 1 + 10)); //1 + 10 for '/Process>'
+                    string strProcess = ProcessSubParse(strFull.Substring(stPointer, endPointer - stPointer + 10)); //10 for '</Process>'
                     xmlWriteTo += strProcess;
                     stPointer = strFull.IndexOf("<Process", endPointer);
                 }
@@ -176,9 +175,9 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                         return string.Empty;
                     }
 
-                    // The slice goes one character past '>', so it ends with the '<' that starts
-                    // the first child element.
-                    string strElementText = str_ProcessText.Substring(stPointer, endPointer - stPointer + 1 + 1); //1 + 1: '<'
+                    // The slice ends at '>', so the '<' that starts the first child element is
+                    // left for the node parse.
+                    string strElementText = str_ProcessText.Substring(stPointer, endPointer - stPointer + 1); //1: '>'
                     string strAtrrText = ProcessAttributeSubParse(strElementText);
                     strFull += strAtrrText;
 
