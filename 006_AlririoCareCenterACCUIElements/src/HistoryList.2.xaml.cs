@@ -119,7 +119,11 @@ namespace Alririo.CareCenter.ACCUIElements
           ++tag;
         }
         if (tag != 1)
+        {
+          this.nonNotify.Visibility = Visibility.Collapsed;
+          this.History_scroll.Visibility = Visibility.Visible;
           return;
+        }
         this.nonNotify.Visibility = Visibility.Visible;
         this.History_scroll.Visibility = Visibility.Collapsed;
       }), new object[0]);
