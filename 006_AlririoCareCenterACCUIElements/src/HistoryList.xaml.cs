@@ -294,7 +294,7 @@ namespace Alririo.CareCenter.ACCUIElements
         }
         /// <summary>
         /// Same as getNode, but loads through a read-only stream that is closed before returning.
-        /// The failure path still writes the empty skeleton to disk.
+        /// The failure path writes the empty skeleton to disk only when no file exists.
         /// </summary>
         private XmlNode getNode_readonly(ref XmlDocument _doc)
         {
@@ -331,7 +331,10 @@ namespace Alririo.CareCenter.ACCUIElements
                 XmlElement History = _doc.CreateElement("History");
                 root.AppendChild(History);
 
-                _doc.Save(fileName);
+                if (!File.Exists(fileName))
+                {
+                    _doc.Save(fileName);
+                }
             }
 
             return _doc.SelectSingleNode("/Notification/History");
