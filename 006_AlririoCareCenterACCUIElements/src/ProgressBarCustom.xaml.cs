@@ -9,10 +9,11 @@ namespace Alririo.CareCenter.ACCUIElements
     public partial class ProgressBarCustom : UserControl
     {
         /// <summary>
-        /// InitializeComponent is not called, so the XAML content is never loaded.
+        /// InitializeComponent is called, so the XAML content is loaded.
         /// </summary>
         public ProgressBarCustom()
         {
+            InitializeComponent();
         }
     }
 }
