@@ -24,8 +24,8 @@ namespace Alririo.CareCenter.ACCUIElements
     public partial class SwitchButton : UserControl
     {
         /// <summary>
-        /// Toggled is raised without a null check, so a subscriber must be attached before State
-        /// becomes On or Off. Only the On case catches the exception.
+        /// When State becomes Off, Toggled is raised only if a subscriber is attached.
+        /// Only the On case catches the exception.
         /// </summary>
         public event ToggleEventHandler Toggled;
         public event ToggleEventHandler ToggleEvent;
@@ -67,7 +67,7 @@ namespace Alririo.CareCenter.ACCUIElements
                     switch (pState)
                     {
                         case SwitchButtonState.Off:
-                            Toggled(this, new ToggleEventArgs(pState));
+                            if (Toggled != null) Toggled(this, new ToggleEventArgs(pState));
                             // Off is shown by shifting the knob image 20 px left; the panel's
                             // ClipToBounds hides the overflow.
                             move.Left = -20;
