@@ -149,7 +149,7 @@ namespace Alririo.CareCenter.ACCUIElements
 
         /// <summary>
         /// Can be called off the UI thread because the visual change is queued. Unlike
-        /// SelectTabByIndex, it sends no usage report and has no loading fallback.
+        /// SelectTabByIndex, it sends no usage report.
         /// </summary>
         public void SelectTab(TabPageStructure page)
         {
@@ -157,7 +157,14 @@ namespace Alririo.CareCenter.ACCUIElements
             {
                 int idx = page._index;
                 detailPage.Children.Clear();
-                detailPage.Children.Add(_tabMap[idx]._page);
+                if (_tabMap[idx]._page != null)
+                {
+                    detailPage.Children.Add(_tabMap[idx]._page);
+                }
+                else
+                {
+                    detailPage.Children.Add(new TabLoading());
+                }
                 _topBar.SetTab(idx);
 
                 if (page._hideFootBtn)
