@@ -340,9 +340,9 @@ namespace Alririo.CareCenter.ACCUIElements
             }
 
             setRightArrowStatus(ButtomSelectionMode.Press);
-            // Target is the full strip width; the scroll viewer clamps the visible offset, and the
-            // arrow disables once the right edge passes the total width.
-            _animationController.AnimationStart(_locationL, _tabBarTotalWidth, SetOffset);
+            // Target is the largest offset that still fills the viewport, and the arrow disables
+            // once the right edge reaches the total width.
+            _animationController.AnimationStart(_locationL, _tabBarTotalWidth - _tabBarDefaultWidth, SetOffset);
         }
 
         private void arrowR_MouseEnter(object sender, MouseEventArgs e)
