@@ -40,10 +40,8 @@ namespace Alririo.CareCenter.ACCUIElements
             _original = offsetOraginal;
             _desternation = offsetDesternation;
 
-            // Removing before adding keeps the callback from being registered twice across
-            // repeated starts.
-            _animationCallBack -= _event;
-            _animationCallBack += _event;
+            // Assigning replaces any callback registered by an earlier start.
+            _animationCallBack = _event;
 
             if (offsetOraginal > offsetDesternation)
                 _Timer.Tick += ShiftToRight;
