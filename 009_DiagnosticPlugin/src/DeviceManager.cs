@@ -167,8 +167,8 @@ namespace DiagnosticPlugin
         /// <returns></returns>
         public static ManagementObjectSearcher GetManagementSearcher(string Key, string selectValue = "*")
         {
-            // One static searcher is shared by all callers and each call overwrites its query, so
-            // the returned object reflects the latest call. For example Key "Win32_BaseBoard" with
+            // Each call records its query on the static searcher and returns its own searcher for
+            // that query. For example Key "Win32_BaseBoard" with
             // selectValue "Product" gives "select Product from Win32_BaseBoard".
             if (null == m_searcher)
             {
@@ -184,7 +184,7 @@ namespace DiagnosticPlugin
                     m_searcher.Query.QueryString = "select " + selectValue + " from " + Key;
                 }
             }
-            return m_searcher;
+            return new ManagementObjectSearcher("select " + selectValue + " from " + Key);
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace DiagnosticPlugin
                     m_searcher.Query.QueryString = strQuery;
                 }
             }
-            return m_searcher;
+            return new ManagementObjectSearcher(strQuery);
         }
 
         /// <summary>
