@@ -30,9 +30,8 @@ namespace DiagnosticPlugin {
         public PnPDevice(IntPtr mhDevIn, Win32Wrapper.SP_DEVINFO_DATA mDevInfoData) {
             this.DevInst = (int)mDevInfoData.DevInst;
             GetDeviceInterfaceProperties(mhDevIn, mDevInfoData);
-            // Children get this device's parent ID, not this device's own ID, so every descendant
-            // reports the same ParentDeviceID as the root device.
-            EnumChildDevices(this.DevInst, this._ParentDeviceID);
+            // Children get this device's own ID as their parent ID.
+            EnumChildDevices(this.DevInst, this._DeviceInstancePath);
 
         }
 
@@ -45,7 +44,7 @@ namespace DiagnosticPlugin {
             // Exact, case-sensitive match against the class name string.
             if (_DeviceClass == sDevClass) {
                 GetDeviceInterfaceProperties(mhDevIn, mDevInfoData);
-                EnumChildDevices(this.DevInst, this._ParentDeviceID);
+                EnumChildDevices(this.DevInst, this._DeviceInstancePath);
                 // Only ever set to true here, so the caller must pass in false to tell matches
                 // from misses.
                 bAdd = true;
@@ -61,7 +60,7 @@ namespace DiagnosticPlugin {
             }
 
             if (bFindChilds) {
-                EnumChildDevices(this.DevInst, this._ParentDeviceID);
+                EnumChildDevices(this.DevInst, this._DeviceInstancePath);
             }
         }
 
@@ -74,7 +73,7 @@ namespace DiagnosticPlugin {
             this.DevInst = pDevInst;
             this._ParentDeviceID = sParentID;
             CM_ReadDeviceProperties(pDevInst);
-            EnumChildDevices(this.DevInst, this._ParentDeviceID);
+            EnumChildDevices(this.DevInst, this._DeviceInstancePath);
         }
 
         public String DeviceName {
