@@ -70,7 +70,8 @@ namespace EthernetDevice
                     testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Testing));
                 }
                 // Counts successful replies from here on; -1 is reserved for cancel.
-                pingSuccess = 0;//success time
+                if (pingSuccess > -1)
+                    pingSuccess = 0;//success time
                 string pingAddress = string.Empty;
                 string LogMessage = string.Empty;
                 int maxTimesOfRetryGetPingAddressFromGWIP = 3;
@@ -218,13 +219,22 @@ namespace EthernetDevice
 
                     // FormClosed closes and nulls the wait handle, so the worker must not signal
                     // it after the form is gone.
-                    if (PingAwaitEvnet != null)
-                        PingAwaitEvnet.Set();
+                    AutoResetEvent awaitEvent = PingAwaitEvnet;
+                    if (awaitEvent != null)
+                    {
+                        try
+                        {
+                            awaitEvent.Set();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
+                    }
                 });
                 th.Start();
                 // Blocks until either the worker finishes or CancelProcess signals the same event.
                 PingAwaitEvnet.WaitOne();
-                return result;
+                return result == DialogResult.None ? DialogResult.Abort : result;
             }
             catch (Exception e)
             {

@@ -80,9 +80,12 @@ namespace MobileBroadbandDevice
                         this.testProgressEvent(this, new TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, TestProgressEventArgs.TestStatus.Testing));
                     }
                 }
-                // From here pingSuccess counts successful replies. This reset also clears a -1
-                // left by an earlier CancelProcess.
-                this.pingSuccess = 0;
+                // From here pingSuccess counts successful replies; a -1 from a CancelProcess
+                // that came before the test started is kept.
+                if (this.pingSuccess > -1)
+                {
+                    this.pingSuccess = 0;
+                }
                 string pingAddress = string.Empty;
                 string LogMessage = string.Empty;
                 int retryCount = 3;

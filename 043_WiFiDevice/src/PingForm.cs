@@ -73,7 +73,9 @@ namespace WiFiDevice
                 if (testProgressEvent != null && pingSuccess > -1)
                     testProgressEvent(this, new DiagnosticEvent.TestProgressEventArgs(sType, sCurrentDeviceName, sPING_TEST, 5, sPING_TEST, string.Empty, DiagnosticEvent.TestProgressEventArgs.TestStatus.Testing));
 
-                pingSuccess = 0;
+                // A -1 from a CancelProcess that came before the test started is kept.
+                if (pingSuccess > -1)
+                    pingSuccess = 0;
 
                 string pingAddress = string.Empty;
                 string LogMessage = string.Empty;
