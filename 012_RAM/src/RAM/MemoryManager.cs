@@ -260,11 +260,18 @@ namespace RAM
             }
 
             is_condiction = false;
-            // Count is read outside the lock here.
-            if (_Fuctiontest.Count > 0 && is_cancel_all == false)
+            // The next item is read under the lock.
+            DeviceTestItem dt = null;
+            lock (_Fuctiontest)
+            {
+                if (_Fuctiontest.Count > 0)
+                {
+                    dt = _Fuctiontest[0];
+                }
+            }
+            if (dt != null && is_cancel_all == false)
             {
 
-                DeviceTestItem dt = _Fuctiontest[0];
                 if (dt.m_OptionName == RAM_MEM_Test)
                 {
                     // A test still marked running will start the next item itself when it
@@ -287,8 +294,8 @@ namespace RAM
 
                     var para = new CPara(dt.m_CycleCount, m_Type, dt.m_OptionName);
 
-                    thr.Start(para);
                     m_CurrentDeviceList.Add(Temp_SelectDevice);
+                    thr.Start(para);
                     return;
                 }
                 else
@@ -310,8 +317,8 @@ namespace RAM
 
                     var para = new CPara(dt.m_CycleCount, m_Type, dt.m_OptionName);
 
-                    thr.Start(para);
                     m_CurrentDeviceList.Add(Temp_SelectDevice);
+                    thr.Start(para);
                     return;
                 }
             }
