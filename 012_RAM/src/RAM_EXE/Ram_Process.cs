@@ -134,7 +134,8 @@ namespace RAM_EXE
         /// </summary>
         public void Cancel_Process()
         {
-            p.Kill();
+            try { p.Kill(); }
+            catch (InvalidOperationException) { }
             if (m_TestProgressEvent != null)
             {
                 // update endTime
