@@ -254,7 +254,8 @@ namespace RamTest
                     }
 
                     // isSuccessAllocate is reset before the loop, so this runs on the first
-                    // successful pass; this break and the early returns are the loop's only exits.
+                    // successful pass; this break, the early returns and the error break below
+                    // are the loop's only exits.
                     if (isSuccessAllocate == false)
                     {
                         isSuccessAllocate = true;
@@ -309,6 +310,7 @@ namespace RamTest
                     LogDebug.Log.w("RAM->RAMMemTest.cs: DoTest() function ->Allocate Memory Fail!", e);
                     label2.Text = "Can't Get Memory" + e.ToString();
                     isPass = false;
+                    break;
                 }
             }
 
@@ -804,9 +806,9 @@ namespace RamTest
             // Set first so progress events raised from here on are suppressed and OnClosed reports
             // Cancelled.
             _Flag_IsCancelResult = true;
-            Free_Memory();
             // Stops the write, verify and pattern loops at their next check.
             IsBreakTest = true;
+            Free_Memory();
             Close();
         }
 
