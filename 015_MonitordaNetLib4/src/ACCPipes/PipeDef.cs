@@ -17,15 +17,17 @@ namespace ACCPipes {
         {
             try
             {
-                NamedPipeClientStream pipe = new NamedPipeClientStream(
+                using (NamedPipeClientStream pipe = new NamedPipeClientStream(
                     ".", PipeName,
                     PipeDirection.Out,
-                    PipeOptions.Asynchronous);
-                pipe.Connect(TimeOut);
-                byte[] rawdatas = PipeDef.SerializeExact(data);
-                pipe.BeginWrite(rawdatas, 0, rawdatas.Length, AsyncSend, pipe);
-                pipe.WaitForPipeDrain();
-                return true;
+                    PipeOptions.Asynchronous))
+                {
+                    pipe.Connect(TimeOut);
+                    byte[] rawdatas = PipeDef.SerializeExact(data);
+                    pipe.Write(rawdatas, 0, rawdatas.Length);
+                    pipe.WaitForPipeDrain();
+                    return true;
+                }
             }
             catch (TimeoutException)
             {
@@ -34,20 +36,6 @@ namespace ACCPipes {
             catch (Exception)
             {
                 return false;
-            }
-        }
-        void AsyncSend(IAsyncResult iar)
-        {
-            try
-            {
-                NamedPipeClientStream pipe = (NamedPipeClientStream)iar.AsyncState;
-                pipe.EndWrite(iar);
-                pipe.Flush();
-                pipe.Close();
-                pipe.Dispose();
-            }
-            catch (Exception)
-            {
             }
         }
         
