@@ -254,7 +254,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                 // ahead. For example, with the last update at 09:00 and a 24-hour interval,
                 // nothing runs until 09:00 the next day. After a failed check, it runs again at
                 // every start, whatever the interval.
-                dtTime = UpdaterEnvironment.LastUpdateTime.Add(UpdaterEnvironment.UpdateTimeInterval);
+                dtTime = (UpdaterEnvironment.UpdateTimeInterval == TimeSpan.MaxValue) ? DateTime.MaxValue : UpdaterEnvironment.LastUpdateTime.Add(UpdaterEnvironment.UpdateTimeInterval);
 
                 if ((UpdaterEnvironment.IsLastCheckStatusGood && (dtTime > DateTime.Now)) ||
                     (UpdaterEnvironment.UpdateTimeInterval == TimeSpan.MaxValue))
@@ -367,7 +367,7 @@ namespace Alririo.CareCenter.LiveUpdateChecker
                                 this.Close();
                             }
                         }
-                        else if (e.GetErrorCode() == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR)
+                        else
                         {
                             Log.w("LiveUpdateChecker.MainWindow::CheckUpdatesCompletedCallback(): Unknown error.");
                             this.Close();
