@@ -38,9 +38,9 @@ namespace MobileBroadbandDevice
         public void OnConnectComplete(IMbnConnection newConnection, uint requestID, int status)
         {
             Log.d("[MobileBroadbandDevice] IMbnConnectionEvents() OnConnectComplete: " + newConnection.InterfaceID);
-            // Only a connect that completes while waiting for a reconnect counts; connects at
-            // other times are ignored.
-            if (ReconnectTimer.Enabled)
+            // Only a connect that completes successfully while waiting for a reconnect counts;
+            // other connects are ignored.
+            if (ReconnectTimer.Enabled && status == 0)
             {
                 this.ReConnected = true;
                 ReconnectTimer.Stop();
