@@ -254,9 +254,16 @@ namespace MobileBroadbandDevice
                     }
                     // FormClosed closes this event and sets the field to null, so it is checked
                     // before Set.
-                    if (this.PingAwaitEvnet != null)
+                    AutoResetEvent awaitEvent = this.PingAwaitEvnet;
+                    if (awaitEvent != null)
                     {
-                        this.PingAwaitEvnet.Set();
+                        try
+                        {
+                            awaitEvent.Set();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
                     }
                 });
 
@@ -265,7 +272,7 @@ namespace MobileBroadbandDevice
                 // the event.
                 this.PingAwaitEvnet.WaitOne();
 
-                return result;
+                return result == DialogResult.None ? DialogResult.Abort : result;
             }
 
             catch (Exception ex)
