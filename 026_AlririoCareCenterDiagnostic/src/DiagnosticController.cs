@@ -267,13 +267,14 @@ namespace Alririo.CareCenter.Diagnostic
             LogDebug.Log.t("[DiagnosticController] CancelAllTest(): Create a thread to run the CancelAllTest function of DeviceDianoser");
             // The cancel runs on a pool thread; exceptions are only logged, so the caller gets no
             // sign of failure.
+            DeviceDiagnoserHandler pDeviceDiagnoser = _pDeviceDiagnoser;
             ThreadPool.QueueUserWorkItem(stateInfo =>
             {
                 try
                 {
-                    if (_pDeviceDiagnoser != null)
+                    if (pDeviceDiagnoser != null)
                     {
-                        _pDeviceDiagnoser.CancelAllTest();
+                        pDeviceDiagnoser.CancelAllTest();
                     }
                 }
                 catch (Exception ex)
