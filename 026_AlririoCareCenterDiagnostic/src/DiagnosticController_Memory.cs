@@ -98,8 +98,8 @@ namespace Alririo.CareCenter.Diagnostic
             if (_pDeviceDiagnoser != null)
             {
                 // Cancel is only queued here. The work item may still run after the handlers are
-                // removed and the field is set to null below, which is why it checks the field
-                // again.
+                // removed and the field is set to null below, which is why it uses a copy of the
+                // field taken before queuing.
                 DDiagnoserCancelAllTest();
 
                 // Removing a newly created delegate works because delegate equality compares
@@ -254,16 +254,17 @@ namespace Alririo.CareCenter.Diagnostic
             Log.t(COMPONENT + "CancelAllTest(): Create a thread to run the CancelAllTest function of DeviceDianoser");
             // The cancel is queued on the pool, so this method returns before any test has
             // stopped. Completion is reported through the progress events.
+            DeviceDiagnoserHandler_Memory oDiagnoser = _pDeviceDiagnoser;
             ThreadPool.QueueUserWorkItem((stateInfo) =>
                                             {
                                                 try
                                                 {
-                                                    // Read again inside the work item because Release
+                                                    // A copy taken before queuing is used because Release
                                                     // sets the field to null and can run between queuing
                                                     // and execution.
-                                                    if (_pDeviceDiagnoser != null)
+                                                    if (oDiagnoser != null)
                                                     {
-                                                        _pDeviceDiagnoser.CancelAllTest();
+                                                        oDiagnoser.CancelAllTest();
                                                     }
                                                 }
                                                 catch (Exception e)
@@ -363,9 +364,9 @@ namespace Alririo.CareCenter.Diagnostic
                         foreach (ADCommonType.GroupTestItem oGroupItem in lSrcGroupItem)
                         {
                             // Walks adjacent pairs so index i + 1 is always in range. After
-                            // RemoveAt the list shrinks and the loop advances, so with three RAM
-                            // entries in a row only every other one is removed: [RAM, RAM, RAM]
-                            // leaves [RAM, RAM] when the loop ends.
+                            // RemoveAt the list shrinks and the index is stepped back, so the
+                            // entry that moved into i + 1 is checked too: [RAM, RAM, RAM]
+                            // leaves [RAM] when the loop ends.
                             for (int i = 0; i + 1 < oGroupItem.m_SelectDeviceList.Count; i++)
                             {
                                 // The test compares entry 0 with entry i + 1, not entry i. A RAM
@@ -374,6 +375,7 @@ namespace Alririo.CareCenter.Diagnostic
                                 if (oGroupItem.m_SelectDeviceList[0].m_DeviceType == "RAM" && oGroupItem.m_SelectDeviceList[i + 1].m_DeviceType == "RAM")
                                 {
                                     oGroupItem.m_SelectDeviceList.RemoveAt(i + 1);
+                                    i--;
                                 }
                             }
                         }
