@@ -130,16 +130,16 @@ namespace Alririo.CareCenter.LiveUpdate
                 return -1;
             }
 
-            _downloadJob = new DownloadFileArgs(url, localpath);
+            DownloadFileArgs downloadJob = new DownloadFileArgs(url, localpath);
 
             lock (_myDownloadList)
             {
-                _myDownloadList.Add(_downloadJob);
+                _myDownloadList.Add(downloadJob);
             }
 
             try
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(this.Worker));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(this.Worker), downloadJob);
             }
             catch (NotSupportedException nsEx)
             {
@@ -149,7 +149,7 @@ namespace Alririo.CareCenter.LiveUpdate
                 try
                 {
                     Thread worker = new Thread(new ParameterizedThreadStart(this.Worker));
-                    worker.Start();
+                    worker.Start(downloadJob);
                 }
                 catch (Exception ex)
                 {
@@ -171,6 +171,8 @@ namespace Alririo.CareCenter.LiveUpdate
             LogDebug.Log.t("LiveUpdater.DownloadManager::Worker()");
 
             _mutex.WaitOne();
+
+            _downloadJob = (DownloadFileArgs)obj;
 
             LogDebug.Log.d("LiveUpdater.DownloadManager::Worker(): Download Started. (" + _downloadJob.localpath + ")");
 
@@ -205,6 +207,7 @@ namespace Alririo.CareCenter.LiveUpdate
             _strTempFolder = UpdaterEnvironment.LocalDownloadDirPath + "\\BITS_tmp";
             _strBITSTempFolder = _strTempFolder + "\\" + szJobName;
             _strFpEXLocalFilePath = localpath + "\\fpex.xml";
+            _strLocalFolder = localpath + "\\";
 
             try
             {
@@ -282,6 +285,13 @@ namespace Alririo.CareCenter.LiveUpdate
                     catch (Exception ex)
                     {
                         LogDebug.Log.d("LiveUpdater.DownloadManager::DownloadFile()", ex);
+                        if (null != job)
+                        {
+                            job.Cancel();
+                        }
+
+                        CallError();
+                        return -1;
                     }
                 }
             }
