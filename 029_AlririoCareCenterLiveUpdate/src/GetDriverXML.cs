@@ -499,6 +499,7 @@ else
             else if (Response.Headers["ALURC"] == "1")
             {
                 // ALURC: 1 -> Read result from local file.
+                stream.Close();
 
                 string _strPath = szLocalXmlInfoPath;
                 if (!File.Exists(_strPath))
@@ -576,6 +577,12 @@ else
                 //XML document root element is: "ACC-ALU-Response".
                 XmlElement mRoot = ViewItemInfoDoc.DocumentElement;
                 XmlNode mNode = mRoot.SelectSingleNode("Application");
+                if (mNode == null)
+                {
+                    LogDebug.Log.d("LiveUpdater.GetDriverXML::RespCallback(): Application node not found.");
+                    g(new GetAndParseXMLEventArgs(-1, null));
+                    return;
+                }
 
                 Updates result = new Updates(null);
                 ParseXML(ref result, ref mNode);
@@ -701,6 +708,7 @@ else
             for (int i = 0; i < oNode_Items.ChildNodes.Count; i++)
             {
                 XmlNode oNode_Item = oNode_Items.ChildNodes[i];
+                if (oNode_Item.NodeType != XmlNodeType.Element) continue;
 
             // UpdateItem define.
             string ObjID = String.Empty;
