@@ -406,7 +406,7 @@ namespace Alririo.CareCenter.LiveUpdate
                 // An unreadable report is still posted, with the literal body "no file".
                 fileStr = "no file";
             }
-            ASCIIEncoding ascenc = new ASCIIEncoding();
+            UTF8Encoding ascenc = new UTF8Encoding(false);
 
             byte[] postdatabytes = ascenc.GetBytes(fileStr);
 
