@@ -29,8 +29,9 @@ namespace Alririo.CareCenter.ACCNotifyShow
         public void show(NotifyPopup _Noti, NotifyIcon nIcon, string ballonTitle, string ballonDescrip, Icon tt)
         {
             Notify = _Noti;
-            // Handlers are added on every call and never removed, so after n calls on the same
-            // icon each click or close reaches the popup n times.
+            // Handlers are removed before being added, so each icon holds at most one of each.
+            nIcon.BalloonTipClosed -= new EventHandler(ballon_Close);
+            nIcon.BalloonTipClicked -= new EventHandler(ballon_Click);
             nIcon.BalloonTipClosed += new EventHandler(ballon_Close);
             nIcon.BalloonTipClicked += new EventHandler(ballon_Click);
             nIcon.ShowBalloonTip(4000, ballonTitle, ballonDescrip, convert_(tt));
