@@ -295,6 +295,7 @@ namespace PreloadHWTool
                     if (string.Compare(m_SCLInfo[rowIndex][0], "Driver", true) == 0)
                     {
                         driverName = rowIndex;
+                        Count = m_SCLInfo.Count;
                         for (int add = rowIndex; add < m_SCLInfo.Count; add++)
                         {
                             if (String.IsNullOrEmpty(m_SCLInfo[add][0]) || string.Compare(m_SCLInfo[add][0], "HotFix", true) == 0)
@@ -309,8 +310,7 @@ namespace PreloadHWTool
 
                 }
 
-                // Both markers must be non-zero, so a "Driver" header in row 0, or a driver block
-                // that runs to the end of the sheet with no blank or "HotFix" row, adds no drivers
+                // Both markers must be non-zero, so a "Driver" header in row 0 adds no drivers
                 // and moves on to the next file.
                 if (driverName != 0 && Count != 0)
                 {
@@ -370,6 +370,7 @@ namespace PreloadHWTool
                     if (string.Compare(m_SCLInfo[rowIndex][0], "Driver", true) == 0)
                     {
                         driverName = rowIndex;
+                        Count = m_SCLInfo.Count;
                         for (int add = rowIndex; add < m_SCLInfo.Count; add++)
                         {
                             if (String.IsNullOrEmpty(m_SCLInfo[add][0]) || string.Compare(m_SCLInfo[add][0], "HotFix", true) == 0)
