@@ -795,8 +795,8 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                     strTime = "NULL";
                 }
 
-                // After TryParse succeeds, the string is parsed again with en-US rules, so the
-                // value can differ from the one TryParse read under the current culture. When
+                // After TryParse succeeds, the string is parsed again under the current culture
+                // and read as local time. When
                 // TryParse fails, any value other than "NULL" is retried with en-US rules, and
                 // that retry throws if it fails too.
                 if (!DateTime.TryParse(strTime,out dtResult))
@@ -815,7 +815,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 }
                 else
                 {
-                    IFormatProvider format = new CultureInfo("en-US", true);
+                    IFormatProvider format = CultureInfo.CurrentCulture;
                     dtResult = DateTime.Parse(strTime, format, DateTimeStyles.AssumeLocal);
                     dtResult = dtResult.ToLocalTime();
                 }
@@ -1102,7 +1102,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 }
                 else
                 {
-                    IFormatProvider format = new CultureInfo("en-US", true);
+                    IFormatProvider format = CultureInfo.CurrentCulture;
                     dtResult = DateTime.Parse(strResult, format, DateTimeStyles.AssumeLocal);
                     dtResult = dtResult.ToLocalTime();
                 }
@@ -1565,12 +1565,12 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                             }
                         }
 
-                        // This ratio divides the DesignCapacity value by the FullChargedCapacity
-                        // value, despite the names dNow and dFull. For example, a design value of
-                        // 40 and a full-charge value of 100 give 0.4, which is below 0.5. When
-                        // dFull stays 0, the division gives infinity or NaN, and neither compares
+                        // This ratio divides the FullChargedCapacity value by the DesignCapacity
+                        // value, despite the name dNow. For example, a full-charge value of
+                        // 40 and a design value of 100 give 0.4, which is below 0.5. When
+                        // dNow stays 0, the division gives infinity or NaN, and neither compares
                         // below 0.5, so the test passes.
-                        if ((dNow / dFull) < 0.5)
+                        if ((dFull / dNow) < 0.5)
                         {
                             // A low ratio with fewer than 1000 cycles is reported as WARNING. At
                             // 1000 cycles or more it is reported as FAILED.
