@@ -133,6 +133,8 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                                 NowNVMEDST = false;
                                
                                 this._bTesting = false;
+                                MonitorDataHelper md = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitoring);
+                                md.UpdateValue("HWMonitor_Smart", "isTesting", "False", MonitorEnums.RegistryValueType.toString);
                                 string strInstr = (string)Application.Current.FindResource("Warning");
                                 string strText = (string)Application.Current.FindResource("MUI_Warning_ExecuteDSTfailedbyinbox10minslimitation_message");
                                 DialogType_S.arg objArg = new DialogType_S.arg(strInstr, strText, (string)Application.Current.FindResource("MUI_OK"));
@@ -1141,7 +1143,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
             }
 
             // isTesting is set to True even when the command was not accepted. In this class only
-            // a 100 from the service sets it back to False.
+            // a -1 or 100 from the service sets it back to False.
             MonitorDataHelper md = new MonitorDataHelper(MonitorEnums.Plugins.HWMonitoring);
             md.UpdateValue("HWMonitor_Smart", "isTesting", "True", MonitorEnums.RegistryValueType.toString);
 
