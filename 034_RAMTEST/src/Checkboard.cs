@@ -558,8 +558,9 @@ namespace RAM_TEST
 
         public void Cancel_Process()
         {
-            Free_Memory();
+            _Flag_IsCancelResult = true;
             // Setting IsBreakTest makes the write and verify loops stop at their next byte check.
+            // DoTest frees the blocks once they have stopped.
             IsBreakTest = true;
             this.Close();
         }
