@@ -36,6 +36,7 @@ namespace RAM_TEST
         private bool IsBreakTest = false;
 
         unsafe private byte*[] handles;
+        private readonly object handlesLock = new object();
         private int Available_size;
         private int Allocate_size;
         private bool isSuccessAllocate;
@@ -462,9 +463,13 @@ namespace RAM_TEST
                 }
 
                 //memory release, conter = allocate_size
-                for (int m = 0; m < Available_size; ++m)
+                lock (handlesLock)
                 {
-                    Marshal.FreeHGlobal((IntPtr)handles[m]);
+                    for (int m = 0; m < Available_size; ++m)
+                    {
+                        Marshal.FreeHGlobal((IntPtr)handles[m]);
+                    }
+                    handles = null;
                 }
             }
             catch (Exception e)
@@ -541,9 +546,9 @@ namespace RAM_TEST
 
         public void Cancel_Process()
         {
-            Free_Memory();
             // Once IsBreakTest is set, the write and verify loops stop at the next byte.
             IsBreakTest = true;
+            Free_Memory();
             Close();
         }
 
@@ -554,9 +559,13 @@ namespace RAM_TEST
             try
             {
                 //memory release, conter = allocate_size
-                for (int m = 0; m < Available_size; ++m)
+                lock (handlesLock)
                 {
-                    Marshal.FreeHGlobal((IntPtr)handles[m]);
+                    for (int m = 0; m < Available_size; ++m)
+                    {
+                        Marshal.FreeHGlobal((IntPtr)handles[m]);
+                    }
+                    handles = null;
                 }
 
             }
