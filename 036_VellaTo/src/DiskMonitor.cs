@@ -107,7 +107,7 @@ namespace VellaTo
                 var temp = new Alririo.CareCenter.HDDType.MyDiskInfo();
                 // VolumeLabel and DriveFormat throw IOException on a drive that is not ready, so
                 // IsReady is checked first.
-                if (drive.IsReady && drive.DriveType != System.IO.DriveType.Removable && !CheckODD(drive.Name, cdrom))
+                if (drive.IsReady && drive.DriveType != System.IO.DriveType.Removable && !CheckODD(drive.Name.TrimEnd('\\'), cdrom))
                 {
                     // Remove(2) turns a root such as "C:\" into "C:", the form compared with
                     // _Partition. Drives with no matching device are kept; USB and network drives
