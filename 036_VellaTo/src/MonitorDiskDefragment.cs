@@ -83,6 +83,10 @@ namespace VellaTo
         /// Process object.
         /// </summary>
         System.Diagnostics.Process myProcess;
+        /// <summary>
+        /// 1 while a smart-tune defragmentation pass is in progress, so overlapping ticks skip it.
+        /// </summary>
+        private int _optimizing = 0;
 
 
         /// <summary>
@@ -282,7 +286,18 @@ namespace VellaTo
             // monitor still stops.
             if (IsSmartTuneMode())
             {
-                SmartTuneOnly();
+                if (Interlocked.CompareExchange(ref _optimizing, 1, 0) != 0)
+                {
+                    return;
+                }
+                try
+                {
+                    SmartTuneOnly();
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref _optimizing, 0);
+                }
             }
             else if (IsNotifyMode())
             {
