@@ -74,6 +74,11 @@ namespace DeviceDiagnoser
         private static Object HDDLockObject = new Object();
         private static Object TestItemLockObject = new Object();
         /// <summary>
+        /// Held by a worker from popping a queue entry until that entry has finished, so the two
+        /// workers never run entries at the same time.
+        /// </summary>
+        private static Object RunGroupLockObject = new Object();
+        /// <summary>
         /// Polled by the run loops between items. Once set, the loops stop starting new items. It
         /// is cleared again when RunScriptTest starts or when a worker pops the next queue entry.
         /// </summary>
@@ -675,9 +680,14 @@ namespace DeviceDiagnoser
 
                 // The host gets the item's own event before any all-done event for the run.
                 m_TestProgressEventHandler(this, e);
-                // This can be true between queue entries too, before the next worker fills the
-                // wait list.
-                if (IsTestAllDone())
+                // Entries still in the queue with a selected item keep the run from counting as all
+                // done. SelectTest also queues an empty sequential group, which never reports.
+                bool isQueueEmpty;
+                lock (QueueLockObject)
+                {
+                    isQueueEmpty = GroupQueue == null || !GroupQueue.Any(q => q.m_GroupList.Any(g => g.m_SelectDeviceList.Any(d => d.m_TestItemList.Any(t => t.m_SelectStatus))));
+                }
+                if (IsTestAllDone() && isQueueEmpty)
                 {
                     Log.d("[DeviceDiagnoser] TestProgressUpdate() Send All Done Event.");
                     if (m_TestAllDoneEventHandler != null) m_TestAllDoneEventHandler(this, new TestAllDoneEventArgs("All done"));
@@ -2707,10 +2717,12 @@ namespace DeviceDiagnoser
 
             while (KEY)
             {
+                bool runLockTaken = false;
                 try
                 {
                     // Blocks until SelectTest, the previous entry or ReleaseEvent sets the event.
                     m_RunAutoWait.WaitOne();
+                    Monitor.Enter(RunGroupLockObject, ref runLockTaken);
 
                     // Pop data from queue
                     lock (QueueLockObject)
@@ -2866,6 +2878,10 @@ namespace DeviceDiagnoser
                 {
                     Log.e("[DeviceDiagnoser] RunParallelGroupTestItem()", ex);
                 }
+                finally
+                {
+                    if (runLockTaken) Monitor.Exit(RunGroupLockObject);
+                }
             }
         }
 
@@ -2882,9 +2898,11 @@ namespace DeviceDiagnoser
 
             while (KEY)
             {
+                bool runLockTaken = false;
                 try
                 {
                     m_RunAutoWait_memory.WaitOne();
+                    Monitor.Enter(RunGroupLockObject, ref runLockTaken);
 
                     // Pop data from queue
                     lock (QueueLockObject)
@@ -3016,6 +3034,10 @@ namespace DeviceDiagnoser
                 catch (Exception ex)
                 {
                     Log.e("[DeviceDiagnoser] RunParallelGroupTestItem()", ex);
+                }
+                finally
+                {
+                    if (runLockTaken) Monitor.Exit(RunGroupLockObject);
                 }
             }
         }
