@@ -156,7 +156,7 @@ namespace DeviceDiagnoser
                 if (EnablePriv() == 0)
                 {
                     GetFirmwareEnvironmentVariable("", "{00000000-0000-0000-0000-000000000000}", IntPtr.Zero, 0);
-                    uint lastError = GetLastError();
+                    uint lastError = (uint)Marshal.GetLastWin32Error();
 
                     if (lastError == 1)
                         isUEFI = false;
@@ -192,7 +192,7 @@ namespace DeviceDiagnoser
                     // marker further down.
                     if (ret == 0)
                     {
-                        LogDebug.Log.d(@"LiveUpdate.FUB::GetFUBString(): IsUEFI -> Error Code : " + GetLastError().ToString());
+                        LogDebug.Log.d(@"LiveUpdate.FUB::GetFUBString(): IsUEFI -> Error Code : " + Marshal.GetLastWin32Error().ToString());
                     }
 
                     Marshal.Copy(lpVariables, variablesData, 0, 512);
@@ -234,7 +234,7 @@ namespace DeviceDiagnoser
                     // the buffer stays zero, and the EMPTY marker is returned.
                     IntPtr hDev = CreateFile("\\\\.\\physicaldrive0",
                                             GENERIC_READ,
-                                            FILE_SHARE_READ,
+                                            FILE_SHARE_READ | FILE_SHARE_WRITE,
                                             IntPtr.Zero,
                                             OPEN_EXISTING,
                                             0,
