@@ -127,10 +127,11 @@ namespace Alririo.CareCenter.GeneralUpdate
             catch (System.Exception ex)
             {
                 // Any exception here clears the flag, including exceptions from parsing a reply
-                // that did arrive. Get_XML_Error is not raised on this path; only Get_XML_Complete
-                // fires, with no error set, because the exception was caught.
+                // that did arrive. Get_XML_Error is not raised on this path; the exception is
+                // rethrown, so Get_XML_Complete fires with it set as the error.
                 GetstrgdserviceurlResult = false;
                 Log.e("[GeneralUpdate.DoWork_ReadXml] (catch) Read XML fail.", ex);
+                throw;
             }
         }
 
