@@ -103,9 +103,9 @@ namespace Alririo.CareCenter.GeneralUpdate
 
             foreach (HWInformation.ChipsetInfo chip in _lChipsetInfo)
             {
-                // The Equals call runs before the null test, so a null Version throws here before
-                // the null test is reached.
-                if (!chip.Version.Equals(String.Empty) && chip.Version != null)
+                // The null test runs before the Equals call, so an entry with a null Version is
+                // skipped.
+                if (chip.Version != null && !chip.Version.Equals(String.Empty))
                 {
                     hasChipset = true;
 
@@ -186,23 +186,30 @@ namespace Alririo.CareCenter.GeneralUpdate
                     Log.i("[AddLocalDriverToList] Match");
                     // For a Match module, only the local device whose driver version equals the
                     // module's version (LocalVersion when present, else DrvierVersion) supplies
-                    // the HWID used below; new Version throws on an empty or malformed string.
+                    // the HWID used below; a device whose version is empty or malformed is skipped.
                     var findHw = LogInformation.LocalHWList.FindAll(info => info.AllHwareIDs.FindAll(hwid => hwid.IndexOf(SourceInfo.MatchHWID.Trim(), StringComparison.OrdinalIgnoreCase) >= 0).Count > 0);
                     string strlocalHWID = string.Empty;
                     //find local version
                     foreach (PreloadLogInformationStruct.LocalHWInformation hwinfo in findHw)
                     {
-                        Version verSource = new Version();
-                        if (!SourceInfo.LocalVersion.Equals(string.Empty))
-                            verSource = new Version(SourceInfo.LocalVersion);
-                        else
-                            verSource = new Version(SourceInfo.DrvierVersion);
-
-                        Version verLocal = new Version(hwinfo.DriverVersion);
-                        if (verSource.CompareTo(verLocal) == 0)
+                        try
                         {
-                            strlocalHWID = hwinfo.HwareID;
-                            break;
+                            Version verSource = new Version();
+                            if (!SourceInfo.LocalVersion.Equals(string.Empty))
+                                verSource = new Version(SourceInfo.LocalVersion);
+                            else
+                                verSource = new Version(SourceInfo.DrvierVersion);
+
+                            Version verLocal = new Version(hwinfo.DriverVersion);
+                            if (verSource.CompareTo(verLocal) == 0)
+                            {
+                                strlocalHWID = hwinfo.HwareID;
+                                break;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.i("[AddLocalDriverToList] version not readable DriverVersion=" + hwinfo.DriverVersion + " ex=" + ex.Message);
                         }
                     }
 
@@ -436,9 +443,9 @@ namespace Alririo.CareCenter.GeneralUpdate
         {
             if (lSources == null) return;
             Log.i("[GeneralUpdateList] AddToList(DriverInformation) " + this._pGeneralUpdateController.m_qMode);
-            try
+            foreach (DriverInformation SourceInfo in lSources)
             {
-                foreach (DriverInformation SourceInfo in lSources)
+                try
                 {
                     HWDRIVER_STATUS qStatusResult = HWDRIVER_STATUS.None;
                     string strlocalHWID = string.Empty;
@@ -614,10 +621,10 @@ namespace Alririo.CareCenter.GeneralUpdate
                         }
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                Log.e("[GeneralUpdateList] AddToList(DriverInformation) ex=" + ex.ToString());
+                catch (Exception ex)
+                {
+                    Log.e("[GeneralUpdateList] AddToList(DriverInformation) ex=" + ex.ToString());
+                }
             }
         }
 
