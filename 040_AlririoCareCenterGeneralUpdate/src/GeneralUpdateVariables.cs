@@ -129,8 +129,8 @@ namespace Alririo.CareCenter.GeneralUpdate
 
         /// <summary>
         /// Builds one OSItemInfomation per OS element under Nodekey. Only ID is filled. It takes
-        /// the trimmed InnerText of the whole OS element, so any child elements have their text
-        /// joined with no separator. For example, children "10", "5", "1" give "1051". If the
+        /// the trimmed text of the ID child element, or of the whole OS element when it has no ID
+        /// child. Version limit children are not used. If the
         /// Nodekey element is absent, SelectNodes matches nothing and an empty list is returned.
         /// </summary>
         private List<OSItemInfomation> GetXMLNodeTextToListOS(XmlNode Node, string Nodekey, string subkey)
@@ -145,7 +145,7 @@ namespace Alririo.CareCenter.GeneralUpdate
                     try
                     {
                         {
-                            qOSItemInfomation.ID = OItem.InnerText.Trim();
+                            qOSItemInfomation.ID = OItem["ID"] != null ? OItem["ID"].InnerText.Trim() : OItem.InnerText.Trim();
                         }
                     }
                     catch
@@ -164,9 +164,8 @@ namespace Alririo.CareCenter.GeneralUpdate
         }
 
         /// <summary>
-        /// Returns one string per subkey element. InnerText joins the text of all child elements
-        /// without a separator, so an item holding two HWID children becomes a single string, not
-        /// two entries. Gives an empty list when nothing matches.
+        /// Returns one string per HWID child of each subkey element, or the subkey element's own
+        /// text when it has no HWID children. Gives an empty list when nothing matches.
         /// </summary>
         private List<string> GetXMLNodeTextToList(XmlNode Node, string Nodekey, string subkey)
         {
@@ -174,7 +173,14 @@ namespace Alririo.CareCenter.GeneralUpdate
             try
             {
                 foreach (XmlNode HIDItem in Node.SelectNodes(Nodekey + "/" + subkey))
-                    lList.Add(HIDItem.InnerText.Trim());
+                {
+                    XmlNodeList HWIDNodes = HIDItem.SelectNodes("HWID");
+                    if (HWIDNodes.Count == 0)
+                        lList.Add(HIDItem.InnerText.Trim());
+                    else
+                        foreach (XmlNode HWIDNode in HWIDNodes)
+                            lList.Add(HWIDNode.InnerText.Trim());
+                }
             }
             catch (Exception e)
             {
