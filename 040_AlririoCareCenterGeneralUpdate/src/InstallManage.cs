@@ -156,7 +156,12 @@ namespace Alririo.CareCenter.GeneralUpdate
 
                 // 解析enc批次檔 
                 string strErrorMessage = String.Empty;
-                ReadENCfile(strEncPath, out strModuleInfoXmlContent, out strErrorMessage);
+                if (ReadENCfile(strEncPath, out strModuleInfoXmlContent, out strErrorMessage) == false)
+                {
+                    // 讀取失敗 (錯誤事件已於ReadENCfile中發送)
+                    DelectSourceFile();
+                    return;
+                }
 
                 // 解析enc批次XML內容
                 arrEncProcessAttribute = ParserEncContent(strModuleInfoXmlContent);
