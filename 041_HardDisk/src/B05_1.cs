@@ -133,6 +133,7 @@ namespace HardDisk
         {
             try
             {
+                m_CurrentHDD.m_BSProcess.WaitForExit();
                 m_CurrentHDD.m_Result = m_CurrentHDD.m_BSProcess.ExitCode;
 
                 m_CurrentHDD.m_BSProcess.CancelOutputRead();
