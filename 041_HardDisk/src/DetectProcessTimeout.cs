@@ -53,6 +53,7 @@ namespace HardDisk
             }
 
             m_pJobProcess = pJobProcess;
+            m_bKillProcess = bKillProcess;
             // Reset on every start, so a timeout from an earlier run is not reported again.
             m_bProcessTimeout = false;
             if (null == m_TimerProcessTimeout)
@@ -60,6 +61,8 @@ namespace HardDisk
                 // StopTimer sets the timer to null, so each run builds a fresh timer. Removing the
                 // handler before adding it keeps it from being attached twice.
                 m_TimerProcessTimeout = new Timer((double)ConstantSmartmonTool.DefaultCommandTimeout);
+                // Fires once per start, so a process left running is not reported again and again.
+                m_TimerProcessTimeout.AutoReset = false;
                 m_TimerProcessTimeout.Elapsed -= OnProcessTimeoutEvent;
                 m_TimerProcessTimeout.Elapsed += OnProcessTimeoutEvent;
             }
