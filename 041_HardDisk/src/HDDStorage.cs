@@ -571,8 +571,10 @@ namespace HardDisk
                 LogDebug.Log.e("[HDD storage] Exception happened when getting the DISK information", e);
             }
             #region Handle HWID(s)
-            // m_drivedetail must not be null here even when the constructor got null; the try
-            // block above does not guard this part.
+            // m_drivedetail may be null here when the constructor got null; the try
+            // block above does not guard this part, so it runs only when m_drivedetail is set.
+            if (m_drivedetail != null)
+            {
             m_Manufacturer = m_drivedetail.m_Manufacturer;
             m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ModelName, "Model Name", m_ModelName, m_Type));
             if (m_Manufacturer != string.Empty)
@@ -591,6 +593,7 @@ namespace HardDisk
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.DiskType, "Disk Type", m_drivedetail.driveType.ToString(), m_Type));
             if (m_drivedetail.m_interface != string.Empty)
                 m_HWInfo.Add(new DeviceInfo(DeviceInfo.Key.ProviderName, "Provider Name", m_drivedetail.m_interface, m_Type));
+            }
             #endregion
             GetPartitionLetter();
             GetPartitionSizeInfo();
@@ -1522,9 +1525,9 @@ namespace HardDisk
                     mi_state_DiskIdentityFail++;
                 }
                 // The first reply to "-s on" reports SMART enabled, which starts the real test.
-                // Any earlier identity failure also enters this branch, so one failure still goes
+                // An identity failure line also enters this branch, so one failure still goes
                 // on to try a launch.
-                if (e.Data.Contains("SMART Enabled") || mi_state_DiskIdentityFail != 0)
+                if (e.Data.Contains("SMART Enabled") || e.Data.Contains("Identity failed: Input/output error"))
                 {
                     // On a second identity failure, give up. m_DSTHasSendFinalEvent ensures the
                     // warning result is sent only once even if more lines arrive.
