@@ -829,6 +829,7 @@ namespace HardDisk
                                 string strInterfaceType = string.Empty;
                                 bool bSCSIAdapterIsIntel = false;
                                 int iScsiTargetId = -1;
+                                bool bSkipSDCard = false;
 
                                 #region Intel Optane begin
                                 LogDebug.Log.i("[HDDStorageManager] GenerateDevices(): now lets get the interface type");
@@ -867,7 +868,8 @@ namespace HardDisk
                                                         {
                                                             LogDebug.Log.i("[HDDStorageManager] GenerateDevices(): currently ACC/QUATELIN is not necessary to enable the SD card test. Directly ignore.");
                                                             //skip the current SD card when GenerateDevices
-                                                            continue;
+                                                            bSkipSDCard = true;
+                                                            break;
                                                         }
 
                                                         strInterfaceType = "SD Card";
@@ -911,6 +913,11 @@ namespace HardDisk
 
                                     }
 
+                                }
+
+                                if (bSkipSDCard)
+                                {
+                                    continue;
                                 }
 
                                 // The "SD Card" label set above must not be overwritten by WMI's
