@@ -21,15 +21,25 @@ namespace HardDisk
         public ENUM_FUNC_RETURN Mount(string strDiskidx )
         {
             // A non-empty list means letters were already assigned; the same disk index is left as
-            // is, while a new index removes the old letters and reassigns the stored volume
-            // numbers without relisting.
+            // is, while a new index removes the old letters, then lists and assigns the new
+            // disk's volumes.
             if( m_list_vol.Count > 0)
             {
                 //check whether the mount disk idx is as same as last one
                 if (m_diskidx != strDiskidx)
                 {
-                    DisMount();
-                    MountPartitions();
+                    if (DisMount() != ENUM_FUNC_RETURN.OK)
+                    {
+                        return ENUM_FUNC_RETURN.ERROR;
+                    }
+                    m_list_vol.Clear();
+                    GetUnassignedVols(strDiskidx);
+                    if (m_returnCode != 0)
+                    {
+                        return ENUM_FUNC_RETURN.ERROR;
+                    }
+                    m_diskidx = strDiskidx;
+                    return MountPartitions();
                 }
             }else
             {
@@ -40,7 +50,8 @@ namespace HardDisk
                 {
                     return ENUM_FUNC_RETURN.ERROR;
                 }
-                MountPartitions();
+                m_diskidx = strDiskidx;
+                return MountPartitions();
             }
 
             return ENUM_FUNC_RETURN.OK;
