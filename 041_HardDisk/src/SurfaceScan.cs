@@ -636,9 +636,9 @@ namespace HardDisk
             }
             else
             {
-                // A negative bad block count is treated as a pass; zero or more counts as a bad
-                // block result and keeps the native log.
-                if (_iNumBadBlock < 0)
+                // A zero or negative bad block count is treated as a pass; a positive count is a
+                // bad block result and keeps the native log.
+                if (_iNumBadBlock <= 0)
                 {
                     m_state = ENUM_SCANRESULTSTATE.SCANRESULT_PASS;
                 }
