@@ -55,9 +55,10 @@ namespace HardDisk
                     {
                         for (int i = 0; wmiObjArr != null && i < wmiObjArr.Length; i++)
                         {
-                            // Assumes the i-th WMI result belongs to physical drive i; results are
-                            // matched by position only.
-                            if (i == diskDetail.m_iDiskDriveNumber)
+                            // The WMI result belongs to this drive when its InstanceName starts
+                            // with the drive's PNP device ID.
+                            string instanceName = wmiObjArr[i]["InstanceName"] as string;
+                            if (!string.IsNullOrEmpty(instanceName) && !string.IsNullOrEmpty(diskDetail.m_PNPDeviceID) && instanceName.StartsWith(diskDetail.m_PNPDeviceID + "_", StringComparison.OrdinalIgnoreCase))
                             {
                                 try
                                 {
