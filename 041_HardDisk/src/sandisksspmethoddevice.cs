@@ -115,13 +115,13 @@ namespace HardDisk
                                          + temp.m_IsOK);
 
                     double indicator = 0;
-                    // Uses the raw value here, while the U-series test uses the current value of
-                    // the same attribute.
-                    indicator = temp.m_RawData;
+                    // Uses the current value here, as the U-series test does for the same
+                    // attribute.
+                    indicator = temp.m_Current;
 
                     Log.i("[SandiskXTest]GetWearLevelTestResult(): the indicator (apply current value ): " + indicator);
 
-                    // Higher means healthier here: with threshold 5, a raw value of 5 passes and 4
+                    // Higher means healthier here: with threshold 5, a current value of 5 passes and 4
                     // gives Warning.
                     if (indicator >= m_WearLevelThresh) //if current > threshold, then test result is OK
                     {

@@ -175,8 +175,7 @@ namespace HardDisk
                                          + temp.m_IsOK);
 
                     long indicator = 0;
-                    // Uses the normalized current value, unlike the X-series test, which uses the
-                    // raw value.
+                    // Uses the normalized current value, as the X-series test does.
                     indicator = (long)(temp.m_Current);
                     Log.i("[SandiskUTest] Test(): the indicator (apply current value ): " + indicator);
 
