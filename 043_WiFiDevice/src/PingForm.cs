@@ -51,7 +51,8 @@ namespace WiFiDevice
             // Hide the pop-up form.
             Hide();
             // Ping the default gateway.
-            this.DialogResult = PingTest();
+            DialogResult pingResult = PingTest();
+            this.DialogResult = pingResult == DialogResult.None ? DialogResult.Abort : pingResult;
         }
         /// <summary>
         /// The event is nulled so the worker skips signalling it after the form closes.
@@ -222,8 +223,17 @@ namespace WiFiDevice
                     if (result == DialogResult.None)
                         result = DialogResult.Abort;
                     // FormClosed may already have closed and nulled the event.
-                    if (this.PingAwaitEvnet != null)
-                        this.PingAwaitEvnet.Set();
+                    AutoResetEvent awaitEvent = this.PingAwaitEvnet;
+                    if (awaitEvent != null)
+                    {
+                        try
+                        {
+                            awaitEvent.Set();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
+                    }
                 });
                 ping_tread.Start();
                 // A cancel ends the wait early, so the result returned may still be None.
