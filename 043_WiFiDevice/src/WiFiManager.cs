@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -518,10 +519,10 @@ namespace WiFiDevice
                                         UnicastIPAddressInformationCollection ipAddressCollection = card.GetIPProperties().UnicastAddresses;
                                         foreach (UnicastIPAddressInformation ipAddress in ipAddressCollection)
                                         {
-                                            // The split into IPv4 and IPv6 uses only
-                                            // IsIPv6LinkLocal, and m_Mask is read from IPv4Mask
-                                            // for every address that is not link-local.
-                                            if (!ipAddress.Address.IsIPv6LinkLocal)
+                                            // The split into IPv4 and IPv6 uses the address
+                                            // family, and m_Mask is read from IPv4Mask for IPv4
+                                            // addresses only.
+                                            if (ipAddress.Address.AddressFamily == AddressFamily.InterNetwork)
                                             {
                                                 device.m_IPV4Address = ipAddress.Address.ToString();
                                                 device.m_Mask = ipAddress.IPv4Mask.ToString();
@@ -932,6 +933,7 @@ namespace WiFiDevice
                                     {
                                         Thread connectTestThread = new Thread(devices.THREAD_CONNECTIVITY_CHECK);
                                         connectTestThread.SetApartmentState(ApartmentState.STA);
+                                        connectivityThread = connectTestThread;
                                         connectTestThread.Start();
                                         break;
                                     }
