@@ -2300,7 +2300,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 {
                     try
                     {
-                        m_threadScan.Abort();
+                        m_threadScan.Join(NETWORK_CHANGED_MONITOR_TIME);
                     }
                     catch (Exception ex)
                     {
