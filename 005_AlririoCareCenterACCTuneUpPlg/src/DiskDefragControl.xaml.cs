@@ -297,7 +297,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                 DgLog.Log.e($@"{logDefrag}[AddCheckedDrive] Add: " + drive);
             }
 
-            if (!_qRequestQueue.IsEmpty() && _lCheckedDrives.Count() != 0)
+            if (_qRequestQueue != null && !_qRequestQueue.IsEmpty() && _lCheckedDrives.Count() != 0)
             {
                 btnAnalyze.IsEnabled = true;
                 btnOptimize.IsEnabled = true;
