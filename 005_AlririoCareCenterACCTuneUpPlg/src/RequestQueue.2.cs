@@ -82,7 +82,12 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             {
                 // Rebuilds the queue without every entry equal to the drive, keeping the order of
                 // the rest.
-                requestsQueue = new Queue<Disk>(requestsQueue.Where(item => item != drive));
+                List<Disk> remaining = requestsQueue.Where(item => item != drive).ToList();
+                requestsQueue.Clear();
+                foreach (Disk item in remaining)
+                {
+                    requestsQueue.Enqueue(item);
+                }
             }
         }
 
