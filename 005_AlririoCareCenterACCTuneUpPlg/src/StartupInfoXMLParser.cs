@@ -94,11 +94,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                         }
                     }
 
-                    // The length runs through "?>" plus one more character. With the declaration
-                    // at 0 and "?>" at 19, 22 characters are taken (indices 0 to 21). With no
-                    // declaration the start is -1, so Substring throws and the catch returns
-                    // false.
-                    strXMLHead += str_read.Substring(iPos_xmlStart, iPos_xmlEnd - iPos_xmlStart + 1 + 2);
+                    // The length runs through "?>". With the declaration at 0 and "?>" at 19, 21
+                    // characters are taken (indices 0 to 20). With no declaration the start is -1,
+                    // so Substring throws and the catch returns false.
+                    strXMLHead += str_read.Substring(iPos_xmlStart, iPos_xmlEnd - iPos_xmlStart + 2);
 
                     //Obtain startupdata head
                     int iPos_startupStart = str_read.IndexOf("<StartupData", iPos_xmlEnd + 2);
@@ -112,7 +111,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                         }
                     }
 
-                    strXMLHead += str_read.Substring(iPos_startupStart, iPos_startupEnd - iPos_startupStart + 1 + 1);
+                    strXMLHead += str_read.Substring(iPos_startupStart, iPos_startupEnd - iPos_startupStart + 1);
 
                     //Obtain process data
                     int iPosProcessStart = str_read.IndexOf("<Process");
@@ -132,9 +131,9 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                             return false;
                         }
                         
-                        // "</Process>" is 10 characters long, so the chunk covers the element, its
-                        // closing tag and one following character.
-                        strProcessData = ProcessSubParse(str_read.Substring(iPosProcessStart, iPosProcessEnd - iPosProcessStart + 1 + 10));
+                        // "</Process>" is 10 characters long, so the chunk covers the element and
+                        // its closing tag.
+                        strProcessData = ProcessSubParse(str_read.Substring(iPosProcessStart, iPosProcessEnd - iPosProcessStart + 10));
                         strXMLHead += strProcessData;
                         // "</Process>" does not contain "<Process", so searching from the closing
                         // tag finds only the next opening tag.
