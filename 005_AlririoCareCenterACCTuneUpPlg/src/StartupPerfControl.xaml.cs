@@ -174,6 +174,11 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
                     TuneupUtility.Instance.StopThread(m_threadPerf, NAME, 1000);
                     m_threadPerf = null;
                 }
+                if (_watcherCommon != null) { _watcherCommon.Dispose(); _watcherCommon = null; }
+                if (_watcherUser != null) { _watcherUser.Dispose(); _watcherUser = null; }
+                if (reg_MonitorHKCURun != null) reg_MonitorHKCURun.RegChanged -= _hHKCURun;
+                if (reg_MonitorHKLMRun != null) reg_MonitorHKLMRun.RegChanged -= _hHKLMRun;
+                if (reg_MonitorHKLMWow6432Run != null) reg_MonitorHKLMWow6432Run.RegChanged -= _hHKLMWow6432Run;
                 if (m_pStartupAPPs != null && m_pStartupAPPs.Count() > 0)
                 {
                     m_pStartupAPPs.Clear();
@@ -245,7 +250,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             // Common Startup Folder
 
             string startupFolder_common = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Microsoft\Windows\Start Menu\Programs\Startup");
-            var watcher_common = new FileSystemWatcher();
+            var watcher_common = _watcherCommon = new FileSystemWatcher();
             watcher_common.Path = startupFolder_common;
             watcher_common.EnableRaisingEvents = true;
             watcher_common.Changed += (s, file_Event) => { FSW_Changed(s, file_Event, ref m_pStartupAPPs); };
@@ -256,7 +261,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
             // current user startup folder
 
             string startupFolder_user = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Windows\Start Menu\Programs\Startup");
-            var watcher_user = new FileSystemWatcher();
+            var watcher_user = _watcherUser = new FileSystemWatcher();
             watcher_user.Path = startupFolder_user;
             watcher_user.EnableRaisingEvents = true;
             watcher_user.Changed += (s, file_Event) => { FSW_Changed(s, file_Event, ref m_pStartupAPPs); };
@@ -278,6 +283,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         private static RegistryMonitor reg_MonitorHKLMRun = null;
         private static RegistryMonitor reg_MonitorHKLMWow6432Run = null;
         private EventHandler _hHKCURun, _hHKLMRun, _hHKLMWow6432Run;
+        private FileSystemWatcher _watcherCommon, _watcherUser;
 
         /// <summary>
         /// Watches the HKCU Run key, the HKLM Run key and, on 64-bit Windows only, the WOW6432Node
@@ -413,6 +419,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             // we need sync then monitor update didn't trigger too
             object sync = m_pStartupAPPs;
+            if (sync == null) return;
             lock (sync)
             {
                 try
