@@ -254,7 +254,8 @@ namespace Alririo.CareCenter.ACCUIElements
         ((XmlNode) _doc).AppendChild((XmlNode) element1);
         XmlElement element2 = _doc.CreateElement("History");
         ((XmlNode) element1).AppendChild((XmlNode) element2);
-        _doc.Save(this.fileName);
+        if (!System.IO.File.Exists(this.fileName))
+          _doc.Save(this.fileName);
       }
       return ((XmlNode) _doc).SelectSingleNode("/Notification/History");
     }

@@ -51,9 +51,8 @@ namespace Alririo.CareCenter.ACCUIElements
                     switch (pState)
                     {
                         case SwitchButtonState.Off:
-                            // Toggled is raised without a null check, so a handler must be
-                            // attached before the state first becomes Off, or this throws.
-                            Toggled(this, new ToggleEventArgs(pState));
+                            // Toggled is raised only if a handler is attached.
+                            if (Toggled != null) Toggled(this, new ToggleEventArgs(pState));
                             // Off rests the knob image 20 pixels left; On rests it at 0. The
                             // timer's end checks use the same two limits.
                             move.Left = -20;

@@ -149,9 +149,14 @@ namespace Alririo.CareCenter.ACCUIElements
                 int index = page._index;
 
                 detailPage.Children.Clear();
-                // Unlike SelectTabByIndex, no placeholder is used, so the page must already be
-                // set.
-                detailPage.Children.Add(this._tabMap[index]._page);
+                if (this._tabMap[index]._page != null)
+                {
+                    detailPage.Children.Add(this._tabMap[index]._page);
+                }
+                else
+                {
+                    detailPage.Children.Add(new TabLoading());
+                }
                 _topBar.SetTab(index);
 
                 #region 不論倉底 都可以按tab切換 因為要詳細看資訊
