@@ -202,10 +202,9 @@ namespace EthernetDevice
                 UnicastIPAddressInformationCollection ipAddrs = card.GetIPProperties().UnicastAddresses;
                 foreach (UnicastIPAddressInformation IP in ipAddrs)
                 {
-                    // Every address that is not IPv6 link-local is treated as IPv4 and read with
-                    // IPv4Mask, so a global IPv6 address or a later IPv4 address overwrites the
-                    // one before. The last address in the list wins.
-                    if (!IP.Address.IsIPv6LinkLocal)
+                    // IPv4 addresses are read with IPv4Mask and every other address is IPv6. A
+                    // later address of a kind overwrites the one before, so the last one wins.
+                    if (IP.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                     {
                         m_IPV4Address = IP.Address.ToString();
                         m_Mask = IP.IPv4Mask.ToString();

@@ -309,7 +309,7 @@ namespace EthernetDevice
                                         UnicastIPAddressInformationCollection unicastIPAddress = networkInterface.GetIPProperties().UnicastAddresses;
                                         foreach (var uac in unicastIPAddress)
                                         {
-                                            if (!uac.Address.IsIPv6LinkLocal)
+                                            if (uac.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                                             {
                                                 ethernetAdapter.m_IPV4Address = uac.Address.ToString();
                                                 ethernetAdapter.m_Mask = uac.IPv4Mask.ToString();
@@ -590,6 +590,7 @@ namespace EthernetDevice
                                     // STA is set before Start because the tests may show Windows
                                     // Forms dialogs, which need a single-threaded apartment.
                                     threadConnectivityCheck.SetApartmentState(ApartmentState.STA);
+                                    connectivityThread = threadConnectivityCheck;
                                     threadConnectivityCheck.Start();
                                     break;
                                 }

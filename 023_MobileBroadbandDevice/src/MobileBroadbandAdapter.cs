@@ -128,12 +128,9 @@ namespace MobileBroadbandDevice
                                 UnicastIPAddressInformationCollection info = ncard.GetIPProperties().UnicastAddresses;
                                 foreach (var ip in info)
                                 {
-                                    if (ip.Address.IsIPv6LinkLocal == false)
+                                    if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                                     {
                                         m_IPV4Address = ip.Address.ToString();
-                                        // IPv4Mask applies to IPv4 entries. A non-link-local IPv6
-                                        // unicast address also lands here and is recorded with
-                                        // that mask.
                                         m_Mask = ip.IPv4Mask.ToString();
                                         m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.IPAddress, "IPV4 Address", m_IPV4Address, m_Type));
                                         m_HWInfo.Add(new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.SubnetMask, "Subnet Mask", m_Mask, m_Type));

@@ -51,7 +51,8 @@ namespace MobileBroadbandDevice
         /// </summary>
         private static object networkObject = new object();
         /// <summary>
-        /// Only aborted and cleared here by the cancel paths.
+        /// Set when the connectivity check starts on its own thread; aborted and cleared by the
+        /// cancel paths.
         /// </summary>
         Thread connectivityThread;
 
@@ -285,7 +286,7 @@ namespace MobileBroadbandDevice
                                     UnicastIPAddressInformationCollection UICollection = ni.GetIPProperties().UnicastAddresses;
                                     foreach (UnicastIPAddressInformation item in UICollection)
                                     {
-                                        if (!item.Address.IsIPv6LinkLocal)//IPv4
+                                        if (item.Address.AddressFamily == AddressFamily.InterNetwork)//IPv4
                                         {
                                             device.m_IPV4Address = item.Address.ToString();
                                             device.m_Mask = item.IPv4Mask.ToString();
@@ -608,6 +609,7 @@ namespace MobileBroadbandDevice
                                     {
                                         Thread Connectivity = new Thread(m_Device.THREAD_CONNECTIVITY_CHECK);
                                         Connectivity.SetApartmentState(ApartmentState.STA);
+                                        connectivityThread = Connectivity;
                                         Connectivity.Start();
                                         break;
                                     }

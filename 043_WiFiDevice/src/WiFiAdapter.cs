@@ -272,15 +272,13 @@ namespace WiFiDevice
                 UnicastIPAddressInformationCollection unicastIP = card.GetIPProperties().UnicastAddresses;
                 foreach (UnicastIPAddressInformation unicastIPINFO in unicastIP)
                 {
-                    if (unicastIPINFO.Address.IsIPv6LinkLocal)
+                    if (unicastIPINFO.Address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                     {
                         m_IPV6Address = unicastIPINFO.Address.ToString();
                     }
                     else
                     {
                         m_IPV4Address = unicastIPINFO.Address.ToString();
-                        // For a non-IPv4 address IPv4Mask can be null or zero, and a null mask
-                        // throws and ends this block.
                         m_Mask = unicastIPINFO.IPv4Mask.ToString();
                     }
                 }
