@@ -288,6 +288,7 @@ namespace RAM_TEST
                     LogDebug.Log.w("RAM->RAMMemTest.cs: DoTest() function ->Allocate Memory Fail!", ex);
 
                     Result = false;
+                    break;
                 }
             }
 

@@ -261,6 +261,7 @@ namespace RAM_TEST
                 {
                     Log.w("RAM->RAMMemTest.cs: DoTest() function ->Allocate Memory Fail!", t);
                     allok = false;
+                    break;
                 }
             }
 
@@ -546,6 +547,7 @@ namespace RAM_TEST
 
         public void Cancel_Process()
         {
+            _Flag_IsCancelResult = true;
             // Once IsBreakTest is set, the write and verify loops stop at the next byte.
             IsBreakTest = true;
             Free_Memory();

@@ -305,6 +305,7 @@ namespace RAM
                             {
                                 LogDebug.Log.w("RAM->CheckerboardTest.cs: DoTest() function ->Allocate Memory Fail!", exc);
                                 Is_Pass = false;
+                                break;
                             }
                         }
 
@@ -727,8 +728,8 @@ namespace RAM
             // The flag is set before Close, so OnClosed reports Cancel and no further Work
             // progress events are sent.
             _Flag_IsCancelResult = true;
-            Free_Memory();
             IsBreakTest = true;
+            Free_Memory();
 
             // Call Close form
             this.Close();
@@ -747,6 +748,7 @@ namespace RAM
                 {
                     Marshal.FreeHGlobal(new IntPtr(handles[i]));
                 }
+                handles = null;
             }
             catch (System.Exception e)
             {
