@@ -144,6 +144,8 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                         Finish_HDDTesting = true;
                         NowNVMEDST = false;
                         _bTesting = false;
+                        MonitorDataHelper mdh = new MonitorDataHelper(MonitorEnums.Plugins.Monitor);
+                        mdh.UpdateValue("HWMonitor_Smart", "isTesting", "False", MonitorEnums.RegistryValueType.String);
                         String title = (string)Application.Current.FindResource("Warning");
                         String message = (string)Application.Current.FindResource("MUI_Warning_ExecuteDSTfailedbyinbox10minslimitation_message");
                         DialogType_S.arg arg = new DialogType_S.arg(title, message, (string)Application.Current.FindResource("MUI_OK"));
@@ -1090,7 +1092,7 @@ namespace Alririo.CareCenter.ACCDiagnosticPlg
                 _pDiagnosticCgElement.TestProgress.Text = (string)Application.Current.FindResource("SystemCheckupWaitting");
             }
 
-            // The flag is set even when the send failed. It is cleared only by the 100% handler.
+            // The flag is set even when the send failed. It is cleared only by the -1 or 100% handler.
             MonitorDataHelper mdh = new MonitorDataHelper(MonitorEnums.Plugins.Monitor);
             mdh.UpdateValue("HWMonitor_Smart", "isTesting", "True", MonitorEnums.RegistryValueType.String);
                         ACCUtilities.GA.Inst.ga_name.SendData(GADefine.ActionName.ClickButoon_Test_Or_Cancel, GADefine.ActionValue.Click_Test, null);
