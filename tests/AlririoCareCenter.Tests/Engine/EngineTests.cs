@@ -135,6 +135,8 @@ namespace AlririoCareCenter.Tests
             Assert.Equal(new[] { "Seq", "Par" }, s_Disk.m_Ran);
             Assert.True(log.IndexOf("Seq:Pass") < log.IndexOf("Par:Pass"), string.Join(",", log));
             Assert.Equal("AllDone", log.Last());
+            // All done comes once, after both queue entries.
+            Assert.Single(log, x => x == "AllDone");
         }
 
         [Fact]

@@ -113,6 +113,20 @@ namespace AlririoCareCenter.Tests
         }
 
         [Fact]
+        public void SurfaceScanResult_PassesWithNoBadBlock_FailsWithOne()
+        {
+            string log = null;
+            long badBlocks = 0;
+            float elapsed = 0;
+            HDDStorage hdd = new HDDStorage(false, false, 0, "TEST DISK", "SN01") { m_DriveNumber = "0" };
+            SurfaceScan scan = new SurfaceScan(null, hdd, false, "Bad Sector Check");
+            scan.SurfaceScanResult(0, 0, 10, "no bad block");
+            Assert.Equal(ENUM_SCANRESULTSTATE.SCANRESULT_PASS, scan.GetResultState(ref log, ref badBlocks, ref elapsed));
+            scan.SurfaceScanResult(0, 1, 10, "one bad block");
+            Assert.Equal(ENUM_SCANRESULTSTATE.SCANRESULT_BADBLOCK, scan.GetResultState(ref log, ref badBlocks, ref elapsed));
+        }
+
+        [Fact]
         public void SMARTStatusTest_ReportsPassFailAndCancel()
         {
             Assert.Equal(TestProgressEventArgs.TestStatus.Pass, SMARTStatusResult(SMARTStatus.OK, false));

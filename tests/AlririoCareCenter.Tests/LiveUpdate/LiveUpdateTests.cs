@@ -111,6 +111,18 @@ namespace AlririoCareCenter.Tests
         }
 
         [Fact]
+        public void CheckUpdates_SkipsCommentsInManifest_AndFailsWithoutApplication()
+        {
+            SeedStatus("6001", "GOOD");
+            m_server.SetManifest("/ALU/fp.xml", "0", Manifest("6001").Replace("<Application>", "<Application><!-- fixpacks -->"));
+            m_server.SetManifest("/ALU_APP/ap.xml", "0", Manifest());
+            Assert.Equal(new[] { "6001" }, CheckUpdates());
+
+            m_server.SetManifest("/ALU_APP/ap.xml", "0", "<ACC-ALU-Response />");
+            CheckUpdates(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR);
+        }
+
+        [Fact]
         public void CheckUpdates_ServerStopped_IsNoGoodCheck()
         {
             UpdaterEnvironment.IsLastCheckStatusGood = true;

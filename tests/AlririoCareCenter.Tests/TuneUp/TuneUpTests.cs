@@ -31,6 +31,11 @@ namespace AlririoCareCenter.Tests
                 Assert.Equal("\"C:\\a&b.exe\" -x", (string)first.Element("CommandLine"));
                 Assert.Equal(2, doc.Root.Elements("Process").Count());
 
+                // Without whitespace between the tags no character is copied twice.
+                File.WriteAllText(source, File.ReadAllText(source).Replace("\n", ""));
+                Assert.True(new StartupInfoXMLParser().Parser_DivideAndReplace(source, target));
+                Assert.Equal(2, XDocument.Load(target).Root.Elements("Process").Count());
+
                 Assert.False(new StartupInfoXMLParser().Parser_DivideAndReplace(Path.Combine(dir, "missing.xml"), target));
             }
             finally
