@@ -40,11 +40,10 @@ namespace DiagnosticPlugin
         public TestAllDoneEventHandler m_TestAllDoneEvent = null;
         public InformationUpdateEventHandler m_InfoUpdateEvent = null;
         /// <summary>
-        /// m_lockobj guards lazy creation of the shared searcher and driver data. m_lockHwIDobj
+        /// m_lockobj guards lazy creation of the shared driver data. m_lockHwIDobj
         /// separately guards the hardware-id list, so the two can be built at the same time.
         /// </summary>
         private static object m_lockobj = new object();
-        private static ManagementObjectSearcher m_searcher = null;
         private static DeviceDriverInfo m_DeviceDriverData = null;
         private static object m_lockHwIDobj = new object();
         private static WmiDriverHardwareIDsList m_DriverHardwareIdData = null;
@@ -167,23 +166,8 @@ namespace DiagnosticPlugin
         /// <returns></returns>
         public static ManagementObjectSearcher GetManagementSearcher(string Key, string selectValue = "*")
         {
-            // Each call records its query on the static searcher and returns its own searcher for
-            // that query. For example Key "Win32_BaseBoard" with
+            // Each call returns its own searcher. For example Key "Win32_BaseBoard" with
             // selectValue "Product" gives "select Product from Win32_BaseBoard".
-            if (null == m_searcher)
-            {
-                lock (m_lockobj)
-                {
-                    m_searcher = new ManagementObjectSearcher("select " + selectValue + " from " + Key);
-                }
-            }
-            else
-            {
-                lock (m_searcher)
-                {
-                    m_searcher.Query.QueryString = "select " + selectValue + " from " + Key;
-                }
-            }
             return new ManagementObjectSearcher("select " + selectValue + " from " + Key);
         }
 
@@ -194,20 +178,6 @@ namespace DiagnosticPlugin
         /// <returns></returns>
         public static ManagementObjectSearcher GetManagementSearcherSelfDefQuery(string strQuery)
         {
-            if (null == m_searcher)
-            {
-                lock (m_lockobj)
-                {
-                    m_searcher = new ManagementObjectSearcher(strQuery);
-                }
-            }
-            else
-            {
-                lock (m_searcher)
-                {
-                    m_searcher.Query.QueryString = strQuery;
-                }
-            }
             return new ManagementObjectSearcher(strQuery);
         }
 
