@@ -406,9 +406,9 @@ namespace Alririo.CareCenter.LiveUpdate
                 // An unreadable report is still posted, with the literal body "no file".
                 fileStr = "no file";
             }
-            UTF8Encoding ascenc = new UTF8Encoding(false);
+            UTF8Encoding utf8enc = new UTF8Encoding(false);
 
-            byte[] postdatabytes = ascenc.GetBytes(fileStr);
+            byte[] postdatabytes = utf8enc.GetBytes(fileStr);
 
             // When a response from an earlier upload is still held, it is closed and this upload
             // sends nothing. The report stays on disk for the next attempt.
