@@ -8,9 +8,6 @@ namespace Alririo.CareCenter.ACCUIElements
     /// </summary>
     public partial class ProgressBarCustom : UserControl
     {
-        /// <summary>
-        /// InitializeComponent is called, so the XAML content is loaded.
-        /// </summary>
         public ProgressBarCustom()
         {
             InitializeComponent();
