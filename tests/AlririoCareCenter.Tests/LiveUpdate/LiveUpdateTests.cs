@@ -78,8 +78,11 @@ namespace AlririoCareCenter.Tests
                 result = e.GetUpdates();
                 done.Set();
             };
+            DateTime lastCheck = UpdaterEnvironment.LastUpdateTime;
             Assert.Equal(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.STARTTOCHECK, manager.CheckUpdates());
             Assert.True(done.Wait(30000), "check updates did not complete");
+            // The check records its status after the completed event, and its time last.
+            SpinWait.SpinUntil(() => UpdaterEnvironment.LastUpdateTime != lastCheck, 10000);
             Assert.Equal(expected, code);
             // 018 checks again at its next start only after a check that was not good.
             Assert.Equal(expected == CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, UpdaterEnvironment.IsLastCheckStatusGood);
