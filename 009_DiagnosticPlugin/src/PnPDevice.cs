@@ -397,14 +397,16 @@ namespace DiagnosticPlugin {
             string buffer = "";
             uint result = 0;
             uint nSize = 0;
-            // The reported size does not count the terminating null. If this call fails, an empty
-            // string is returned.
+            // The reported size does not count the terminating null. If either call fails, an
+            // empty string is returned.
             result = Win32Wrapper.CM_Get_Device_ID_Size(out nSize, (uint)devInst, 0);
             if (result == 0) {
-                // The string is pre-filled with nSize null characters and serves as the output
-                // buffer.
-                buffer = new string('\0', (int)nSize);
-                result = Win32Wrapper.CM_Get_Device_ID((uint)devInst, buffer, nSize, 0);
+                // The builder holds the ID and its terminating null.
+                var sb = new System.Text.StringBuilder((int)nSize + 1);
+                result = Win32Wrapper.CM_Get_Device_ID((uint)devInst, sb, nSize + 1, 0);
+                if (result == 0) {
+                    buffer = sb.ToString();
+                }
             }
             return buffer;
         }

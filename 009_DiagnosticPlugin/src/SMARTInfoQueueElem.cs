@@ -640,10 +640,10 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_DATA_UNIT_READ);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    // Only the low two bytes of each counter field are read through ToUInt16. For
-                    // example, bytes 10 27 ... give 0x2710, which is 10000.
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.DataUnitRead, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.DataUnitRead, 0).ToString();
+                    // The low eight bytes of each 16-byte counter field are read through ToUInt64.
+                    // For example, bytes 10 27 00 ... give 0x2710, which is 10000.
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.DataUnitRead, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.DataUnitRead, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -654,8 +654,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_DATA_UNIT_WRITTEN);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.DataUnitWritten, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.DataUnitWritten, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.DataUnitWritten, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.DataUnitWritten, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -666,8 +666,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_HOST_READ_COMMAND);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.HostReadCommands, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.HostReadCommands, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.HostReadCommands, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.HostReadCommands, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -678,8 +678,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_HOST_WRITE_COMMAND);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.HostWrittenCommands, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.HostWrittenCommands, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.HostWrittenCommands, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.HostWrittenCommands, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -690,8 +690,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_CONTROLLER_BUSY_TIME);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.ControllerBusyTime, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.ControllerBusyTime, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.ControllerBusyTime, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.ControllerBusyTime, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -702,8 +702,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_POWER_CYCLE);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.PowerCycle, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.PowerCycle, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.PowerCycle, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.PowerCycle, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -714,8 +714,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_POWERON_HOURS);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.PowerOnHours, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.PowerOnHours, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.PowerOnHours, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.PowerOnHours, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -726,8 +726,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_UNSAFE_SHUTDOWNS);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.UnsafeShutdowns, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.UnsafeShutdowns, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.UnsafeShutdowns, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.UnsafeShutdowns, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -738,8 +738,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_MEDIAERRORS);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.MediaErrors, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.MediaErrors, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.MediaErrors, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.MediaErrors, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -750,8 +750,8 @@ namespace DiagnosticPlugin
                     attri = new Data("(" + iSMARTAtrr.ToString("X") + ") " + NVME_SMARTATTNAME_ERRORINFO_LOGENTRYCOUNT);
                     RetSMARTInfo.Attributes.Add(iSMARTAtrr, attri);
 
-                    attri.m_RawData = BitConverter.ToUInt16(HealthInfo.ErrorInfoLogEntryCount, 0);
-                    attri.m_Data = BitConverter.ToUInt16(HealthInfo.ErrorInfoLogEntryCount, 0).ToString();
+                    attri.m_RawData = BitConverter.ToUInt64(HealthInfo.ErrorInfoLogEntryCount, 0);
+                    attri.m_Data = BitConverter.ToUInt64(HealthInfo.ErrorInfoLogEntryCount, 0).ToString();
                     attri.m_IsOK = "OK";
                     attri.m_Current = -1;
                     attri.m_Worst = -1;
@@ -1007,16 +1007,18 @@ namespace DiagnosticPlugin
                                     LogDebug.Log.i("[SMARTInfoQueueElem]ATAQuerySMARTData(): Attribute status is Warning => attribute id: " + currAttr.m_Attribute.ToString()
                                         + ", current value: " + currAttr.m_Current + ", worst value: " + currAttr.m_Worst + ", threshold value: " + currAttr.m_Threshold
                                         + ", attribute Raw value: " + currAttr.m_RawData + ", attribute Raw value (string): " + currAttr.m_Data + ", status: " + currAttr.m_IsOK);
-                                    RetSMARTInfo.IsOK = SMARTStatus.Warning;
+                                    if (RetSMARTInfo.IsOK != SMARTStatus.Error)
+                                    {
+                                        RetSMARTInfo.IsOK = SMARTStatus.Warning;
+                                    }
 
                                     currAttr.m_IsOK = "Warning";
                                 }
                                 
                                 // Error is tested last so it overrides a Warning on the same
-                                // attribute. The overall status only moves up from here, because a
-                                // later attribute's Warning in this branch can still replace an
-                                // earlier Error; the forced-warning hook below avoids that by
-                                // checking first.
+                                // attribute. The overall status only moves up: a later attribute's
+                                // Warning leaves an earlier Error in place, as the forced-warning
+                                // hook below does.
                                 if (currAttr.m_Current < currAttr.m_Threshold)
                                 {
                                     LogDebug.Log.i("[SMARTInfoQueueElem]ATAQuerySMARTData(): Attribute status is Error => attribute id: " + currAttr.m_Attribute.ToString()
@@ -1709,8 +1711,7 @@ namespace DiagnosticPlugin
                     i("SMART info check attribute status HddNumber = " + varHddNumber);
                     // The overall status is rebuilt from the per-attribute strings, so the status
                     // set while parsing the rows is replaced here. Within this loop a later
-                    // Warning overwrites an earlier Error, so the final value depends on the
-                    // iteration order of the dictionary.
+                    // Warning leaves an earlier Error in place.
                     RetSMARTInfo.IsOK = SMARTStatus.OK;
                     RetSMARTInfo.Type = "ide";
                     #region For FOT Simulation - Check if need to inject error / warning
@@ -1760,7 +1761,10 @@ namespace DiagnosticPlugin
                             i("[SMARTInfoQueueElem]ParserSmartctlResult(): Attribute status(Warning) => attribute id: " + kvp.Value.m_Attribute.ToString()
                                         + ", current value: " + kvp.Value.m_Current + ", worst value: " + kvp.Value.m_Worst + ", threshold value: " + kvp.Value.m_Threshold
                                         + ", attribute Raw value: " + kvp.Value.m_RawData + ", attribute Raw value (string): " + kvp.Value.m_Data + ", status: " + kvp.Value.m_IsOK);
-                            RetSMARTInfo.IsOK = SMARTStatus.Warning;
+                            if (RetSMARTInfo.IsOK != SMARTStatus.Error)
+                            {
+                                RetSMARTInfo.IsOK = SMARTStatus.Warning;
+                            }
                         }
                         #endregion
                     }

@@ -61,6 +61,13 @@ namespace AlririoCareCenter.Tests
             Assert.True(ret);
             Assert.Equal(SMARTStatus.OK, info.IsOK);
 
+            // A Warning attribute after an Error one leaves the drive at Error.
+            ParseSmartctl(Lines(AttributeTitle,
+                "  9 Power_On_Hours          0x0032   005   005   010    Old_age   Always   FAILING_NOW 1234",
+                "190 Airflow_Temperature_Cel 0x0022   064   005   010    Old_age   Always       -       36"), out info);
+            Assert.Equal("Warning", info.Attributes[190].m_IsOK);
+            Assert.Equal(SMARTStatus.Error, info.IsOK);
+
             Assert.False(ParseSmartctl("smartctl: no such device", out info));
         }
 
