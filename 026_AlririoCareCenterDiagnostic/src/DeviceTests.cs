@@ -61,15 +61,14 @@ namespace Alririo.CareCenter.Diagnostic
         {
             m_strDeviceTypeForMulitDevice = input.m_DeviceTypeForMulitDevice;
             m_strDeviceCaptionForUI = input.m_DeviceCaptionForUI;            
-            // On a null item list the constructor returns early, leaving m_lTestItemList and
-            // m_lDeviceInfo null; IsSelected, UpdateProgress and ClearProgress then throw on that
-            // instance.
-            if (null == input.m_TestItemList)
-                return;
+            // A null item list leaves m_lTestItemList empty; the device info is filled either way.
             m_lTestItemList = new List<TestItem>();
-            foreach (ADCommonType.DeviceTestItem deviceTestItem in input.m_TestItemList)
+            if (null != input.m_TestItemList)
             {
-                m_lTestItemList.Add(new TestItem(deviceTestItem));
+                foreach (ADCommonType.DeviceTestItem deviceTestItem in input.m_TestItemList)
+                {
+                    m_lTestItemList.Add(new TestItem(deviceTestItem));
+                }
             }
             m_lDeviceInfo = new List<DiagDeviceInfo>();
             foreach (ADCommonType.DeviceInfo di in deviceInfo)

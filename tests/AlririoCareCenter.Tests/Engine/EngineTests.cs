@@ -268,6 +268,12 @@ namespace AlririoCareCenter.Tests
             DeviceTestItem back = ads.m_SelectDeviceList.Single().m_TestItemList.Single();
             Assert.Equal("Read Test", back.m_OptionName);
             Assert.True(back.m_SelectStatus);
+
+            // A UI entry without a test item list keeps its device info and stays out of the progress.
+            manager.m_UISelectDeviceList.Add(new SelectDevice(null, "HardDisk1", "Disk 1", "HardDisk"));
+            tests = new MultiDevicesTests(manager);
+            Assert.Equal("Disk 1", tests.m_lDeviceList[1].m_lDeviceInfo.Single().m_value);
+            Assert.Equal(50, tests.UpdateProgress("HardDisk2", "Read Test", 50, ACC.TestProgressEventArgs.TestStatus.Testing));
         }
 
         [Fact]
