@@ -152,6 +152,9 @@ namespace EthernetDevice
 
         private bool IsNetworkDrive(string FilePath)
         {
+            // A UNC path (\\server\share\...) names a network share without a drive letter.
+            if (new Uri(FilePath).IsUnc)
+                return true;
             DriveInfo[] allDrivers = DriveInfo.GetDrives();
             foreach (DriveInfo entry in allDrivers)
             {
@@ -185,6 +188,7 @@ namespace EthernetDevice
                 if(ptr == IntPtr.Zero)
                 {
                     Log.e("Wifi DownloadHugeFileForm CanelProcess : File Picker Window not found");
+                    this.DialogResult = DialogResult.Cancel;
                     return;
                 }
 

@@ -843,7 +843,7 @@ namespace MobileBroadbandDevice
                 // same adapter leaves exactly one subscription and the timer does not tick twice.
                 m_CHECKTimer.Elapsed -= new ElapsedEventHandler(m_CHECKTimer_Elapsed);
                 m_CHECKTimer.Elapsed += new ElapsedEventHandler(m_CHECKTimer_Elapsed);
-                m_CHECKTimer.Enabled = true;
+                m_CHECKTimer.Enabled = false;
 
                 m_CheckReconnectTimer.Interval = CheckReconnectTimeInterval * 1000;
                 // The reconnect timer is wired here but left disabled. Only the connection sink,
@@ -859,8 +859,9 @@ namespace MobileBroadbandDevice
                 IMbnConnectionManager conManager = (IMbnConnectionManager)connectionManager;
                 IMbnConnection[] connections = (IMbnConnection[])conManager.GetConnections();
 
-                // The sink is attached to the first activated connection only. If no connection is
-                // activated, neither timer starts and no final result is ever reported.
+                // The sink is attached to the first activated connection only, and the progress
+                // timer starts with it. If no connection is activated, the test fails below.
+                bool bActivated = false;
                 foreach (IMbnConnection connection in connections)
                 {
                     LogDebug.Log.d(String.Format("[MobileBroadbandAdapter] THREAD_STABILITY_CHECK() SSID: {0}", connection.ConnectionID));
@@ -886,9 +887,9 @@ namespace MobileBroadbandDevice
                         connEvtsSink.cookie = cookie;
                         LogDebug.Log.d("[MobileBroadbandAdapter] THREAD_STABILITY_CHECK() icp.Advise: " + cookie);
 
-                        // The progress timer was already enabled above, so this Start call has no
-                        // extra effect. The test's end depends entirely on the timer callbacks.
+                        // The test's end depends entirely on the timer callbacks.
                         m_CHECKTimer.Start();
+                        bActivated = true;
                         break;
                     }
                     else
@@ -896,6 +897,11 @@ namespace MobileBroadbandDevice
                         LogDebug.Log.d("[MobileBroadbandAdapter] THREAD_STABILITY_CHECK() ConnectionState: " + activationState);
                         continue;
                     }
+                }
+
+                if (!bActivated && m_TestProgressEvent != null)
+                {
+                    m_TestProgressEvent(this, new TestProgressEventArgs(m_Type, m_DeviceTypeForMulitDevice, "Connection Stability Test", 100, "Connection Stability Test", "No mobile network connection was detected", TestProgressEventArgs.TestStatus.Failed));
                 }
             }
             catch (Exception ex)
@@ -919,6 +925,8 @@ namespace MobileBroadbandDevice
             {
                 m_CHECKTimer.Stop();
                 m_CHECKTimer.Elapsed -= new ElapsedEventHandler(m_CHECKTimer_Elapsed);
+                m_CheckReconnectTimer.Stop();
+                m_CheckReconnectTimer.Elapsed -= new ElapsedEventHandler(m_CheckReconnectTimer_Elapsed);
 
                 // Unadvise uses the cookie stored by the most recent Advise, so the sink has to
                 // stay registered until this tick.

@@ -672,6 +672,14 @@ namespace MobileBroadbandDevice
                                 }
                             }
 
+                            if (testItem.m_OptionName == MobileBroadbandManager.STABILITY_TEST)
+                            {
+                                // Run as a single item, which takes the period and threshold from it.
+                                Thread Stability = new Thread(() => RunDeviceTestItem(TestType.None, testItem, device));
+                                Stability.SetApartmentState(ApartmentState.STA);
+                                Stability.Start();
+                            }
+
                             Console.WriteLine();
                         }
                     }
@@ -797,6 +805,10 @@ namespace MobileBroadbandDevice
                                                 break;
                                             }
                                         }
+                                        break;
+                                    case MobileBroadbandManager.STABILITY_TEST:
+                                        // The tracking copy holds no settings, so the UI item is run.
+                                        RunDeviceTestItem(TestType.None, device_inUI.m_TestItemList.Find(x => x.m_OptionName == MobileBroadbandManager.STABILITY_TEST), device_inUI);
                                         break;
                                 }
                             }

@@ -564,6 +564,10 @@ namespace WiFiDevice
                         }
                     }
                 }
+                catch (ThreadAbortException)
+                {
+                    // The watchdog aborted this attempt; it reports the retry or the timeout itself.
+                }
                 catch (Exception e)
                 {
                     Log.e("[WifiAdapter] THREAD_IPADDRESS_CHECK()", e);
@@ -1056,6 +1060,8 @@ namespace WiFiDevice
             {
                 m_CHECKTimer.Stop();
                 m_CHECKTimer.Elapsed -= new ElapsedEventHandler(m_CHECKTimer_Elapsed);
+                m_CheckReconnectTimer.Stop();
+                m_CheckReconnectTimer.Elapsed -= new ElapsedEventHandler(m_CheckReconnectTimer_Elapsed);
 
                 foreach (WlanClient.WlanInterface wlanIface in _WlanClient.Interfaces)
                 {

@@ -908,8 +908,8 @@ namespace WiFiDevice
                                 }
                             }
                             // The dispatch covers the signal, connectivity, IP address, ping,
-                            // browse, download and huge-file items. Any other selected item is
-                            // copied but not started here.
+                            // browse, download, huge-file and stability items. Any other selected
+                            // item is copied but not started here.
                             if (testitem.m_OptionName == SIGNAL_CHECK)
                             {
                                 foreach (WiFiAdapter devices in m_DeviceList)
@@ -1004,6 +1004,13 @@ namespace WiFiDevice
                                     }
                                 }
                             }
+                            else if (testitem.m_OptionName == STABILITY_TEST)
+                            {
+                                // Run as a single item, which takes the period and threshold from it.
+                                Thread stabilityTestThread = new Thread(() => RunDeviceTestItem(TestType.None, testitem, device));
+                                stabilityTestThread.SetApartmentState(ApartmentState.STA);
+                                stabilityTestThread.Start();
+                            }
                         }
                     }
                 }
@@ -1060,8 +1067,7 @@ namespace WiFiDevice
                             // happened.
                             if (testitem.m_SelectStatus)
                             {
-                                // Stability is not handled in this sequential run, and the
-                                // huge-file item has the last case here.
+                                // The huge-file and stability items have the last cases here.
                                 switch (testitem.m_OptionName)
                                 {
                                     #region case SIGNAL_CHECK:
@@ -1165,6 +1171,15 @@ namespace WiFiDevice
                                                     break;
                                                 }
                                             }
+                                            break;
+                                        }
+                                    #endregion
+
+                                    #region case STABILITY_TEST:
+                                    case STABILITY_TEST:
+                                        {
+                                            // The tracking copy holds no settings, so the UI item is run.
+                                            RunDeviceTestItem(TestType.None, device.m_TestItemList.Find(x => x.m_OptionName == STABILITY_TEST), device);
                                             break;
                                         }
                                         #endregion

@@ -217,6 +217,17 @@ namespace AlririoCareCenter.Tests
         }
 
         [Fact]
+        public void DownloadHugeFile_TakesAFileOnANetworkShareByItsUncPath()
+        {
+            DownloadHugeFileForm form = (DownloadHugeFileForm)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(DownloadHugeFileForm));
+            GC.SuppressFinalize(form);
+            MethodInfo isNetworkDrive = typeof(DownloadHugeFileForm).GetMethod("IsNetworkDrive", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            Assert.True((bool)isNetworkDrive.Invoke(form, new object[] { @"\\server\share\huge.bin" }));
+            Assert.False((bool)isNetworkDrive.Invoke(form, new object[] { Path.Combine(Path.GetTempPath(), "huge.bin") }));
+        }
+
+        [Fact]
         public void MobileBroadband_ParallelBatchReportsAllDone()
         {
             string file = Path.Combine(Path.GetTempPath(), "NetworkDeviceTests_" + Guid.NewGuid().ToString("N"));
@@ -234,11 +245,14 @@ namespace AlririoCareCenter.Tests
                 ManualResetEvent allDone = new ManualResetEvent(false);
                 manager.m_TestAllDoneEvent = (s, e) => allDone.Set();
 
-                List<DeviceTestItem> items = new List<DeviceTestItem> { new DeviceTestItem(MobileBroadbandManager.DOWNLOAD_TEST, "FunctionTest", true) };
+                List<DeviceTestItem> items = new List<DeviceTestItem> { new DeviceTestItem(MobileBroadbandManager.DOWNLOAD_TEST, "FunctionTest", true),
+                                                                        new DeviceTestItem(MobileBroadbandManager.STABILITY_TEST, "FunctionTest", true) };
                 manager.RunDeviceTestItem(new List<SelectDevice> { new SelectDevice(items, adapter.m_DeviceTypeForMulitDevice, adapter.m_Name, manager.m_Type) }, true);
 
                 Assert.True(allDone.WaitOne(60000), "no all-done event");
                 Assert.Equal(TestExcuteResult.Pass, manager.m_CurrentDeviceList[0].m_TestItemList[0].m_TestResult);
+                // No adapter has this (empty) interface ID, so the stability test fails at once.
+                Assert.Equal(TestExcuteResult.Failed, manager.m_CurrentDeviceList[0].m_TestItemList[1].m_TestResult);
             }
             finally
             {
