@@ -805,7 +805,7 @@ namespace Alririo.CareCenter.ACCStd
                     _dictHDDTestTime[serialNumber] = time;
                     return time;
                 }
-                else if (!DateTime.TryParse(timeStr, out time))
+                else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out time))
                 {
                     LogDebug.Log.e(LogPrefix + "GetRecordTime: fail to parse: " + timeStr);
                     // An unreadable stored time is replaced by the current time, and that value is
@@ -897,7 +897,7 @@ namespace Alririo.CareCenter.ACCStd
 
                 _pReadWriteIni.WriteIni(RecordSection, RecordResultPrefix + section, result.ToString(), ReadWriteIni.IniLocation._LOCAL);
                 // The stored time is a short date in en-US form (month/day/year), with no time of
-                // day. A reload through DateTime.TryParse therefore yields midnight.
+                // day. The readers parse it as en-US, so a reload yields midnight.
                 _pReadWriteIni.WriteIni(RecordSection, RecordTimePrefix + section, DateTime.Now.ToString("d", CultureInfo.CreateSpecificCulture("en-US")), ReadWriteIni.IniLocation._LOCAL);
                 
 
@@ -1814,7 +1814,7 @@ namespace Alririo.CareCenter.ACCStd
                     {
                         return _dtBatteryTestTime;
                     }
-                    else if (!DateTime.TryParse(timeStr, out _dtBatteryTestTime))
+                    else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out _dtBatteryTestTime))
                     {
                         LogDebug.Log.e(LogPrefix + "m_dtBatteryTestTime: fail to parse: " + timeStr);
                         _dtBatteryTestTime = DateTime.Now;
@@ -1847,7 +1847,7 @@ namespace Alririo.CareCenter.ACCStd
                     {
                         return _dtNetworkTestTime;
                     }
-                    else if (!DateTime.TryParse(timeStr, out _dtNetworkTestTime))
+                    else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out _dtNetworkTestTime))
                     {
                         LogDebug.Log.e(LogPrefix + "m_dtNetworkTestTime: fail to parse: " + timeStr);
                         _dtNetworkTestTime = DateTime.Now;
