@@ -489,6 +489,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         }
         public void FSW_Renamed(Object sender, RenamedEventArgs e, ref ObservableCollection<StartupPerfData> startupAPPs)
         {
+            if (m_pStartupAPPs == null) return;
             lock (m_pStartupAPPs)
             {
                 for (int i = 0; i < startupAPPs.Count; i++)

@@ -487,7 +487,10 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         /// </summary>
         public void FSW_Renamed(object sender, RenamedEventArgs e, ref ObservableCollection<StartupPerfData> startupAPPs)
         {
-            lock (m_pStartupAPPs)
+            // A rename after Release finds the collection gone and is ignored.
+            object sync = m_pStartupAPPs;
+            if (sync == null) return;
+            lock (sync)
             {
                 for (int i = 0; i < startupAPPs.Count; i++)
                 {

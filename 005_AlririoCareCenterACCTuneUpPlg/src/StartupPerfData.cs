@@ -491,7 +491,7 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                 // Takes an enum name, case ignored, not the localized label the getter returns.
                 // Other text throws ArgumentException and null throws ArgumentNullException.
-                _AppImpcatShow = (ApplicationImactLevel)Enum.Parse(typeof(ApplicationImactLevel), value, true);
+                _AppImpact = (ApplicationImactLevel)Enum.Parse(typeof(ApplicationImactLevel), value, true);
                 this.OnPropertyChanged("AppImpactShow");
             }
         }
