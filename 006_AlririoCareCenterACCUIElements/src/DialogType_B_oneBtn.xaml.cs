@@ -14,10 +14,10 @@ namespace Alririo.CareCenter.ACCUIElements
     public partial class DialogType_B_oneBtn : Window
     {
         /// <summary>
-        /// DPI values above 144 map to the "196" image folder, e.g. at 192 DPI the paths contain
-        /// "/196/". Lower values use their own number.
+        /// DPI values above 144 map to the "192" image folder, e.g. at 168 DPI the paths contain
+        /// "/192/". Lower values use their own number.
         /// </summary>
-        private static string DPI = PelroRix.CommLib.UIDPI() > 144 ? "196" : PelroRix.CommLib.UIDPI().ToString();
+        private static string DPI = PelroRix.CommLib.UIDPI() > 144 ? "192" : PelroRix.CommLib.UIDPI().ToString();
         private static string Evr = CheckEnvironment.Instance.CheckModelTypeStr() == "Consumer" ? "ACC" : "QuateLin";
 
         /// <summary>

@@ -94,9 +94,9 @@ namespace Alririo.CareCenter.ACCUIElements
         public void ModifyFootInformation(string info, BitmapImage image) 
         {
             // Queued on the dispatcher so it can be called from worker threads.
+            this.isSupportFootBar = true;
             this.Dispatcher.BeginInvoke(new Action(() => {
                 _footBar.addInfomation(info, image);
-                this.isSupportFootBar = true;
             }));
         }
 

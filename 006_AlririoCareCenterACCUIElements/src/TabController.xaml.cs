@@ -96,12 +96,12 @@ namespace Alririo.CareCenter.ACCUIElements
         //添加FootBar上的副标题
         public void ModifyFootInformation(string info, BitmapImage image)
         {
-            // Queued on the dispatcher, so the flag is set when the queued work runs, not when
-            // this call returns.
+            // The info is queued on the dispatcher; the flag is set at once, so a CreateTab that
+            // runs before the queued work still keeps the footer row.
+            isSupportFootBar = true;
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 _footBar.addInfomation(info, image);
-                isSupportFootBar = true;
             }));
         }
 

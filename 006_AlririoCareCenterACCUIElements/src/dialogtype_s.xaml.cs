@@ -15,7 +15,7 @@ namespace Alririo.CareCenter.ACCUIElements
         /// Evaluated once per type on first use. DPIs above 144 share one fixed image folder, and
         /// lower values name their own folder, e.g. 120 gives ".../120/".
         /// </summary>
-        private static string DPI = (CommLib.UIDPI() > 144) ? "196" : CommLib.UIDPI().ToString();
+        private static string DPI = (CommLib.UIDPI() > 144) ? "192" : CommLib.UIDPI().ToString();
         /// <summary>
         /// Any model type other than "Consumer" selects the QuateLin image set and keeps the XAML
         /// background.
