@@ -132,12 +132,7 @@ namespace MelnoMex {
         }
 
 
-        /// <summary>
-        /// Every message that reaches this hook resets the retry counter, so the resume timer's
-        /// five-attempt budget restarts whenever the window receives any traffic.
-        /// </summary>
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) {
-            GetWMI_count = 0;
             // 0x218 is WM_POWERBROADCAST. 0x8013 is PBT_POWERSETTINGCHANGE, carrying the
             // display-state setting registered above, and 0x12 is PBT_APMRESUMEAUTOMATIC.
             if (msg == 0x218) {
@@ -185,6 +180,7 @@ namespace MelnoMex {
                 if (ResumeUpdateTimer == null)
                 {
                     Log.d("Create ResumeUpdateTimer");
+                    GetWMI_count = 0;
                     ResumeUpdateTimer = new System.Timers.Timer();
                     ResumeUpdateTimer.Interval = 3 * 1000;
                     ResumeUpdateTimer.Elapsed += GetWMIStatus;//Event
@@ -195,8 +191,8 @@ namespace MelnoMex {
         }
         /// <summary>
         /// This runs on a thread-pool timer thread. Ticks 1 to 4 repeat the request and the fifth
-        /// tick stops the timer, so there are at most four retries about 3 s apart unless WndProc
-        /// resets the count.
+        /// tick stops the timer, so there are at most four retries about 3 s apart; the count
+        /// restarts when a resume creates the timer.
         /// </summary>
         private void GetWMIStatus(object source, ElapsedEventArgs e) //Event
         {
