@@ -21,7 +21,8 @@ namespace Alririo.CareCenter.GeneralUpdate
 
         /// <summary>
         /// The read starts from the constructor, so the events can fire before a caller subscribes;
-        /// a subscriber added after construction may miss them.
+        /// a subscriber added after construction may miss them, and an event with no subscriber
+        /// is not raised.
         /// </summary>
         public PreloadHWLogManger()
         {
@@ -39,7 +40,8 @@ namespace Alririo.CareCenter.GeneralUpdate
             Log.i("[RunWorkerCompleted_ReadXml] Get_XML_Complete");
             // This still runs after an early return or a caught exception in DoWork_ReadXml, so a
             // failed read raises Get_XML_Error and then Get_XML_Complete.
-            Get_XML_Complete(sender, e);
+            if (Get_XML_Complete != null)
+                Get_XML_Complete(sender, e);
         }
         #endregion
 
@@ -213,7 +215,8 @@ namespace Alririo.CareCenter.GeneralUpdate
                 Log.e("[PreloadHWLogManger.DoWork_ReadXml] (catch) Read XML fail.", ex);
                 GDXMLParser.GetXMLErrorEventArgs GetXMLError = new GDXMLParser.GetXMLErrorEventArgs();
                 GetXMLError.exception = ex;
-                Get_XML_Error(this, GetXMLError);
+                if (Get_XML_Error != null)
+                    Get_XML_Error(this, GetXMLError);
             }
         }
         #endregion
@@ -224,7 +227,8 @@ namespace Alririo.CareCenter.GeneralUpdate
             GDXMLParser.GetXMLErrorEventArgs GetXMLError = new GDXMLParser.GetXMLErrorEventArgs();
             Exception ex = new Exception("No exist log xml File. Path: " + GeneralUpdataCommTool.PreloadHWLog_PATH);
             GetXMLError.exception = ex;
-            Get_XML_Error(this, GetXMLError);
+            if (Get_XML_Error != null)
+                Get_XML_Error(this, GetXMLError);
         }
 
         /// <summary>
