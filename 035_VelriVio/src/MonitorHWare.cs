@@ -163,6 +163,7 @@ namespace VelriVio
         {
             if (_monitorStatus == MonitorEnums.MonitorStatus.Enable)
             {
+                StopMonitor();
                 StartMonitor();
             }
             return true;
@@ -265,6 +266,13 @@ namespace VelriVio
         public override bool StopMonitor()
         {
             _timer.Stop();
+            _InfoUpdateTimer.Stop();
+            if (wmiWatcher != null)
+            {
+                wmiWatcher.Stop();
+                wmiWatcher.Dispose();
+                wmiWatcher = null;
+            }
 
             // The controller exists only if StartMonitor got past the firmware support check.
             if (_pDiagnosticController != null)
@@ -321,14 +329,14 @@ namespace VelriVio
             }
 
             Log.i("[HWMonitorSmart] Waiting for idle");
-            // The wait always sleeps 3 minutes before its first check. It keeps waiting only while
-            // the stored isTesting flag is "True", no full-screen app is on the main display, and
-            // the system is not idle. Any one of those changing ends the wait.
+            // The wait always sleeps 3 minutes before its first check. It keeps waiting while the
+            // stored isTesting flag is "True", a full-screen app is on the main display, or the
+            // system is not idle. The test starts only when none of those holds.
             do
             {
                 System.Threading.Thread.Sleep(1000 * 60 * 3);
                 _str_isTesting = (String)MDH.GetRegistryKeyValue("HWMonitor_Smart", "isTesting");
-            } while (_str_isTesting == "True" && (CFullScreenDetector.Instance.CurrentAppFullScreenOnMainDisplay() == false && DetectIdle.Inst.GetSysLoadingStatus() != MonitorEnums.SystemLoadingStatus.Idle));
+            } while (_str_isTesting == "True" || CFullScreenDetector.Instance.CurrentAppFullScreenOnMainDisplay() || DetectIdle.Inst.GetSysLoadingStatus() != MonitorEnums.SystemLoadingStatus.Idle);
 
             // The flag is set before the test starts, so other readers of the registry see a test
             // in progress from this point on.
@@ -436,8 +444,9 @@ namespace VelriVio
 
         private void _pipeServer_ReceiveMessage(int arg)
         {
-            // Only command 1 is handled. Any other value is ignored.
-            if (arg == 1)   //1:Stop SMART Test
+            // Only command 1 is handled, and only once StartMonitor has made the controller. Any
+            // other value is ignored.
+            if (arg == 1 && _pDiagnosticController != null)   //1:Stop SMART Test
             {
                 _pDiagnosticController.StopTest(lSpecificTestItems);
             }
@@ -627,8 +636,8 @@ namespace VelriVio
         }
 
         /// <summary>
-        /// DevContainer is not reset between devices. Once one device gives a non-Pass result,
-        /// every later device is also recorded with that result.
+        /// Each device is recorded with its own result. DevContainer keeps the last non-Pass
+        /// result of any device for the overall Status.
         /// </summary>
         private TestResult HDDTestResult(MultiDevicesTests input)
         {
@@ -645,6 +654,7 @@ namespace VelriVio
             foreach (DeviceTests document in input.m_lDeviceList)
             {
                 Log.i("[HWMonitorSmart] HDDTestResult device=" + document.m_strDeviceTypeForMulitDevice);
+                TestResult deviceResult = TestResult.Pass;
                 foreach (TestItem ti in document.m_lTestItemList)
                 {
                     if (ti.m_bSelectStatus == true)
@@ -654,6 +664,7 @@ namespace VelriVio
                         if (tmpOK != TestResult.Pass)
                         {
                             DevContainer = tmpOK;
+                            deviceResult = tmpOK;
                         }
                         Log.i("    [HWMonitorSmart] TestItem=" + ti.m_strOptionName + " result=" + tmpOK);
                     }
@@ -661,7 +672,7 @@ namespace VelriVio
 
                 // A per-device result is written only when the device's SerialNumber matches one of the
                 // six loaded names. The key uses that name's 1-based slot, for example "HDD2res".
-                if (DevContainer == TestResult.Pass || DevContainer == TestResult.Warning)
+                if (deviceResult == TestResult.Pass || deviceResult == TestResult.Warning)
                 {
                     foreach (DiagDeviceInfo item in document.m_lDeviceInfo)
                     {
@@ -670,7 +681,7 @@ namespace VelriVio
                             int index = findHDDindex(item.m_value);
                             if (index == -1)
                                 break;
-                            writeIni.WriteIni_WMILog(HDDLED, "HDD" + index + "res", DevContainer.ToString(), true);
+                            writeIni.WriteIni_WMILog(HDDLED, "HDD" + index + "res", deviceResult.ToString(), true);
                             break;
                         }
                     }

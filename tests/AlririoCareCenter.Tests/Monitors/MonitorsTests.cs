@@ -32,6 +32,7 @@ namespace AlririoCareCenter.Tests
             {
                 ReadWriteIni ini = new ReadWriteIni();
                 ini.WriteIni_WMILog("HDD LED", "HDDsn1", "SN1", true);
+                ini.WriteIni_WMILog("HDD LED", "HDDsn2", "SN2", true);
 
                 Type type = typeof(VelriVio.MonitorPlugin).Assembly.GetType("VelriVio.MonitorHWare");
                 object monitor = FormatterServices.GetUninitializedObject(type);
@@ -43,9 +44,14 @@ namespace AlririoCareCenter.Tests
                     new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.SerialNumber, "Serial Number", "SN1", "HardDisk")
                 };
                 List<TestItem> items = new List<TestItem> { new TestItem("SMART Status Test", true, TestResult.Failed) };
+                List<ADCommonType.DeviceInfo> healthyInfo = new List<ADCommonType.DeviceInfo>
+                {
+                    new ADCommonType.DeviceInfo(ADCommonType.DeviceInfo.Key.SerialNumber, "Serial Number", "SN2", "HardDisk")
+                };
+                List<TestItem> healthyItems = new List<TestItem> { new TestItem("SMART Status Test", true, TestResult.Pass) };
                 List<MultiDevicesTests> list = new List<MultiDevicesTests>
                 {
-                    new MultiDevicesTests(new List<DeviceTests> { new DeviceTests(items, "HardDisk1", "Disk", info) }, "HardDisk")
+                    new MultiDevicesTests(new List<DeviceTests> { new DeviceTests(items, "HardDisk1", "Disk", info), new DeviceTests(healthyItems, "HardDisk2", "Disk", healthyInfo) }, "HardDisk")
                 };
 
                 object result = type.GetMethod("GetFinalTestResult", Any).Invoke(monitor, new object[] { list });
@@ -54,10 +60,16 @@ namespace AlririoCareCenter.Tests
                 string value = "";
                 Assert.True(ini.GetHDDfromIni(ref value, 1, 2));
                 Assert.Equal("Warning", value);
+                // A healthy disk after a failing one keeps its own result.
+                Assert.True(ini.GetHDDfromIni(ref value, 2, 2));
+                Assert.Equal("Pass", value);
                 int status = 0; long errorcode = 0, detail = 0;
                 ini.GetLogIni("HDD LED", ref status, ref errorcode, ref detail);
                 Assert.Equal(3, status);
                 Assert.True(ini.GetLogIsSMART());
+
+                // A stop command on the pipe before the monitor has a diagnostic controller is ignored.
+                type.GetMethod("_pipeServer_ReceiveMessage", Any).Invoke(monitor, new object[] { 1 });
             }
             finally
             {
