@@ -441,11 +441,12 @@ namespace Alririo.CareCenter.ACCStd
             //Get device type from testList
             string deviceType = testList.First().m_strDeviceType;
             
-            // For battery the run is reported cancelled. The controller is not told to stop.
+            // For battery the run is reported cancelled, and the controller is told to stop.
             if (deviceType.Equals(BATTERY_TYPE))
             {
                 _bCancelBatteryTest = true;
                 DoCancelBatteryTest(testList.First());
+                _pDiagnosticController.StopTest(testList);
                 return;
             }
             else if (deviceType.Equals(HDD_TYPE))
@@ -805,7 +806,7 @@ namespace Alririo.CareCenter.ACCStd
                     _dictHDDTestTime[serialNumber] = time;
                     return time;
                 }
-                else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out time))
+                else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.AssumeLocal, out time))
                 {
                     LogDebug.Log.e(LogPrefix + "GetRecordTime: fail to parse: " + timeStr);
                     // An unreadable stored time is replaced by the current time, and that value is
@@ -1814,7 +1815,7 @@ namespace Alririo.CareCenter.ACCStd
                     {
                         return _dtBatteryTestTime;
                     }
-                    else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out _dtBatteryTestTime))
+                    else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.AssumeLocal, out _dtBatteryTestTime))
                     {
                         LogDebug.Log.e(LogPrefix + "m_dtBatteryTestTime: fail to parse: " + timeStr);
                         _dtBatteryTestTime = DateTime.Now;
@@ -1847,7 +1848,7 @@ namespace Alririo.CareCenter.ACCStd
                     {
                         return _dtNetworkTestTime;
                     }
-                    else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out _dtNetworkTestTime))
+                    else if (!DateTime.TryParse(timeStr, CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.AssumeLocal, out _dtNetworkTestTime))
                     {
                         LogDebug.Log.e(LogPrefix + "m_dtNetworkTestTime: fail to parse: " + timeStr);
                         _dtNetworkTestTime = DateTime.Now;
