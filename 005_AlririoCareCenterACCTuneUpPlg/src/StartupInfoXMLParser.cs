@@ -300,7 +300,8 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
 
                     int iPosValueEnd = str_Text.IndexOf(">", iPosNodeStart + _lProcessNode[index_NodeList].Count() + 1);
 
-                    if (iPosValueEnd < iPosNodeEnd)
+                    // An empty self-closing element has no value to encode.
+                    if (iPosValueEnd < iPosNodeEnd && str_Text[iPosValueEnd - 1] != '/')
                     {
                         // The value is exactly the text between the opening tag's ">" and the next
                         // "</". A CommandLine of a.exe "x" & y becomes a.exe &quot;x&quot; &amp;

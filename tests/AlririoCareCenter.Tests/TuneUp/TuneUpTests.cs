@@ -36,6 +36,11 @@ namespace AlririoCareCenter.Tests
                 Assert.True(new StartupInfoXMLParser().Parser_DivideAndReplace(source, target));
                 Assert.Equal(2, XDocument.Load(target).Root.Elements("Process").Count());
 
+                // An empty self-closing element leaves the elements after it as they are.
+                File.WriteAllText(source, File.ReadAllText(source).Replace("<CommandLine>b.exe</CommandLine>", "<CommandLine/>"));
+                Assert.True(new StartupInfoXMLParser().Parser_DivideAndReplace(source, target));
+                Assert.Equal("0", (string)XDocument.Load(target).Root.Elements("Process").Last().Element("DiskUsage"));
+
                 Assert.False(new StartupInfoXMLParser().Parser_DivideAndReplace(Path.Combine(dir, "missing.xml"), target));
             }
             finally
