@@ -182,7 +182,7 @@ namespace DiagnosticPlugin
         {
             List<SMARTInfo> Retlist_SMARTInfo = new List<SMARTInfo>();
             string msg = string.Empty;
-            // The flag makes DoWork stop before its next drive. Closing the process ends the
+            // The flag makes DoWork stop before its next drive. Stopping the process ends the
             // smartctl read already running.
             b_IsTimeout = true;  //withen the current check, return to driver detection
             StopSMARTMonToolReadSmartInfo();
@@ -1221,9 +1221,18 @@ namespace DiagnosticPlugin
             {
                 if (pSMARTInfoProcess != null)
                 {
-                    // Close releases the Process object and its streams. A ReadToEnd blocked on
-                    // the other thread may then throw, which that method catches and treats as
-                    // empty output.
+                    // Kill ends a smartctl still running, so the ReadToEnd on the other thread
+                    // returns. A process that has not started or has already exited throws
+                    // InvalidOperationException, and there is nothing to end. Close then releases
+                    // the Process object and its streams. A ReadToEnd still on the other thread
+                    // may then throw, which that method catches and treats as empty output.
+                    try
+                    {
+                        pSMARTInfoProcess.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                     pSMARTInfoProcess.Close();
                 }
             }
@@ -1490,9 +1499,8 @@ namespace DiagnosticPlugin
                     if (!bInInfoSection)
                         bInInfoSection = line.Contains("START OF INFORMATION SECTION");
 
-                    // isSupportConveyance is rewritten on every colon-free line. Only the last
-                    // such line decides the final value, and for that line to count it must
-                    // contain one of the two conveyance phrases.
+                    // isSupportConveyance is set only by a line with one of the two conveyance
+                    // phrases. Other colon-free lines leave it as it is.
                     if (line.Contains(SMARTINFO_RESULT_NO_CONVEYANCE_SELF_TEST_SUPPORTED))
                     {
                         RetSMARTInfo.isSupportConveyance = false;
@@ -1500,10 +1508,6 @@ namespace DiagnosticPlugin
                     else if (line.Contains(SMARTINFO_RESULT_CONVEYANCE_SELF_TEST_SUPPORTED))
                     {
                         RetSMARTInfo.isSupportConveyance = true;
-                    }
-                    else
-                    {
-                        RetSMARTInfo.isSupportConveyance = false;
                     }
 
                     // Every line without a colon resets the pending self-test type. The routine

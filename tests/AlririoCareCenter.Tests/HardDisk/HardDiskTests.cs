@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using ADCommonType;
@@ -39,6 +40,7 @@ namespace AlririoCareCenter.Tests
                 "Short self-test routine ",
                 "recommended polling time: \t (   2) minutes.",
                 "Conveyance Self-test supported.",
+                "Selective Self-test supported.",
                 AttributeTitle,
                 "  5 Reallocated_Sector_Ct   0x0033   100   100   010    Pre-fail  Always       -       0",
                 "194 Temperature_Celsius     0x0022   036   045   000    Old_age   Always       -       36 (Min/Max 20/45)",
@@ -48,6 +50,7 @@ namespace AlririoCareCenter.Tests
 
             Assert.True(ret);
             Assert.Equal(2, info.selfTestTime.m_iTimeShort);
+            Assert.True(info.isSupportConveyance);
             Assert.Equal(new[] { 5, 194, 9 }, info.Attributes.Keys);
             Assert.Equal("OK", info.Attributes[5].m_IsOK);
             Assert.Equal(100, info.Attributes[5].m_Current);
@@ -69,6 +72,20 @@ namespace AlririoCareCenter.Tests
             Assert.Equal(SMARTStatus.Error, info.IsOK);
 
             Assert.False(ParseSmartctl("smartctl: no such device", out info));
+        }
+
+        [Fact]
+        public void StopWork_EndsTheSmartctlRunThatTimedOut()
+        {
+            Type elemType = typeof(DiagnosticPlugin.SMARTInfoTest).Assembly.GetType("DiagnosticPlugin.SMARTInfoQueueElem");
+            object elem = Activator.CreateInstance(elemType, true);
+            Process smartctl = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
+            Process watcher = Process.GetProcessById(smartctl.Id);
+            elemType.GetField("pSMARTInfoProcess", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(elem, smartctl);
+
+            elemType.GetMethod("StopWork").Invoke(elem, null);
+
+            Assert.True(watcher.WaitForExit(10000), "smartctl kept running after StopWork");
         }
 
         [Fact]
