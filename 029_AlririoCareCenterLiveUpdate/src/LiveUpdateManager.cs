@@ -112,10 +112,12 @@ namespace Alririo.CareCenter.LiveUpdate
                         {
                             this._hiddenHistory.Update(pair.Key, pair.Value);
                         }
-                        break;
                     }
                 }
             }
+            // _updates is taken first here too, in the same order as above, so two callers
+            // cannot each hold one lock and wait for the other.
+            lock (_updates)
             lock (_hiddenHistory)
             {
                 //Drop items didn't satify predicate.

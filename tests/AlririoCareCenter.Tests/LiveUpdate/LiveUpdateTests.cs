@@ -66,9 +66,9 @@ namespace AlririoCareCenter.Tests
                 "<installedTime /><isPresented>True</isPresented><isHidden>False</isHidden><currentIgnoreTimes>0</currentIgnoreTimes><fpStauts>" + status + "</fpStauts></node>";
         }
 
-        private static List<string> CheckUpdates(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode expected = CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS)
+        private static List<string> CheckUpdates(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode expected = CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.SUCCESS, LiveUpdateManager manager = null)
         {
-            LiveUpdateManager manager = new LiveUpdateManager();
+            manager = manager ?? new LiveUpdateManager();
             Updates result = null;
             CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode code = CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.STARTTOCHECK;
             ManualResetEventSlim done = new ManualResetEventSlim(false);
@@ -123,6 +123,23 @@ namespace AlririoCareCenter.Tests
 
             m_server.SetManifest("/ALU_APP/ap.xml", "0", "<ACC-ALU-Response />");
             CheckUpdates(CheckUpdatesCompletedEventArgs.CheckUpdatesErrorCode.UNKNOWNERROR);
+        }
+
+        [Fact]
+        public void HiddenHistories_TakeEveryHiddenUpdate()
+        {
+            SeedStatus("7001", "GOOD");
+            SeedStatus("7002", "GOOD");
+            m_server.SetManifest("/ALU/fp.xml", "0", Manifest("7001", "7002"));
+            m_server.SetManifest("/ALU_APP/ap.xml", "0", Manifest());
+            LiveUpdateManager manager = new LiveUpdateManager();
+            Assert.Equal(2, CheckUpdates(manager: manager).Count);
+
+            foreach (DictionaryEntry pair in manager.Updates)
+            {
+                ((UpdateItem)pair.Value).IsHidden = true;
+            }
+            Assert.Equal(2, manager.HiddenHistories.Count);
         }
 
         [Fact]
