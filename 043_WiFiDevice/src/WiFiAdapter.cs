@@ -901,6 +901,8 @@ namespace WiFiDevice
             m_CHECKTimer.Enabled = true;
 
             m_CheckReconnectTimer.Interval = 10000;
+            // One check per disconnect: the timer does not repeat while the connection stays down.
+            m_CheckReconnectTimer.AutoReset = false;
             m_CheckReconnectTimer.Elapsed -= new ElapsedEventHandler(m_CheckReconnectTimer_Elapsed);
             m_CheckReconnectTimer.Elapsed += new ElapsedEventHandler(m_CheckReconnectTimer_Elapsed);
             // The reconnect timer stays off until a Disconnected notification arrives.
